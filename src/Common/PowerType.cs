@@ -1,0 +1,5 @@
+namespace Common
+{
+    // Type of powerup
+    public enum PowerType { None, Active, Automatic }
+}

@@ -1,0 +1,166 @@
+/// <summary>
+/// Members are numbered in blocks: entries after NONE start at 1, HUD entries at 1001, menu entries
+/// at 5001 and tutorial entries at 10001. Adding a member shifts every later value in its block,
+/// and each block must stay below the next reserved value.
+/// </summary>
+public enum MessengerEventsEnum
+{
+    // Reserved (Will never be used inside the messenger class, makes for a nice final value in each namespace as well)
+    NONE = 0,
+
+    // Specific
+    UNIT_ICON_DRAG_START,
+    UNIT_ICON_DRAG_END,
+    SHIP_UNITS_UPDATED,
+    UNIT_FILTER_UPDATED,
+    ARMY_FILTER_UPDATED,
+    GAME_STATUS_UPDATED,
+    GAME_ON_ROOM_JOINED, // For the moment we dont care about this - its a duplicate of ROOM_JOINED. Keeping it in case we want another approach.
+    GAME_ON_GAME_START,
+    GAME_ON_ERROR,
+    GAME_ON_DISCONNECT,
+    SET_NAME_PLAYER,
+    SET_NAME_ENEMY,
+    GAME_START_COUNTDOWN,
+    SET_ENEMY_AVATAR,
+    GAME_ROOM_JOINED,
+    GAME_ON_FINISHED,
+    DATAMANAGER_FILLED,
+    PROFILE_LOADED,
+    CONTENT_LOADED,
+    LANE_CLICK,
+    ENEMY_SURRENDER,
+
+    GAME_ON_OLD_VERSION,
+    GAME_ON_CONTENT_UPDATE,
+
+	SESSION_REFRESH,
+
+    /// <summary>
+    /// FEEDBACK_NO_MANA is 25, and this first block ends at 28, well below HUD_RESERVED.
+    /// </summary>
+    FEEDBACK_NO_MANA,
+    FEEDBACK_POWERUP_COOLDOWN,
+    FEEDBACK_NO_UNIT_SELECTED,
+    FEEDBACK_POWERUP_DEPLOY_WRONG_LANE,
+
+    // HUD 
+    HUD_RESERVED = 1000,
+
+    // Battle HUD
+    UNIT_CLICKED,
+    /// <summary>
+    /// UNIT_CLICKED follows HUD_RESERVED as 1001, so this is 1002.
+    /// </summary>
+    BATTLE_CHAT_RECEIVED,
+    HUD_CLOSE_POPUPS,
+
+    // Menu 
+    MENU_RESERVED = 5000,
+
+    /// <summary>
+    /// This is 5001, the first value after MENU_RESERVED. LAUNCH_FIGHT closes the block at 5034.
+    /// </summary>
+    GATCHA_BOX_DRAG,
+    GATCHA_BOX_TAP,
+    SETTINGS_CHANGED,
+    LANGUAGE_CHANGED,
+    FACEBOOK_STATUS_CHANGED,
+    GATCHA_BOX_BOUGHT,
+    FRIENDS_REFRESH,
+    UPDATE_PROFILE,
+    FACEBOOK_ID_CHANGED,
+    MISSION_STATUS_UPDATED,
+    UNIT_UPGRADED,
+    UNIT_UPGRADING,
+    ABILITY_UPGRADED,
+    UNIT_CHANGED,
+    CARD_DRAG_START,
+    CARD_DRAG_END,
+    SLOT_DRAG_START,
+    SLOT_DRAG_END,
+    TEAM_CHANGED,
+    TOKEN_CLICKED,
+    MATERIAL_CLICKED,
+    GEMS_PURCHASED,
+    BACK_BUTTON_CLICKED,
+    PANEL_SETTINGS_CLOSED,
+    SHOW_IAP_POPUP,
+    HIDE_IAP_POPUP,
+    SET_TOGGLE_OFF,
+    REWARD_OBTAINED,
+    SHOW_GEMS_REWARD,
+    SHOW_SPONSORED_POPUP,
+    VIDEO_AD_WATCHED,
+
+    SERVER_ANSWER_TIME_OUT,
+    CHANGE_SPONSORED_UNIT,
+    LAUNCH_FIGHT,
+
+    // TUTORIAL
+    TUTORIAL_RESERVED = 10000,
+
+	// Shared local player Menu->Tutorial
+    MENU_PANEL_CHANGED,
+    /// <summary>
+    /// MENU_PANEL_CHANGED above is 10001, so this is 10002.
+    /// </summary>
+    MENU_PANEL_VISIBLE,
+    MENU_BUTTON_TAP,
+    MENU_BUTTON_LOADED,
+    TEAM_SLOT_CHANGE,
+    TEAM_SLOT_LOCK,
+    HERO_CARD_LOCK,
+    CAMERA_LOCK,
+    CAMERA_FOLLOW,
+    CAMERA_LOCK_LANE,
+    UNIT_DEPLOYED,
+    UNIT_DESTROYED,
+    TOWER_DESTROYED,
+    TOWER_CHARGE,
+    DEPLOY_ENEMY_UNIT,
+    DEPLOY_ENEMY_POWERUP,
+    PAUSE_GAME,
+    RESUME_GAME,
+    PLAYER_UNIT_CLICKED,
+    SET_UNITS_CLICKABLE,
+    UNLOCK_ACADEMY,
+    UNSELECT_HERO,
+    HERO_LEVELUP,
+    PLAYER_LEVELUP,
+    TUTORIAL_BATTLE_FINISHED,
+    TUTORIAL_MANA_BAR_PORTION_FILLED,
+    SPRING_POSITION,
+    TUTORIAL_NAME_ENTERED,
+    TUTORIAL_GACHA_THROW,
+    TUTORIAL_GOTO_WARLOBBY,
+    // Lost Jigsaw
+    TUTORIAL_HIGHLIGHT_INVOKER_RED,
+    TUTORIAL_HIGHLIGHT_INVOKER_BLUE,
+    TUTORIAL_UNIT_COUNTDOWN,
+    TUTORIAL_GATCHA_BOX_BOUGHT,
+
+    QUALITY_CHANGED,
+
+    FREE_GACHA_READY,
+    CHANGE_GUARANTEED_BOX,
+    PROFILE_AVATAR_CHANGED,
+    SHOW_POPUP_PLAYER_LEVELUP,
+    PLAY_ANIM_HERO_LEVEL_UP,
+    PAY_GEMS_TO_UPGRADE,
+    SHOW_POPUP_NO_GEMS,
+    TIMER_HERO_UPGRADE_FINISHED,
+    GATCHA_BOX_UPDATE_COUNTER,
+    CLOSE_THIS_PANEL,
+    UPDATE_INVENTORY_NOTIFICATIONS,
+    HERO_IS_NEW,
+    GACHA_BOX_LEVEL_UP,
+    HERO_PROFILE_NAVIGATION,
+    FRIENDS_LIST_HELP_PANEL,
+    LOAD_HERO,
+    UPGRADE_HERO_FROM_TRAINING_POPUP,
+    UPGRADE_NEXT_HERO,
+    IS_UPGRADE_READY,
+    CENTER_BADGE_RANKING,
+    DISPLAYING_BATTLELOG_DETAILS
+}
