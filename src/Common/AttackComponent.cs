@@ -66,6 +66,7 @@ namespace Common
         {
             var stats = gameObject.Stats;
             haveAreaAttack = stats.areaAttack != null && stats.areaAttack.radius > 0f;
+            previousAttackSpeed = stats.attack_speed;
             powerup = gameObject.PowerupComponent;
             move = gameObject.MoveComponent;
             automatic = gameObject.AutomaticComponent;
@@ -176,10 +177,11 @@ namespace Common
                     {
                         AbortAttack();
                     }
-                    // A continuous attack never moves to Recovering. When its time is up, cooldown
-                    // is set to the recover time but the state stays Continuous.
+                    // When its time is up, a continuous attack moves to Recovering for the recover
+                    // time.
                     if (cooldown <= 0)
                     {
+                        state = State.Recovering;
                         previousAttackSpeed = stats.attack_speed;
                         cooldown = stats.recover * GameUtils.GetAttackSpeedFactor(gameObject);
                     }
@@ -289,11 +291,11 @@ namespace Common
                 target = gameObject,
                 lane = gameObject.lane
             };
-            gameObject.DispatchEvent(deployArgs);
             deployArgs.parameters = new Dictionary<string, float>()
             {
                 { "elasticTarget", 0 },
             };
+            gameObject.DispatchEvent(deployArgs);
         }
 
 	
@@ -353,15 +355,14 @@ namespace Common
         public void AreaAttack(float center)
         {
             var stats = gameObject.Stats;
-            var victims = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx));
+            var victims = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx)).ToList();
 
             // The total is cut to an integer before the percentages apply. For example, 15.9
             // becomes 15, and with first = 100 and others = 50 the victims take 15 and 7.5.
             int damage = (int) (stats.attack_speed * stats.dps);
             int damageMagic = (int) (stats.attack_speed * stats.magic_dps);
 
-            // The ordered query runs again on each Count and ElementAt, so an earlier hit that
-            // kills a unit can change the list partway through the loop.
+            // The victims are listed once, so a hit that kills a unit does not shift the others.
             for (int i = 0; i < victims.Count(); i++)
             {
                 float factor = i == 0 ? damage * (stats.areaAttack.first / 100f) : damage * (stats.areaAttack.others / 100f);

@@ -70,7 +70,7 @@ namespace Common
     public class AttackContext
     {
         /// <summary>
-        /// Base constructor; with no attacker the element falls back to Neutral, so no elemental
+        /// Base constructor; with no attacker the element falls back to None, so no elemental
         /// bonus can apply to an attacker-less hit.
         /// </summary>
         private AttackContext(GameObject attacker, GameObject enemy, Simulation simulation, HitParams hitParams, int currentRound = 0)
@@ -79,7 +79,7 @@ namespace Common
             this.enemy = enemy;
             this.simulation = simulation;
             this.hitParams = hitParams;
-            this.element = (attacker == null) ? Element.Neutral : attacker.Stats.element;
+            this.element = (attacker == null) ? Element.None : attacker.Stats.element;
             this.currentRound = currentRound;
         }
 
@@ -108,7 +108,7 @@ namespace Common
 			this.simulation = world;
             this.hitParams = state.hitParams;
 			// Element is recomputed from the restored attacker, not taken from the saved state.
-			this.element = (attacker != null)? attacker.Stats.element : Element.Neutral;
+			this.element = (attacker != null)? attacker.Stats.element : Element.None;
 			this.currentRound = state.currentRound;
         }
 

@@ -77,14 +77,12 @@ namespace Common
             SetStateImpl(s);
         }
 
-        /// <summary>
-        /// Subclass state is restored through SetStateImpl, but GetStateImpl is not called here.
-        /// </summary>
         public override void GetState(GameObjectState s)
         {
             s.bonusState = new BonusComponentState();
             s.bonusState.claimed = this.claimed;
             s.bonusState.claimerId = this.claimerId;
+            GetStateImpl(s);
         }
 
         internal virtual void OnAttacked(AttackContext context, out float damageDone, out float magicDamageDone)

@@ -6,7 +6,6 @@ using Common;
 using InGame.Utils;
 using Lanes;
 using ServiceMessages;
-using Metadata;
 
 namespace Common
 {
@@ -32,7 +31,7 @@ namespace Common
 		/// Clamps skill to 0..9 so the decision wait (10 - skill) frames stays positive; at 9 the
 		/// bot decides every 15 to 25 frames.
 		/// </summary>
-		private Bot(MetaContentParser metaContent, int id, System.Random newRand, ServiceMessages.PlayerTeam team, int skill, Army newArmy, bool limitToOneLane = false)
+		private Bot(MetaContentParser metaContent, int id, System.Random newRand, PlayerTeam team, int skill, Army newArmy, bool limitToOneLane = false)
 		{
 			this.id = id;
 			this.team = team;
@@ -301,6 +300,7 @@ namespace Common
                         if (affected.Any())
                         {
                             command.buttonId = GameButton.Powerup;
+                            command.key = (int)o.unitType;
                         }
                     
                 }

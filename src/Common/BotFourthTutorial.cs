@@ -31,7 +31,7 @@ namespace Common
         public override PlayerProfileData GetProfile()
         {
             // Uses the same shared profile as the other tutorial bots.
-            return BotFirstTutorial.TutorialBotProfile("Vee", "Vee");
+            return BotTutorial.TutorialBotProfile("Vee", "Vee");
         }
     }
 }

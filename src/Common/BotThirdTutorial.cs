@@ -31,7 +31,7 @@ namespace Common
         {
             // Reuses the shared tutorial bot profile helper, so this bot shows the same name and
             // avatar as the other tutorial bots.
-            return BotFirstTutorial.TutorialBotProfile("Vee", "Vee");
+            return BotTutorial.TutorialBotProfile("Vee", "Vee");
         }
     }
 }

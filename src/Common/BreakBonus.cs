@@ -28,12 +28,12 @@ namespace Common
         /// <summary>
         /// Only the two team pools are synced; starting health comes from the constructor.
         /// </summary>
-        protected override void SetStateImpl(Messages.GameObjectState s)
+        protected override void GetStateImpl(Messages.GameObjectState s)
         {
             s.bonusState.value1 = redHP;
             s.bonusState.value2 = blueHP;
         }
-        protected override void GetStateImpl(Messages.GameObjectState s)
+        protected override void SetStateImpl(Messages.GameObjectState s)
         {
             redHP = s.bonusState.value1;
             blueHP = s.bonusState.value2;

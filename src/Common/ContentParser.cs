@@ -386,7 +386,7 @@ namespace Common {
 					string sideAttr = item[(int)InfluenceRow.Side].ToString();
 					influence.side = sideAttr.Count() > 0
 						? (InfluenceSide)Enum.Parse(typeof(InfluenceSide), sideAttr)
-						: InfluenceSide.Both;
+						: InfluenceSide.All;
 					influence.units = (GameObjectType)TextUtils.ParseFlags<GameObjectType>(
 						item[(int)InfluenceRow.Units].ToString(), TextUtils.FirstCaps);
 					influence.block = (GameObjectType)TextUtils.ParseFlags<GameObjectType>(
@@ -581,8 +581,8 @@ namespace Common {
 
 					if (powerup.unitParameter != null) {
 						// A "level" parameter overrides which unit level is applied; it falls back
-						// to the active power's level even for the automatic power.
-						int level = Parameter.ParseInt(powerup.parameters, "level", power_level);
+						// to the level of the power (active or automatic) it belongs to.
+						int level = Parameter.ParseInt(powerup.parameters, "level", powerLevel.level);
 						UnitLevel unitUpgrade = levels.SingleOrDefault(o => (o.name == powerup.unitParameter.name && o.level == level));
 						if(unitUpgrade != null) {
 							List<StatModifier> modifier = StatsComponent.ParseModifiers(Parameter.Split(unitUpgrade.modifier), true);

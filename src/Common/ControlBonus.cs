@@ -22,13 +22,13 @@ namespace Common
         public float CurrentControl { get { return currentControl; } }
         public GameObject Custodian { get { return custodian; } }
 
-        protected override void SetStateImpl(GameObjectState s)
+        protected override void GetStateImpl(GameObjectState s)
         {
             s.bonusState.value1 = currentControl;
             // -1 stands for no custodian and is read back as null.
             s.bonusState.value2 = custodian == null ? -1 : custodian.gameObjectId;
         }
-        protected override void GetStateImpl(GameObjectState s)
+        protected override void SetStateImpl(GameObjectState s)
         {
             currentControl = s.bonusState.value1;
             var id = (int)s.bonusState.value2;
@@ -89,7 +89,7 @@ namespace Common
                     // radii).
                     custodian = units.OrderBy(o =>
                         {
-                            float d = (o.posx - gameObject.posx) * GameUtils.SpeedFactor(gameObject);
+                            float d = (o.posx - gameObject.posx) * GameUtils.SpeedFactor(o);
                             if (d >= gameObject.Stats.size)
                                 return d;
                             if (d > 0)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameProto;
 using ServiceMessages;
 using Lanes;
 using InGame.Utils;
@@ -51,7 +50,7 @@ namespace Common
 				profile = Bot.CreateProfile(GetId() + random.Next());
 				// The avatar is a random regular hero that has a token name.
 				profile.pub.avatar = metaContent.unitsData.Where(u => EnumUtils.IsRegularHero(u.Value.category) && !string.IsNullOrEmpty(u.Value.token_name))
-					.Select(u => u.Value.name).ElementAtChecked(random.Next());
+					.Select(u => u.Value.id).ElementAtChecked(random.Next());
                 profile.armies = new List<Army>() { GetArmy() };
                 Bot.FillProfileUnitsWithArmy(metaContent, profile);
             }

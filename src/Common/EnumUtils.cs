@@ -1,5 +1,3 @@
-using Metadata;
-
 namespace Common
 {
     /// <summary>

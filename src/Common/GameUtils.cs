@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using Messages;
 using UnityEngine;
-using Common.Impairment;
 using System.Linq;
 using InGame.Utils;
 
@@ -370,38 +369,31 @@ namespace Common
 
 					if (deploy.attacker != null) {
 						ViewEventArgs args = new ViewEventArgs ();
-						args.type = ViewEventArgs.ViewEventType.OnViewAttack;
+						args.type = ViewEventArgs.VIEW_ATTACK;
 						args.powerType = deploy.powerType;
 						args.position = deploy.attacker.posx;
 						args.target = target;
 						args.lane = target.lane;
 						args.powerId = deploy.id;
-						deploy.attacker.DispatchEvent (args);
 
-						// Depth is set after the event was dispatched, so the handler does not see
-						// it here.
 						if(powerupDepth.HasValue){
 							args.parameters = new Dictionary<string, float> { { "depth", powerupDepth.Value } };
 						}
+						deploy.attacker.DispatchEvent (args);
 					}
 				}
 			}
 
 			if (deploy.attacker != null) {
 				ViewEventArgs atkArgs = new ViewEventArgs ();
-				atkArgs.type = ViewEventArgs.ViewEventType.OnViewDeploy;
+				atkArgs.type = ViewEventArgs.VIEW_DEPLOY;
 				atkArgs.powerType = deploy.powerType;
 				atkArgs.position = deploy.attacker.posx;
 				atkArgs.target = deploy.attacker;
 				atkArgs.lane = deploy.lane;
 				atkArgs.powerId = deploy.id;
+				atkArgs.parameters = additionalAttrs;
 				deploy.attacker.DispatchEvent (atkArgs);
-
-				atkArgs.parameters = new Dictionary<string, float> {{"elasticTarget", (deploy.influence.flags & InfluenceFlags.ElasticTarget) != 0? 1 : 0 }};
-
-				if(powerupDepth.HasValue){
-					atkArgs.parameters.Add("depth", powerupDepth.Value);
-				}
 			}
 		}
 

@@ -157,9 +157,9 @@ namespace Common
         private bool IsHarmful(StatModifier mod)
         {
             bool worsened = mod.sum < 0 || mod.factor < 0;
-            // For attack_speed, a lower value means faster attacks, so lowering it is a buff. For
-            // every other field, any raise is treated as harmful.
-            return mod.field == "attack_speed" ? worsened : !worsened;
+            // For attack_speed, a lower value means faster attacks, so lowering it is a buff and
+            // raising it is harmful. For every other field, lowering it is harmful.
+            return mod.field == "attack_speed" ? !worsened : worsened;
         }
 
         private bool IsHarmful(AttackContext context)

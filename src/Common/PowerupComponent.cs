@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Messages;
-using SimpleJSON;
 using UnityEngine;
 
 namespace Common
@@ -385,9 +384,8 @@ namespace Common
 			nextStateFrame = s.powerupState.nextStateFrame;
 			nextCooldownFrame = s.powerupState.nextCooldownFrame;
 			mustDieAfterPowerup = s.powerupState.mustDieAfterPowerup;
-			// The list is shared with the state object rather than copied, so changes on either
-			// side show on both.
-			targets = s.powerupState.targets;
+			// The list is copied, so the saved state keeps the targets it had.
+			targets = new List<int> (s.powerupState.targets);
 			playerId = s.powerupState.playerId;
 		}
 
@@ -401,7 +399,7 @@ namespace Common
 			s.powerupState.nextCooldownFrame = nextCooldownFrame;
 			s.powerupState.nextStateFrame = nextStateFrame;
 			s.powerupState.mustDieAfterPowerup = mustDieAfterPowerup;
-			s.powerupState.targets = targets;
+			s.powerupState.targets = new List<int> (targets);
 		}
 
 		#endregion

@@ -145,15 +145,15 @@ namespace Common
 
         public LanePlayer CreateBot(Lanes.MetaContentParser metaContent, int bot_id, PlayerTeam team)
         {
-            // new Random(0).Next() always gives the same value, so the bot's seed depends only on
-            // bot_id and repeats across matches.
-            Random random = new Random(bot_id + new Random(0).Next());
+            // An unseeded draw is added to bot_id, so the bot's army and decisions differ between
+            // matches.
+            Random random = new Random(bot_id + new Random().Next());
             return new Bot(metaContent, bot_id, random.Next(0, 1000), team, 10, false);
         }
 
         public LanePlayer CreateReplacementBot(Lanes.MetaContentParser metaContent, LanePlayer player)
         {
-            Random random = new Random(player.GetId() + new Random(0).Next());
+            Random random = new Random(player.GetId() + new Random().Next());
             return new Bot(metaContent, random.Next(0, 1000), 10, player, false);
         }
 

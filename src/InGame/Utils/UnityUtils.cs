@@ -225,9 +225,8 @@ namespace InGame.Utils {
         }
         public static float ClampMargin (float value, float margin)
         {
-            // The bounds are built around value itself, so the result always equals value for any
-            // non-negative margin.
-            return Clamp(value, value - margin, value + margin);
+            // Keeps value within margin of zero.
+            return Clamp(value, -margin, margin);
         }
         public static float Clamp (float value, float inf, float sup)
         {
