@@ -390,17 +390,19 @@ namespace Common
         #region Commands
 
         /// <summary>
-        /// Applies a player's input now. On the authority a deploy spawns the hero and the other
-        /// inputs are echoed through OnServerCommand; elsewhere spawns and kills wait for the
-        /// server's command (RewindAndSpawnUnit, RewindAndKillUnit).
+        /// Applies a player's input at its frame (rewinding when it comes late). On the authority
+        /// a deploy spawns the hero and the other inputs are echoed through OnServerCommand;
+        /// elsewhere spawns and kills wait for the server's command (RewindAndSpawnUnit,
+        /// RewindAndKillUnit).
         /// </summary>
         public void InjectInput(PlayerCommand command)
         {
-            if (!IsAuthority)
+            if (IsAuthority)
             {
-                log.Add(new KeyValuePair<PlayerCommand, bool>(command, false));
+                Apply(command);
+                return;
             }
-            Apply(command);
+            Rewind(new KeyValuePair<PlayerCommand, bool>(command, false));
         }
 
         private void Apply(PlayerCommand command)
@@ -480,25 +482,25 @@ namespace Common
 
         public void RewindAndSpawnUnit(PlayerCommand command)
         {
-            Rewind(command);
+            Rewind(new KeyValuePair<PlayerCommand, bool>(command, true));
         }
 
         public void RewindAndKillUnit(PlayerCommand command)
         {
-            Rewind(command);
+            Rewind(new KeyValuePair<PlayerCommand, bool>(command, true));
         }
 
         /// <summary>
-        /// Applies a server spawn or kill at its frame: a late one rewinds to the state kept for
-        /// that frame and plays the frames since again with the commands logged for them.
+        /// Applies an input, or a server spawn or kill, at its frame: a late one rewinds to the
+        /// state kept for that frame and plays the frames since again with the commands logged
+        /// for them.
         /// </summary>
-        private void Rewind(PlayerCommand command)
+        private void Rewind(KeyValuePair<PlayerCommand, bool> entry)
         {
-            KeyValuePair<PlayerCommand, bool> entry = new KeyValuePair<PlayerCommand, bool>(command, true);
             log.Add(entry);
-            if (command.frame < frame && history.ContainsKey(command.frame))
+            if (entry.Key.frame < frame && history.ContainsKey(entry.Key.frame))
             {
-                Replay(history[command.frame]);
+                Replay(history[entry.Key.frame]);
             }
             else
             {
