@@ -2,7 +2,6 @@ using Common;
 using System.Collections.Generic;
 using ServiceMessages;
 using System.Linq;
-using Model.Components;
 
 namespace Common
 {
@@ -189,9 +188,8 @@ namespace Common
                     context3.contextValues.Add("casualties", (float)casualties);
                     context3.contextValues.Add("kills", (float)score);
                     context3.contextValues.Add("powerups", (float)powerUps.Count());
-                    // Win here means this profile's invoker is still among live objects, not the
-                    // winner reported by the simulation.
-                    context3.contextValues.Add("win", (float)(alive ? 1 : 0));
+                    // Win is this profile's invoker being on the winning team.
+                    context3.contextValues.Add("win", (float)((invoker != null && invoker.team == simulation.GetWinner()) ? 1 : 0));
 
                     var heroes =
                         from u in profile.units

@@ -5,10 +5,7 @@ using UnityEngine;
 using ServiceMessages;
 using Lanes;
 using Common;
-using Common.UI;
 using InGame.Utils;
-using Lanes.ContentUpdaters;
-using GameProto;
 
 
 namespace Model
@@ -237,7 +234,7 @@ namespace Model
                 if (!rarity_filtered.Any())
                     rarity_filtered = filtered.Where(u => u.rarity == Rarity.Common);
 
-                Token token = new Token();
+                ServiceMessages.Token token = new ServiceMessages.Token();
                 token.id = rarity_filtered.ElementAtChecked(random.Next()).token_name;
 
                 float tt =  random.Next(slot.tokens - slot.tokens_r, slot.tokens + slot.tokens_r);
@@ -281,7 +278,7 @@ namespace Model
             int guaranteed = box.tiers[box_tier].guaranteed;
             int guaranteed_r = box.tiers[box_tier].guaranteed_r;
 
-            Token token = new Token();
+            ServiceMessages.Token token = new ServiceMessages.Token();
 
             token.id = box.token;
             token.quantity = random.Next(guaranteed - guaranteed_r, guaranteed + guaranteed_r);
@@ -317,7 +314,7 @@ namespace Model
             }
 
             
-            Token token = new Token();
+            ServiceMessages.Token token = new ServiceMessages.Token();
 
             // get random token from Units no repeated
             token.id = tokensAvailable.ElementAt(random.Next() % tokensAvailable.Count());
@@ -369,7 +366,7 @@ namespace Model
 
             
             // free Gacha purchase when its timer has elapsed
-            if(item.type == ShopItem.Type.random && CanClaimFreeBox(playerProfile, item))
+            if(item.type == ShopItem.Type.free && CanClaimFreeBox(playerProfile, item))
             {
                 playerProfile.last_free_gacha =  DateTime.Now;
                 AddItem(playerProfile, content, item);
@@ -430,12 +427,11 @@ namespace Model
             // Assumes every box has as many tiers as the first box.
             int numTiers = content.guaranteedboxes.First().Value.tiers.Count;
 
-            // The exclusive upper bound means ids run from 1 to numBoxes-1, and the loop retries
-            // until it finds an active id that differs from the current one; if none qualifies, it
-            // never ends.
-            int id = random.Next(1, numBoxes);
+            // Ids run from 1 to numBoxes, and the loop retries until it finds an active id that
+            // differs from the current one; if none qualifies, it never ends.
+            int id = random.Next(1, numBoxes + 1);
             while(id == playerProfile.guaranteed_box.id || !content.guaranteedboxes[id.ToString()].isActive){
-                id = random.Next(1, numBoxes);
+                id = random.Next(1, numBoxes + 1);
                
             }
 

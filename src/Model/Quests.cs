@@ -403,12 +403,11 @@ namespace Model
             {
                 // Locked quests are claimed ones and no longer gather progress.
                 if (quest.locked) continue;
-                // i is the stage index, so it has to advance for completed stages too, which is
-                // why the increment sits after the skip.
+                // i is the stage index, so it has to advance for completed stages too.
                 int i = 0;
 				foreach (QuestStage stage in quest.stages)
                 {
-					if (stage.completed) continue;
+					if (stage.completed) { ++i; continue; }
 
 					foreach (ConditionProgress condition in stage.conditions)
                     {
@@ -472,10 +471,9 @@ namespace Model
                         }
                     }
 
-                    // This reassigns only the local parameter to the last 10 entries; the caller's
-                    // results list keeps every entry added above.
+                    // The caller's results list keeps only its last 10 entries.
                     if (progressRecord != null)
-                        progressRecord = progressRecord.Skip(Math.Max(0, progressRecord.Count - 10)).ToList();
+                        progressRecord.RemoveRange(0, Math.Max(0, progressRecord.Count - 10));
                 }
             }
         }
@@ -534,10 +532,9 @@ namespace Model
                     return condition.value >= definition.repeat;
                 else
                 {
-                    // Sums the last eval_last results, zeros included, unlike GetQuestScore, which
-                    // stops at the first zero. Results [3,0,2,5] with eval_last 3 give 0+2+5 = 7
-                    // against repeat.
-                    int sum = condition.results.Skip(Math.Max(0, condition.results.Count - definition.eval_last)).Sum();
+                    // Scored as GetQuestScore shows it: the newest eval_last results up to the
+                    // first zero. Results [3,0,2,5] with eval_last 3 give 5+2 = 7 against repeat.
+                    int sum = GetQuestScore(definition.eval_last, condition);
                     return sum >= definition.repeat;
                 }
             }
@@ -660,7 +657,7 @@ namespace Model
 			// progress object is not changed. An exception thrown here would leave the swapped
 			// lists in place.
 			profile.quests = new List<QuestProgress> { questProgress.Copy() };
-			profile.achievements = new List<Achievement>();
+			profile.achievements = new List<ServiceMessages.Achievement>();
 			EvaluateCurrentState(profile, metacontent);
 			// True when no stage is left incomplete, so a quest with no stages counts as already
 			// completed.

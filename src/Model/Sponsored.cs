@@ -31,7 +31,7 @@ namespace Model
 
             for (int i = profile.sponsored.previous_army.Count; i < 3; i++)
             {
-                profile.sponsored.previous_army.Add(new Army());
+                profile.sponsored.previous_army.Add(new ServiceMessages.Army());
             }
 
             for (int i = 0; i < 3; i++)
