@@ -17,6 +17,7 @@ namespace UnityEngine
         internal static List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+        internal static readonly List<NavMeshAgent> agents = new List<NavMeshAgent>();
         internal static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         internal static int creatingAssets, deferDepth, tick;
         static readonly List<GameObject> deferred = new List<GameObject>();
@@ -26,7 +27,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             objects.Clear(); behaviours.Clear(); pendingStart.Clear(); coroutines.Clear(); invokes.Clear();
-            pendingDestroy.Clear(); deferred.Clear(); creatingAssets = 0; deferDepth = 0; tick = 0;
+            pendingDestroy.Clear(); deferred.Clear(); agents.Clear(); creatingAssets = 0; deferDepth = 0; tick = 0;
         }
 
         internal static void Register(GameObject go)
@@ -233,6 +234,7 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
             coroutines.RemoveAll(c => c.done);
             invokes.RemoveAll(i => i.cancelled || i.target.destroyed);
+            agents.RemoveAll(a => a.destroyed || a.attachedGameObject == null || a.attachedGameObject.destroyed);
         }
 
         // ---- Instantiate ----
@@ -323,7 +325,7 @@ namespace UnityEngine
             }
             foreach (var f in FieldsOf(dst.GetType()))
             {
-                if (f.FieldType.IsValueType || f.FieldType == typeof(string) || f.IsInitOnly) continue;
+                if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
                 var v = f.GetValue(dst);
                 var nv = Fix(v);
                 if (!ReferenceEquals(nv, v)) f.SetValue(dst, nv);

@@ -37,6 +37,9 @@ namespace UnityEngine
         public static readonly HashSet<int> MouseButtons = new HashSet<int>();
         /// <summary>Keys reported by Input.GetKeyDown during the next frame only (cleared after it).</summary>
         public static readonly HashSet<KeyCode> KeysDownThisFrame = new HashSet<KeyCode>();
+        /// <summary>Answers WWW requests without the network: return the body for a URL, null to use the network,
+        /// or throw to make the request fail with the exception's message as WWW.error.</summary>
+        public static Func<string, byte[]> WebResponder;
         /// <summary>URLs passed to Application.OpenURL.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -75,6 +78,7 @@ namespace UnityEngine
                 Runtime.RunCoroutines(Runtime.Phase.Fixed, ++Runtime.tick);
             }
             RunPass("Update");
+            foreach (var agent in Runtime.agents.ToArray()) if (!agent.destroyed && agent.attachedGameObject != null && !agent.attachedGameObject.isAsset) agent.Step(Time.deltaTime);
             Runtime.RunInvokes();
             Runtime.RunCoroutines(Runtime.Phase.Update, frameTick);
             RunPass("LateUpdate");
@@ -147,7 +151,7 @@ namespace UnityEngine
             QuitRequested = false; quitSent = false;
             FrameTime = 0.04f; RealTimeSleepMs = 0;
             InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            MouseButtons.Clear(); KeysDownThisFrame.Clear(); OpenedUrls.Clear(); MousePosition = Vector3.zero;
+            WebResponder = null; MouseButtons.Clear(); KeysDownThisFrame.Clear(); OpenedUrls.Clear(); MousePosition = Vector3.zero;
             Random.InitState(12345);
         }
     }

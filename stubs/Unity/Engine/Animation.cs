@@ -1,0 +1,179 @@
+// Stand-in for the Unity engine, written for this project: Animator keeps its parameters and current state
+// (nothing is animated); AnimationCurve evaluates linearly between keys.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; } = "";
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int hash; internal float time, len; internal bool looping;
+        public int fullPathHash => hash;
+        public int shortNameHash => hash;
+        public int nameHash => hash;
+        public int tagHash => 0;
+        public float normalizedTime => time;
+        public float length => len;
+        public float speed => 1f;
+        public float speedMultiplier => 1f;
+        public bool loop => looping;
+        public bool IsName(string name) => Animator.StringToHash(name) == hash;
+        public bool IsTag(string tag) => false;
+    }
+
+    public class Animator : Behaviour
+    {
+        static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+        Dictionary<int, AnimatorControllerParameter> declared = new Dictionary<int, AnimatorControllerParameter>();
+        Dictionary<int, object> values = new Dictionary<int, object>();
+        int stateHash; float stateStart;
+
+        /// <summary>Stand-in state length in seconds (normalizedTime = elapsed * speed / this).</summary>
+        public float stateLength = 1f;
+        public float speed { get; set; } = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public bool applyRootMotion { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public Avatar avatar { get; set; }
+        public int layerCount => 1;
+        public bool isInitialized => true;
+        public bool hasBoundPlayables => runtimeAnimatorController != null;
+
+        public static int StringToHash(string name)
+        {
+            int h = Hash.Of(name);
+            lock (names) names[h] = name;
+            return h;
+        }
+        internal override void OnCloned(Component original)
+        {
+            declared = new Dictionary<int, AnimatorControllerParameter>(declared);
+            values = new Dictionary<int, object>(values);
+        }
+
+        /// <summary>Stand-in only: declares a parameter as the controller asset would.</summary>
+        public void AddParameter(string name, AnimatorControllerParameterType type)
+        {
+            declared[StringToHash(name)] = new AnimatorControllerParameter { name = name, type = type };
+        }
+        public AnimatorControllerParameter[] parameters => declared.Values.ToArray();
+        public int parameterCount => declared.Count;
+        public AnimatorControllerParameter GetParameter(int index) => parameters[index];
+
+        void Set(int hash, object value, AnimatorControllerParameterType type)
+        {
+            if (!declared.ContainsKey(hash))
+            {
+                string n; lock (names) names.TryGetValue(hash, out n);
+                declared[hash] = new AnimatorControllerParameter { name = n ?? hash.ToString(), type = type };
+            }
+            values[hash] = value;
+        }
+        T Get<T>(int hash) => values.TryGetValue(hash, out var v) && v is T t ? t : default;
+
+        public void SetBool(string name, bool value) => Set(StringToHash(name), value, AnimatorControllerParameterType.Bool);
+        public void SetBool(int id, bool value) => Set(id, value, AnimatorControllerParameterType.Bool);
+        public bool GetBool(string name) => Get<bool>(StringToHash(name));
+        public bool GetBool(int id) => Get<bool>(id);
+        public void SetFloat(string name, float value) => Set(StringToHash(name), value, AnimatorControllerParameterType.Float);
+        public void SetFloat(int id, float value) => Set(id, value, AnimatorControllerParameterType.Float);
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
+        public float GetFloat(string name) => Get<float>(StringToHash(name));
+        public float GetFloat(int id) => Get<float>(id);
+        public void SetInteger(string name, int value) => Set(StringToHash(name), value, AnimatorControllerParameterType.Int);
+        public void SetInteger(int id, int value) => Set(id, value, AnimatorControllerParameterType.Int);
+        public int GetInteger(string name) => Get<int>(StringToHash(name));
+        public int GetInteger(int id) => Get<int>(id);
+        public void SetTrigger(string name) => Set(StringToHash(name), true, AnimatorControllerParameterType.Trigger);
+        public void SetTrigger(int id) => Set(id, true, AnimatorControllerParameterType.Trigger);
+        public void ResetTrigger(string name) => Set(StringToHash(name), false, AnimatorControllerParameterType.Trigger);
+        public void ResetTrigger(int id) => Set(id, false, AnimatorControllerParameterType.Trigger);
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
+        {
+            stateHash = stateNameHash;
+            stateStart = Time.time - (float.IsInfinity(normalizedTime) ? 0 : normalizedTime) * stateLength;
+        }
+        public void CrossFade(string stateName, float duration, int layer = -1, float normalizedTime = 0f) => Play(stateName, layer, normalizedTime);
+        public void CrossFade(int stateHashName, float duration, int layer = -1, float normalizedTime = 0f) => Play(stateHashName, layer, normalizedTime);
+        public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0f) => Play(stateName, layer, 0f);
+        public void CrossFadeInFixedTime(int stateHashName, float duration, int layer = -1, float fixedTime = 0f) => Play(stateHashName, layer, 0f);
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
+            new AnimatorStateInfo { hash = stateHash, len = stateLength, time = stateLength > 0 ? (Time.time - stateStart) * speed / stateLength : 0f };
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
+        public bool IsInTransition(int layerIndex) => false;
+        public bool HasState(int layerIndex, int stateID) => true;
+        public float GetLayerWeight(int layerIndex) => 1f;
+        public void SetLayerWeight(int layerIndex, float weight) { }
+        public int GetLayerIndex(string layerName) => 0;
+        public void Rebind() { values.Clear(); stateHash = 0; stateStart = Time.time; }
+        public void Update(float deltaTime) { }
+        public void StopPlayback() { }
+    }
+
+    public class Avatar : Object { public bool isValid => true; public bool isHuman => false; }
+
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+    }
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        List<Keyframe> list = new List<Keyframe>();
+        public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public Keyframe[] keys { get => list.ToArray(); set { list = (value ?? Array.Empty<Keyframe>()).OrderBy(k => k.time).ToList(); } }
+        public int length => list.Count;
+        public Keyframe this[int index] => list[index];
+        public WrapMode preWrapMode { get; set; }
+        public WrapMode postWrapMode { get; set; }
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public int AddKey(Keyframe key)
+        {
+            int i = list.FindIndex(k => k.time > key.time);
+            if (i < 0) i = list.Count;
+            list.Insert(i, key);
+            return i;
+        }
+        public void RemoveKey(int index) => list.RemoveAt(index);
+        public int MoveKey(int index, Keyframe key) { list.RemoveAt(index); return AddKey(key); }
+        public float Evaluate(float time)
+        {
+            if (list.Count == 0) return 0f;
+            if (time <= list[0].time) return list[0].value;
+            for (int i = 1; i < list.Count; i++)
+                if (time <= list[i].time)
+                {
+                    var a = list[i - 1]; var b = list[i];
+                    return b.time > a.time ? a.value + (b.value - a.value) * (time - a.time) / (b.time - a.time) : b.value;
+                }
+            return list[list.Count - 1].value;
+        }
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => Linear(timeStart, valueStart, timeEnd, valueEnd);
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
+    }
+}
