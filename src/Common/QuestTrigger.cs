@@ -114,7 +114,7 @@ namespace Common
             Achievements.OnTrigger(simulation.GameMode, profile, metaContent, context);
         }
 
-        static Unit FindProfileUnit(PlayerProfileData profile, string name)
+        static ServiceMessages.Unit FindProfileUnit(PlayerProfileData profile, string name)
         {
             // Returns null for a null profile; units and totem_units are searched together.
             return (profile != null) ? profile.units.Union(profile.totem_units).FirstOrDefault(u => u.name == name) : null;
