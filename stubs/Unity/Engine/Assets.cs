@@ -152,6 +152,8 @@ namespace UnityEngine
         public bool legacy { get; set; }
     }
 
+    public class Font : Object { public int fontSize { get; set; } = 16; }
+
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));

@@ -153,6 +153,8 @@ namespace UnityEngine
             InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             WebResponder = null; MouseButtons.Clear(); KeysDownThisFrame.Clear(); OpenedUrls.Clear(); MousePosition = Vector3.zero;
             Random.InitState(12345);
+            UICamera.ResetState();
+            UIDragDropItem.draggedItems.Clear();
         }
     }
 }
