@@ -26,10 +26,15 @@ namespace Common
                 return source != null && source.health > 0 ? new[] { source } : Enumerable.Empty<GameObject>();
             }
 
+            // Objects that never walk (invokers, towers, bonuses) face the enemy side of their team.
             int sign = Math.Sign(speed);
+            if (sign == 0 && source != null)
+            {
+                sign = GameUtils.SpeedFactor(source);
+            }
             if (sign == 0)
             {
-                sign = source != null ? GameUtils.SpeedFactor(source) : (team == PlayerTeam.Blue ? -1 : 1);
+                sign = team == PlayerTeam.Blue ? -1 : 1;
             }
             float center = posx + sign * influence.distance;
             bool anyLane = influence.type == InfluenceType.BothLanesArea;
