@@ -17,15 +17,29 @@ namespace Lanes.Tests.Battle
         internal static readonly ContentParser Content = ContentParser.Create();
         internal static readonly MetaContentParser Meta = MetaContentParser.Create();
 
+        /// <summary>
+        /// Also one scene per bonus ("Arena/HealFountain", ...) where that bonus spawns at the centre
+        /// after 4 seconds.
+        /// </summary>
         static Arena()
         {
-            Meta.scenes["Arena"] = new MetaContentParser.Scene
+            foreach (string bonus in new[] { string.Empty, "HealFountain", "WarShrine", "TreasureChest" })
             {
-                id = "Arena", laneLength = 200, invokerOffset = 40, commonZone = 60,
-                towers = { new LevelTower { team = 1, lane = 0, posx = -30 }, new LevelTower { team = 1, lane = 1, posx = -30 },
-                           new LevelTower { team = 2, lane = 0, posx = 30 }, new LevelTower { team = 2, lane = 1, posx = 30 } },
-                spawn = { new LevelMinionSpawner { team = 1, lane = 0 }, new LevelMinionSpawner { team = 2, lane = 1 } },
-            };
+                string id = bonus.Length == 0 ? "Arena" : "Arena/" + bonus;
+                Meta.scenes[id] = new MetaContentParser.Scene
+                {
+                    id = id, laneLength = 200, invokerOffset = 40, commonZone = 60,
+                    towers = { new LevelTower { team = 1, lane = 0, posx = -30 }, new LevelTower { team = 1, lane = 1, posx = -30 },
+                               new LevelTower { team = 2, lane = 0, posx = 30 }, new LevelTower { team = 2, lane = 1, posx = 30 } },
+                    spawn = { new LevelMinionSpawner { team = 1, lane = 0 }, new LevelMinionSpawner { team = 2, lane = 1 } },
+                };
+                if (bonus.Length > 0)
+                {
+                    Meta.scenes[id].bonusPool.Add(bonus);
+                    Meta.scenes[id].bonusParameters.Add("deviation=0");
+                    Meta.scenes[id].bonusSpawnTimes.Add(4);
+                }
+            }
         }
 
         internal static Bot Player(int id, PlayerTeam team, params string[] army)
@@ -43,10 +57,10 @@ namespace Lanes.Tests.Battle
         /// <summary>
         /// Red (id 1) and Blue (id 2) with the given armies on the Arena, started on the authority.
         /// </summary>
-        internal static Simulation Duel(string[] red, string[] blue, GameMode mode = null)
+        internal static Simulation Duel(string[] red, string[] blue, GameMode mode = null, string scene = "Arena")
         {
             mode = mode ?? new RankedMode();
-            Simulation sim = new Simulation(Info(mode, "Arena", Player(1, PlayerTeam.Red, red), Player(2, PlayerTeam.Blue, blue)), mode, true);
+            Simulation sim = new Simulation(Info(mode, scene, Player(1, PlayerTeam.Red, red), Player(2, PlayerTeam.Blue, blue)), mode, true);
             sim.Start();
             return sim;
         }
