@@ -15,7 +15,21 @@ namespace Lanes.Tests.Battle
     static class Arena
     {
         internal static readonly ContentParser Content = ContentParser.Create();
-        internal static readonly MetaContentParser Meta = MetaContentParser.Create();
+        internal static readonly MetaContentParser Meta = LoadMetaContent();
+
+        /// <summary>
+        /// The shipped metagame content, also loaded as the game's Content (the quest rules read it).
+        /// </summary>
+        static MetaContentParser LoadMetaContent()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.File.Exists(dir + "/Content/metagamecontent.json"))
+            {
+                dir += "/..";
+            }
+            Lanes.Content.LoadContent(System.IO.File.ReadAllText(dir + "/Content/metagamecontent.json"));
+            return Lanes.Content.Parser;
+        }
 
         /// <summary>
         /// Also one scene per bonus ("Arena/HealFountain", ...) where that bonus spawns at the centre
