@@ -9,7 +9,7 @@ namespace Model
 	{
 		/// <summary>
 		/// Applies an ArmyUpdate message: the army at its index (added when missing) takes the
-		/// heroes. An army holding no equipped sponsored hero is also saved as that index's
+		/// heroes. An army left holding no equipped sponsored hero is first saved as that index's
 		/// previous army, which Sponsored restores when the lent heroes go.
 		/// </summary>
 		public static void OnArmyUpdate(Message message, PlayerProfileData profile, MetaContentParser content)
@@ -20,13 +20,14 @@ namespace Model
 			while (profile.armies.Count <= update.index)
 				profile.armies.Add(new ServiceMessages.Army());
 
-			profile.armies[update.index].heroes = new List<string>(update.heroes);
-
+			ServiceMessages.Army army = profile.armies[update.index];
 			if (profile.sponsored != null && update.index < profile.sponsored.previous_army.Count &&
-				!update.heroes.Any(h => Sponsored.IsEquipped(profile, h)))
+				!army.heroes.Any(h => Sponsored.IsEquipped(profile, h)))
 			{
-				profile.sponsored.previous_army[update.index] = profile.armies[update.index].Copy();
+				profile.sponsored.previous_army[update.index] = army.Copy();
 			}
+
+			army.heroes = new List<string>(update.heroes);
 		}
 	}
 }
