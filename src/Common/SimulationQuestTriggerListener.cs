@@ -188,8 +188,8 @@ namespace Common
                     context3.contextValues.Add("casualties", (float)casualties);
                     context3.contextValues.Add("kills", (float)score);
                     context3.contextValues.Add("powerups", (float)powerUps.Count());
-                    // Win is this profile's invoker being on the winning team.
-                    context3.contextValues.Add("win", (float)((invoker != null && invoker.team == simulation.GetWinner()) ? 1 : 0));
+                    // Win means this profile's invoker is on the winning team.
+                    context3.contextValues.Add("win", (float)(invoker != null && invoker.team == simulation.GetWinner() ? 1 : 0));
 
                     var heroes =
                         from u in profile.units

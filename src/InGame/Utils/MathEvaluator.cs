@@ -6,8 +6,9 @@ namespace InGame.Utils
     /// <summary>
     /// Evaluates the numeric expressions that content conditions and automatic power triggers are
     /// written in, once their names have been replaced by numbers: + - * /, the binary $min and
-    /// $max, comparisons (&lt; &lt;= &gt; &gt;= == != and a single =) and ! &amp;&amp; || giving 1 or
-    /// 0, and parentheses. Spaces are ignored; a malformed expression throws FormatException.
+    /// $max, %, comparisons (&lt; &lt;= &gt; &gt;= == != &lt;&gt; and a single =) and ! &amp;&amp; || (or
+    /// NOT AND OR) giving 1 or 0, and parentheses. Spaces are ignored; a malformed expression throws
+    /// FormatException.
     /// </summary>
     public static class MathEvaluator
     {
@@ -23,7 +24,7 @@ namespace InGame.Utils
 
         static bool Take(string s, ref int pos, string token)
         {
-            if (string.CompareOrdinal(s, pos, token, 0, token.Length) != 0)
+            if (string.Compare(s, pos, token, 0, token.Length, StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
             pos += token.Length;
             return true;
@@ -34,14 +35,14 @@ namespace InGame.Utils
         static double Or(string s, ref int pos)
         {
             double v = And(s, ref pos);
-            while (Take(s, ref pos, "||")) { double r = And(s, ref pos); v = Bool(v != 0 || r != 0); }
+            while (Take(s, ref pos, "||") || Take(s, ref pos, "OR")) { double r = And(s, ref pos); v = Bool(v != 0 || r != 0); }
             return v;
         }
 
         static double And(string s, ref int pos)
         {
             double v = Compare(s, ref pos);
-            while (Take(s, ref pos, "&&")) { double r = Compare(s, ref pos); v = Bool(v != 0 && r != 0); }
+            while (Take(s, ref pos, "&&") || Take(s, ref pos, "AND")) { double r = Compare(s, ref pos); v = Bool(v != 0 && r != 0); }
             return v;
         }
 
@@ -53,7 +54,7 @@ namespace InGame.Utils
                 if (Take(s, ref pos, ">=")) v = Bool(v >= Sum(s, ref pos));
                 else if (Take(s, ref pos, "<=")) v = Bool(v <= Sum(s, ref pos));
                 else if (Take(s, ref pos, "==")) v = Bool(v == Sum(s, ref pos));
-                else if (Take(s, ref pos, "!=")) v = Bool(v != Sum(s, ref pos));
+                else if (Take(s, ref pos, "!=") || Take(s, ref pos, "<>")) v = Bool(v != Sum(s, ref pos));
                 else if (Take(s, ref pos, ">")) v = Bool(v > Sum(s, ref pos));
                 else if (Take(s, ref pos, "<")) v = Bool(v < Sum(s, ref pos));
                 else if (Take(s, ref pos, "=")) v = Bool(v == Sum(s, ref pos));
@@ -79,6 +80,7 @@ namespace InGame.Utils
             {
                 if (Take(s, ref pos, "*")) v *= Unary(s, ref pos);
                 else if (Take(s, ref pos, "/")) v /= Unary(s, ref pos);
+                else if (Take(s, ref pos, "%")) v %= Unary(s, ref pos);
                 else if (Take(s, ref pos, "$min")) v = Math.Min(v, Unary(s, ref pos));
                 else if (Take(s, ref pos, "$max")) v = Math.Max(v, Unary(s, ref pos));
                 else return v;
@@ -89,7 +91,7 @@ namespace InGame.Utils
         {
             if (Take(s, ref pos, "-")) return -Unary(s, ref pos);
             if (Take(s, ref pos, "+")) return Unary(s, ref pos);
-            if (Take(s, ref pos, "!")) return Bool(Unary(s, ref pos) == 0);
+            if (Take(s, ref pos, "!") || Take(s, ref pos, "NOT")) return Bool(Unary(s, ref pos) == 0);
             if (Take(s, ref pos, "("))
             {
                 double v = Or(s, ref pos);
