@@ -4,7 +4,7 @@ namespace ServiceMessages
 {
     /// <summary>
     /// What other players see of a profile: id, name, avatar, wish, xp, rank, elo and the last
-    /// ranked results (newest last).
+    /// ranked results (newest last). elo is a double, sent as its 64-bit pattern (a long).
     /// </summary>
     [System.Diagnostics.DebuggerDisplayAttribute("{username} ({id})")]
     public class PublicProfile
@@ -20,7 +20,7 @@ namespace ServiceMessages
             message.Add(this.wish);
             message.Add(this.xp);
             message.Add(this.rank);
-            message.Add(this.elo);
+            message.Add(System.BitConverter.DoubleToInt64Bits(this.elo));
             message.Add(this.last_wins.Count);
             foreach (bool w in this.last_wins)
             {
@@ -40,7 +40,7 @@ namespace ServiceMessages
             this.wish = message.GetString(offset++);
             this.xp = message.GetInt(offset++);
             this.rank = message.GetInt(offset++);
-            this.elo = message.GetInt(offset++);
+            this.elo = System.BitConverter.Int64BitsToDouble(message.GetLong(offset++));
             int count = message.GetInt(offset++);
             this.last_wins = new List<bool>();
             for (int i = 0; i < count; i++)
@@ -66,7 +66,7 @@ namespace ServiceMessages
         public string wish = string.Empty;
         public int xp = 0;
         public int rank = 25;
-        public int elo = 1200;
+        public double elo = 1200;
         public List<bool> last_wins = new List<bool>();
     }
 
