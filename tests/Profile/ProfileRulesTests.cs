@@ -23,7 +23,7 @@ namespace ProfileTests
             Assert.Equal(26, content.rankStars.Count);
             Assert.Equal("Battle_castles", content.scenes["Battle_castles"].scene);
             Assert.Equal(2, content.scenes["Battle_castles"].spawn.Count);
-            Assert.Equal("Minion_Fire", content.totems["Invoker_Fire"].minion);
+            Assert.Equal("Footman", content.totems["FireInvoker"].minion);
             Assert.Equal(2, content.boxes["box_wood"].slots.Count);
             Assert.Equal(2, content.guaranteedboxes["3"].tiers.Count);
             Assert.Equal(EGameModeUtils.Flags.Tutorial | EGameModeUtils.Flags.Ranked | EGameModeUtils.Flags.Casual, content.conditions["c_win3"].modes);
@@ -169,11 +169,11 @@ namespace ProfileTests
             var all = Bundle.Pack(answer.rewards);
             Assert.Equal(all.gems, p.gems);
             Assert.Equal(all.tokens.Sum(t => t.quantity), p.tokens.Sum(t => t.quantity));
-            Assert.Contains(all.tokens, t => t.id == "Druid" && t.quantity >= 15);
+            Assert.Contains(all.tokens, t => t.id == "Necromancer" && t.quantity >= 15);
             // The wood box unlocks the first row of the unlock order, the guaranteed box its own hero.
-            Assert.Equal(new[] { "Mage", "Druid" }, answer.rewards.Select(b => b.heroUnlock).Where(h => h != string.Empty));
-            Assert.Equal(1, Model.Unit.FindUnit("Mage", p).level);
-            Assert.Equal(1, Model.Unit.FindUnit("Druid", p).level);
+            Assert.Equal(new[] { "Rogue", "Necromancer" }, answer.rewards.Select(b => b.heroUnlock).Where(h => h != string.Empty));
+            Assert.Equal(1, Model.Unit.FindUnit("Rogue", p).level);
+            Assert.Equal(1, Model.Unit.FindUnit("Necromancer", p).level);
         }
 
         [Fact]
@@ -258,7 +258,7 @@ namespace ProfileTests
             var p = Profiles.New(content);
             var status = new GiftStatus();
             DateTime now = DateTime.Now;
-            Assert.False(Gifts.SetRequestGift(content, p, status, "Mage", now));
+            Assert.False(Gifts.SetRequestGift(content, p, status, "Rogue", now));
             Assert.True(Gifts.SetRequestGift(content, p, status, "Knight", now));
             Assert.Equal(20, status.gift_request_total);
             Assert.False(Gifts.CanRequestGift(content, status, now.AddHours(1)));
@@ -291,7 +291,7 @@ namespace ProfileTests
             Sponsored.SetReadytoEquip(p, content, lent[0]);
             Assert.True(Sponsored.CanEquip(p, content, lent[0]));
             Sponsored.setEquipped(p, lent[0], true);
-            var update = new ArmyUpdate { index = 0, heroes = { "Invoker_Fire", lent[0], "Archer", "Healer", "Titan_Giant" } };
+            var update = new ArmyUpdate { index = 0, heroes = { "FireInvoker", lent[0], "Archer", "Priest", "Golem" } };
             var message = Message.Create("ArmyUpdate");
             update.Serialize(message);
             Model.Army.OnArmyUpdate(message, p, content);
@@ -306,14 +306,14 @@ namespace ProfileTests
         public void RewardLevelsUpAndUnlocksALeaderWithItsTotem()
         {
             var p = Profiles.New(content);
-            Profile.Reward(new Bundle { xp = 160, heroUnlock = "Invoker_Water", materials = { new ServiceMessages.Material { id = "iron", quantity = 2 } } }, p, content);
+            Profile.Reward(new Bundle { xp = 160, heroUnlock = "WaterInvoker", materials = { new ServiceMessages.Material { id = "iron", quantity = 2 } } }, p, content);
             Profile.Reward(content.bundles["Q_BIG"], p, content);
 
             Assert.Equal(3, Profile.GetLevel(p, content));
             Assert.True(p.xp_level_up);
             Assert.Equal(2, p.xp_level_up_nlevels);
-            Assert.Equal(1, Model.Unit.FindUnit("Invoker_Water", p).level);
-            Assert.Equal(1, Model.Unit.FindUnit("Minion_Water", p, true).level);
+            Assert.Equal(1, Model.Unit.FindUnit("WaterInvoker", p).level);
+            Assert.Equal(1, Model.Unit.FindUnit("Skeleton", p, true).level);
             Assert.Equal(12, p.GetNumMaterials(content, "iron"));
         }
 
@@ -336,18 +336,18 @@ namespace ProfileTests
             Assert.Equal(2, Model.Unit.FindUnit("Knight", p).level);
             Assert.Null(p.unit_upgrade);
 
-            Profile.Reward(new Bundle { gems = 100, tokens = { new ServiceMessages.Token { id = "Invoker_Fire", quantity = 40 } }, materials = { new ServiceMessages.Material { id = "crystal", quantity = 5 }, new ServiceMessages.Material { id = "herb", quantity = 5 }, new ServiceMessages.Material { id = "iron", quantity = 20 } } }, p, content);
-            Model.Unit.Upgrade("Invoker_Fire", p, content, now);
+            Profile.Reward(new Bundle { gems = 100, tokens = { new ServiceMessages.Token { id = "FireInvoker", quantity = 40 } }, materials = { new ServiceMessages.Material { id = "crystal", quantity = 5 }, new ServiceMessages.Material { id = "herb", quantity = 5 }, new ServiceMessages.Material { id = "iron", quantity = 20 } } }, p, content);
+            Model.Unit.Upgrade("FireInvoker", p, content, now);
             Assert.True(Model.Unit.CostToFinishUpgrade(p, content, now) > 0);
             Model.Unit.PayGemsToUpgrade(p, content, now);
             Assert.Null(p.unit_upgrade);
-            Assert.Equal(2, Model.Unit.FindUnit("Invoker_Fire", p).level);
+            Assert.Equal(2, Model.Unit.FindUnit("FireInvoker", p).level);
 
-            Model.Unit.LevelUpPowerup("Invoker_Fire", p, content);
-            Model.Unit.LevelUpMinions("Invoker_Fire", p, content);
-            Model.Unit.LevelUpMinions("Invoker_Fire", p, content);
-            Assert.Equal(1, Model.Unit.FindUnit("Invoker_Fire", p).power_level);
-            Assert.Equal(2, Model.Unit.FindUnit("Minion_Fire", p, true).level);
+            Model.Unit.LevelUpPowerup("FireInvoker", p, content);
+            Model.Unit.LevelUpMinions("FireInvoker", p, content);
+            Model.Unit.LevelUpMinions("FireInvoker", p, content);
+            Assert.Equal(1, Model.Unit.FindUnit("FireInvoker", p).power_level);
+            Assert.Equal(2, Model.Unit.FindUnit("Footman", p, true).level);
             Assert.False(Model.Unit.AnyUpgradeAvailable("Archer", p, content));
         }
     }

@@ -49,7 +49,7 @@ namespace ProfileTests
             p.quests[0].stages[0].conditions[0].results.AddRange(new[] { 1, 0, 2 });
             Model.ResultScreenReward.Validate(p);
             Model.Sponsored.Validate(p);
-            p.sponsored.units.Add(new SponsoredUnit { name = "Druid", level = 3, canEquip = true });
+            p.sponsored.units.Add(new SponsoredUnit { name = "Necromancer", level = 3, canEquip = true });
 
             var sent = Message.Create("ProfileLoaded");
             p.Serialize(sent);
@@ -60,7 +60,7 @@ namespace ProfileTests
 
             Assert.Equal(sent.ToString(), again.ToString());
             Assert.Equal(p.unit_upgrade.started, back.unit_upgrade.started);
-            Assert.Equal("Druid", back.sponsored.units[0].name);
+            Assert.Equal("Necromancer", back.sponsored.units[0].name);
             Assert.Equal(6, back.quests.Count);
         }
 
@@ -130,7 +130,7 @@ namespace ProfileTests
         {
             var content = MetaContentParser.Create();
             var p = Profiles.New(content);
-            var update = new ArmyUpdate { index = 1, heroes = { "Invoker_Fire", "Healer", "Archer", "Knight", "Titan_Giant" } };
+            var update = new ArmyUpdate { index = 1, heroes = { "FireInvoker", "Priest", "Archer", "Knight", "Golem" } };
             var request = Message.Create("ArmyUpdate");
             update.Serialize(request);
 

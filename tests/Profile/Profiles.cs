@@ -12,7 +12,7 @@ namespace ProfileTests
     /// </summary>
     static class Profiles
     {
-        public static readonly string[] Army = { "Invoker_Fire", "Knight", "Archer", "Healer", "Titan_Giant" };
+        public static readonly string[] Army = { "FireInvoker", "Knight", "Archer", "Priest", "Golem" };
 
         public static PlayerProfileData New(MetaContentParser content)
         {
@@ -21,8 +21,8 @@ namespace ProfileTests
             p.pub.username = "Player One";
             foreach (var u in content.unitsData.Values.Where(u => !string.IsNullOrEmpty(u.token_name)))
                 p.units.Add(new Unit { name = u.id, level = Army.Contains(u.id) ? 1 : 0 });
-            p.totem_units.Add(new Unit { name = "Tower_Fire", level = 1 });
-            p.totem_units.Add(new Unit { name = "Minion_Fire", level = 1 });
+            p.totem_units.Add(new Unit { name = "StoneTower", level = 1 });
+            p.totem_units.Add(new Unit { name = "Footman", level = 1 });
             for (int i = 0; i < 3; i++)
                 p.armies.Add(new ServiceMessages.Army { heroes = new List<string>(Army) });
             foreach (var a in content.achievements.Values)
