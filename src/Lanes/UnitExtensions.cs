@@ -1,13 +1,43 @@
 using System.Linq;
 using ServiceMessages;
+using UnityEngine;
 
 namespace Lanes
 {
 	/// <summary>
-	/// Profile counts and slot kinds for units (the avatar sprites live in the client's part).
+	/// The sizes a unit's portrait comes in.
 	/// </summary>
-	public static partial class UnitExtensions
+	public enum Avatar
 	{
+		Button, Circle, Hud, Large, XLarge, Story
+	}
+
+	/// <summary>
+	/// Portraits, profile counts and slot kinds of units.
+	/// </summary>
+	public static class UnitExtensions
+	{
+		/// <summary>
+		/// The portrait sprite of a unit in one size: Resources "Avatars/{size}/{prefab}_{size}"
+		/// (size in lower case), the prefab read from the loaded content.
+		/// </summary>
+		public static Sprite GetUnitAvatar(this string unitName, Avatar avatar)
+		{
+			string prefab = Content.UnitsData.ContainsKey(unitName) ? Content.UnitsData[unitName].prefab : unitName;
+			string size = avatar.ToString().ToLowerInvariant();
+			return Resources.Load<Sprite>("Avatars/" + size + "/" + prefab + "_" + size);
+		}
+
+		public static Sprite GetAvatarS(this ServiceMessages.Unit unit, Avatar avatar)
+		{
+			return unit.name.GetUnitAvatar(avatar);
+		}
+
+		public static Sprite GetAvatarS(this Messages.UnitDescription unit, Avatar avatar)
+		{
+			return unit.name.GetUnitAvatar(avatar);
+		}
+
 		/// <summary>
 		/// Tokens held for a unit: all stacks of the unit's token.
 		/// </summary>
