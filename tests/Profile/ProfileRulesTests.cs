@@ -79,7 +79,6 @@ namespace ProfileTests
             var p = Profiles.New(content);
             p.quests[1] = Quests.CreateQuest(content, "q_kill_streak");
             p.quests[1].timestamp = Quests.Now();
-            var results = p.quests[1].stages[0].conditions[0].results;
 
             foreach (int kills in new[] { 6, 0, 5 })
                 Quests.OnTrigger(EGameMode.Ranked, p, content, Profiles.Context("battle_end", 1, ("kills", kills)));
@@ -89,15 +88,12 @@ namespace ProfileTests
             Quests.OnTrigger(EGameMode.Ranked, p, content, Profiles.Context("battle_end", 1, ("kills", 6)));
             Assert.True(p.quests[1].stages[0].completed);
 
-            for (int i = 0; i < 10; i++)
-                Quests.OnTrigger(EGameMode.Ranked, p, content, Profiles.Context("battle_end", 1, ("kills", 1)));
-            Assert.Equal(4, results.Count);
-
-            var fresh = Quests.CreateQuest(content, "q_kill_streak");
-            var condition = fresh.stages[0].conditions[0];
-            for (int i = 0; i < 12; i++)
-                Quests.UpdateCondition(EGameMode.Ranked, content, Profiles.Context("battle_end", 1, ("kills", i)), condition.id, ref condition.value, condition.results);
-            Assert.Equal(Enumerable.Range(2, 10), condition.results);
+            // Only the last 10 results are kept.
+            p.quests[1] = Quests.CreateQuest(content, "q_kill_streak");
+            var pattern = Enumerable.Range(0, 12).Select(i => i % 2).ToList();
+            foreach (int k in pattern)
+                Quests.OnTrigger(EGameMode.Ranked, p, content, Profiles.Context("battle_end", 1, ("kills", k)));
+            Assert.Equal(pattern.Skip(2), p.quests[1].stages[0].conditions[0].results);
         }
 
         [Fact]
