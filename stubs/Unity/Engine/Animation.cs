@@ -129,6 +129,16 @@ namespace UnityEngine
         public void StopPlayback() { }
     }
 
+    /// <summary>State machine script asset; the stand-in animator never calls these.</summary>
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
+    }
+
     public class Avatar : Object { public bool isValid => true; public bool isHuman => false; }
 
     public struct Keyframe

@@ -59,7 +59,10 @@ namespace UnityEngine
             {
                 if (methodCache.TryGetValue((type, name), out var m)) return m;
                 for (var t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    m = t.GetMethods(Flags).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
+                {
+                    var ms = t.GetMethods(Flags).Where(x => x.Name == name && !x.IsGenericMethodDefinition).ToArray();
+                    m = ms.FirstOrDefault(x => x.GetParameters().Length == 0) ?? ms.FirstOrDefault(x => x.GetParameters().Length == 1);
+                }
                 methodCache[(type, name)] = m;
                 return m;
             }
@@ -195,9 +198,12 @@ namespace UnityEngine
         internal static void ProcessDestroys(bool all)
         {
             if (pendingDestroy.Count == 0) return;
-            var due = pendingDestroy.Where(p => all || p.Value <= Time.time + 1e-5f).ToList();
-            pendingDestroy.RemoveAll(p => due.Contains(p));
-            foreach (var p in due) DestroyNow(p.Key);
+            var due = new List<Object>();
+            var keep = new List<KeyValuePair<Object, float>>();
+            foreach (var p in pendingDestroy) if (all || p.Value <= Time.time + 1e-5f) due.Add(p.Key); else keep.Add(p);
+            pendingDestroy.Clear();
+            pendingDestroy.AddRange(keep);
+            foreach (var o in due) DestroyNow(o);
         }
         internal static void DestroyNow(Object obj)
         {

@@ -192,10 +192,12 @@ public class UICamera : MonoBehaviour
     }
 
     /// <summary>Stand-in only: a player's tap on go (OnPress true/false, then OnClick, with currentTouch set meanwhile).
-    /// UIButton.onClick, UIEventListener.onClick, UIToggle and any OnClick() on go react to it.</summary>
+    /// UIButton.onClick, UIEventListener.onClick, UIToggle and any OnClick() on go react to it. Nothing happens when go
+    /// is inactive, has colliders that are all disabled, or (without colliders) has a disabled UIButton.</summary>
     public static void Click(GameObject go)
     {
         if (go == null || !go.activeInHierarchy) { Debug.LogWarning("UICamera.Click: " + (go == null ? "null" : go.name) + " is not active"); return; }
+        if (!Clickable(go)) return;
         var touch = BeginTouch(go);
         hoveredObject = go;
         Notify(go, "OnPress", true);
@@ -208,7 +210,7 @@ public class UICamera : MonoBehaviour
     /// OnDragOver, OnDragEnd, OnDrop on target, OnPress false).</summary>
     public static void DragAndDrop(GameObject item, GameObject target, Vector2 delta)
     {
-        if (item == null || !item.activeInHierarchy) return;
+        if (item == null || !item.activeInHierarchy || !Clickable(item)) return;
         var touch = BeginTouch(item);
         hoveredObject = item;
         Notify(item, "OnPress", true);
@@ -223,6 +225,15 @@ public class UICamera : MonoBehaviour
         if (target != null) Notify(target, "OnDrop", item);
         Notify(item, "OnPress", false);
         EndTouch(touch);
+    }
+    /// <summary>A touch reaches an object with an enabled collider; one without any collider counts as reachable
+    /// unless its UIButton is disabled.</summary>
+    static bool Clickable(GameObject go)
+    {
+        var cols = go.GetComponents<Collider>(); var cols2 = go.GetComponents<Collider2D>();
+        if (cols.Length + cols2.Length > 0) return cols.Any(c => c.enabled) || cols2.Any(c => c.enabled);
+        var b = go.GetComponent<UIButton>();
+        return b == null || b.isEnabled;
     }
     static MouseOrTouch BeginTouch(GameObject go)
     {

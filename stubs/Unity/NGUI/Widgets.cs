@@ -41,7 +41,7 @@ public class UIWidget : UIRect
     public bool keepAspectRatio;
     public float aspectRatio = 1f;
 
-    public Color color { get => mColor; set { if (mColor != value) { mColor = value; MarkAsChanged(); } } }
+    public Color color { get => mColor; set { if (!mColor.Equals(value)) { mColor = value; MarkAsChanged(); } } }
     public override float alpha { get => mColor.a; set { var c = mColor; c.a = value; color = c; } }
     public int depth { get => mDepth; set => mDepth = value; }
     public int raycastDepth => mDepth;
@@ -198,7 +198,7 @@ public class UIPanel : UIRect
     public override float alpha { get => mAlpha; set => mAlpha = Mathf.Clamp01(value); }
     public int depth { get => mDepth; set => mDepth = value; }
     public Vector4 baseClipRegion { get => mClipRange; set => mClipRange = value; }
-    public Vector2 clipOffset { get => mClipOffset; set { if (mClipOffset != value) { mClipOffset = value; onClipMove?.Invoke(this); } } }
+    public Vector2 clipOffset { get => mClipOffset; set { if (!mClipOffset.Equals(value)) { mClipOffset = value; onClipMove?.Invoke(this); } } }
     public Vector2 clipSoftness { get => mClipSoftness; set => mClipSoftness = value; }
     public bool hasClipping => clipping == UIDrawCall.Clipping.SoftClip || clipping == UIDrawCall.Clipping.TextureMask;
     public bool hasCumulativeClipping => hasClipping;
