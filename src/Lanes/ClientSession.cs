@@ -251,7 +251,7 @@ namespace Lanes {
 				StartCoroutine( timeoutCoroutine );
 
 				client = new AsynchronousClient(tcpPort, onReceive, onError);
-				client.serverIP = serverIP;
+				client.serverIP = localhost ? "127.0.0.1" : useCustomIP ? customIP : serverIP;
 
 				string username = LocUtils.Localize("TID_YOU");
 				string loginString = GetLoginString(deviceId, username);

@@ -1,0 +1,71 @@
+using UnityEngine;
+using Lanes;
+using ServiceMessages;
+
+/// <summary>
+/// The player's profile as the lobby last sent it (ProfileLoaded). Scene singleton: the last one awoken is
+/// Instance. Each ProfileLoaded replaces data and broadcasts PROFILE_LOADED.
+/// </summary>
+public class PlayerProfile : MonoBehaviour
+{
+	public static PlayerProfile Instance { get; private set; }
+
+	public PlayerProfileData data;
+
+	private ClientSession session;
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	void Start()
+	{
+		session = ClientSession.instance;
+		session.OnMessage += OnMessage;
+	}
+
+	void OnDestroy()
+	{
+		if (session != null)
+			session.OnMessage -= OnMessage;
+	}
+
+	private void OnMessage(Message m)
+	{
+		if (m.Type == "ProfileLoaded")
+		{
+			PlayerProfileData loaded = new PlayerProfileData();
+			loaded.ParseFromMessage(m);
+			data = loaded;
+			Messenger.Broadcast(MessengerEventsEnum.PROFILE_LOADED);
+		}
+	}
+
+	/// <summary>
+	/// Asks the lobby for the profile again; the answer arrives as ProfileLoaded.
+	/// </summary>
+	public void Refresh()
+	{
+		ClientSession.instance.Send("ProfileRequest");
+	}
+
+	/// <summary>
+	/// Sends the profile changed here (e.g. completed tutorials) to the lobby, which keeps it.
+	/// </summary>
+	public void Save()
+	{
+		Message m = Message.Create("ProfileSave");
+		data.Serialize(m);
+		ClientSession.instance.Send(m);
+	}
+
+	/// <summary>
+	/// Save, then has the lobby write the profile to its storage.
+	/// </summary>
+	public void SaveAll()
+	{
+		Save();
+		ClientSession.instance.Send("ProfileFlush");
+	}
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The player's tutorial: the steps the profile has completed and the step running now (tutorialId).
+/// Tutorials are on when the "tutorial" preference is bool.TrueString; DefaultEnabledState is its default.
+/// </summary>
+public class Tutorial : MonoBehaviour
+{
+	public static string DefaultEnabledState = bool.FalseString;
+
+	public static Tutorial Instance { get; private set; }
+
+	/// <summary>
+	/// A step is running: the tutorial is enabled and has a step it has not completed.
+	/// </summary>
+	public static bool Running
+	{
+		get { return Instance != null && Instance.enabled && !string.IsNullOrEmpty(Instance.tutorialId) && !Instance.IsTutorialCompleted(Instance.tutorialId); }
+	}
+
+	public string tutorialId;
+
+	private HashSet<string> completed = new HashSet<string>();
+
+	void Awake()
+	{
+		Instance = this;
+		Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, RefreshFromProfile);
+	}
+
+	void OnDestroy()
+	{
+		Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, RefreshFromProfile);
+	}
+
+	public bool IsTutorialCompleted(string id)
+	{
+		return completed.Contains(id);
+	}
+
+	public void RefreshFromProfile()
+	{
+		completed = new HashSet<string>(PlayerProfile.Instance.data.completed_tutorials);
+	}
+
+	/// <summary>
+	/// Leaves the current step; the caller names the next one.
+	/// </summary>
+	public void Reset()
+	{
+		tutorialId = null;
+	}
+}

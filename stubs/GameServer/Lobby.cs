@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Common;
+using InGame.Utils;
+using Lanes;
+using ServiceMessages;
+
+namespace GameServer
+{
+	/// <summary>
+	/// The lobby's session and profile requests: login (answered with the content files' addresses and
+	/// checksums, then the device's profile), profile reload, save, flush and language, ping, and the server
+	/// clock. Profiles are kept by device id while the server runs; a new device gets a profile set up by the
+	/// project's own first-time rules.
+	/// </summary>
+	public class Lobby
+	{
+		public static readonly string[] CONTENT_FILES = { "content.json.gz", "metagamecontent.json.gz", "localization.json.gz" };
+
+		public readonly LobbyServer Server;
+		public readonly Dictionary<string, PlayerProfileData> Profiles = new Dictionary<string, PlayerProfileData>();
+		public readonly Dictionary<string, string> Languages = new Dictionary<string, string>();
+		public readonly MetaContentParser Meta;
+
+		private readonly string battleAddress;
+		private readonly Dictionary<string, object> contentURLs = new Dictionary<string, object>();
+		private readonly Dictionary<string, object> checksums = new Dictionary<string, object>();
+
+		/// <param name="contentDir">The folder of the shipped content (metagamecontent.json, content.json,
+		/// localization.json).</param>
+		/// <param name="battleAddress">The battle server's address (host:port) the clients are sent to.</param>
+		public Lobby(LobbyServer server, string contentDir, string battleAddress)
+		{
+			Server = server;
+			this.battleAddress = battleAddress;
+			foreach (string name in CONTENT_FILES)
+			{
+				string path = Path.GetFullPath(Path.Combine(contentDir, name.Replace(".gz", string.Empty)));
+				contentURLs[name] = new Uri(path).AbsoluteUri;
+				checksums[name] = File.ReadAllText(path).getMd5Hash();
+			}
+			Meta = new MetaContentParser(File.ReadAllText(Path.Combine(contentDir, "metagamecontent.json")));
+
+			server.Handle("LoginExtended", LoginExtended);
+			server.Handle("ProfileRequest", (c, m) => c.Send(ProfileLoaded(c)));
+			server.Handle("ProfileSave", ProfileSave);
+			server.Handle("ProfileFlush", (c, m) => c.Send("Received"));
+			server.Handle("ProfileSetLanguage", (c, m) => { Languages[c.DeviceId] = m.GetString(0); c.Send("Received"); });
+			server.Handle("Ping", (c, m) => c.Send("Received"));
+			server.Handle("QuestsNow", (c, m) => c.Send("QuestsNow", StringDate.String(server.Now)));
+		}
+
+		public PlayerProfileData ProfileOf(LobbyConnection c)
+		{
+			return Profiles[c.DeviceId];
+		}
+
+		private void LoginExtended(LobbyConnection c, Message m)
+		{
+			var login = Lanes.MiniJSON.Json.Deserialize(m.GetString(0)) as Dictionary<string, object>;
+			c.DeviceId = login["deviceId"].ToString();
+			Languages[c.DeviceId] = login["language"].ToString();
+			if (!Profiles.ContainsKey(c.DeviceId))
+			{
+				Profiles[c.DeviceId] = NewProfile(c.DeviceId, login["username"].ToString());
+				Server.Log("new profile " + Profiles[c.DeviceId].pub.id + " for device " + c.DeviceId);
+			}
+
+			var response = new Dictionary<string, object> {
+				{ "version", "0.7" },
+				{ "gameURLs", new List<object> { battleAddress } },
+				{ "contentURLs", contentURLs },
+				{ "chk", checksums }
+			};
+			c.Send("LoginResponse", Lanes.MiniJSON.Json.Serialize(response));
+			c.Send(ProfileLoaded(c));
+		}
+
+		private void ProfileSave(LobbyConnection c, Message m)
+		{
+			PlayerProfileData profile = new PlayerProfileData();
+			profile.ParseFromMessage(m);
+			Profiles[c.DeviceId] = profile;
+			c.Send("Received");
+		}
+
+		private Message ProfileLoaded(LobbyConnection c)
+		{
+			Message m = Message.Create("ProfileLoaded");
+			ProfileOf(c).Serialize(m);
+			return m;
+		}
+
+		private PlayerProfileData NewProfile(string deviceId, string username)
+		{
+			PlayerProfileData profile = new PlayerProfileData();
+			profile.device_id = deviceId;
+			profile.pub.id = Guid.NewGuid().ToString("N");
+			profile.pub.username = username;
+			Model.Quests.FillFirstTime(profile, Meta);
+			Model.Rank.FillFirstTime(profile, Meta);
+			return profile;
+		}
+	}
+}
