@@ -1,0 +1,7 @@
+/// <summary>
+/// The hero the menus show now.
+/// </summary>
+public static class CurrentHero
+{
+	public static string id;
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// The player's social login (Facebook). No social network is reached from here, so the player stays
+/// logged out and no login is ever in progress.
+/// </summary>
+public class SocialManager : MonoBehaviour
+{
+	public static SocialManager Instance { get; private set; }
+	public static bool LoginInProgress { get; private set; }
+
+	public bool IsFacebookLoggedIn { get; private set; }
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	/// <summary>
+	/// A purchase is reported to Facebook only for a logged-in player.
+	/// </summary>
+	public void FacebookTrackPurchase(float amount, string currency)
+	{
+		if (IsFacebookLoggedIn)
+			Debug.Log("SocialManager.FacebookTrackPurchase : " + amount + " " + currency);
+	}
+}
