@@ -50,7 +50,8 @@ namespace UnityEngine
                 { Finish(File.ReadAllBytes(url), null); return; }
             }
             catch (Exception e) { Finish(null, e.Message); return; }
-            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+            HttpRequestMessage request;   // a URL with no host ("http:///...") is an error of this WWW, as in Unity
+            try { request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url); } catch (Exception e) { Finish(null, e.Message); return; }
             if (postData != null) request.Content = new ByteArrayContent(postData);
             if (headers != null) foreach (var kv in headers) if (!request.Headers.TryAddWithoutValidation(kv.Key, kv.Value)) request.Content?.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
             Task.Run(async () =>
