@@ -1,0 +1,95 @@
+// The start: plays Unity's part for the game and no more. It sets the frame time, declares the root objects each
+// scene starts with (the scenes themselves are not part of the code), loads "Splash" and runs the frame loop.
+// By default it first starts the game server stand-in in this process, on 127.0.0.1.
+//
+//   dotnet run --project start [-- --no-server] [--port N] [--frames N] [--keep-running]
+//
+// It stops by itself a few seconds after Main_Menu is loaded, or after --frames frames (default 3000, two minutes
+// of game time), unless --keep-running is given. Exit code 0 when Main_Menu was reached.
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Lanes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+	static int Main(string[] args)
+	{
+		bool withServer = !args.Contains("--no-server");
+		bool keepRunning = args.Contains("--keep-running");
+		int port = Option(args, "--port", LobbyServer.DEFAULT_PORT);
+		int maxFrames = Option(args, "--frames", 3000);
+
+		LobbyServer server = null;
+		if (withServer)
+		{
+			server = new LobbyServer(port);
+			new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
+			server.Start();
+		}
+
+		UnityHost.FrameTime = 0.04f;
+		Time.fixedDeltaTime = 0.04f;
+		UnityHost.RealTimeSleepMs = 5;
+		DeclareScenes(port);
+		UnityHost.LoadFirstScene("Splash");
+
+		int menuFrame = -1;
+		for (int frame = 0; keepRunning || frame < maxFrames; frame++)
+		{
+			UnityHost.Frame();
+			if (menuFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
+				menuFrame = frame;
+			if (!keepRunning && menuFrame >= 0 && frame - menuFrame >= 75)
+				break;
+		}
+
+		UnityHost.Quit();
+		if (server != null)
+			server.Stop();
+		Console.WriteLine(menuFrame >= 0 ? "Main_Menu reached at frame " + menuFrame : "Main_Menu not reached");
+		return menuFrame >= 0 ? 0 : 1;
+	}
+
+	/// <summary>
+	/// The root objects of each scene, as the scenes would hold them.
+	/// </summary>
+	public static void DeclareScenes(int port)
+	{
+		UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.5f);
+
+		UnityHost.RegisterScene("GameFlow", () => {
+			GameObject session = new GameObject("Session");
+			ClientSession client = session.AddComponent<ClientSession>();
+			client.localhost = true;
+			client.tcpPort = port;
+			session.AddComponent<PlayerProfile>();
+			session.AddComponent<CurrentServerTime>();
+			session.AddComponent<Tutorial>();
+			session.AddComponent<GameFlow>();
+			UnityEngine.Object.DontDestroyOnLoad(session);
+
+			GameObject hud = new GameObject("Hud_ErrorPanel");
+			Hud_ErrorPanel panel = hud.AddComponent<Hud_ErrorPanel>();
+			panel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			panel.restartButton = NGUITools.AddChild(hud).AddComponent<UIButton>();
+			UnityEngine.Object.DontDestroyOnLoad(hud);
+		});
+
+		UnityHost.RegisterScene("Main_Menu", () => {
+			new GameObject("Main_Menu");
+			Debug.Log("Main_Menu loaded: profile " + PlayerProfile.Instance.data.pub.id);
+		});
+	}
+
+	static int Option(string[] args, string name, int value)
+	{
+		int i = Array.IndexOf(args, name);
+		return i >= 0 && i + 1 < args.Length ? int.Parse(args[i + 1]) : value;
+	}
+}
