@@ -7,17 +7,12 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; } = "";
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -26,14 +21,11 @@ namespace UnityEngine
         public int fullPathHash => hash;
         public int shortNameHash => hash;
         public int nameHash => hash;
-        public int tagHash => 0;
         public float normalizedTime => time;
         public float length => len;
         public float speed => 1f;
-        public float speedMultiplier => 1f;
         public bool loop => looping;
         public bool IsName(string name) => Animator.StringToHash(name) == hash;
-        public bool IsTag(string tag) => false;
     }
 
     public class Animator : Behaviour
@@ -48,12 +40,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public Avatar avatar { get; set; }
-        public int layerCount => 1;
-        public bool isInitialized => true;
-        public bool hasBoundPlayables => runtimeAnimatorController != null;
 
         public static int StringToHash(string name)
         {
@@ -73,8 +59,6 @@ namespace UnityEngine
             declared[StringToHash(name)] = new AnimatorControllerParameter { name = name, type = type };
         }
         public AnimatorControllerParameter[] parameters => declared.Values.ToArray();
-        public int parameterCount => declared.Count;
-        public AnimatorControllerParameter GetParameter(int index) => parameters[index];
 
         void Set(int hash, object value, AnimatorControllerParameterType type)
         {
@@ -93,8 +77,6 @@ namespace UnityEngine
         public bool GetBool(int id) => Get<bool>(id);
         public void SetFloat(string name, float value) => Set(StringToHash(name), value, AnimatorControllerParameterType.Float);
         public void SetFloat(int id, float value) => Set(id, value, AnimatorControllerParameterType.Float);
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public float GetFloat(int id) => Get<float>(id);
         public void SetInteger(string name, int value) => Set(StringToHash(name), value, AnimatorControllerParameterType.Int);
@@ -114,19 +96,10 @@ namespace UnityEngine
         }
         public void CrossFade(string stateName, float duration, int layer = -1, float normalizedTime = 0f) => Play(stateName, layer, normalizedTime);
         public void CrossFade(int stateHashName, float duration, int layer = -1, float normalizedTime = 0f) => Play(stateHashName, layer, normalizedTime);
-        public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0f) => Play(stateName, layer, 0f);
-        public void CrossFadeInFixedTime(int stateHashName, float duration, int layer = -1, float fixedTime = 0f) => Play(stateHashName, layer, 0f);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { hash = stateHash, len = stateLength, time = stateLength > 0 ? (Time.time - stateStart) * speed / stateLength : 0f };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public bool IsInTransition(int layerIndex) => false;
-        public bool HasState(int layerIndex, int stateID) => true;
-        public float GetLayerWeight(int layerIndex) => 1f;
-        public void SetLayerWeight(int layerIndex, float weight) { }
-        public int GetLayerIndex(string layerName) => 0;
         public void Rebind() { values.Clear(); stateHash = 0; stateStart = Time.time; }
-        public void Update(float deltaTime) { }
-        public void StopPlayback() { }
     }
 
     /// <summary>State machine script asset; the stand-in animator never calls these.</summary>
@@ -135,11 +108,7 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
-
-    public class Avatar : Object { public bool isValid => true; public bool isHuman => false; }
 
     public struct Keyframe
     {
@@ -147,7 +116,6 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     [Serializable]
     public class AnimationCurve
@@ -158,8 +126,6 @@ namespace UnityEngine
         public Keyframe[] keys { get => list.ToArray(); set { list = (value ?? Array.Empty<Keyframe>()).OrderBy(k => k.time).ToList(); } }
         public int length => list.Count;
         public Keyframe this[int index] => list[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key)
         {
@@ -168,8 +134,6 @@ namespace UnityEngine
             list.Insert(i, key);
             return i;
         }
-        public void RemoveKey(int index) => list.RemoveAt(index);
-        public int MoveKey(int index, Keyframe key) { list.RemoveAt(index); return AddKey(key); }
         public float Evaluate(float time)
         {
             if (list.Count == 0) return 0f;
@@ -183,7 +147,5 @@ namespace UnityEngine
             return list[list.Count - 1].value;
         }
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => Linear(timeStart, valueStart, timeEnd, valueEnd);
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
     }
 }

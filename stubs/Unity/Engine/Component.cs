@@ -22,7 +22,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => attachedGameObject.GetComponent(type);
         public T GetComponent<T>() => attachedGameObject.GetComponent<T>();
         public Component GetComponent(string type) => attachedGameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => attachedGameObject.TryGetComponent(out component);
         public Component[] GetComponents(Type type) => attachedGameObject.GetComponents(type);
         public T[] GetComponents<T>() => attachedGameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => attachedGameObject.GetComponentInChildren<T>(false);
@@ -30,11 +29,8 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type t, bool includeInactive = false) => attachedGameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>() => attachedGameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => attachedGameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => attachedGameObject.GetComponentsInChildren(includeInactive, results);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => attachedGameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => attachedGameObject.GetComponentInParent<T>();
-        public Component GetComponentInParent(Type t) => attachedGameObject.GetComponentInParent(t);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => attachedGameObject.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName) => attachedGameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => attachedGameObject.SendMessage(methodName, value);
@@ -63,7 +59,6 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableCalled;
 
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         // ---- coroutines ----
@@ -76,7 +71,6 @@ namespace UnityEngine
             var args = m.GetParameters().Length == 1 ? new[] { value } : null;
             return Runtime.StartCoroutine(this, m.Invoke(this, args) as IEnumerator, methodName);
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(Coroutine routine) => Runtime.StopCoroutines(this, c => c == routine);
         public void StopCoroutine(IEnumerator routine) => Runtime.StopCoroutines(this, c => c.root == routine);
         public void StopCoroutine(string methodName) => Runtime.StopCoroutines(this, c => c.methodName == methodName);

@@ -37,8 +37,6 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && (trans.parentTransform == null || trans.parentTransform.attachedGameObject.activeInHierarchy);
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public void SetActive(bool value)
         {
@@ -55,10 +53,8 @@ namespace UnityEngine
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
         public Component GetComponent(string type) { foreach (var c in components) if (c.GetType().Name == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -72,32 +68,31 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive = false) { foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => SelfAndDescendants(includeInactive).SelectMany(g => g.components.Where(type.IsInstanceOfType)).ToArray();
         public T GetComponentInParent<T>() { for (var t = trans; t != null; t = t.parentTransform) { var c = t.attachedGameObject.GetComponent<T>(); if (c != null) return c; } return default; }
-        public Component GetComponentInParent(Type type) { for (var t = trans; t != null; t = t.parentTransform) { var c = t.attachedGameObject.GetComponent(type); if (c != null) return c; } return null; }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { var l = new List<T>(); for (var t = trans; t != null; t = t.parentTransform) l.AddRange(t.attachedGameObject.components.OfType<T>()); return l.ToArray(); }
 
         // ---- messages ----
-        public void SendMessage(string methodName) => Runtime.SendMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => Runtime.SendMessage(this, methodName, value, true, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => Runtime.SendMessage(this, methodName, null, false, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => Runtime.SendMessage(this, methodName, value, true, options);
+        // Methods named methodName (any access, 0 or 1 parameter) on the scripts; RequireReceiver logs an error if none.
+        public void SendMessage(string methodName) => Send(new[] { this }, methodName, null, false, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => Send(new[] { this }, methodName, value, true, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => Send(new[] { this }, methodName, null, false, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => Send(new[] { this }, methodName, value, true, options);
         public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var g in SelfAndDescendants(false)) any |= Runtime.SendMessage(g, methodName, parameter, parameter != null, SendMessageOptions.DontRequireReceiver);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Send(SelfAndDescendants(false), methodName, parameter, parameter != null, options);
         public void SendMessageUpwards(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) => SendMessageUpwards(methodName, null, options);
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
+            var chain = new List<GameObject>();
+            for (var t = trans; t != null; t = t.parentTransform) chain.Add(t.attachedGameObject);
+            Send(chain, methodName, value, value != null, options);
+        }
+        static void Send(IEnumerable<GameObject> targets, string method, object value, bool hasValue, SendMessageOptions options)
+        {
             bool any = false;
-            for (var t = trans; t != null; t = t.parentTransform) any |= Runtime.SendMessage(t.attachedGameObject, methodName, value, value != null, SendMessageOptions.DontRequireReceiver);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+            foreach (var g in targets.ToArray()) any |= Runtime.SendMessage(g, method, value, hasValue);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
         }
 
         // ---- finding ----

@@ -2,12 +2,9 @@
 // physics world: an agent walks straight to its destination at its speed; raycasts hit nothing.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
-
     public class NavMeshAgent : Behaviour
     {
         Vector3 dest; bool path;
@@ -16,22 +13,14 @@ namespace UnityEngine
         public float acceleration { get; set; } = 8f;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public float stoppingDistance { get; set; }
-        public bool autoBraking { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool isStopped { get; set; }
-        public int avoidancePriority { get; set; } = 50;
-        public int areaMask { get; set; } = NavMesh.AllAreas;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
         public Vector3 velocity { get; set; }
-        public Vector3 desiredVelocity => path && !isStopped ? (dest - transform.position).normalized * speed : Vector3.zero;
-        public Vector3 nextPosition { get => transform.position; set { } }
-        public Vector3 steeringTarget => dest;
-        public bool isOnNavMesh => true;
         public bool hasPath => path;
         public bool pathPending => false;
+        public bool isOnNavMesh => true;
         public float remainingDistance => path ? Vector3.Distance(transform.position, dest) : 0f;
         public Vector3 destination { get => path ? dest : transform.position; set => SetDestination(value); }
 
@@ -40,13 +29,10 @@ namespace UnityEngine
 
         public bool SetDestination(Vector3 target) { dest = target; path = true; return true; }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; path = false; velocity = Vector3.zero; return true; }
-        public void ResetPath() { path = false; }
-        public void Stop() => isStopped = true;
-        public void Resume() => isStopped = false;
+        public void ResetPath() => path = false;
         public void Move(Vector3 offset) => transform.position += offset;
-        public bool CalculatePath(Vector3 targetPosition, NavMeshPath p) => true;
 
-        /// <summary>Straight-line walk toward the destination (called once per frame by the frame loop).</summary>
+        /// <summary>Straight-line walk (ignoring height) toward the destination; run once per frame by the frame loop.</summary>
         internal void Step(float dt)
         {
             if (!enabled || !path || isStopped || gameObject == null || !gameObject.activeInHierarchy) return;
@@ -54,30 +40,22 @@ namespace UnityEngine
             var to = dest - pos; to.y = 0;
             float dist = to.magnitude;
             if (dist <= Math.Max(stoppingDistance, 1e-3f)) { velocity = Vector3.zero; return; }
-            float step = Math.Min(dist - stoppingDistance, speed * dt);
             var dir = to / dist;
             velocity = dir * speed;
-            if (updatePosition) transform.position = pos + dir * step;
-            if (updateRotation && dir != Vector3.zero) transform.rotation = Quaternion.LookRotation(dir);
+            if (updatePosition) transform.position = pos + dir * Math.Min(dist - stoppingDistance, speed * dt);
+            if (updateRotation) transform.rotation = Quaternion.LookRotation(dir);
         }
     }
-    public class NavMeshPath { public Vector3[] corners { get; } = Array.Empty<Vector3>(); }
-
     public class NavMeshObstacle : Behaviour
     {
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
         public bool carving { get; set; }
-        public Vector3 velocity { get; set; }
     }
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public int mask { get; set; }
         public bool hit { get; set; }
     }
     public static class NavMesh
@@ -85,25 +63,16 @@ namespace UnityEngine
         public const int AllAreas = -1;
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
         {
-            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition), mask = areaMask };
+            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition) };
             return false;
         }
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true, mask = areaMask };
+            hit = new NavMeshHit { position = sourcePosition, hit = true };
             return true;
         }
-        public static int GetAreaFromName(string areaName) => 0;
     }
 
-    public struct Ray
-    {
-        public Vector3 origin { get; set; }
-        Vector3 dir;
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
-    }
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
@@ -111,32 +80,15 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Array.Empty<RaycastHit>();
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Array.Empty<RaycastHit>();
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask) { hitInfo = default; return false; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) => Array.Empty<Collider>();
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => Array.Empty<Collider>();
     }
 
     public struct LayerMask

@@ -270,7 +270,7 @@ namespace UnityEngine
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
             var dst = new GameObject(src.name);
-            dst.activeSelfFlag = src.activeSelfFlag; dst.tag = src.tag; dst.layer = src.layer; dst.isStatic = src.isStatic; dst.hideFlags = src.hideFlags;
+            dst.activeSelfFlag = src.activeSelfFlag; dst.tag = src.tag; dst.layer = src.layer;
             map[src] = dst; map[src.trans] = dst.trans;
             dst.trans.localPosition = src.trans.localPosition; dst.trans.localRotation = src.trans.localRotation; dst.trans.localScale = src.trans.localScale;
             foreach (var c in src.components)
@@ -340,7 +340,7 @@ namespace UnityEngine
         }
 
         // ---- messages ----
-        internal static bool SendMessage(GameObject go, string method, object value, bool hasValue, SendMessageOptions options)
+        internal static bool SendMessage(GameObject go, string method, object value, bool hasValue)
         {
             bool any = false;
             if (go == null || go.destroyed) return false;
@@ -352,7 +352,6 @@ namespace UnityEngine
                 any = true;
                 Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { value ?? (m.GetParameters()[0].ParameterType.IsValueType ? Activator.CreateInstance(m.GetParameters()[0].ParameterType) : null) });
             }
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
             return any;
         }
 

@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => index;
         public int handle => handleValue;
         public bool isLoaded => handleValue != 0;
-        public string path => "Assets/Scenes/" + sceneName + ".unity";
         public bool IsValid() => handleValue != 0;
         public GameObject[] GetRootGameObjects() => Runtime.LiveObjects().Where(g => g.trans.parentTransform == null).ToArray();
         public static bool operator ==(Scene a, Scene b) => a.handleValue == b.handleValue;
@@ -35,29 +34,22 @@ namespace UnityEngine.SceneManagement
         static int nextHandle;
 
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
-        public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => active.IsValid() ? 1 : 0;
         public static int sceneCountInBuildSettings => buildOrder.Count;
         public static Scene GetActiveScene() => active;
-        public static Scene GetSceneAt(int index) => active;
-        public static Scene GetSceneByName(string name) => active.name == name ? active : default;
-        public static bool SetActiveScene(Scene scene) => scene == active;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) { pendingLoad = sceneName; pendingOp = null; }
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex));
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { pendingLoad = sceneName; return pendingOp = new AsyncOperation(); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { var op = new AsyncOperation(); op.Complete(); return op; }
         static string NameOf(int index) => index >= 0 && index < buildOrder.Count ? buildOrder[index] : "#" + index;
 
         internal static void Clear()
         {
             builders.Clear(); buildOrder.Clear(); active = default; pendingLoad = null; pendingOp = null;
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null;
         }
 
         /// <summary>Runs the pending load, if any and if an async load allows activation (end of frame).</summary>
@@ -75,7 +67,6 @@ namespace UnityEngine.SceneManagement
             foreach (var root in Runtime.LiveObjects().Where(g => g.trans.parentTransform == null && !g.dontDestroyOnLoad).ToArray())
                 Runtime.DestroyNow(root);
             Runtime.pendingDestroy.RemoveAll(p => p.Key == null);
-            if (old.IsValid()) sceneUnloaded?.Invoke(old);
             active = new Scene { sceneName = name, index = buildOrder.IndexOf(name), handleValue = ++nextHandle };
             Time.levelLoadTime = Time.timeValue;
             if (!builders.TryGetValue(name, out var build))
@@ -84,7 +75,6 @@ namespace UnityEngine.SceneManagement
             try { build?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             finally { Runtime.EndDefer(); }
-            activeSceneChanged?.Invoke(old, active);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
     }

@@ -10,19 +10,14 @@ namespace UnityEngine
 
         public static float deltaTime => inFixedStep ? fixedDelta : frameDelta;
         public static float unscaledDeltaTime => unscaledFrameDelta;
-        public static float smoothDeltaTime => frameDelta;
         public static float fixedDeltaTime { get => fixedDelta; set => fixedDelta = value > 0.0001f ? value : 0.0001f; }
-        public static float fixedUnscaledDeltaTime => fixedDelta;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float time => inFixedStep ? fixedTimeValue : timeValue;
         public static float unscaledTime => unscaledTimeValue;
         public static float fixedTime => fixedTimeValue;
         public static float realtimeSinceStartup => realtime;
         public static float timeSinceLevelLoad => timeValue - levelLoadTime;
         public static int frameCount => frames;
-        public static int renderedFrameCount => frames;
         public static float timeScale { get => scale; set => scale = value < 0 ? 0 : value; }
-        public static int captureFramerate { get; set; }
 
         internal static void Reset()
         {

@@ -20,16 +20,11 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => done;
         public float progress => done ? 1f : 0f;
-        public float uploadProgress => done ? 1f : 0f;
         public string error => done ? err : null;
         public byte[] bytes => done ? data : Array.Empty<byte>();
-        public int bytesDownloaded => done ? data.Length : 0;
         public string text => done ? Encoding.UTF8.GetString(data) : "";
         public Dictionary<string, string> responseHeaders => headers;
         public Texture2D texture { get { var t = new Texture2D(2, 2); LoadImageIntoTexture(t); return t; } }
-        public Texture2D textureNonReadable => texture;
-        public AudioClip GetAudioClip(bool threeD = false) => new AudioClip { name = url };
-        public AssetBundle assetBundle => null;
         public override bool keepWaiting => !done;
 
         public WWW(string url) : this(url, null, null) { }
@@ -76,5 +71,4 @@ namespace UnityEngine
         public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
         public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
-    public class AssetBundle : Object { public void Unload(bool unloadAllLoadedObjects) { } }
 }

@@ -13,7 +13,6 @@ public class UIButtonColor : UIWidgetContainer
     public Color disabledColor = Color.grey;
     public float duration = 0.2f;
     protected Color mDefaultColor = Color.white;
-    protected Color mStartingColor;
     protected State mState = State.Normal;
     protected bool mInitDone;
     protected UIWidget mWidget;
@@ -29,11 +28,10 @@ public class UIButtonColor : UIWidgetContainer
         mInitDone = true;
         if (tweenTarget == null) tweenTarget = gameObject;
         mWidget = tweenTarget != null ? tweenTarget.GetComponent<UIWidget>() : null;
-        mDefaultColor = mStartingColor = mWidget != null ? mWidget.color : Color.white;
+        mDefaultColor = mWidget != null ? mWidget.color : Color.white;
     }
     protected virtual void OnPress(bool isPressed) { if (isEnabled) SetState(isPressed ? State.Pressed : State.Normal, false); }
     protected virtual void OnHover(bool isOver) { if (isEnabled) SetState(isOver ? State.Hover : State.Normal, false); }
-    protected virtual void OnDragOut() { if (isEnabled) SetState(State.Normal, false); }
     public virtual void SetState(State state, bool instant)
     {
         if (!mInitDone) OnInit();
@@ -47,14 +45,11 @@ public class UIButtonColor : UIWidgetContainer
         var w = tweenTarget != null ? tweenTarget.GetComponent<UIWidget>() : null;
         if (w != null) w.color = c;
     }
-    public void ResetDefaultColor() => defaultColor = mStartingColor;
 }
 
 public class UIButton : UIButtonColor
 {
     public static UIButton current;
-    public bool dragHighlight;
-    public string hoverSprite, pressedSprite, disabledSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     /// <summary>Enabled component and, when it has a collider, an enabled collider.</summary>
@@ -106,7 +101,7 @@ public class UIToggle : UIWidgetContainer
     public static UIToggle current;
     public int group;
     public UIWidget activeSprite;
-    public bool startsActive, optionCanBeNone, instantTween;
+    public bool startsActive, optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mIsActive, mStarted;
 
@@ -115,7 +110,6 @@ public class UIToggle : UIWidgetContainer
         get => mStarted ? mIsActive : startsActive;
         set { if (!mStarted) startsActive = value; else if (group == 0 || value || optionCanBeNone || !mIsActive) Set(value); }
     }
-    public bool isChecked { get => value; set => this.value = value; }
     public static UIToggle GetActiveToggle(int group) => list.FirstOrDefault(t => t != null && t.group == group && t.mIsActive);
 
     void OnEnable() => list.Add(this);
@@ -150,15 +144,11 @@ public class UICamera : MonoBehaviour
     public enum ClickNotification { None, Always, BasedOnDelta }
     public class MouseOrTouch
     {
-        public KeyCode key = KeyCode.None;
-        public Vector2 pos, lastPos, delta, totalDelta;
-        public Camera pressedCam;
+        public Vector2 pos, delta, totalDelta;
         public GameObject last, current, pressed, dragged;
         public float pressTime, clickTime;
         public ClickNotification clickNotification = ClickNotification.Always;
         public bool touchBegan = true, pressStarted, dragStarted;
-        public int ignoreDelta;
-        public bool isOverUI => current != null;
     }
 
     public static readonly List<UICamera> list = new List<UICamera>();
@@ -167,18 +157,10 @@ public class UICamera : MonoBehaviour
     public static readonly List<MouseOrTouch> activeTouches = new List<MouseOrTouch>();
     public static GameObject hoveredObject;
     public static GameObject selectedObject;
-    public static UICamera current;
-    public static Camera currentCamera;
-    public static Vector2 lastTouchPosition;
     public static bool isDragging;
-    public static bool inputHasFocus => false;
-    public static int touchCount => activeTouches.Count;
-    public static UICamera eventHandler => list.FirstOrDefault();
-    public static Camera mainCamera => eventHandler != null ? eventHandler.cachedCamera : Camera.main;
+    public static Camera mainCamera => list.Count > 0 ? list[0].cachedCamera : Camera.main;
 
     public LayerMask eventReceiverMask = -1;
-    public bool useMouse = true, useTouch = true, useKeyboard = true, useController = true;
-    public float dragThreshold = 4f;
     public Camera cachedCamera => GetComponent<Camera>();
 
     void OnEnable() { if (!list.Contains(this)) list.Add(this); }

@@ -14,18 +14,17 @@ public class UIGrid : UIWidgetContainer
 
     public Arrangement arrangement = Arrangement.Horizontal;
     public Sorting sorting = Sorting.None;
-    public UIWidget.Pivot pivot = UIWidget.Pivot.TopLeft;
     public int maxPerLine;
     public float cellWidth = 200f, cellHeight = 200f;
     public bool animateSmoothly, hideInactive, keepWithinPanel;
     public OnReposition onReposition;
     public Comparison<Transform> onCustomSort;
-    protected bool mReposition, mStarted;
+    protected bool mReposition;
 
     /// <summary>Setting it to true repositions in this object's next Update.</summary>
     public bool repositionNow { get => mReposition; set { if (value) { mReposition = true; enabled = true; } } }
 
-    protected virtual void Start() { mStarted = true; Reposition(); enabled = false; }
+    protected virtual void Start() { Reposition(); enabled = false; }
     protected virtual void Update() { if (mReposition) Reposition(); enabled = false; }
 
     public List<Transform> GetChildList()
@@ -41,32 +40,18 @@ public class UIGrid : UIWidgetContainer
         }
         return list;
     }
-    public Transform GetChild(int index) { var l = GetChildList(); return index < l.Count ? l[index] : null; }
-    public int GetIndex(Transform t) => GetChildList().IndexOf(t);
-    public void AddChild(Transform t) { if (t != null) { t.parent = transform; Reposition(); } }
-    public bool RemoveChild(Transform t) { if (t == null || t.parent != transform) return false; t.parent = null; Reposition(); return true; }
 
-    [ContextMenu("Execute")]
     public virtual void Reposition()
     {
         mReposition = false;
         var list = GetChildList();
-        int x = 0, y = 0, maxX = 0, maxY = 0;
+        int x = 0, y = 0;
         var positions = new List<Vector3>();
         foreach (var t in list)
         {
             float z = t.localPosition.z;
             positions.Add(arrangement == Arrangement.Vertical ? new Vector3(cellWidth * y, -cellHeight * x, z) : new Vector3(cellWidth * x, -cellHeight * y, z));
-            maxX = Math.Max(maxX, x); maxY = Math.Max(maxY, y);
             if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
-        }
-        if (pivot != UIWidget.Pivot.TopLeft && list.Count > 0)
-        {
-            var po = NGUIMath.GetPivotOffset(pivot);
-            float w = arrangement == Arrangement.Vertical ? maxY * cellWidth : maxX * cellWidth;
-            float h = arrangement == Arrangement.Vertical ? maxX * cellHeight : maxY * cellHeight;
-            var shift = new Vector3(-po.x * w, (1f - po.y) * h, 0f);
-            for (int i = 0; i < positions.Count; i++) positions[i] += shift;
         }
         for (int i = 0; i < list.Count; i++) list[i].localPosition = positions[i];
         onReposition?.Invoke();
@@ -76,16 +61,13 @@ public class UIGrid : UIWidgetContainer
 public class UITable : UIWidgetContainer
 {
     public enum Direction { Down, Up }
-    public enum Sorting { None, Alphabetic, Horizontal, Vertical, Custom }
-    public delegate void OnReposition();
-
+    public enum Sorting { None, Alphabetic, Custom }
     public int columns;
     public Direction direction = Direction.Down;
     public Sorting sorting = Sorting.None;
-    public UIWidget.Pivot pivot = UIWidget.Pivot.TopLeft;
     public Vector2 padding = Vector2.zero;
-    public bool hideInactive = true, keepWithinPanel;
-    public OnReposition onReposition;
+    public bool hideInactive = true;
+    public UIGrid.OnReposition onReposition;
     public Comparison<Transform> onCustomSort;
     protected bool mReposition;
 
@@ -101,8 +83,8 @@ public class UITable : UIWidgetContainer
         else if (sorting == Sorting.Custom && onCustomSort != null) list.Sort(onCustomSort);
         return list;
     }
-    /// <summary>Rows of `columns` children (0 = one row), each cell sized by its widgets' bounds plus padding.</summary>
-    [ContextMenu("Execute")]
+    /// <summary>Rows of `columns` children (0 = a single row); cells are as big as the largest widget bounds in their
+    /// column/row plus padding on each side.</summary>
     public virtual void Reposition()
     {
         mReposition = false;
@@ -110,21 +92,21 @@ public class UITable : UIWidgetContainer
         var bounds = list.Select(t => NGUIMath.CalculateRelativeWidgetBounds(t, !hideInactive)).ToList();
         int cols = columns > 0 ? columns : Math.Max(1, list.Count);
         var colW = new float[cols];
-        var rowH = new float[(list.Count + cols - 1) / cols + 1];
+        var rowH = new float[list.Count / cols + 1];
         for (int i = 0; i < list.Count; i++)
         {
-            colW[i % cols] = Math.Max(colW[i % cols], bounds[i].size.x);
-            rowH[i / cols] = Math.Max(rowH[i / cols], bounds[i].size.y);
+            colW[i % cols] = Math.Max(colW[i % cols], bounds[i].size.x + padding.x * 2f);
+            rowH[i / cols] = Math.Max(rowH[i / cols], bounds[i].size.y + padding.y * 2f);
         }
-        float yOff = 0f;
+        float x = 0f, y = 0f;
         for (int i = 0; i < list.Count; i++)
         {
-            int c = i % cols, r = i / cols;
-            if (c == 0 && r > 0) yOff += rowH[r - 1] + padding.y * 2f;
-            float xOff = padding.x; for (int k = 0; k < c; k++) xOff += colW[k] + padding.x * 2f;
+            int c = i % cols;
+            if (c == 0) { x = 0f; if (i > 0) y += rowH[i / cols - 1]; }
             var b = bounds[i];
-            float y = direction == Direction.Down ? -(yOff + padding.y) - b.max.y : yOff + padding.y - b.min.y;
-            list[i].localPosition = new Vector3(xOff - b.min.x, y, list[i].localPosition.z);
+            float py = direction == Direction.Down ? -y - padding.y - b.max.y : y + padding.y - b.min.y;
+            list[i].localPosition = new Vector3(x + padding.x - b.min.x, py, list[i].localPosition.z);
+            x += colW[c];
         }
         onReposition?.Invoke();
     }
@@ -135,14 +117,12 @@ public class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
     public enum DragEffect { None, Momentum, MomentumAndSpring }
-    public enum ShowCondition { Always, OnlyIfNeeded, WhenDragging }
     public delegate void OnDragNotification();
 
-    public static readonly List<UIScrollView> list = new List<UIScrollView>();
     public Movement movement = Movement.Horizontal;
     public DragEffect dragEffect = DragEffect.MomentumAndSpring;
-    public bool restrictWithinPanel = true, disableDragIfFits, smoothDragStart = true, iOSDragEmulation = true;
-    public float scrollWheelFactor = 0.25f, momentumAmount = 35f;
+    public bool restrictWithinPanel = true, disableDragIfFits;
+    public float momentumAmount = 35f;
     public Vector2 customMovement = new Vector2(1f, 0f);
     public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
     public OnDragNotification onDragStarted, onDragFinished, onMomentumMove, onStoppedMoving;
@@ -154,11 +134,6 @@ public class UIScrollView : MonoBehaviour
     public Bounds bounds => NGUIMath.CalculateRelativeWidgetBounds(transform, transform);
     public bool canMoveHorizontally => movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0f);
     public bool canMoveVertically => movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0f);
-    public bool shouldMoveHorizontally { get { var p = panel; return p != null && bounds.size.x > p.GetViewSize().x; } }
-    public bool shouldMoveVertically { get { var p = panel; return p != null && bounds.size.y > p.GetViewSize().y; } }
-
-    void OnEnable() { if (!list.Contains(this)) list.Add(this); }
-    void OnDisable() => list.Remove(this);
 
     /// <summary>Moves the content by relative (local units) while the clip window stays where it is.</summary>
     public virtual void MoveRelative(Vector3 relative)
@@ -205,13 +180,10 @@ public class UIScrollView : MonoBehaviour
         return true;
     }
     public void DisableSpring() { var sp = GetComponent<SpringPanel>(); if (sp != null) sp.enabled = false; }
-    public void UpdateScrollbars() { }
     public void UpdateScrollbars(bool recalculateBounds) { }
-    public void UpdatePosition() { }
-    public void InvalidateBounds() { }
-    public void Press(bool pressed) { isDragging = false; if (!pressed) onDragFinished?.Invoke(); }
+    /// <summary>Stand-in drag notifications (UIDragScrollView forwards presses and drags here).</summary>
+    public void Press(bool pressed) { if (!pressed && isDragging) { isDragging = false; onDragFinished?.Invoke(); onStoppedMoving?.Invoke(); } }
     public void Drag() { if (!isDragging) { isDragging = true; onDragStarted?.Invoke(); } }
-    public void Scroll(float delta) { }
 }
 
 public class UIDragScrollView : MonoBehaviour
@@ -252,7 +224,7 @@ public class SpringPanel : MonoBehaviour
 public class UICenterOnChild : MonoBehaviour
 {
     public delegate void OnCenterCallback(GameObject centeredObject);
-    public float springStrength = 8f, nextPageThreshold;
+    public float springStrength = 8f;
     public SpringPanel.OnFinished onFinished;
     public OnCenterCallback onCenter;
     public GameObject centeredObject { get; private set; }
@@ -274,21 +246,6 @@ public class UICenterOnChild : MonoBehaviour
         onCenter?.Invoke(centeredObject);
         onFinished?.Invoke();
     }
-    public void Recenter()
-    {
-        var sv = NGUITools.FindInParents<UIScrollView>(gameObject);
-        if (sv == null || transform.childCount == 0) return;
-        var p = sv.panel;
-        var center = p.transform.TransformPoint(new Vector3(p.finalClipRegion.x, p.finalClipRegion.y));
-        Transform best = null; float bestD = float.MaxValue;
-        foreach (Transform t in transform)
-        {
-            if (!t.gameObject.activeInHierarchy) continue;
-            var d = (t.position - center).sqrMagnitude;
-            if (d < bestD) { bestD = d; best = t; }
-        }
-        CenterOn(best);
-    }
 }
 
 public class SpringPosition : MonoBehaviour
@@ -297,7 +254,7 @@ public class SpringPosition : MonoBehaviour
     public static SpringPosition current;
     public Vector3 target = Vector3.zero;
     public float strength = 10f;
-    public bool worldSpace, ignoreTimeScale, updateScrollView;
+    public bool worldSpace, ignoreTimeScale;
     public OnFinished onFinished;
 
     public static SpringPosition Begin(GameObject go, Vector3 pos, float strength)
@@ -336,7 +293,6 @@ public class UIDragDropItem : MonoBehaviour
     public static readonly List<UIDragDropItem> draggedItems = new List<UIDragDropItem>();
 
     public Restriction restriction = Restriction.None;
-    public bool cloneOnDrag;
     public float pressAndHoldDelay = 1f;
     public bool interactable = true;
 
@@ -387,15 +343,6 @@ public class UIDragDropItem : MonoBehaviour
     public virtual void StartDragging()
     {
         if (!interactable || mDragging) return;
-        if (cloneOnDrag)
-        {
-            mPressed = false;
-            var clone = NGUITools.AddChild(transform.parent != null ? transform.parent.gameObject : null, gameObject);
-            clone.transform.localPosition = transform.localPosition;
-            var item = clone.GetComponent<UIDragDropItem>();
-            if (item != null) { item.cloneOnDrag = false; item.mTouch = mTouch; item.mPressed = true; item.mDragging = true; item.OnDragDropStart(); }
-            return;
-        }
         mDragging = true;
         OnDragDropStart();
     }
@@ -437,25 +384,17 @@ public class UIDragDropItem : MonoBehaviour
     protected virtual void OnDragDropMove(Vector2 delta) => mTrans.localPosition += (Vector3)delta;
     protected virtual void OnDragDropRelease(GameObject surface)
     {
-        if (!cloneOnDrag)
-        {
-            if (mButton != null) mButton.isEnabled = true;
-            else if (mCollider != null) mCollider.enabled = true;
-            else if (mCollider2D != null) mCollider2D.enabled = true;
-            mTrans.parent = mParent;
-            mGrid = NGUITools.FindInParents<UIGrid>(mParent);
-            mTable = NGUITools.FindInParents<UITable>(mParent);
-            if (mDragScrollView != null) StartCoroutine(EnableDragScrollView());
-            NGUITools.MarkParentAsChanged(gameObject);
-            if (mTable != null) mTable.repositionNow = true;
-            if (mGrid != null) mGrid.repositionNow = true;
-            OnDragDropEnd();
-        }
-        else
-        {
-            OnDragDropEnd();
-            NGUITools.Destroy(gameObject);
-        }
+        if (mButton != null) mButton.isEnabled = true;
+        else if (mCollider != null) mCollider.enabled = true;
+        else if (mCollider2D != null) mCollider2D.enabled = true;
+        mTrans.parent = mParent;
+        mGrid = NGUITools.FindInParents<UIGrid>(mParent);
+        mTable = NGUITools.FindInParents<UITable>(mParent);
+        if (mDragScrollView != null && gameObject.activeInHierarchy) StartCoroutine(EnableDragScrollView());
+        NGUITools.MarkParentAsChanged(gameObject);
+        if (mTable != null) mTable.repositionNow = true;
+        if (mGrid != null) mGrid.repositionNow = true;
+        OnDragDropEnd();
     }
     protected virtual void OnDragDropEnd() => draggedItems.Remove(this);
     protected IEnumerator EnableDragScrollView()
@@ -463,5 +402,4 @@ public class UIDragDropItem : MonoBehaviour
         yield return new WaitForEndOfFrame();
         if (mDragScrollView != null) mDragScrollView.enabled = true;
     }
-    public static bool IsDragged(GameObject go) => draggedItems.Any(i => i != null && i.gameObject == go);
 }

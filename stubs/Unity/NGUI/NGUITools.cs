@@ -43,12 +43,6 @@ public static class NGUITools
         return go.AddComponent<T>();
     }
     public static T AddMissingComponent<T>(this GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-    public static T AddWidget<T>(GameObject go) where T : UIWidget
-    {
-        var w = AddChild<T>(go);
-        w.depth = CalculateNextDepth(go);
-        return w;
-    }
 
     /// <summary>Detaches the object (so it stops counting as a child now) and destroys it at the end of the frame.</summary>
     public static void Destroy(Object obj)
@@ -78,7 +72,6 @@ public static class NGUITools
         UpdateWidgetCollider(box, considerInactive);
         return box;
     }
-    public static void UpdateWidgetCollider(GameObject go) { var box = go?.GetComponent<BoxCollider>(); if (box != null) UpdateWidgetCollider(box, false); }
     public static void UpdateWidgetCollider(BoxCollider box, bool considerInactive)
     {
         var w = box.GetComponent<UIWidget>();
@@ -98,11 +91,6 @@ public static class NGUITools
         foreach (var w in go.GetComponentsInChildren<UIWidget>(true)) w.depth += adjustment;
         return 2;
     }
-    public static int CalculateNextDepth(GameObject go)
-    {
-        var ws = go == null ? Array.Empty<UIWidget>() : go.GetComponentsInChildren<UIWidget>(true);
-        return ws.Length == 0 ? 0 : ws.Max(w => w.depth) + 1;
-    }
 
     /// <summary>The first enabled camera whose culling mask contains the layer (else the main camera).</summary>
     public static Camera FindCameraForLayer(int layer)
@@ -117,7 +105,6 @@ public static class NGUITools
         for (var t = trans; t != null; t = t.parent) { var c = t.GetComponent<T>(); if (c != null) return c; }
         return null;
     }
-    public static T[] FindActive<T>() where T : Component => Object.FindObjectsOfType<T>();
     public static GameObject GetRoot(GameObject go) => go == null ? null : go.transform.root.gameObject;
     public static void MarkParentAsChanged(GameObject go)
     {
@@ -129,18 +116,8 @@ public static class NGUITools
     public static AudioSource PlaySound(AudioClip clip, float volume, float pitch) => null;
     public static void SetActive(GameObject go, bool state) => SetActive(go, state, true);
     public static void SetActive(GameObject go, bool state, bool compatibilityMode) { if (go != null) go.SetActive(state); }
-    public static void SetActiveChildren(GameObject go, bool state) { if (go != null) foreach (Transform c in go.transform) c.gameObject.SetActive(state); }
-    public static void SetActiveSelf(GameObject go, bool state) { if (go != null) go.SetActive(state); }
     public static bool GetActive(GameObject go) => go != null && go.activeInHierarchy;
     public static bool GetActive(Behaviour mb) => mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
-    public static void SetLayer(GameObject go, int layer) { if (go == null) return; go.layer = layer; foreach (Transform c in go.transform) SetLayer(c.gameObject, layer); }
-    public static string GetHierarchy(GameObject obj)
-    {
-        if (obj == null) return "";
-        var path = obj.name;
-        for (var t = obj.transform.parent; t != null; t = t.parent) path = t.name + "\\" + path;
-        return path;
-    }
 }
 
 public static class NGUIMath
@@ -154,13 +131,7 @@ public static class NGUIMath
         return 1f - (float)Math.Pow(1f - k, ms);
     }
     public static float SpringLerp(float from, float to, float strength, float deltaTime) => Mathf.Lerp(from, to, SpringLerp(strength, deltaTime));
-    public static Vector2 SpringLerp(Vector2 from, Vector2 to, float strength, float deltaTime) => Vector2.Lerp(from, to, SpringLerp(strength, deltaTime));
     public static Vector3 SpringLerp(Vector3 from, Vector3 to, float strength, float deltaTime) => Vector3.Lerp(from, to, SpringLerp(strength, deltaTime));
-    public static Quaternion SpringLerp(Quaternion from, Quaternion to, float strength, float deltaTime) => Quaternion.Slerp(from, to, SpringLerp(strength, deltaTime));
-    public static float Lerp(float from, float to, float factor) => from * (1f - factor) + to * factor;
-    public static int ClampIndex(int val, int max) => val < 0 ? 0 : val < max ? val : max - 1;
-    public static int RepeatIndex(int val, int max) { if (max < 1) return 0; while (val < 0) val += max; while (val >= max) val -= max; return val; }
-    public static float WrapAngle(float angle) { while (angle > 180f) angle -= 360f; while (angle < -180f) angle += 360f; return angle; }
 
     public static Vector2 GetPivotOffset(UIWidget.Pivot pv)
     {

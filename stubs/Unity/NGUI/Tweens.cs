@@ -7,20 +7,17 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-    public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
+    public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
     public enum Style { Once, Loop, PingPong }
     public static UITweener current;
 
     public Method method = Method.Linear;
     public Style style = Style.Once;
     public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-    public bool ignoreTimeScale = true, useFixedUpdate;
+    public bool ignoreTimeScale = true;
     public float delay, duration = 1f;
-    public bool steeperCurves;
     public int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
-    public GameObject eventReceiver;
-    public string callWhenFinished;
 
     bool mStarted;
     float mStartTime, mDuration, mAmountPerDelta = 1000f, mFactor;
@@ -39,13 +36,12 @@ public abstract class UITweener : MonoBehaviour
     public int direction => amountPerDelta < 0f ? -1 : 1;
 
     protected virtual void Start() { DoUpdate(); }
-    void Update() { if (!useFixedUpdate) DoUpdate(); }
-    void FixedUpdate() { if (useFixedUpdate) DoUpdate(); }
+    void Update() => DoUpdate();
 
     void DoUpdate()
     {
-        float delta = ignoreTimeScale && !useFixedUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
-        float time = ignoreTimeScale && !useFixedUpdate ? Time.unscaledTime : Time.time;
+        float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+        float time = ignoreTimeScale ? Time.unscaledTime : Time.time;
         if (!mStarted) { delta = 0f; mStarted = true; mStartTime = time + delay; }
         if (time < mStartTime) return;
         mFactor += duration == 0f ? 1f : amountPerDelta * delta;
@@ -63,11 +59,7 @@ public abstract class UITweener : MonoBehaviour
             if (current != this)
             {
                 var before = current; current = this;
-                try
-                {
-                    EventDelegate.Execute(onFinished);
-                    if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
-                }
+                try { EventDelegate.Execute(onFinished); }
                 finally { current = before; }
             }
         }
@@ -75,26 +67,19 @@ public abstract class UITweener : MonoBehaviour
     }
 
     public void SetOnFinished(EventDelegate.Callback del) => EventDelegate.Set(onFinished, del);
-    public void SetOnFinished(EventDelegate del) => EventDelegate.Set(onFinished, del);
     public void AddOnFinished(EventDelegate.Callback del) => EventDelegate.Add(onFinished, del);
-    public void AddOnFinished(EventDelegate del) => EventDelegate.Add(onFinished, del);
-    public void RemoveOnFinished(EventDelegate del) => EventDelegate.Remove(onFinished, del);
 
     public void Sample(float factor, bool isFinished)
     {
         float val = Mathf.Clamp01(factor);
         switch (method)
         {
-            case Method.EaseIn: val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val)); if (steeperCurves) val *= val; break;
-            case Method.EaseOut: val = Mathf.Sin(0.5f * Mathf.PI * val); if (steeperCurves) { val = 1f - val; val = 1f - val * val; } break;
+            case Method.EaseIn: val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val)); break;
+            case Method.EaseOut: val = Mathf.Sin(0.5f * Mathf.PI * val); break;
             case Method.EaseInOut: val = 0.5f - 0.5f * Mathf.Cos(Mathf.PI * val); break;
-            case Method.BounceIn: val = Bounce(val); break;
-            case Method.BounceOut: val = 1f - Bounce(1f - val); break;
         }
         OnUpdate(animationCurve != null && animationCurve.length > 0 ? animationCurve.Evaluate(val) : val, isFinished);
     }
-    static float Bounce(float v) => v < 0.363636f ? 7.5685f * v * v : v < 0.727272f ? 7.5625f * (v -= 0.545454f) * v + 0.75f
-        : v < 0.90909f ? 7.5625f * (v -= 0.818181f) * v + 0.9375f : 7.5625f * (v -= 0.9545454f) * v + 0.984375f;
 
     public void Play() => Play(true);
     public void PlayForward() => Play(true);
@@ -117,8 +102,6 @@ public abstract class UITweener : MonoBehaviour
         mFactor = amountPerDelta < 0f ? 1f : 0f;
         Sample(mFactor, false);
     }
-    public virtual void SetStartToCurrentValue() { }
-    public virtual void SetEndToCurrentValue() { }
     protected abstract void OnUpdate(float factor, bool isFinished);
 
     public static T Begin<T>(GameObject go, float duration, float delay = 0f) where T : UITweener
@@ -131,8 +114,6 @@ public abstract class UITweener : MonoBehaviour
         comp.mAmountPerDelta = Mathf.Abs(comp.amountPerDelta);
         comp.style = Style.Once;
         comp.animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        comp.eventReceiver = null;
-        comp.callWhenFinished = null;
         comp.enabled = true;
         return comp;
     }
@@ -142,25 +123,22 @@ public abstract class UITweener : MonoBehaviour
 public class TweenAlpha : UITweener
 {
     public float from = 1f, to = 1f;
-    UIRect mRect; Material mMat; SpriteRenderer mSr; bool mCached;
+    UIRect mRect; Material mMat; bool mCached;
     void Cache()
     {
         mCached = true;
         mRect = GetComponent<UIRect>();
-        if (mRect != null) return;
-        mSr = GetComponent<SpriteRenderer>();
-        if (mSr != null) return;
-        var r = GetComponent<Renderer>();
-        if (r != null) mMat = r.material; else mRect = GetComponentInChildren<UIRect>();
+        var r = mRect == null ? GetComponent<Renderer>() : null;
+        if (r != null) mMat = r.material; else if (mRect == null) mRect = GetComponentInChildren<UIRect>();
     }
+    /// <summary>Alpha of the UIRect on this object (else its renderer's material, else a UIRect below it).</summary>
     public float value
     {
-        get { if (!mCached) Cache(); return mRect != null ? mRect.alpha : mSr != null ? mSr.color.a : mMat != null ? mMat.color.a : 1f; }
+        get { if (!mCached) Cache(); return mRect != null ? mRect.alpha : mMat != null ? mMat.color.a : 1f; }
         set
         {
             if (!mCached) Cache();
             if (mRect != null) mRect.alpha = value;
-            else if (mSr != null) { var c = mSr.color; c.a = value; mSr.color = c; }
             else if (mMat != null) { var c = mMat.color; c.a = value; mMat.color = c; }
         }
     }
@@ -172,8 +150,6 @@ public class TweenAlpha : UITweener
         FinishAtOnce(t, duration);
         return t;
     }
-    public override void SetStartToCurrentValue() => from = value;
-    public override void SetEndToCurrentValue() => to = value;
 }
 
 public class TweenPosition : UITweener
@@ -195,8 +171,6 @@ public class TweenPosition : UITweener
         FinishAtOnce(t, duration);
         return t;
     }
-    public override void SetStartToCurrentValue() => from = value;
-    public override void SetEndToCurrentValue() => to = value;
 }
 
 public class TweenScale : UITweener
@@ -213,43 +187,6 @@ public class TweenScale : UITweener
     {
         var t = Begin<TweenScale>(go, duration);
         t.from = t.value; t.to = scale;
-        FinishAtOnce(t, duration);
-        return t;
-    }
-    public override void SetStartToCurrentValue() => from = value;
-    public override void SetEndToCurrentValue() => to = value;
-}
-
-public class TweenColor : UITweener
-{
-    public Color from = Color.white, to = Color.white;
-    public Color value
-    {
-        get { var w = GetComponent<UIWidget>(); if (w != null) return w.color; var r = GetComponent<Renderer>(); return r != null ? r.material.color : Color.white; }
-        set { var w = GetComponent<UIWidget>(); if (w != null) { w.color = value; return; } var r = GetComponent<Renderer>(); if (r != null) r.material.color = value; }
-    }
-    protected override void OnUpdate(float factor, bool isFinished) => value = Color.Lerp(from, to, factor);
-    public static TweenColor Begin(GameObject go, float duration, Color color)
-    {
-        var t = Begin<TweenColor>(go, duration);
-        t.from = t.value; t.to = color;
-        FinishAtOnce(t, duration);
-        return t;
-    }
-}
-
-public class TweenRotation : UITweener
-{
-    public Vector3 from, to;
-    public bool quaternionLerp;
-    public Quaternion value { get => transform.localRotation; set => transform.localRotation = value; }
-    protected override void OnUpdate(float factor, bool isFinished) =>
-        value = quaternionLerp ? Quaternion.Slerp(Quaternion.Euler(from), Quaternion.Euler(to), factor)
-                               : Quaternion.Euler(new Vector3(Mathf.Lerp(from.x, to.x, factor), Mathf.Lerp(from.y, to.y, factor), Mathf.Lerp(from.z, to.z, factor)));
-    public static TweenRotation Begin(GameObject go, float duration, Quaternion rot)
-    {
-        var t = Begin<TweenRotation>(go, duration);
-        t.from = t.value.eulerAngles; t.to = rot.eulerAngles;
         FinishAtOnce(t, duration);
         return t;
     }
@@ -317,18 +254,17 @@ public class UIPlayTween : MonoBehaviour
     }
 }
 
+/// <summary>Reveals its UILabel's text at charsPerSecond (unscaled time), then runs onFinished.</summary>
 public class TypewriterEffect : MonoBehaviour
 {
     public static TypewriterEffect current;
     public int charsPerSecond = 20;
-    public float fadeInTime, delayOnPeriod, delayOnNewLine;
-    public UIScrollView scrollView;
-    public bool keepFullDimensions;
+    public float delayOnPeriod, delayOnNewLine;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     UILabel mLabel; string mFullText = ""; int mOffset; float mNextChar; bool mReset = true, mActive;
 
     public bool isActive => mActive;
-    public void ResetToBeginning() { Finish(false); mReset = true; mActive = true; mNextChar = 0f; mOffset = 0; Update(); }
+    public void ResetToBeginning() { Finish(false); mReset = true; mActive = true; Update(); }
     public void Finish() => Finish(true);
     void Finish(bool notify)
     {
@@ -345,17 +281,16 @@ public class TypewriterEffect : MonoBehaviour
         if (!mActive) return;
         if (mReset)
         {
-            mOffset = 0; mReset = false;
+            mReset = false; mOffset = 0;
             mLabel = GetComponent<UILabel>();
             mFullText = mLabel != null ? mLabel.text : "";
             mNextChar = Time.unscaledTime;
         }
         if (mLabel == null) { mActive = false; return; }
-        float step = 1f / Mathf.Max(1, charsPerSecond);
         while (mOffset < mFullText.Length && mNextChar <= Time.unscaledTime)
         {
             char c = mFullText[mOffset++];
-            mNextChar += step + (c == '.' || c == '!' || c == '?' ? delayOnPeriod : c == '\n' ? delayOnNewLine : 0f);
+            mNextChar += 1f / Mathf.Max(1, charsPerSecond) + (c == '.' || c == '!' || c == '?' ? delayOnPeriod : c == '\n' ? delayOnNewLine : 0f);
         }
         mLabel.text = mFullText.Substring(0, mOffset);
         if (mOffset >= mFullText.Length) { mActive = false; Notify(); }

@@ -18,8 +18,6 @@ public abstract class UIRect : MonoBehaviour
     public Transform anchor => anchorTarget;
     public void SetAnchor(Transform t) => anchorTarget = t;
     public void SetAnchor(GameObject go) => anchorTarget = go != null ? go.transform : null;
-    public void SetAnchor(GameObject go, int left, int bottom, int right, int top) => SetAnchor(go);
-    public void ResetAnchors() { }
     public void UpdateAnchors() { }
     public virtual void ParentHasChanged() { }
     public virtual void Invalidate(bool includeChildren) { }
@@ -37,14 +35,10 @@ public class UIWidget : UIRect
     protected Material mMat;
     public OnDimensionsChanged onChange;
     public bool autoResizeBoxCollider;
-    public bool hideIfOffScreen;
-    public bool keepAspectRatio;
-    public float aspectRatio = 1f;
 
     public Color color { get => mColor; set { if (!mColor.Equals(value)) { mColor = value; MarkAsChanged(); } } }
     public override float alpha { get => mColor.a; set { var c = mColor; c.a = value; color = c; } }
     public int depth { get => mDepth; set => mDepth = value; }
-    public int raycastDepth => mDepth;
     public virtual int minWidth => 2;
     public virtual int minHeight => 2;
     public int width { get => mWidth; set { var v = Mathf.Max(value, minWidth); if (v != mWidth) { mWidth = v; Resized(); } } }
@@ -55,9 +49,7 @@ public class UIWidget : UIRect
     public Vector2 pivotOffset => NGUIMath.GetPivotOffset(mPivot);
     public virtual Texture mainTexture { get => mTexture ?? mMat?.mainTexture; set => mTexture = value; }
     public virtual Material material { get => mMat; set => mMat = value; }
-    public virtual Shader shader { get => mMat?.shader; set { } }
     public bool isVisible => enabled && gameObject.activeInHierarchy && finalAlpha > 0.001f;
-    public bool hasVertices => isVisible;
     public UIPanel panel => NGUITools.FindInParents<UIPanel>(gameObject);
 
     void Resized()
@@ -76,28 +68,19 @@ public class UIWidget : UIRect
         }
     }
     public Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    public Vector4 drawingDimensions { get { var c = localCorners; return new Vector4(c[0].x, c[0].y, c[2].x, c[2].y); } }
     public Bounds CalculateLocalBounds() { var c = localCorners; var b = new Bounds(c[0], Vector3.zero); b.Encapsulate(c[2]); return b; }
-    public Bounds CalculateBounds() => CalculateBounds(null);
-    public Bounds CalculateBounds(Transform relativeParent) => NGUIMath.CalculateRelativeWidgetBounds(relativeParent ?? transform, transform, true, false);
     public virtual void MarkAsChanged() { }
-    public void SetDirty() { }
-    public void ResizeCollider() { var box = GetComponent<BoxCollider>(); if (box != null) NGUITools.UpdateWidgetCollider(box, true); }
     public virtual void MakePixelPerfect() { }
-    public UIPanel CreatePanel() => panel ?? transform.root.gameObject.AddMissingComponent<UIPanel>();
 }
 
 public abstract class UIBasicSprite : UIWidget
 {
     public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
     public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-    public enum Flip { Nothing, Horizontally, Vertically, Both }
     protected float mFillAmount = 1f;
     public Type type { get; set; } = Type.Simple;
     public FillDirection fillDirection { get; set; } = FillDirection.Radial360;
-    public Flip flip { get; set; } = Flip.Nothing;
     public bool invert { get; set; }
-    public bool centerType { get; set; } = true;
     public float fillAmount { get => mFillAmount; set { var v = Mathf.Clamp01(value); if (v != mFillAmount) { mFillAmount = v; MarkAsChanged(); } } }
 }
 
@@ -106,10 +89,8 @@ public class UIAtlas : MonoBehaviour
 {
     public Material spriteMaterial;
     public List<string> spriteNames = new List<string>();
-    public float pixelSize = 1f;
     public Texture texture => spriteMaterial != null ? spriteMaterial.mainTexture : null;
     public List<string> GetListOfSprites() => new List<string>(spriteNames);
-    public void MarkAsChanged() { }
 }
 
 public class UISprite : UIBasicSprite
@@ -133,40 +114,27 @@ public class UI2DSprite : UIBasicSprite
 {
     Sprite mSprite;
     public Sprite sprite2D { get => mSprite; set { if (mSprite != value) { mSprite = value; MarkAsChanged(); } } }
-    public Sprite nextSprite { get; set; }
     public override Texture mainTexture { get => mSprite != null ? mSprite.texture : mTexture; set => mTexture = value; }
 }
 
 public class UILabel : UIWidget
 {
     public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
-    public enum Effect { None, Shadow, Outline, Outline8 }
     protected string mText = "";
     public string text { get => mText; set { var v = value ?? ""; if (mText != v) { mText = v; MarkAsChanged(); } } }
     public string processedText => mText;
     public int fontSize { get; set; } = 16;
     public Overflow overflowMethod { get; set; } = Overflow.ShrinkContent;
-    public Effect effectStyle { get; set; }
-    public Color effectColor { get; set; } = Color.black;
     public bool supportEncoding { get; set; } = true;
     public int maxLineCount { get; set; }
-    public int spacingX { get; set; }
-    public int spacingY { get; set; }
     public Font trueTypeFont { get; set; }
-    public Vector2 printedSize => new Vector2(Mathf.Min(mText.Length * fontSize * 0.5f, overflowMethod == Overflow.ResizeFreely ? float.MaxValue : width), fontSize);
-    public void ProcessText() { }
-    public void UpdateNGUIText() { }
-    public void AssumeNaturalSize() { }
 }
 
 
 public class UIRoot : MonoBehaviour
 {
-    public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
     public static readonly List<UIRoot> list = new List<UIRoot>();
-    public Scaling scalingStyle = Scaling.Flexible;
-    public int manualWidth = 1280, manualHeight = 720, minimumHeight = 320, maximumHeight = 1536;
-    public bool fitWidth, fitHeight = true;
+    public int manualWidth = 1280, manualHeight = 720;
     public int activeHeight => manualHeight;
     public float pixelSizeAdjustment => 1f;
     public static float GetPixelSizeAdjustment(GameObject go) => 1f;
@@ -191,9 +159,7 @@ public class UIPanel : UIRect
     public UIDrawCall.Clipping clipping = UIDrawCall.Clipping.None;
     public OnClippingMoved onClipMove;
     public bool softBorderPadding = true;
-    public bool widgetsAreStatic, cullWhileDragging = true, alwaysOnScreen, anchorOffset;
-    public int sortingOrder, startingRenderQueue = 3000;
-    public string sortingLayerName;
+    public int sortingOrder;
 
     public override float alpha { get => mAlpha; set => mAlpha = Mathf.Clamp01(value); }
     public int depth { get => mDepth; set => mDepth = value; }
@@ -201,7 +167,6 @@ public class UIPanel : UIRect
     public Vector2 clipOffset { get => mClipOffset; set { if (!mClipOffset.Equals(value)) { mClipOffset = value; onClipMove?.Invoke(this); } } }
     public Vector2 clipSoftness { get => mClipSoftness; set => mClipSoftness = value; }
     public bool hasClipping => clipping == UIDrawCall.Clipping.SoftClip || clipping == UIDrawCall.Clipping.TextureMask;
-    public bool hasCumulativeClipping => hasClipping;
     public Vector4 finalClipRegion => clipping == UIDrawCall.Clipping.None
         ? new Vector4(0f, 0f, Screen.width, Screen.height)
         : new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w);
@@ -211,19 +176,13 @@ public class UIPanel : UIRect
     }
     public Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
     public Vector2 GetViewSize() { var c = finalClipRegion; return new Vector2(c.z, c.w); }
-    public float width => GetViewSize().x;
-    public float height => GetViewSize().y;
 
     void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     void OnDisable() => list.Remove(this);
 
     public bool IsVisible(UIWidget w) => true;
     public bool IsVisible(Vector3 worldPos) => true;
-    public bool Affects(UIWidget w) => w != null && w.panel == this;
     public void Refresh() { }
-    public void RebuildAllDrawCalls() { }
-    public void SetDirty() { }
-    public static void RefreshAll() { }
 
     public virtual Vector3 CalculateConstrainOffset(Vector2 min, Vector2 max)
     {
@@ -249,5 +208,4 @@ public class UIPanel : UIRect
         var b = NGUIMath.CalculateRelativeWidgetBounds(transform, target);
         return ConstrainTargetToBounds(target, ref b, immediate);
     }
-    public static UIPanel Find(Transform trans) => NGUITools.FindInParents<UIPanel>(trans);
 }
