@@ -48,6 +48,14 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    public static class SystemInfo
+    {
+        public static string deviceUniqueIdentifier => UnityHost.DeviceId;
+        public static string deviceModel => "StandIn";
+        public static string deviceName => "StandIn";
+        public static string operatingSystem => Environment.OSVersion.ToString();
+    }
+
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
 
     public static class Input

@@ -31,6 +31,8 @@ namespace UnityEngine
         public static RuntimePlatform Platform = RuntimePlatform.LinuxPlayer;
         public static SystemLanguage SystemLanguage = SystemLanguage.English;
         public static string Version = "1.0";
+        /// <summary>SystemInfo.deviceUniqueIdentifier (stable unless a test changes it).</summary>
+        public static string DeviceId = "standin-device-0001";
         public static int ScreenWidth = 1280, ScreenHeight = 720;
         public static Vector3 MousePosition;
         public static readonly HashSet<int> MouseButtons = new HashSet<int>();
