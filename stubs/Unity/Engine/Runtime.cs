@@ -59,7 +59,10 @@ namespace UnityEngine
             {
                 if (methodCache.TryGetValue((type, name), out var m)) return m;
                 for (var t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    m = t.GetMethods(Flags).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
+                {
+                    var ms = t.GetMethods(Flags).Where(x => x.Name == name && !x.IsGenericMethodDefinition).ToArray();
+                    m = ms.FirstOrDefault(x => x.GetParameters().Length == 0) ?? ms.FirstOrDefault(x => x.GetParameters().Length == 1);
+                }
                 methodCache[(type, name)] = m;
                 return m;
             }
@@ -195,9 +198,12 @@ namespace UnityEngine
         internal static void ProcessDestroys(bool all)
         {
             if (pendingDestroy.Count == 0) return;
-            var due = pendingDestroy.Where(p => all || p.Value <= Time.time + 1e-5f).ToList();
-            pendingDestroy.RemoveAll(p => due.Contains(p));
-            foreach (var p in due) DestroyNow(p.Key);
+            var due = new List<Object>();
+            var keep = new List<KeyValuePair<Object, float>>();
+            foreach (var p in pendingDestroy) if (all || p.Value <= Time.time + 1e-5f) due.Add(p.Key); else keep.Add(p);
+            pendingDestroy.Clear();
+            pendingDestroy.AddRange(keep);
+            foreach (var o in due) DestroyNow(o);
         }
         internal static void DestroyNow(Object obj)
         {
@@ -264,7 +270,7 @@ namespace UnityEngine
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
             var dst = new GameObject(src.name);
-            dst.activeSelfFlag = src.activeSelfFlag; dst.tag = src.tag; dst.layer = src.layer; dst.isStatic = src.isStatic; dst.hideFlags = src.hideFlags;
+            dst.activeSelfFlag = src.activeSelfFlag; dst.tag = src.tag; dst.layer = src.layer;
             map[src] = dst; map[src.trans] = dst.trans;
             dst.trans.localPosition = src.trans.localPosition; dst.trans.localRotation = src.trans.localRotation; dst.trans.localScale = src.trans.localScale;
             foreach (var c in src.components)
@@ -334,7 +340,7 @@ namespace UnityEngine
         }
 
         // ---- messages ----
-        internal static bool SendMessage(GameObject go, string method, object value, bool hasValue, SendMessageOptions options)
+        internal static bool SendMessage(GameObject go, string method, object value, bool hasValue)
         {
             bool any = false;
             if (go == null || go.destroyed) return false;
@@ -346,7 +352,6 @@ namespace UnityEngine
                 any = true;
                 Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { value ?? (m.GetParameters()[0].ParameterType.IsValueType ? Activator.CreateInstance(m.GetParameters()[0].ParameterType) : null) });
             }
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
             return any;
         }
 
