@@ -402,7 +402,17 @@ namespace Common
                 Apply(command);
                 return;
             }
-            Rewind(new KeyValuePair<PlayerCommand, bool>(command, false));
+            switch (command.buttonId)
+            {
+                case GameButton.SpawnMinions:
+                case GameButton.SetMinionLane:
+                case GameButton.Powerup:
+                case GameButton.RetreatBegin:
+                case GameButton.RetreatEnd:
+                case GameButton.ServerAnticipateBonus:
+                    Rewind(new KeyValuePair<PlayerCommand, bool>(command, false));
+                    break;
+            }
         }
 
         private void Apply(PlayerCommand command)
