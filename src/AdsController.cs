@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Video adverts. IsPlaying holds while an advert is on screen.
+/// Video adverts. No advert network is reached from here: no advert is ever available or playing.
 /// </summary>
 public class AdsController : MonoBehaviour
 {
@@ -12,5 +12,10 @@ public class AdsController : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+	}
+
+	public bool isAdvertAvailable()
+	{
+		return false;
 	}
 }

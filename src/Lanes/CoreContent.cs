@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common;
 using Messages;
 using Lanes;
-using PlayerIOClient;
 using ServiceMessages;
 using System.Xml.Serialization;
 using Amazon;

@@ -91,7 +91,8 @@ namespace Lanes.Tests.Session
 			server = null;
 			Boot(port);
 
-			Assert.True(UnityHost.RunUntil(() => errorPanel.gameObject.activeSelf, 1500));
+			Assert.True(UnityHost.RunUntil(() => errorPanel != null && !string.IsNullOrEmpty(errorPanel.errorLabel.text), 1500));
+			Assert.True(errorPanel.gameObject.activeSelf);
 			string title, body, button;
 			ConnectionError.GetErrorText(out title, out body, out button);
 			Assert.Equal(body, errorPanel.errorLabel.text);
