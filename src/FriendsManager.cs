@@ -16,4 +16,12 @@ public class FriendsManager : MonoBehaviour
 	{
 		Instance = this;
 	}
+
+	/// <summary>
+	/// Asks the lobby for the friends list again.
+	/// </summary>
+	public void ListRefresh()
+	{
+		Lanes.ClientSession.instance.Send(Model.Friends.LIST);
+	}
 }

@@ -5,7 +5,7 @@ using ServiceMessages;
 using Model;
 using System.Collections;
 using UnityEngine;
-using WarLobby;
+using GameObject = UnityEngine.GameObject;
 
 public class PanelWarLobbyManager : MonoBehaviour {
     public UILabel victories_next;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
-using GameProto;
+using game;
 using Lanes;
 using Common;
 using InGame.Utils;
