@@ -35,9 +35,8 @@ public class BloodInHud : MonoBehaviour
       
       blood.GetComponent<UIWidget>().alpha = curve.Evaluate(delta);
       
-      // curve.length is the number of keys, not the curve's duration in seconds, so the flash
-      // lasts one second per key.
-      if(delta >= curve.length)
+      // The flash lasts until the curve's last key.
+      if(delta >= curve[curve.length - 1].time)
       {
         blood.SetActive(false);
         doingBloodEffect = false;

@@ -341,11 +341,10 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
             return automatic;
         else if (type == PowerType.Active)
         {
-            // Depth is clamped to 0..chainPowerup1.Count-1, so depth 0 uses powerup1 and depth d
-            // uses chainPowerup1[d-1]. With three chain entries, depth 5 clamps to 2 and picks
-            // chainPowerup1[1]; the last chain entry is never reached. An empty chain list leaves
-            // -1, which the outer Max raises to 0.
-            depth = Math.Max(Math.Min(chainPowerup1.Count - 1, depth), 0);
+            // Depth is clamped to 0..chainPowerup1.Count, so depth 0 uses powerup1 and depth d
+            // uses chainPowerup1[d-1]. With three chain entries, depth 5 clamps to 3 and picks
+            // chainPowerup1[2].
+            depth = Math.Max(Math.Min(chainPowerup1.Count, depth), 0);
             return depth == 0 ? powerup1 : chainPowerup1[depth-1];
         }
         else if (type == PowerType.None)

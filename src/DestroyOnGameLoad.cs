@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using InGame;
-using InGame.InputProcessor;
-using InGame.Utility;
 using Lanes;
 using Common;
 using Messages;

@@ -13,6 +13,7 @@ using Lanes;
 using Model;
 using MessageType = Common.MessageType;
 using GameObject = Common.GameObject;
+using LevelData = InGame.View.LevelData;
 
 public class GameManager : MonoBehaviour
 {
@@ -264,8 +265,7 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The first invoker found is cached for the rest of the match, and nothing in this class
-	/// clears the cache, not even when a restore replaces the simulation.
+	/// The first invoker found is cached until a new simulation replaces this one (a restore).
 	/// </summary>
 	public GameObject GetPlayerInvoker()
 	{
@@ -294,7 +294,7 @@ public class GameManager : MonoBehaviour
 			FirstOrDefault();
 	}
 
-	public Globals Globals
+	public Common.Globals Globals
 	{
 		get
 		{
@@ -370,7 +370,7 @@ public class GameManager : MonoBehaviour
 	static public bool IsUnitAlive(GameObject unit)
 	{
 		// A missing unit counts as dead, and a unit at exactly zero hp counts as dead too.
-		return unit != null ? unit.Stats.hp > 0 : false;
+		return unit != null ? unit.health > 0 : false;
 	}
 
 	public float GetPowerupCooldown(UnitType unitType) {
@@ -570,12 +570,14 @@ public class GameManager : MonoBehaviour
 		PreloadCharacters();
 
 		this.simulation = new Simulation(this.gameInfo, GameModeFactory.Create(NextGameMode));
+		this.simulation.OnObjectCreated += ConnectView;
+		cachedPlayerInvoker = cachedEnemyInvoker = null;
 		this.simulation.Start();
 
 		UpdateAndBindData();
 
 		//pick another name to display its avatar
-		int initialSeed = Math.Abs(gameInfo.playersConfig[1].profile.username.GetHashCode()) % 12;
+		int initialSeed = Math.Abs(GetEnemyConfig().profile.username.GetHashCode()) % 12;
 		string enemyAvatar = "Avatars/" + initialSeed.ToString("D2");
 
 		Messenger<string>.Broadcast(MessengerEventsEnum.SET_ENEMY_AVATAR, enemyAvatar);
@@ -1173,7 +1175,7 @@ public class GameManager : MonoBehaviour
 
 	internal float GetRetreatCost()
 	{
-		return MoveComponent.GetRetreatCost(this.simulation);
+		return MoveComponent.GetRetreatCost(this.simulation, 1f);
 	}
 
 	internal bool ManyUnitsExist(String name)

@@ -321,9 +321,7 @@ public class HintViewer : MonoBehaviour {
 
 		//sort multipleBestTargets
 		if (multipleBestTargets.Count > 0) {
-			// Select(...).Any() is true whenever the list is not empty, whatever the found values
-			// are, so this branch is always the one taken here.
-			if (multipleBestTargets.Select (m => m.found).Any ()) {
+			if (multipleBestTargets.Any (m => m.found)) {
 				MoveMultipleBestTargets (multipleBestTargets);
 				foreach (var mbt in multipleBestTargets.Where (m => !m.found)) {
 					mbt.hint.visualObj.SetActive (false);

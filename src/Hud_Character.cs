@@ -125,11 +125,11 @@ public class Hud_Character : MonoBehaviour {
 
 		// ugly, but first scene does not allow changes
 		for (int i = 1; i <= 4; i++){
-            // Takes the unit type from the digit 1 to 4 in the object's name. If several digits
-            // appear, the highest one wins.
+            // Takes the unit type from the digit 1 to 4 in the object's name (1 is Unit1). If
+            // several digits appear, the highest one wins.
             if (gameObject.name.Contains(i.ToString()))
 			{
-				unitType = (UnitType) i;
+				unitType = (UnitType) (i - 1);
 			}
         }
 
@@ -189,7 +189,7 @@ public class Hud_Character : MonoBehaviour {
 			unit = FindUnit();
 		}
 
-		var unityObject = GameUtils.FindUnityGameObject(unit.gameObjectId);
+		var unityObject = CoreGame.GameUtils.FindUnityGameObject(unit.gameObjectId);
 		vm.SelectUnit(unityObject, follow);
 	}
 
@@ -222,7 +222,7 @@ public class Hud_Character : MonoBehaviour {
         var unit = FindUnit();
 	    if (unit != null)
 	    {
-            var unityObject = GameUtils.FindUnityGameObject(unit.gameObjectId);
+            var unityObject = CoreGame.GameUtils.FindUnityGameObject(unit.gameObjectId);
 	        vm.SelectUnit(unityObject, true);
             vm.laneSelectionController.Hide();
             selected = this;
@@ -277,9 +277,9 @@ public class Hud_Character : MonoBehaviour {
 
 	void SetIcon()
 	{
-		// Unit types start at 1 while the unit list starts at 0. If the player has no unit in this
-		// slot, the button stays unclickable.
-		int index = ((int)unitType) - 1;
+		// Unit1 is 0, as the unit list starts. If the player has no unit in this slot, the button
+		// stays unclickable.
+		int index = (int)unitType;
 		var playerConfig = gameManager.GetPlayerConfig();
 		if (index < playerConfig.units.Count)
 		{

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using SpecialActions;
 using Common;
 
 /// <summary>

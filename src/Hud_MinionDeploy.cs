@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Linq;
 using Lanes;
-using Lanes.Utils;
 using InGame.Utils;
 
 public class Hud_MinionDeploy : MonoBehaviour

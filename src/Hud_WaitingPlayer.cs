@@ -1,4 +1,3 @@
-using InGame.Network;
 using InGame.Utils;
 using UnityEngine;
 

@@ -146,7 +146,7 @@ class ProjectileController : MonoBehaviour
 			return deadTargetPos;
 
 		if (data.deliberateOrphan)
-			return GameUtils.GetPosition(globals, data.posx, data.lane);
+			return CoreGame.GameUtils.GetPosition(globals, data.posx, data.lane);
 		
 		if (IsOrphan())
 			return transform.position + transform.forward*globals.laneLength;
@@ -183,7 +183,7 @@ class ProjectileController : MonoBehaviour
 		}
 		else
 		{
-			deadTargetPos = GameUtils.GetPosition(GameManager.Instance.Globals, data.posx, data.lane);
+			deadTargetPos = CoreGame.GameUtils.GetPosition(GameManager.Instance.Globals, data.posx, data.lane);
 		}
 		
 		enabled = true;

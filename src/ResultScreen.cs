@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using DG.Tweening;
 using System;
 using UnityEngine.SceneManagement;
 using ServiceMessages;
+using GameObject = UnityEngine.GameObject;
 using UnityEngine.UI;
 
 public class ResultScreen : MonoBehaviour {
