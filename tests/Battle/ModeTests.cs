@@ -68,8 +68,8 @@ namespace Lanes.Tests.Battle
             Bot red = Arena.Player(1, PlayerTeam.Red, "FireInvoker", "Knight"), blue = Arena.Player(2, PlayerTeam.Blue, "WaterInvoker", "Rogue");
             PlayerProfileData winner = red.GetProfile(), loser = blue.GetProfile();
             winner.quests.Add(Quest("q_win3", "c_win3"));
-            winner.quests.Add(Quest("q_first_battle", "c_battle1"));
-            loser.quests.Add(Quest("q_first_battle", "c_battle1"));
+            winner.quests.Add(Quest("q_battles5", "c_battle5"));
+            loser.quests.Add(Quest("q_battles5", "c_battle5"));
             Simulation sim = Start(mode, red, blue);
             new SimulationQuestTriggerListener(sim, new List<PlayerProfileData> { winner, loser }, Arena.Meta);
             Arena.Deploy(sim, 2, UnitType.Unit1, 1, 40);
