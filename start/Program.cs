@@ -38,11 +38,17 @@ static class Program
 		UnityHost.LoadFirstScene("Splash");
 
 		int menuFrame = -1;
+		string shownError = null;
 		for (int frame = 0; keepRunning || frame < maxFrames; frame++)
 		{
 			UnityHost.Frame();
 			if (menuFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
 				menuFrame = frame;
+			Hud_ErrorPanel panel = UnityEngine.Object.FindObjectOfType<Hud_ErrorPanel>();
+			string error = panel != null && panel.gameObject.activeSelf ? panel.errorTitle.text + ": " + panel.errorLabel.text + " [" + panel.labelButton.text + "]" : null;
+			if (error != null && error != shownError)
+				Console.WriteLine("Error panel shows: " + error);
+			shownError = error;
 			if (!keepRunning && menuFrame >= 0 && frame - menuFrame >= 75)
 				break;
 		}
@@ -55,9 +61,11 @@ static class Program
 	}
 
 	/// <summary>
-	/// The root objects of each scene, as the scenes would hold them.
+	/// The root objects of each scene, as the scenes would hold them. The GameFlow scene's session object is kept
+	/// through later loads (the game reaches it through ClientSession.instance, PlayerProfile.Instance, ...); the
+	/// analytics, store and support singletons keep themselves.
 	/// </summary>
-	public static void DeclareScenes(int port)
+	static void DeclareScenes(int port)
 	{
 		UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.5f);
 
@@ -71,20 +79,28 @@ static class Program
 			session.AddComponent<Tutorial>();
 			session.AddComponent<GameFlow>();
 			UnityEngine.Object.DontDestroyOnLoad(session);
-
-			GameObject hud = new GameObject("Hud_ErrorPanel");
-			Hud_ErrorPanel panel = hud.AddComponent<Hud_ErrorPanel>();
-			panel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			panel.restartButton = NGUITools.AddChild(hud).AddComponent<UIButton>();
-			UnityEngine.Object.DontDestroyOnLoad(hud);
+			new GameObject("TrackingClient").AddComponent<TrackingClient>();
+			new GameObject("IAPManager").AddComponent<IAPManager>();
+			new GameObject("HelpShiftManager").AddComponent<HelpShiftManager>();
+			new GameObject("SocialManager").AddComponent<SocialManager>();
+			ErrorPanel();
 		});
 
 		UnityHost.RegisterScene("Main_Menu", () => {
-			new GameObject("Main_Menu");
-			Debug.Log("Main_Menu loaded: profile " + PlayerProfile.Instance.data.pub.id);
+			ErrorPanel();
+			Debug.Log("Main_Menu loaded: player " + PlayerProfile.Instance.data.pub.username + " (" + PlayerProfile.Instance.data.pub.id
+				+ "), " + PlayerProfile.Instance.data.units.Count + " units, server time " + CurrentServerTime.Instance.now());
 		});
+	}
+
+	static void ErrorPanel()
+	{
+		GameObject hud = new GameObject("Hud_ErrorPanel");
+		Hud_ErrorPanel panel = hud.AddComponent<Hud_ErrorPanel>();
+		panel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
+		panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
+		panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
+		panel.restartButton = NGUITools.AddChild(hud).AddComponent<UIButton>();
 	}
 
 	static int Option(string[] args, string name, int value)

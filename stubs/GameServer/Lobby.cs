@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Common;
 using InGame.Utils;
 using Lanes;
@@ -17,6 +18,11 @@ namespace GameServer
 	public class Lobby
 	{
 		public static readonly string[] CONTENT_FILES = { "content.json.gz", "metagamecontent.json.gz", "localization.json.gz" };
+
+		/// <summary>
+		/// The leader, heroes and titan a new player starts with (the leader first).
+		/// </summary>
+		public static readonly string[] STARTING_ARMY = { "FireInvoker", "Knight", "Archer", "Priest", "Golem" };
 
 		public readonly LobbyServer Server;
 		public readonly Dictionary<string, PlayerProfileData> Profiles = new Dictionary<string, PlayerProfileData>();
@@ -92,14 +98,30 @@ namespace GameServer
 			return m;
 		}
 
+		/// <summary>
+		/// A new player's profile: the project's fresh profile (Bot.CreateProfile: elo, rank) under the player's
+		/// name, every playable unit with the starting army's at level 1, the leader's totem units, three armies,
+		/// an entry per achievement, the current season, then the project's first-time rules.
+		/// </summary>
 		private PlayerProfileData NewProfile(string deviceId, string username)
 		{
-			PlayerProfileData profile = new PlayerProfileData();
+			PlayerProfileData profile = Common.Bot.CreateProfile(new Random().Next());
 			profile.device_id = deviceId;
 			profile.pub.id = Guid.NewGuid().ToString("N");
 			profile.pub.username = username;
+			foreach (UnitData unit in Meta.unitsData.Values.Where(u => !string.IsNullOrEmpty(u.token_name)))
+				profile.units.Add(new Unit { name = unit.id, level = STARTING_ARMY.Contains(unit.id) ? 1 : 0 });
+			MetaContentParser.TotemData totem = Meta.totems[STARTING_ARMY[0]];
+			profile.totem_units.Add(new Unit { name = totem.tower, level = 1 });
+			profile.totem_units.Add(new Unit { name = totem.minion, level = 1 });
+			for (int i = 0; i < 3; i++)
+				profile.armies.Add(new Army { heroes = new List<string>(STARTING_ARMY) });
+			foreach (Lanes.Achievement achievement in Meta.achievements.Values)
+				profile.achievements.Add(new ServiceMessages.Achievement { id = achievement.id });
+			profile.season = Model.Season.Current();
 			Model.Quests.FillFirstTime(profile, Meta);
 			Model.Rank.FillFirstTime(profile, Meta);
+			Model.Sponsored.Validate(profile);
 			return profile;
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using GameServer;
 using InGame.Utils;
-using Lanes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -10,41 +9,64 @@ using Xunit;
 namespace Lanes.Tests.Session
 {
 	/// <summary>
-	/// The boot from Splash through GameFlow, against the lobby stand-in on a free port of 127.0.0.1.
+	/// The boot from Splash through GameFlow to Main_Menu, against the lobby stand-in on a free port of 127.0.0.1.
 	/// </summary>
 	public class BootTests : IDisposable
 	{
+		private static readonly string shippedContent = Path.Combine(AppContext.BaseDirectory, "Content");
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "lanes-session-tests", Guid.NewGuid().ToString("N"));
 		private LobbyServer server;
-		private Hud_ErrorPanel errorPanel;
+		private Lobby lobby;
+		private int port;
 
 		public BootTests()
 		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-session-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			Reset();
 			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 2;
-			Time.fixedDeltaTime = 0.04f;
 		}
 
 		public void Dispose()
 		{
 			UnityHost.Quit();
 			UnityHost.Reset();
+			StopServer();
+		}
+
+		private void Reset()
+		{
+			UnityHost.Reset();
+			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
+			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			UnityHost.RealTimeSleepMs = 2;
+			Time.fixedDeltaTime = 0.04f;
+		}
+
+		private void StartServer(string contentDir = null)
+		{
+			server = new LobbyServer(port) { Log = line => { } };
+			lobby = new Lobby(server, contentDir ?? shippedContent, "127.0.0.1:5055");
+			server.Start();
+			port = server.Port;
+		}
+
+		private void StopServer()
+		{
 			if (server != null)
 				server.Stop();
+			server = null;
 		}
 
-		private int StartServer()
+		private static Hud_ErrorPanel ErrorPanel()
 		{
-			server = new LobbyServer(0) { Log = line => { } };
-			new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
-			server.Start();
-			return server.Port;
+			var hud = new UnityEngine.GameObject("Hud_ErrorPanel");
+			var panel = hud.AddComponent<Hud_ErrorPanel>();
+			panel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
+			return panel;
 		}
 
-		private void Boot(int port)
+		private void Boot()
 		{
 			UnityHost.RegisterScene("Splash", () => new UnityEngine.GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
 			UnityHost.RegisterScene("GameFlow", () => {
@@ -57,58 +79,123 @@ namespace Lanes.Tests.Session
 				session.AddComponent<Tutorial>();
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
-				var hud = new UnityEngine.GameObject("Hud_ErrorPanel");
-				errorPanel = hud.AddComponent<Hud_ErrorPanel>();
-				errorPanel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
-				errorPanel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
-				errorPanel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
-				UnityEngine.Object.DontDestroyOnLoad(hud);
+				ErrorPanel();
 			});
-			UnityHost.RegisterScene("Main_Menu", () => new UnityEngine.GameObject("Main_Menu"));
+			UnityHost.RegisterScene("Main_Menu", () => ErrorPanel());
 			UnityHost.LoadFirstScene("Splash");
+		}
+
+		private static bool InMenu()
+		{
+			return SceneManager.GetActiveScene().name == "Main_Menu";
+		}
+
+		private static string ShownError()
+		{
+			var panel = UnityEngine.Object.FindObjectOfType<Hud_ErrorPanel>();
+			return panel == null ? null : panel.errorLabel.text;
 		}
 
 		[Fact]
 		public void BootReachesMainMenuWithProfileAndContent()
 		{
-			Boot(StartServer());
+			StartServer();
+			Boot();
 
-			Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Main_Menu", 1500));
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
 			Assert.True(ClientSession.IsConnected);
 			Assert.True(Downloader.AllDownloaded);
-			Assert.Equal(server.Port, ClientSession.instance.tcpPort);
+			Assert.Equal(lobby.Profiles[UnityHost.DeviceId].pub.id, PlayerProfile.Instance.data.pub.id);
 			Assert.Equal(PlayerProfile.Instance.data.pub.id, ClientSession.instance.UserId);
 			Assert.NotEqual("TID_YOU", LocUtils.Localize("TID_YOU"));
-			// The content is kept with its checksums for the next login.
-			Assert.Equal(3, Downloader.LoadContentChecksum().Count);
 		}
 
 		[Fact]
-		public void WithNoServerTheErrorPanelShowsConnectionErrorText()
+		public void WithNoServerTheErrorPanelShowsConnectionErrorTextAndItsRestartLogsIn()
 		{
-			int port = StartServer();
-			server.Stop();
-			server = null;
-			Boot(port);
+			StartServer();
+			StopServer();
+			Boot();
 
-			Assert.True(UnityHost.RunUntil(() => errorPanel != null && !string.IsNullOrEmpty(errorPanel.errorLabel.text), 1500));
-			Assert.True(errorPanel.gameObject.activeSelf);
+			Assert.True(UnityHost.RunUntil(() => !string.IsNullOrEmpty(ShownError()), 1500));
 			string title, body, button;
 			ConnectionError.GetErrorText(out title, out body, out button);
-			Assert.Equal(body, errorPanel.errorLabel.text);
-			Assert.Equal(title, errorPanel.errorTitle.text);
-			Assert.NotEqual("Main_Menu", SceneManager.GetActiveScene().name);
+			Hud_ErrorPanel panel = UnityEngine.Object.FindObjectOfType<Hud_ErrorPanel>();
+			Assert.True(panel.gameObject.activeSelf);
+			Assert.Equal(title, panel.errorTitle.text);
+			Assert.Equal(body, panel.errorLabel.text);
+			Assert.False(InMenu());
+
+			StartServer();
+			panel.OnRestartClick();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+			Assert.True(ClientSession.IsConnected);
+		}
+
+		[Fact]
+		public void ALostConnectionLogsInAgain()
+		{
+			StartServer();
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+
+			StopServer();
+			StartServer();
+			Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey(UnityHost.DeviceId) && ClientSession.IsConnected, 1500));
+			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.pub.id == lobby.Profiles[UnityHost.DeviceId].pub.id, 200));
+			Assert.Null(ShownError());
 		}
 
 		[Fact]
 		public void CurrentServerTimeFollowsTheServerClock()
 		{
-			Boot(StartServer());
+			StartServer();
 			server.ClockOffset = TimeSpan.FromHours(5);
+			Boot();
 
 			Assert.True(UnityHost.RunUntil(() => CurrentServerTime.Instance != null && CurrentServerTime.Instance.now() != DateTime.MinValue, 1500));
 			UnityHost.RunFrames(2);
-			Assert.InRange((CurrentServerTime.Instance.now() - server.Now).TotalSeconds, -3, 3);
+			Assert.InRange((CurrentServerTime.Instance.now() - server.Now).TotalSeconds, -2, 2);
+		}
+
+		[Fact]
+		public void ALanguageChangeReachesTheLobby()
+		{
+			StartServer();
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+
+			PlayerPrefs.SetString("Language", "es");
+			Assert.Equal("es", LocUtils.GetLanguage());
+			Assert.True(UnityHost.RunUntil(() => lobby.Languages[UnityHost.DeviceId] == "es", 200));
+			PlayerPrefs.DeleteKey("Language");
+			LocUtils.GetLanguage();
+		}
+
+		[Fact]
+		public void ContentKeptWithItsChecksumIsNotDownloadedAgain()
+		{
+			string copy = Path.Combine(dir, "served");
+			Directory.CreateDirectory(copy);
+			foreach (string file in Directory.GetFiles(shippedContent))
+				File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+			StartServer(copy);
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+			Assert.Equal(3, Downloader.LoadContentChecksum().Count);
+
+			// The served copies are gone; a second run of the game on this device finds its kept content.
+			UnityHost.Quit();
+			Reset();
+			File.Delete(Path.Combine(copy, "content.json"));
+			string error = null;
+			Action<string> onError = e => error = e;
+			Messenger<string>.AddListener(MessengerEventsEnum.GAME_ON_ERROR, onError);
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+			UnityHost.RunFrames(50);
+			Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, onError);
+			Assert.Null(error);
 		}
 	}
 }
