@@ -217,10 +217,9 @@ public class TrackingClient : MonoBehaviour
 		Tracking.trackCustomEvent("start_session", parameters);
 
 		int hashCodeProfile = profile.pub.id.GetHashCode ();
-		// Profiles whose id hash is a multiple of samplingRate*100 also send a balance snapshot;
-		// with rate 0.05 that is every fifth hash value, and a rate of 0 leaves the modulus as NaN
-		// so no snapshot is sent.
-		if (hashCodeProfile % (samplingRate * 100) == 0) {
+		// Profiles whose id hash is a multiple of 1/samplingRate also send a balance snapshot;
+		// with rate 0.05 that is one hash value in twenty, and a rate of 0 sends none (but for a zero hash).
+		if (hashCodeProfile % (1 / samplingRate) == 0) {
 			parameters = Tracking.Parameters();
 			Tracking.trackCustomEvent("balance_snapshot", parameters);
 		}
