@@ -3,6 +3,7 @@ using Lanes;
 using ServiceMessages;
 using System.Collections;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Friend request button. It shows the sent, blocked or already-friend label, or else the button
