@@ -45,7 +45,7 @@ static class Program
 			if (menuFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
 				menuFrame = frame;
 			Hud_ErrorPanel panel = UnityEngine.Object.FindObjectOfType<Hud_ErrorPanel>();
-			string error = panel != null && panel.gameObject.activeSelf ? panel.errorTitle.text + ": " + panel.errorLabel.text + " [" + panel.labelButton.text + "]" : null;
+			string error = panel != null && panel.gameObject.activeSelf && !string.IsNullOrEmpty(panel.errorLabel.text) ? panel.errorTitle.text + ": " + panel.errorLabel.text + " [" + panel.labelButton.text + "]" : null;
 			if (error != null && error != shownError)
 				Console.WriteLine("Error panel shows: " + error);
 			shownError = error;
