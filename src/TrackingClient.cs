@@ -22,6 +22,8 @@ public class TrackingClient : MonoBehaviour
 	}
 
 	public static TrackingClient instance = null;
+	// The country lookup service: a setting, pointed at this machine, where none answers (country "none").
+	public static string countryLookupURL = "http://127.0.0.1:1/api";
 	private static Tracking Tracking;
 	private float samplingRate;
 	private bool isInitialized;
@@ -179,7 +181,7 @@ public class TrackingClient : MonoBehaviour
 		string country_code = "none";			
 		// On a failed lookup country_code stays "none"; a successful reply must contain
 		// country.code or the lookup throws.
-		WWW www = new WWW ("http://geoip.nekudo.com/api");
+		WWW www = new WWW (countryLookupURL);
 
 		yield return www;
 		if (string.IsNullOrEmpty(www.error)) {

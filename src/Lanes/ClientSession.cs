@@ -25,6 +25,8 @@ namespace Lanes {
 		public bool localhost = false;
 		public bool useCustomIP = false;
 		public string customIP = "";
+		// Where the newest client's store address is read from: a setting, pointed at this machine.
+		public string updateInfoURL = "http://127.0.0.1:1/lanes.json";
         private Queue<Message> messages = new Queue<Message>();
 		private object locker = new object();
 
@@ -548,7 +550,7 @@ namespace Lanes {
 		private IEnumerator UpdateClient() {
 			string updateUrl = "market://details?id=com.example.lanes";
 
-			WWW serverRequest = new WWW("http://content.lanes-game.example/lanes.json");
+			WWW serverRequest = new WWW(updateInfoURL);
 			yield return serverRequest;
 			if (string.IsNullOrEmpty(serverRequest.error))
 			{

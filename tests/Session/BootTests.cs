@@ -79,6 +79,7 @@ namespace Lanes.Tests.Session
 				session.AddComponent<Tutorial>();
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
+				new UnityEngine.GameObject("TrackingClient").AddComponent<TrackingClient>();
 				ErrorPanel();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => ErrorPanel());
@@ -93,7 +94,7 @@ namespace Lanes.Tests.Session
 		private static string ShownError()
 		{
 			var panel = UnityEngine.Object.FindObjectOfType<Hud_ErrorPanel>();
-			return panel == null ? null : panel.errorLabel.text;
+			return panel == null || string.IsNullOrEmpty(panel.errorLabel.text) ? null : panel.errorLabel.text;
 		}
 
 		[Fact]
@@ -143,6 +144,27 @@ namespace Lanes.Tests.Session
 			StartServer();
 			Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey(UnityHost.DeviceId) && ClientSession.IsConnected, 1500));
 			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.pub.id == lobby.Profiles[UnityHost.DeviceId].pub.id, 200));
+			Assert.Null(ShownError());
+		}
+
+		[Fact]
+		public void AnErrorWhilePausedRestartsTheSessionOnResume()
+		{
+			StartServer();
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+
+			UnityHost.Pause(true);
+			StopServer();
+			Assert.True(UnityHost.RunUntil(() => !ClientSession.IsConnected, 200));
+			StartServer();
+			UnityHost.RunFrames(10);
+			Assert.False(lobby.Profiles.ContainsKey(UnityHost.DeviceId));
+
+			UnityHost.Pause(false);
+			Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "GameFlow", 10));
+			Assert.True(UnityHost.RunUntil(() => InMenu() && ClientSession.IsConnected, 1500));
+			Assert.Equal(lobby.Profiles[UnityHost.DeviceId].pub.id, PlayerProfile.Instance.data.pub.id);
 			Assert.Null(ShownError());
 		}
 
