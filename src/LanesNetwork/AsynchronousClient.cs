@@ -34,12 +34,14 @@ namespace LanesNetwork
 
 		public bool IsConnected
 		{
-			get { return !shutdown && tcp != null && tcp.Connected; }
+			get { return !shutdown && tcp.Connected; }
 		}
 
 		public void StartClient(Action connectedCallback)
 		{
 			this.connectedCallback = connectedCallback;
+			tcp = new TcpClient();
+			tcp.NoDelay = true;
 			Thread thread = new Thread(Run) { IsBackground = true, Name = "AsynchronousClient" };
 			thread.Start();
 		}
@@ -48,8 +50,6 @@ namespace LanesNetwork
 		{
 			try
 			{
-				tcp = new TcpClient();
-				tcp.NoDelay = true;
 				tcp.Connect(IPAddress.Parse(serverIP), port);
 				stream = tcp.GetStream();
 				Action connected = connectedCallback;
@@ -110,8 +110,7 @@ namespace LanesNetwork
 		public void ShutdownClient()
 		{
 			shutdown = true;
-			if (tcp != null)
-				tcp.Close();
+			tcp.Close();
 		}
 
 		private void Fail(string message)
@@ -119,8 +118,7 @@ namespace LanesNetwork
 			if (shutdown)
 				return;
 			shutdown = true;
-			if (tcp != null)
-				tcp.Close();
+			tcp.Close();
 			Action<string> error = errorCallback;
 			if (error != null)
 				error(message);
