@@ -37,7 +37,7 @@ namespace Lanes.Tests.Session
 			UnityHost.Reset();
 			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
 			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.RealTimeSleepMs = 2;
+			UnityHost.RealTimeSleepMs = 5;
 			Time.fixedDeltaTime = 0.04f;
 		}
 
