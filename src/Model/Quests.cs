@@ -480,7 +480,9 @@ namespace Model
 
 		private static void TrackCompleteStage(PlayerProfileData profile, QuestProgress q, int i)
 		{
-			Lanes.Quest configQuest = Lanes.Content.Quests.Keys.Contains(q.id) ? Lanes.Content.Quests[q.id] : null;
+			// Tracked only where the analytics client runs (the game client); the server shares
+			// these rules without one.
+			Lanes.Quest configQuest = TrackingClient.instance != null && Lanes.Content.Quests.Keys.Contains(q.id) ? Lanes.Content.Quests[q.id] : null;
 			if (configQuest != null)
 			{
 				TrackingClient.trackTimedCustomEvent("achieve_mission_goal", (DateTime serverTime) =>
