@@ -20,7 +20,8 @@ public class CharacterPool
     }
 
     /// <summary>
-    /// An idle instance of the prefab, made active; null when there is no such prefab.
+    /// An idle instance of the prefab, made active; null when there is no such prefab (a prefab
+    /// that is no view, without a ModelConnection, counts as missing art).
     /// </summary>
     public GameObject GetResource(string path)
     {
@@ -40,7 +41,7 @@ public class CharacterPool
     private GameObject Create(string path)
     {
         GameObject prefab = Resources.Load(path) as GameObject;
-        if (prefab == null)
+        if (prefab == null || prefab.GetComponent<ModelConnection>() == null)
         {
             return null;
         }

@@ -22,12 +22,12 @@ public abstract class GenericBar : MonoBehaviour
     protected abstract float Current(Common.GameObject model);
     protected abstract float Maximum(Common.GameObject model);
 
-    void Awake()
+    /// <summary>
+    /// The fill set in the scene, else the bar's own sprite.
+    /// </summary>
+    private UIBasicSprite Fill
     {
-        if (fill == null)
-        {
-            fill = GetComponent<UIBasicSprite>();
-        }
+        get { return fill != null ? fill : (fill = GetComponent<UIBasicSprite>()); }
     }
 
     void OnEnable()
@@ -54,12 +54,12 @@ public abstract class GenericBar : MonoBehaviour
 
     public void Initialize(PlayerTeam team)
     {
-        fill.color = team == GameManager.Instance.GetPlayerTeam() ? ownColor : enemyColor;
+        Fill.color = team == GameManager.Instance.GetPlayerTeam() ? ownColor : enemyColor;
     }
 
     public void AdjustCurrentValue(float value)
     {
-        fill.fillAmount = value;
+        Fill.fillAmount = value;
     }
 
     public void AdjustDivisionBars(float maximum)

@@ -59,7 +59,8 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object FindObjectOfType(Type type) => Runtime.FindObjects(type).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Runtime.FindObjects(type).ToArray();
+        /// <summary>The array's element type is the type asked for, so callers may cast it to that array type.</summary>
+        public static Object[] FindObjectsOfType(Type type) { var found = Runtime.FindObjects(type).ToArray(); var a = (Object[])Array.CreateInstance(type, found.Length); Array.Copy(found, a, found.Length); return a; }
     }
 
     // ---- attributes the scripts carry (no behaviour) ----
