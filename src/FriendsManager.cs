@@ -11,10 +11,21 @@ public class FriendsManager : MonoBehaviour
 
 	public bool FriendsLoaded { get; private set; }
 	public List<PublicProfile> Friends = new List<PublicProfile>();
+	public List<PublicProfile> Blocked = new List<PublicProfile>();
 
 	void Awake()
 	{
 		Instance = this;
+	}
+
+	public bool IsFriend(string publicId)
+	{
+		return Friends.Exists(f => f.id == publicId);
+	}
+
+	public bool IsBlocked(string publicId)
+	{
+		return Blocked.Exists(f => f.id == publicId);
 	}
 
 	/// <summary>
