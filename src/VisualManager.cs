@@ -7,12 +7,20 @@ public class VisualManager : MonoBehaviour
 {
     public CameraController camc;
     public LaneSelectionController laneSelectionController;
+    /// <summary>
+    /// The light the power hints put on a unit that launches its power.
+    /// </summary>
+    public Projector spotlight;
 
     public static VisualManager Instance { get; private set; }
 
     void Awake()
     {
         Instance = this;
+        if (spotlight != null)
+        {
+            HintViewer.SetSpotlight(spotlight);
+        }
     }
 
     /// <summary>

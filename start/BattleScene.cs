@@ -43,6 +43,8 @@ public static class BattleScene
 		visual.camc = gameCamera.GetComponent<CameraController>();
 		visual.laneSelectionController = Child(uiRoot, "LaneSelection").AddComponent<LaneSelectionController>();
 		visual.laneSelectionController.lanes = new[] { Child(uiRoot, "Lane0", typeof(BoxCollider)), Child(uiRoot, "Lane1", typeof(BoxCollider)) };
+		visual.spotlight = new GameObject("Spotlight", typeof(Projector), typeof(SpotlightController)).GetComponent<Projector>();
+		visual.spotlight.material = new Material((Shader)null);
 
 		Child(uiRoot, "Hud_StatusText", typeof(UILabel), typeof(Hud_StatusText));
 		Child(uiRoot, "Hud_WaitingPlayer", typeof(Hud_WaitingPlayer));
