@@ -22,6 +22,8 @@ public class TrackingClient : MonoBehaviour
 	}
 
 	public static TrackingClient instance = null;
+	// The country lookup service: a setting, pointed at this machine, where none answers (country "none").
+	public static string countryLookupURL = "http://127.0.0.1:1/api";
 	private static Tracking Tracking;
 	private float samplingRate;
 	private bool isInitialized;
@@ -179,7 +181,7 @@ public class TrackingClient : MonoBehaviour
 		string country_code = "none";			
 		// On a failed lookup country_code stays "none"; a successful reply must contain
 		// country.code or the lookup throws.
-		WWW www = new WWW ("http://geoip.nekudo.com/api");
+		WWW www = new WWW (countryLookupURL);
 
 		yield return www;
 		if (string.IsNullOrEmpty(www.error)) {
@@ -217,10 +219,9 @@ public class TrackingClient : MonoBehaviour
 		Tracking.trackCustomEvent("start_session", parameters);
 
 		int hashCodeProfile = profile.pub.id.GetHashCode ();
-		// Profiles whose id hash is a multiple of samplingRate*100 also send a balance snapshot;
-		// with rate 0.05 that is every fifth hash value, and a rate of 0 leaves the modulus as NaN
-		// so no snapshot is sent.
-		if (hashCodeProfile % (samplingRate * 100) == 0) {
+		// Profiles whose id hash is a multiple of 1/samplingRate also send a balance snapshot;
+		// with rate 0.05 that is one hash value in twenty, and a rate of 0 sends none (but for a zero hash).
+		if (hashCodeProfile % (1 / samplingRate) == 0) {
 			parameters = Tracking.Parameters();
 			Tracking.trackCustomEvent("balance_snapshot", parameters);
 		}
