@@ -40,6 +40,11 @@ namespace GameServer
 		public Action<string> Log = line => Console.WriteLine("[server] " + line);
 
 		/// <summary>
+		/// Called under Lock once a client's connection has ended.
+		/// </summary>
+		public Action<LobbyConnection> Closed;
+
+		/// <summary>
 		/// Port 0 takes any free port (read it back from Port).
 		/// </summary>
 		public LobbyServer(int port = DEFAULT_PORT)
@@ -116,6 +121,9 @@ namespace GameServer
 			connection.Close();
 			lock (connections)
 				connections.Remove(connection);
+			if (Closed != null)
+				lock (Lock)
+					Closed(connection);
 		}
 	}
 
