@@ -13,7 +13,7 @@ using System;
 /// Joins the shared "MatchMaking" room with the player's rank, then waits for the server to assign
 /// a battle room.
 /// </summary>
-class MatchMakingClient : PhotonBaseClient
+public class MatchMakingClient : PhotonBaseClient
 {
 	System.Action<bool> onTrackResult;
 	DateTime timeStart;

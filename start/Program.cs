@@ -2,10 +2,13 @@
 // scene starts with (the scenes themselves are not part of the code), loads "Splash" and runs the frame loop.
 // By default it first starts the game server stand-in in this process, on 127.0.0.1.
 //
-//   dotnet run --project start [-- --no-server] [--port N] [--frames N] [--keep-running]
+//   dotnet run --project start [-- --no-server] [--port N] [--battle-port N] [--frames N] [--keep-running] [--battle]
 //
 // It stops by itself a few seconds after Main_Menu is loaded, or after --frames frames (default 3000, two minutes
 // of game time), unless --keep-running is given. Exit code 0 when Main_Menu was reached.
+// With --battle the player then clicks Launch Battle in the war lobby (a Casual battle, matchmaking, a bot),
+// deploys a hero every few seconds and plays to the result screen; it stops a few seconds after the result
+// (default --frames 6000) with exit code 0 when the battle ended with a result.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,14 +24,19 @@ static class Program
 		bool withServer = !args.Contains("--no-server");
 		bool keepRunning = args.Contains("--keep-running");
 		int port = Option(args, "--port", LobbyServer.DEFAULT_PORT);
-		int maxFrames = Option(args, "--frames", 3000);
+		bool battle = args.Contains("--battle");
+		int battlePort = Option(args, "--battle-port", BattleServer.DEFAULT_PORT);
+		int maxFrames = Option(args, "--frames", battle ? 6000 : 3000);
 
 		LobbyServer server = null;
+		BattleServer battles = null;
 		if (withServer)
 		{
 			server = new LobbyServer(port);
-			new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
+			Lobby lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:" + battlePort);
+			battles = new BattleServer(new LobbyServer(battlePort), lobby);
 			server.Start();
+			battles.Server.Start();
 		}
 
 		UnityHost.FrameTime = 0.04f;
@@ -37,21 +45,52 @@ static class Program
 		DeclareScenes(port);
 		UnityHost.LoadFirstScene("Splash");
 
-		int menuFrame = -1;
+		int menuFrame = -1, resultFrame = -1;
 		for (int frame = 0; keepRunning || frame < maxFrames; frame++)
 		{
 			UnityHost.Frame();
+			if (battles != null)
+				battles.Step();
 			if (menuFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
 				menuFrame = frame;
-			if (!keepRunning && menuFrame >= 0 && frame - menuFrame >= 75)
+			if (battle && menuFrame >= 0 && resultFrame < 0)
+				resultFrame = PlayBattle(frame, frame - menuFrame);
+			if (!keepRunning && menuFrame >= 0 && (battle ? resultFrame >= 0 && frame - resultFrame >= 100 : frame - menuFrame >= 75))
 				break;
 		}
 
 		UnityHost.Quit();
 		if (server != null)
 			server.Stop();
+		if (battles != null)
+			battles.Server.Stop();
 		Console.WriteLine(menuFrame >= 0 ? "Main_Menu reached at frame " + menuFrame : "Main_Menu not reached");
-		return menuFrame >= 0 ? 0 : 1;
+		if (battle)
+			Console.WriteLine(resultFrame >= 0 ? "Battle result at frame " + resultFrame : "No battle result");
+		return menuFrame >= 0 && (!battle || resultFrame >= 0) ? 0 : 1;
+	}
+
+	/// <summary>
+	/// The player's part in a --battle run: Launch Battle a second after the menu shows, then a hero of the three
+	/// on a lane every five seconds. The frame of the battle's result, once it is in; -1 before.
+	/// </summary>
+	static int PlayBattle(int frame, int sinceMenu)
+	{
+		if (sinceMenu == 25)
+			UICamera.Click(GameObject.Find("Button_LaunchBattle"));
+		GameManager game = GameManager.Instance;
+		if (game == null || game.GetSimulation() == null)
+			return -1;
+		if (game.GameResult != null)
+		{
+			Console.WriteLine("Battle over: winner " + game.GameResult.winner + ", the player was " + game.GetPlayerTeam() + " (" +
+				(game.GameResult.winner == game.GetPlayerTeam() ? "victory" : game.GameResult.winner == Common.PlayerTeam.None ? "draw" : "defeat") + ")");
+			return frame;
+		}
+		int battleFrame = game.GetSimulation().GetFrame();
+		if (battleFrame > 0 && battleFrame % 125 == 0)
+			game.DeployUnit((Common.UnitType)(battleFrame / 125 % 3), battleFrame / 375 % 2);
+		return -1;
 	}
 
 	/// <summary>
@@ -83,8 +122,12 @@ static class Program
 
 		UnityHost.RegisterScene("Main_Menu", () => {
 			new GameObject("Main_Menu");
+			WarLobbyScene.Build();
 			Debug.Log("Main_Menu loaded: profile " + PlayerProfile.Instance.data.pub.id);
 		});
+
+		foreach (string scene in MetaContentParser.Create().scenes.Values.Select(s => s.scene).Append("Battle_castles").Distinct())
+			UnityHost.RegisterScene(scene, BattleScene.Build);
 	}
 
 	static int Option(string[] args, string name, int value)

@@ -50,9 +50,9 @@ namespace GameServer
 			server.Closed = Leave;
 		}
 
-		public int RoomCount
+		public List<BattleRoom> Rooms
 		{
-			get { lock (Server.Lock) return rooms.Count; }
+			get { lock (Server.Lock) return rooms.Values.ToList(); }
 		}
 
 		/// <summary>
