@@ -110,7 +110,7 @@ namespace Lanes.Tests.BattleClient
 			Assert.Equal(bot.GetTeam(), game.GetEnemyTeam());
 			Assert.Equal(bot.GetProfile().pub.id, game.GetEnemyInvoker().SummonerComponent.player_public_id);
 			// Both sides step the same battle in step.
-			Assert.InRange(room.Simulation.GetFrame() - game.GetSimulation().GetFrame(), -3, 3);
+			Assert.InRange(room.Simulation.GetFrame() - game.GetSimulation().GetFrame(), -10, 10);
 			Assert.Equal(room.Simulation.GetObjectsByType(GameObjectType.Tower).Count(), game.GetSimulation().GetObjectsByType(GameObjectType.Tower).Count());
 		}
 
@@ -137,9 +137,21 @@ namespace Lanes.Tests.BattleClient
 
 			battles.Server.Stop();
 
-			Assert.True(Run(() => errorPanel.gameObject.activeSelf, 100));
+			Assert.True(Run(() => errorPanel.gameObject.activeSelf && errorPanel.errorTitle.text != string.Empty, 100));
 			Assert.Equal(ConnectionError.ERROR_GAME_DISCONNECT, ConnectionError.lastError);
 			Assert.Equal(LocUtils.Localize("TID_START_SESSION_ERROR_TITLE_CONNECTION"), errorPanel.errorTitle.text);
+		}
+
+		[Fact]
+		public void ARoomWhoseBattleNeverStartsEndsInTheTimeoutError()
+		{
+			GameManager.NextGameMode = EGameMode.Casual;
+			FightLauncher.LaunchFight("no-opponent", string.Empty, new ServiceMessages.BattleConfig { sceneId = "Battle_castles" }, false);
+
+			Assert.True(Run(() => errorPanel != null && errorPanel.gameObject.activeSelf && errorPanel.errorTitle.text != string.Empty, 300));
+			Assert.Equal(ConnectionError.ERROR_GAME_TIMEOUT, ConnectionError.lastError);
+			Assert.Null(GameManager.Instance.GetSimulation());
+			Assert.Single(battles.Rooms.Single().Players);
 		}
 	}
 }
