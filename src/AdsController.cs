@@ -9,6 +9,9 @@ public class AdsController : MonoBehaviour
 
 	public static bool IsPlaying { get; private set; }
 
+	/// <summary>The sponsored hero whose advert was watched last.</summary>
+	public string heroName;
+
 	void Awake()
 	{
 		instance = this;

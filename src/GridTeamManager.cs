@@ -57,7 +57,7 @@ public class GridTeamManager : MonoBehaviour {
 
     void Start()
     {
-        PlayerData pData = PlayerProfile.Instance.data;
+        ServiceMessages.PlayerProfileData pData = PlayerProfile.Instance.data;
         if (pData == null || pData.armies.Count < 1)
             return;
     }

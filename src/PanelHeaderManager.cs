@@ -3,6 +3,7 @@ using System.Linq;
 using Common;
 using ServiceMessages;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Drives which top-level menu panel is shown, keeps the camera, back button and avatar widget in

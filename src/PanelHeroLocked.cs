@@ -2,6 +2,8 @@ using UnityEngine;
 using Lanes;
 using Common;
 using Model;
+using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Panel for a hero not yet unlocked, switching between the token requirement and the hero info

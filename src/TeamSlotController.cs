@@ -6,6 +6,7 @@ using ServiceMessages;
 using Lanes;
 using Common;
 using Model;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Handler for the teams slots (c1, c2, c3).
@@ -390,13 +391,11 @@ public class TeamSlotController : UIDragDropItem
 		slotTarget.goHero = goHero;
 		slotTarget.heroName = heroName;
 
-		// The category icon, upgrade notification and progress bar are set on this slot even when
-		// slotTarget is another slot.
-		unit_category_icon.spriteName = UnitCategory.spriteName(unit.name);
+		slotTarget.unit_category_icon.spriteName = UnitCategory.spriteName(unit.name);
 
 		SetElementColor (heroName, slotTarget);
 
-		notification.SetActive(Model.Unit.CanUpgrade(unit.name, profile.data, Lanes.Content.Parser));
+		slotTarget.notification.SetActive(Model.Unit.CanUpgrade(unit.name, profile.data, Lanes.Content.Parser));
 		var isSponsored = Model.Sponsored.IsSponsored(profile.data, Lanes.Content.Parser, heroName);
 		var levelToShow = isSponsored ? Model.Sponsored.GetLevel(profile.data, heroName) : unit.level;
 		slotTarget.level_value.text = InGame.Utils.LocUtils.Localize("TID_LEVEL_CHAR") + levelToShow;
@@ -404,12 +403,12 @@ public class TeamSlotController : UIDragDropItem
 		slotTarget.enabled = true;
 
 		Upgrade upgrade = Model.Unit.FindUpgrade(heroName, profile.data, Lanes.Content.Parser);
-		if (upgrade != null && bar_fill != null)
+		if (upgrade != null && slotTarget.bar_fill != null)
 		{
 			int numTokens = Lanes.UnitExtensions.GetNumTokens(profile.data, Lanes.Content.Parser, heroName);
 			// Fraction of tokens owned over the first cost entry, for example 5 of 20 tokens gives
 			// 0.25.
-			bar_fill.fillAmount = ((float)numTokens / (float)upgrade.cost.tokens[0].quantity);
+			slotTarget.bar_fill.fillAmount = ((float)numTokens / (float)upgrade.cost.tokens[0].quantity);
 		}
 
 		Parameters parameters = new Parameters();

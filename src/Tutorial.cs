@@ -51,4 +51,13 @@ public class Tutorial : MonoBehaviour
 	{
 		tutorialId = null;
 	}
+
+	/// <summary>
+	/// Leaves the current step and turns the tutorial on (or off) for the step the caller names next.
+	/// </summary>
+	public void ResetCurrent(bool enable)
+	{
+		Reset();
+		enabled = enable;
+	}
 }

@@ -4,6 +4,7 @@ using Common;
 using Model;
 using Inventory;
 using Messages;
+using GameObject = UnityEngine.GameObject;
 
 public class WarLobbySlotController : MonoBehaviour {
 	

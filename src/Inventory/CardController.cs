@@ -2,6 +2,7 @@ using Common;
 using InGame.Utils;
 using ServiceMessages;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 namespace Inventory {
 /// <summary>

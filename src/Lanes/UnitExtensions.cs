@@ -60,5 +60,13 @@ namespace Lanes
 		{
 			return (int)Model.Unit.GetTier(unit.name, Content.Parser);
 		}
+
+		/// <summary>
+		/// The unit is offered to the player: its content entry is not disabled.
+		/// </summary>
+		public static bool isAvailable(this ServiceMessages.Unit unit)
+		{
+			return !Content.UnitsData[unit.name].disabled;
+		}
 	}
 }
