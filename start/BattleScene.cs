@@ -145,7 +145,7 @@ public static class BattleScene
 	/// The view prefabs: one character and one tower per unit of the content (by its prefab name), the default
 	/// tower and bonuses, the unit bars and the power hint.
 	/// </summary>
-	static void RegisterPrefabs()
+	public static void RegisterPrefabs()
 	{
 		var names = new HashSet<string> { "PerformantCharacter" };
 		foreach (var unit in Lanes.Content.UnitsData.Values)

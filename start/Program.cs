@@ -127,7 +127,7 @@ static class Program
 
 		UnityHost.RegisterScene("Main_Menu", () => {
 			ErrorPanel();
-			WarLobbyScene.Build();
+			MenuScene.Build(WarLobbyScene.Build());
 			Debug.Log("Main_Menu loaded: player " + PlayerProfile.Instance.data.pub.username + " (" + PlayerProfile.Instance.data.pub.id
 				+ "), " + PlayerProfile.Instance.data.units.Count + " units, server time " + CurrentServerTime.Instance.now());
 		});

@@ -55,6 +55,8 @@ namespace GameServer
 			server.Handle("ProfileSetLanguage", (c, m) => { Languages[c.DeviceId] = m.GetString(0); c.Send("Received"); });
 			server.Handle("Ping", (c, m) => c.Send("Received"));
 			server.Handle("QuestsNow", (c, m) => c.Send("QuestsNow", StringDate.String(server.Now)));
+			server.Handle("ArmyUpdate", (c, m) => { Model.Army.OnArmyUpdate(m, ProfileOf(c), Meta); c.Send("Received"); });
+			server.Handle("ArmySelect", (c, m) => { ProfileOf(c).currentArmy = m.GetInt(0); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)
