@@ -84,15 +84,17 @@ public static class MenuScene
 		GameObject grid = Child(panel, "Grid Team", typeof(GridTeamManager));
 		for (int i = 0; i < 5; i++)
 		{
-			TeamSlotController slot = Child(grid, "Slot " + i, typeof(BoxCollider), typeof(UIButton), typeof(UIWidget)).AddComponent<TeamSlotController>();
+			TeamSlotController slot = Child(grid, "Slot " + i, typeof(BoxCollider), typeof(UIButton), typeof(UIWidget), typeof(TweenAlpha)).AddComponent<TeamSlotController>();
+			slot.GetComponent<TweenAlpha>().enabled = false;
 			slot.tier = i == 0 ? 0 : i == 4 ? 2 : 1;
 			slot.isEmpty = true;
 			slot.heroName = string.Empty;
+			slot.cloneOnDrag = true;
 			Fill(slot, slot.gameObject, false, "goHero");
 		}
 		PanelTeamManager cards = panel.AddComponent<PanelTeamManager>();
 		cards.HeroCardPrefab = UnityHost.CreatePrefab("Hero Card", typeof(BoxCollider), typeof(UIButton));
-		Fill(cards.HeroCardPrefab.AddComponent<HeroCardController>(), cards.HeroCardPrefab, true);
+		Fill(cards.HeroCardPrefab.AddComponent<HeroCardController>(), cards.HeroCardPrefab, true).cloneOnDrag = true;
 		Fill(cards, panel, false);
 		Child(panel, "Button Next Team", typeof(BoxCollider), typeof(UIButton)).AddComponent<ChangeTeamButton>().button_type = ChangeTeamButton.button_types.NEXT;
 		Child(panel, "Button Prev Team", typeof(BoxCollider), typeof(UIButton)).AddComponent<ChangeTeamButton>().button_type = ChangeTeamButton.button_types.PREV;

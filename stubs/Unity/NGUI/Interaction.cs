@@ -189,7 +189,8 @@ public class UICamera : MonoBehaviour
         EndTouch(touch);
     }
     /// <summary>Stand-in only: presses item, drags it by delta over target, releases it there (OnDragStart, OnDrag,
-    /// OnDragOver, OnDragEnd, OnDrop on target, OnPress false).</summary>
+    /// OnDragOver, OnDragEnd, OnDrop on target, OnPress false); after OnDragStart they go to the dragged object (a clone
+    /// when the item clones on drag).</summary>
     public static void DragAndDrop(GameObject item, GameObject target, Vector2 delta)
     {
         if (item == null || !item.activeInHierarchy || !Clickable(item)) return;
@@ -200,12 +201,12 @@ public class UICamera : MonoBehaviour
         Notify(item, "OnDragStart", null);
         touch.delta = delta; touch.totalDelta = delta;
         hoveredObject = target; touch.current = target;
-        Notify(item, "OnDrag", delta);
-        if (target != null) Notify(target, "OnDragOver", item);
-        Notify(item, "OnDragEnd", null);
+        Notify(touch.dragged, "OnDrag", delta);
+        if (target != null) Notify(target, "OnDragOver", touch.dragged);
+        Notify(touch.dragged, "OnDragEnd", null);
         isDragging = false;
-        if (target != null) Notify(target, "OnDrop", item);
-        Notify(item, "OnPress", false);
+        if (target != null) Notify(target, "OnDrop", touch.dragged);
+        Notify(touch.dragged, "OnPress", false);
         EndTouch(touch);
     }
     /// <summary>A touch reaches an object with an enabled collider; one without any collider counts as reachable

@@ -295,6 +295,8 @@ public class UIDragDropItem : MonoBehaviour
     public Restriction restriction = Restriction.None;
     public float pressAndHoldDelay = 1f;
     public bool interactable = true;
+    /// <summary>A copy is dragged (and gets the drag events); this item stays in place.</summary>
+    public bool cloneOnDrag;
 
     protected Transform mTrans, mParent;
     protected Collider mCollider;
@@ -343,6 +345,19 @@ public class UIDragDropItem : MonoBehaviour
     public virtual void StartDragging()
     {
         if (!interactable || mDragging) return;
+        if (cloneOnDrag)
+        {
+            mPressed = false;
+            var clone = NGUITools.AddChild(mTrans.parent.gameObject, gameObject);
+            clone.transform.localPosition = mTrans.localPosition;
+            if (mTouch != null) mTouch.current = mTouch.pressed = mTouch.dragged = mTouch.last = clone;
+            var item = clone.GetComponent<UIDragDropItem>();
+            item.mTouch = mTouch; item.mPressed = true; item.mDragging = true;
+            item.Start();
+            item.OnDragDropStart();
+            mTouch = null;
+            return;
+        }
         mDragging = true;
         OnDragDropStart();
     }

@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using ServiceMessages;
+using UnityEngine;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Lanes.Tests.Menus
+{
+	/// <summary>
+	/// The Main_Menu of the start (MenuScene around the war lobby) against the lobby stand-in on a free port of
+	/// 127.0.0.1: the header's panel switching and the army panel's team editing, as the player clicks and drags.
+	/// </summary>
+	public class MenuTests : IDisposable
+	{
+		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
+		private readonly Lobby lobby;
+		private PanelHeaderManager header;
+
+		public MenuTests()
+		{
+			UnityHost.Reset();
+			string dir = Path.Combine(Path.GetTempPath(), "lanes-menus-tests", Guid.NewGuid().ToString("N"));
+			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
+			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
+			UnityHost.RealTimeSleepMs = 2;
+			UnityHost.LogToConsole = false;
+			Time.fixedDeltaTime = 0.04f;
+			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
+			server.Start();
+
+			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
+			UnityHost.RegisterScene("GameFlow", () => {
+				GameObject session = new GameObject("Session");
+				ClientSession client = session.AddComponent<ClientSession>();
+				client.localhost = true;
+				client.tcpPort = server.Port;
+				session.AddComponent<PlayerProfile>();
+				session.AddComponent<CurrentServerTime>();
+				session.AddComponent<Tutorial>();
+				session.AddComponent<GameFlow>();
+				UnityEngine.Object.DontDestroyOnLoad(session);
+			});
+			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
+			UnityHost.LoadFirstScene("Splash");
+			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
+		}
+
+		public void Dispose()
+		{
+			UnityHost.Quit();
+			UnityHost.Reset();
+			server.Stop();
+		}
+
+		private PlayerProfileData ServerProfile => lobby.Profiles.Values.Single();
+
+		private static void Click(string name)
+		{
+			UICamera.Click(GameObject.Find(name));
+			UnityHost.RunFrames(10);
+		}
+
+		private static GameObject Slot(int i) => GameObject.Find("Slot " + i);
+
+		[Fact]
+		public void HeaderButtonsSwitchPanelsHighlightAndCameraView()
+		{
+			MainMenuCamera camera = MainMenuCamera.instance;
+			Assert.Same(header.panelWarLobby, header.currentPanel);
+			Assert.True(header.panelWarLobby.activeSelf);
+			Assert.False(header.panelLoading.activeSelf);
+			UnityHost.RunFrames(10);
+			Assert.Equal(camera.dummyWarLobby.position, camera.transform.position);
+			// The war lobby shows the team's heroes.
+			Assert.Equal(5, camera.warLobbyHeroPositions.Count(p => p.childCount == 2));
+
+			Click("Button Army");
+			Assert.Same(header.panelArmy, header.currentPanel);
+			Assert.True(header.panelArmy.activeSelf);
+			Assert.False(header.panelWarLobby.activeSelf);
+			Assert.True(Vector3.Distance(new Vector3(0, 2, -17.5f), camera.transform.position) < 0.01f);
+			Assert.Equal(GameObject.Find("Button Army").transform.localPosition.x, header.selectedSprite.transform.localPosition.x);
+			Assert.Equal(5, camera.warLobbyHeroPositions.Count(p => p.childCount == 1));
+
+			Click("Button Gatcha");
+			Assert.True(header.panelGatcha.activeSelf);
+			Assert.False(header.panelArmy.activeSelf);
+			Assert.Equal(camera.dummyGatcha.position, camera.transform.position);
+			Assert.Equal(0, ServerProfile.currentArmy);
+		}
+
+		[Fact]
+		public void BackKeyWithNoBackButtonOpensTheExitPrompt()
+		{
+			GameObject prompt = GameObject.Find("PopUpExit").transform.GetChild(0).gameObject;
+			Assert.False(prompt.activeSelf);
+			UnityHost.KeysDownThisFrame.Add(KeyCode.Escape);
+			UnityHost.RunFrames(1);
+			Assert.True(prompt.activeSelf);
+		}
+
+		[Fact]
+		public void SwappingTwoHeroesThenLeavingTheArmyPanelSendsTheNewTeam()
+		{
+			Click("Button Army");
+			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
+			Assert.Equal(Lobby.STARTING_ARMY.Length, GameObject.Find("Grid Team").transform.childCount);
+
+			UICamera.DragAndDrop(Slot(1), Slot(2), new Vector2(120, 0));
+			UnityHost.RunFrames(5);
+			Assert.Equal(new[] { "FireInvoker", "Archer", "Knight", "Priest", "Golem" }, GridTeamManager.instance.GetSlotNames());
+			// The dragged copy is gone; each slot shows its own hero's category.
+			Assert.Equal(Lobby.STARTING_ARMY.Length, GameObject.Find("Grid Team").transform.childCount);
+			Assert.Equal("icon_Dps", Slot(1).GetComponent<TeamSlotController>().unit_category_icon.spriteName);
+			Assert.Equal("icon_Tank", Slot(2).GetComponent<TeamSlotController>().unit_category_icon.spriteName);
+			Assert.Equal(Lobby.STARTING_ARMY, ServerProfile.armies[0].heroes);
+
+			Click("Button War Lobby");
+			Assert.True(header.panelWarLobby.activeSelf);
+			Assert.True(UnityHost.RunUntil(() => ServerProfile.armies[0].heroes[1] == "Archer", 200));
+			Assert.Equal(GridTeamManager.instance.GetSlotNames(), ServerProfile.armies[0].heroes);
+			Assert.Equal(ServerProfile.armies[0].heroes, PlayerProfile.Instance.data.armies[0].heroes);
+			Assert.Equal(Lobby.STARTING_ARMY, ServerProfile.armies[1].heroes);
+		}
+
+		[Fact]
+		public void TheTeamPagerSavesTheEditedTeamAndSelectsTheNextOnTheServer()
+		{
+			Click("Button Army");
+			UICamera.DragAndDrop(Slot(2), Slot(3), new Vector2(120, 0));
+			UnityHost.RunFrames(5);
+			Assert.False(GameObject.Find("Button Prev Team").GetComponent<Collider>().enabled);
+
+			Click("Button Next Team");
+			Assert.True(UnityHost.RunUntil(() => ServerProfile.currentArmy == 1, 200));
+			Assert.Equal(1, PlayerProfile.Instance.data.currentArmy);
+			Assert.Equal(new[] { "FireInvoker", "Knight", "Priest", "Archer", "Golem" }, ServerProfile.armies[0].heroes);
+			// The slots show the selected army, as the label does.
+			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
+			Assert.Equal("2/3", GameObject.Find("Label Current Team").GetComponent<UILabel>().text);
+
+			Click("Button Prev Team");
+			Assert.True(UnityHost.RunUntil(() => ServerProfile.currentArmy == 0, 200));
+			Assert.Equal(ServerProfile.armies[0].heroes, GridTeamManager.instance.GetSlotNames());
+		}
+	}
+}
