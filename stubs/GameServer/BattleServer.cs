@@ -194,7 +194,8 @@ namespace GameServer
 			if (Started)
 				return;
 			int id = Players.Count + 1;
-			Add(dummy ? new DummyBot(server.Lobby.Meta, id, NextTeam) : Mode.CreateBot(server.Lobby.Meta, id, NextTeam));
+			// A tutorial asks for a dummy bot too, and its mode makes the tutorial's own bot.
+			Add(dummy && !Mode.Mode.IsTutorial() ? new DummyBot(server.Lobby.Meta, id, NextTeam) : Mode.CreateBot(server.Lobby.Meta, id, NextTeam));
 		}
 
 		private void Begin()
