@@ -1,7 +1,8 @@
 namespace Common
 {
     /// <summary>
-    /// The rules' log, shared with the game server: messages below the chosen level are left out.
+    /// The rules' log, shared with the game server. Log and LogInfo are chatter (Medium unless told), printed only
+    /// when Verbosity reaches their level; warnings and errors always print.
     /// </summary>
     public static class Logger
     {
@@ -12,11 +13,11 @@ namespace Common
             Paranoid,
         }
 
-        public static Level MaxLevel = Level.Low;
+        public static Level Verbosity = Level.Low;
 
-        public static void Log(object message, Level level = Level.Low)
+        public static void Log(object message, Level level = Level.Medium)
         {
-            if (level <= MaxLevel)
+            if (level <= Verbosity)
             {
                 UnityEngine.Debug.Log(message);
             }
@@ -24,7 +25,7 @@ namespace Common
 
         public static void LogInfo(object message)
         {
-            UnityEngine.Debug.Log(message);
+            Log(message);
         }
 
         public static void LogWarning(object message)
