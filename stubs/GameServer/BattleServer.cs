@@ -1,3 +1,6 @@
+// Part of the game server stand-in (the game's real server is not rebuilt here): the battle rooms. Matchmaking assigns a
+// room; a room builds its bot and start info with the project's own game mode, steps its own Simulation, plays the bot
+// and echoes player input, and at the end updates the profiles through the mode's own rules.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+// Part of the game server stand-in (the game's real server is not rebuilt here): the lobby requests (login,
+// content, profile, clock), each handed to the project's own rules where it holds them.
 using System;
 using System.Collections.Generic;
 using System.IO;
