@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using Common;
+using GameServer;
+using Messages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Lanes.Tests.BattleViews
+{
+	/// <summary>
+	/// A Casual battle against the server stand-in's bot, played from the war lobby in the scenes the start builds:
+	/// the lobby and the battle server on free ports of 127.0.0.1, each frame of the client followed by one of the
+	/// battle server, as the start runs them.
+	/// </summary>
+	public class BattleViewTests : IDisposable
+	{
+		private readonly LobbyServer lobbyServer = new LobbyServer(0) { Log = line => { } };
+		private readonly BattleServer battles;
+		private GameManager game;
+
+		public BattleViewTests()
+		{
+			UnityHost.Reset();
+			string dir = Path.Combine(Path.GetTempPath(), "lanes-battleview-tests", Guid.NewGuid().ToString("N"));
+			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
+			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
+			UnityHost.RealTimeSleepMs = 1;
+			UnityHost.LogToConsole = false;
+			Time.fixedDeltaTime = 0.04f;
+
+			LobbyServer battleServer = new LobbyServer(0);
+			battleServer.Start();
+			Lobby lobby = new Lobby(lobbyServer, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:" + battleServer.Port);
+			battles = new BattleServer(battleServer, lobby);
+			battleServer.Log = line => { };
+			lobbyServer.Start();
+
+			UnityHost.RegisterScene("Splash", () => new UnityEngine.GameObject("Splash").AddComponent<Splash>().delay = 0.1f);
+			UnityHost.RegisterScene("GameFlow", () => {
+				var session = new UnityEngine.GameObject("Session");
+				var client = session.AddComponent<ClientSession>();
+				client.localhost = true;
+				client.tcpPort = lobbyServer.Port;
+				session.AddComponent<PlayerProfile>();
+				session.AddComponent<CurrentServerTime>();
+				session.AddComponent<Tutorial>();
+				session.AddComponent<GameFlow>();
+				UnityEngine.Object.DontDestroyOnLoad(session);
+			});
+			UnityHost.RegisterScene("Main_Menu", () => WarLobbyScene.Build());
+			UnityHost.RegisterScene("Battle_castles", BattleScene.Build);
+			UnityHost.LoadFirstScene("Splash");
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu", 1500));
+			UICamera.Click(UnityEngine.GameObject.Find("Button_Casual"));
+			Assert.True(Run(() => (game = GameManager.Instance) != null && UnityEngine.GameObject.Find("HUD_Game") != null, 1500));
+		}
+
+		public void Dispose()
+		{
+			UnityHost.Quit();
+			UnityHost.Reset();
+			lobbyServer.Stop();
+			battles.Server.Stop();
+		}
+
+		/// <summary>
+		/// Frames of the client, each followed by a frame of the battle server, until the condition holds.
+		/// </summary>
+		private bool Run(Func<bool> condition, int maxFrames)
+		{
+			for (int i = 0; i < maxFrames && !condition(); i++)
+			{
+				UnityHost.Frame();
+				battles.Step();
+			}
+			return condition();
+		}
+
+		[Fact]
+		public void HeroDeployedFromItsButtonEntersOnlyWithTheServersEchoAndGetsItsView()
+		{
+			PlayerCommand echo = null;
+			int playerId = game.GetPlayerConfig().connection.id;
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().OnMessage += (sender, m) => {
+				PlayerCommand command = new PlayerCommand();
+				if (m.Type == "ServerCreateCommand")
+					command.ParseFromMessage(m);
+				if (command.buttonId == GameButton.SpawnUnit && command.playerId == playerId)
+					echo = command;
+			};
+			Assert.All(game.GetSimulation().GetObjects(), o => Assert.Equal(o, CoreGame.GameUtils.FindUnityGameObject(o.gameObjectId).GetComponent<ModelConnection>().model));
+
+			UICamera.Click(UnityEngine.GameObject.Find("Hud_HeroDeploy1"));
+			UICamera.Click(UnityEngine.GameObject.Find("Lane1"));
+			Common.GameObject hero = null;
+			Assert.True(Run(() => (hero = game.GetPlayerUnit(UnitType.Unit1)) != null || echo != null && game.GetSimulation().GetFrame() > echo.frame + 5, 200));
+
+			Assert.NotNull(echo);
+			Assert.NotNull(hero);
+			Assert.Equal(echo.objectId, hero.gameObjectId);
+			Assert.Equal(game.GetPlayerTeam() == PlayerTeam.Red ? 1 : 0, hero.lane);
+			MinionView view = CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId).GetComponent<MinionView>();
+			Assert.Equal(hero, view.GetComponent<ModelConnection>().model);
+			Assert.NotEqual(MinionView.State.Dead, view.GetState());
+
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentKill", hero.gameObjectId);
+			Assert.True(Run(() => view.GetState() == MinionView.State.Dead, 100));
+			Assert.False(GameManager.IsUnitAlive(hero));
+			Assert.True(Run(() => !view.gameObject.activeSelf, 200));
+			Assert.Null(game.GetPlayerUnit(UnitType.Unit1));
+		}
+		/// <summary>
+		/// The server's full state replaces the battle: every object of the new simulation has its view, no view
+		/// is left bound to an object of the old one, and the leaders are the new simulation's.
+		/// </summary>
+		[Fact]
+		public void RestoreRebuildsTheBattleAndItsViews()
+		{
+			Simulation before = game.GetSimulation();
+			Common.GameObject invoker = game.GetPlayerInvoker();
+			Assert.True(Run(() => before.GetObjectsByType(GameObjectType.Minion).Count() >= 4, 500));
+
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentRestore");
+			Assert.True(Run(() => game.GetSimulation() != before, 100));
+			UnityHost.Frame();
+
+			var objects = game.GetSimulation().GetObjects().ToList();
+			Assert.True(objects.Count(o => o.type == GameObjectType.Minion) >= 4);
+			Assert.Contains(game.GetPlayerInvoker(), objects);
+			Assert.NotSame(invoker, game.GetPlayerInvoker());
+			Assert.All(objects, o => Assert.Equal(o, CoreGame.GameUtils.FindUnityGameObject(o.gameObjectId).GetComponent<ModelConnection>().model));
+			Assert.All(UnityEngine.Object.FindObjectsOfType<ModelConnection>(), view => Assert.Contains(view.model, objects));
+		}
+	}
+}
