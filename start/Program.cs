@@ -122,6 +122,7 @@ static class Program
 			new GameObject("IAPManager").AddComponent<IAPManager>();
 			new GameObject("HelpShiftManager").AddComponent<HelpShiftManager>();
 			new GameObject("SocialManager").AddComponent<SocialManager>();
+			LoadingScreen();
 			ErrorPanel();
 		});
 
@@ -134,6 +135,18 @@ static class Program
 
 		foreach (string scene in MetaContentParser.Create().scenes.Values.Select(s => s.scene).Append("Battle_castles").Distinct())
 			UnityHost.RegisterScene(scene, () => { ErrorPanel(); BattleScene.Build(); });
+	}
+
+	/// <summary>
+	/// The loading screen GameFlow shows while the session starts: the logo and contact, or a loading tip.
+	/// </summary>
+	static void LoadingScreen()
+	{
+		LoadingTips loading = new GameObject("Loading").AddComponent<LoadingTips>();
+		loading.logo = NGUITools.AddChild(loading.gameObject);
+		loading.email = NGUITools.AddChild(loading.gameObject);
+		loading.tips = NGUITools.AddChild(loading.gameObject);
+		loading.tips.AddComponent<TipsLabelController>().label = loading.tips.AddComponent<UILabel>();
 	}
 
 	static void ErrorPanel()
