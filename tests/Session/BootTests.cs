@@ -219,5 +219,18 @@ namespace Lanes.Tests.Session
 			Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, onError);
 			Assert.Null(error);
 		}
+
+		[Fact]
+		public void WithTutorialsOnANewPlayerBootsIntoTheFirstTutorialBattle()
+		{
+			PlayerPrefs.SetString("tutorial", bool.TrueString);
+			StartServer();
+			Boot();
+
+			Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_castles", 1500));
+			Assert.Equal("FirstBattle", Tutorial.Instance.tutorialId);
+			Assert.Equal(Common.EGameMode.Tutorial0, GameManager.NextGameMode);
+			Assert.Equal("Tutorial", PhotonGameClient.BattleConfig.sceneId);
+		}
 	}
 }
