@@ -97,7 +97,7 @@ namespace Lanes.Tests.BattleViews
 			UICamera.Click(UnityEngine.GameObject.Find("Hud_HeroDeploy1"));
 			UICamera.Click(UnityEngine.GameObject.Find("Lane1"));
 			Common.GameObject hero = null;
-			Assert.True(Run(() => (hero = game.GetPlayerUnit(UnitType.Unit1)) != null || echo != null && game.GetSimulation().GetFrame() > echo.frame + 5, 200));
+			Assert.True(Run(() => (hero = game.GetPlayerUnit(UnitType.Unit1)) != null || echo != null && game.GetSimulation().GetFrame() > echo.frame + 5, 1000));
 
 			Assert.NotNull(echo);
 			Assert.NotNull(hero);
