@@ -1,3 +1,6 @@
+// Part of the game server stand-in (the game's real server is not rebuilt here): the battle rooms. Matchmaking assigns a
+// room; a room builds its bot and start info with the project's own game mode, steps its own Simulation, plays the bot
+// and echoes player input, and at the end updates the profiles through the mode's own rules.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -194,7 +197,8 @@ namespace GameServer
 			if (Started)
 				return;
 			int id = Players.Count + 1;
-			Add(dummy ? new DummyBot(server.Lobby.Meta, id, NextTeam) : Mode.CreateBot(server.Lobby.Meta, id, NextTeam));
+			// A tutorial asks for a dummy bot too, and its mode makes the tutorial's own bot.
+			Add(dummy && !Mode.Mode.IsTutorial() ? new DummyBot(server.Lobby.Meta, id, NextTeam) : Mode.CreateBot(server.Lobby.Meta, id, NextTeam));
 		}
 
 		private void Begin()
