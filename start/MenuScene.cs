@@ -40,7 +40,7 @@ public static class MenuScene
 		warLobby.name = "Panel War Lobby";
 		warLobby.transform.SetParent(uiRoot.transform, false);
 		PanelSelectTeamManager team = Child(warLobby.gameObject, "Select Team").AddComponent<PanelSelectTeamManager>();
-		team.slots = Enumerable.Range(0, 5).Select(i => Fill(Child(team.gameObject, "Slot " + i).AddComponent<WarLobbySlotController>())).ToArray();
+		team.slots = Enumerable.Range(0, 5).Select(i => Fill(Child(team.gameObject, "War Lobby Slot " + i).AddComponent<WarLobbySlotController>())).ToArray();
 		Fill(team);
 
 		GameObject header = Child(uiRoot, "Header");
