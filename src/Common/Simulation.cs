@@ -531,9 +531,11 @@ namespace Common
             }
             else
             {
+                // The server's state for a frame already holds what it spawned while stepping into
+                // that frame, so such a spawn is not made twice when the frame is played again.
                 GameObjectFactory factory;
                 UnitDescription description = FindDescription(command.unit, command.playerId);
-                if (description != null && factories.TryGetValue(command.playerId, out factory))
+                if (description != null && container.FindAny(command.objectId) == null && factories.TryGetValue(command.playerId, out factory))
                 {
                     CreateSpawned(description, factory, command.laneId, command.posx, command.objectId).ForEach(Add);
                 }
