@@ -3,6 +3,7 @@ using System.Collections;
 using Model;
 using Lanes;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Waits for the new-hero event, then shows the unlock popup after a delay and marks the hero as no

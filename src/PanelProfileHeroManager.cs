@@ -6,8 +6,8 @@ using Model;
 using Common;
 using ServiceMessages;
 using Lanes;
-using Junk;
 using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 public class PanelProfileHeroManager : MonoBehaviour {
 	public GameObject buttonSpeedUp;

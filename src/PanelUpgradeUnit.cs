@@ -3,7 +3,6 @@ using Model;
 using Messages;
 using ServiceMessages;
 using Lanes;
-using Junk;
 using InGame.Utils;
 
 public class PanelUpgradeUnit : MonoBehaviour 

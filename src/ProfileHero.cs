@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using ServiceMessages;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Hero detail panel. All lookups key on CurrentHero.id, so every refresh shows whichever hero is

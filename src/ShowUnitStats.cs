@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ServiceMessages;
 using Common;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 public static class ShowUnitStats
 {

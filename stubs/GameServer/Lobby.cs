@@ -59,6 +59,9 @@ namespace GameServer
 			server.Handle("QuestsNow", (c, m) => c.Send("QuestsNow", StringDate.String(server.Now)));
 			server.Handle("ArmyUpdate", (c, m) => { Model.Army.OnArmyUpdate(m, ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("ArmySelect", (c, m) => { ProfileOf(c).currentArmy = m.GetInt(0); c.Send("Received"); });
+			server.Handle("UnitUpgrade", (c, m) => { Model.Unit.Upgrade(m.GetString(0), ProfileOf(c), Meta, server.Now); c.Send("Received"); });
+			server.Handle("UnitIsUpgradeReady", (c, m) => c.Send("UnitIsUpgradeReady", Model.Unit.IsUpgradeReady(ProfileOf(c), Meta, server.Now)));
+			server.Handle(Model.Unit.PAY_GEMS_TO_UPGRADE, (c, m) => { Model.Unit.PayGemsToUpgrade(ProfileOf(c), Meta, server.Now); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)

@@ -1,0 +1,122 @@
+// The hero part of the "Main_Menu" scene that Unity's scene file and prefabs would hold: the hero profile panel the
+// header opens for a hero (PanelProfileHeroManager with the profile, the locked hero panel, the info and unlock popups,
+// the upgrade panel with its timer and speed-up, the ability and minion panels and their popups), the speed-up's gem
+// payment, the hero cards' upgrade overlay, the player's XP in the header and the player level-up popup.
+// MenuScene.Build calls HeroScene.Build(header) once the header and its panels are there.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class HeroScene
+{
+	public static void Build(PanelHeaderManager header)
+	{
+		new GameObject("PayGemsToUpgrade", typeof(PayGemsToUpgradeController));
+		// The profile shows the hero's model, framed by its mesh.
+		foreach (string name in Lanes.Content.UnitsData.Values.Select(u => u.prefab).Distinct())
+			UnityHost.CreatePrefab("Mesh", typeof(SkinnedMeshRenderer)).transform.SetParent(((GameObject)Resources.Load("Characters/" + name)).transform, false);
+		GameObject panel = header.panelProfileHero;
+		PanelProfileHeroManager manager = panel.AddComponent<PanelProfileHeroManager>();
+		manager.panelHeader = header.gridButtons.gameObject;
+		manager.back_button = header.backButton;
+		Fill(manager);
+		Button(manager.buttonUpgradeShowPopUp, manager.OnButtonOpenPopupUpgrade);
+		Button(manager.buttonSpeedUp, manager.OnButtonSpeedUpPressed);
+		manager.remaining_time_upgrade.transform.SetParent(manager.buttonSpeedUp.transform, false);
+		manager.remaining_time_upgrade.gameObject.AddComponent<TimerHeroUpgrade>();
+
+		PanelUpgradeUnit upgrade = Fill(manager.UpgradePanel.AddComponent<PanelUpgradeUnit>());
+		upgrade.grid_requeriments.gameObject.AddComponent<UIGrid>();
+		upgrade.grid_requeriments.prefab = Prefab("Requirement", "current_value", typeof(UILabel), "icon", typeof(UISprite));
+		upgrade.unit_dps_mod_next.gameObject.AddComponent<Tooltip>();
+		Button(upgrade.button.gameObject, manager.OnButtonUpgradePressed);
+		Fill(manager.popupUpgradeCompleted.AddComponent<PopupLevelUpComplete>()).unit_new_dps.gameObject.AddComponent<Tooltip>();
+
+		ProfileHero profile = Fill(manager.panelProfileHero.AddComponent<ProfileHero>());
+		foreach (GameObject tip in new[] { profile.unit_element_tooltip, profile.unit_category_tooltip, profile.unit_dps_object })
+			tip.AddComponent<Tooltip>();
+
+		NavigationController navigation = panel.AddComponent<NavigationController>();
+		navigation.panelHeroLocked = manager.panelLocked;
+		navigation.panelProfileHero = manager.panelProfileHero;
+		navigation.containerOptNavigations = manager.containerOptNavigations;
+		navigation.backButton = header.backButton;
+		Fill(navigation);
+		PanelHeroLocked locked = manager.panelLocked.AddComponent<PanelHeroLocked>();
+		locked.navigationInfoButton = Child(manager.containerOptNavigations, "Button Info");
+		Fill(locked).body_req_parent.AddComponent<UILabel>();
+		FillGridIconsDescHero icons = locked.scrollViewIcons.AddComponent<FillGridIconsDescHero>();
+		icons.grid = Child(locked.scrollViewIcons, "grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		icons.iconPrefab = UnityHost.CreatePrefab("Skill Icon", typeof(UISprite));
+		Fill(navigation.panelHeroInfo.AddComponent<PanelInfo>());
+		PopupHeroUnlocked unlocked = navigation.panelHeroUnlocked.AddComponent<PopupHeroUnlocked>();
+		unlocked.navigation_options = manager.containerOptNavigations;
+		unlocked.back_button = header.backButton;
+		Fill(unlocked);
+		panel.AddComponent<HeroIsNew>().popup_hero_unlocked = navigation.panelHeroUnlocked;
+
+		foreach (GameObject go in new[] { manager.UpgradePanel, manager.popupUpgradeCompleted, manager.popupTrainingBusy, manager.panelLocked,
+			manager.buttonSpeedUp, navigation.panelHeroInfo, navigation.panelHeroUnlocked })
+			go.SetActive(false);
+
+		// The hero cards of the army panel show the running upgrade with its speed-up and ready buttons.
+		GameObject card = header.panelArmy.GetComponent<PanelTeamManager>().HeroCardPrefab;
+		HeroCardUpgrading upgrading = card.AddComponent<HeroCardUpgrading>();
+		upgrading.parent = card;
+		Fill(upgrading, card, true);
+		upgrading.time_value.gameObject.AddComponent<TimerHeroUpgrade>();
+		Button(upgrading.button_speed_up, upgrading.OnButtonSpeedUpPressed);
+		Button(upgrading.button_ready, upgrading.OnButtonReadyPressed);
+	}
+
+	static void Button(GameObject go, EventDelegate.Callback onClick)
+	{
+		if (go.GetComponent<UIButton>() == null)
+			go.AddComponent<UIButton>();
+		go.AddComponent<BoxCollider>();
+		go.GetComponent<UIButton>().onClick.Add(new EventDelegate(onClick));
+	}
+
+	/// <summary>
+	/// A prefab with a part per (name, component type) pair.
+	/// </summary>
+	static GameObject Prefab(string name, params object[] parts)
+	{
+		GameObject prefab = UnityHost.CreatePrefab(name);
+		for (int i = 0; i < parts.Length; i += 2)
+			UnityHost.CreatePrefab((string)parts[i], (Type)parts[i + 1]).transform.SetParent(prefab.transform, false);
+		return prefab;
+	}
+
+	/// <summary>
+	/// What the scene file would hold in the component's own public object fields still empty: a part named after the
+	/// field, with the field's component, under parent (default: the component's object); a prefab's parts belong to it.
+	/// </summary>
+	static T Fill<T>(T component) where T : Component
+	{
+		return Fill(component, component.gameObject, false);
+	}
+
+	static T Fill<T>(T component, GameObject parent, bool prefab) where T : Component
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+		{
+			if (field.GetValue(component) != null || !(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)))
+				continue;
+			GameObject part = prefab ? UnityHost.CreatePrefab(field.Name) : Child(parent, field.Name);
+			part.transform.SetParent(parent.transform, false);
+			field.SetValue(component, field.FieldType == typeof(GameObject) ? part : field.FieldType == typeof(Transform) ? part.transform : part.AddComponent(field.FieldType));
+		}
+		return component;
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject child = NGUITools.AddChild(parent);
+		child.name = name;
+		foreach (Type type in components)
+			child.AddComponent(type);
+		return child;
+	}
+}
