@@ -1,6 +1,7 @@
 using UnityEngine;
 using ServiceMessages;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Shows the count of unopened boxes on the level-up panel and reveals the tap prompt once its

@@ -3,6 +3,7 @@ using System.Collections;
 using Model;
 using Lanes;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 public class LevelUpXP : MonoBehaviour {
     public GameObject panel_level_up;

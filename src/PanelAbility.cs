@@ -5,6 +5,7 @@ using Lanes;
 using Common;
 using Model;
 using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Upgrade panel for a hero's spell or minion ability, showing costs, stats and the upgrade button.

@@ -4,6 +4,7 @@ using Lanes;
 using Common;
 using Model;
 using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 public class PanelAbilityMaxLevel : MonoBehaviour
 {

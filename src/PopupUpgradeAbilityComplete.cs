@@ -33,8 +33,8 @@ public class PopupUpgradeAbilityComplete : MonoBehaviour
 		button_type = type;
 		var unit = Model.Unit.FindUnit(CurrentHero.id, PlayerProfile.Instance.data , false);
 		avatar.sprite2D = unit.GetAvatarS(Lanes.Avatar.Hud);
-		// Only POWERUP fills the icon and stats, but the popup is activated for every type.
-		if(button_type == AbilityButton.button_types.POWERUP)
+		// Only the spell fills the icon and stats, but the popup is activated for every type.
+		if(button_type == AbilityButton.button_types.SPELLS)
 		{
 			icon.mainTexture = Resources.Load("Powerups/" + Content.UnitsData[CurrentHero.id].prefab + "_powerup_icon") as Texture;
 			icon_base.SetActive(true);

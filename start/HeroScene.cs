@@ -27,8 +27,7 @@ public static class HeroScene
 		manager.remaining_time_upgrade.gameObject.AddComponent<TimerHeroUpgrade>();
 
 		PanelUpgradeUnit upgrade = Fill(manager.UpgradePanel.AddComponent<PanelUpgradeUnit>());
-		upgrade.grid_requeriments.gameObject.AddComponent<UIGrid>();
-		upgrade.grid_requeriments.prefab = Prefab("Requirement", "current_value", typeof(UILabel), "icon", typeof(UISprite));
+		Requirements(upgrade.grid_requeriments);
 		upgrade.unit_dps_mod_next.gameObject.AddComponent<Tooltip>();
 		Button(upgrade.button.gameObject, manager.OnButtonUpgradePressed);
 		Fill(manager.popupUpgradeCompleted.AddComponent<PopupLevelUpComplete>()).unit_new_dps.gameObject.AddComponent<Tooltip>();
@@ -56,9 +55,43 @@ public static class HeroScene
 		Fill(unlocked);
 		panel.AddComponent<HeroIsNew>().popup_hero_unlocked = navigation.panelHeroUnlocked;
 
-		foreach (GameObject go in new[] { manager.UpgradePanel, manager.popupUpgradeCompleted, manager.popupTrainingBusy, manager.panelLocked,
+		// The ability button opens the spell's or the minions' upgrade panel, or its max-level panel.
+		AbilityButton ability = profile.button_powerup.AddComponent<AbilityButton>();
+		profile.button_powerup.AddComponent<BoxCollider>();
+		Fill(ability, panel, false);
+		GameObject stat = Prefab("Stat", "icon", typeof(UISprite), "stat_value", typeof(UILabel));
+		stat.transform.GetChild(1).gameObject.AddComponent<Tooltip>();
+		ability.panelAbility.popupUpgradeComplete = Child(panel, "Popup Upgrade Ability Complete");
+		ability.panelAbility.stat_prefab = stat;
+		Fill(ability.panelAbility);
+		Requirements(ability.panelAbility.grid_requeriments);
+		Button(ability.panelAbility.button_upgrade.gameObject, ability.panelAbility.OnClick);
+		Fill(ability.panelAbility.popupUpgradeComplete.AddComponent<PopupUpgradeAbilityComplete>()).stat_prefab = stat;
+		ability.panelAbilityMaxLevel.stat_prefab = stat;
+		Fill(ability.panelAbilityMaxLevel);
+		ability.panelTotemUnitsUpgrade.popupUpgradeComplete = Child(panel, "Popup Upgrade Totem Units Complete");
+		ability.panelTotemUnitsUpgrade.stat_prefab = stat;
+		Fill(ability.panelTotemUnitsUpgrade);
+		Requirements(ability.panelTotemUnitsUpgrade.grid_requeriments);
+		Button(ability.panelTotemUnitsUpgrade.button_upgrade.gameObject, ability.panelTotemUnitsUpgrade.OnClick);
+		Fill(ability.panelTotemUnitsUpgrade.popupUpgradeComplete.AddComponent<PopupUpgradeTotemUnitsComplete>()).stat_prefab = stat;
+		ability.panelTotemUnitsMaxLevel.stat_prefab = stat;
+		Fill(ability.panelTotemUnitsMaxLevel);
+
+		foreach (GameObject go in new[] { ability.panelAbility.gameObject, ability.panelAbility.popupUpgradeComplete, ability.panelAbilityMaxLevel.gameObject,
+			ability.panelTotemUnitsUpgrade.gameObject, ability.panelTotemUnitsUpgrade.popupUpgradeComplete, ability.panelTotemUnitsMaxLevel.gameObject,
+			manager.UpgradePanel, manager.popupUpgradeCompleted, manager.popupTrainingBusy, manager.panelLocked,
 			manager.buttonSpeedUp, navigation.panelHeroInfo, navigation.panelHeroUnlocked })
 			go.SetActive(false);
+
+		// The player's level and XP in the header, and the level-up popup with its reward box (tap to continue closes it).
+		Fill(Child(header.gameObject, "XP").AddComponent<XPcontroller>());
+		LevelUpXP levelUp = new GameObject("Level Up XP").AddComponent<LevelUpXP>();
+		levelUp.panel_level_up = Child(levelUp.gameObject, "Panel Level Up");
+		Fill(levelUp);
+		GachaNotificationPanelLevelUp boxes = Fill(levelUp.panel_level_up.AddComponent<GachaNotificationPanelLevelUp>());
+		Button(boxes.tap2continue, () => levelUp.panel_level_up.SetActive(false));
+		levelUp.panel_level_up.SetActive(false);
 
 		// The hero cards of the army panel show the running upgrade with its speed-up and ready buttons.
 		GameObject card = header.panelArmy.GetComponent<PanelTeamManager>().HeroCardPrefab;
@@ -68,6 +101,12 @@ public static class HeroScene
 		upgrading.time_value.gameObject.AddComponent<TimerHeroUpgrade>();
 		Button(upgrading.button_speed_up, upgrading.OnButtonSpeedUpPressed);
 		Button(upgrading.button_ready, upgrading.OnButtonReadyPressed);
+	}
+
+	static void Requirements(GridBundles grid)
+	{
+		grid.gameObject.AddComponent<UIGrid>();
+		grid.prefab = Prefab("Requirement", "current_value", typeof(UILabel), "icon", typeof(UISprite));
 	}
 
 	static void Button(GameObject go, EventDelegate.Callback onClick)

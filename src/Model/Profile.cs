@@ -72,11 +72,12 @@ namespace Model
 			ServiceMessages.Unit unit = units.FirstOrDefault(u => u.name == name);
 			if (unit == null)
 			{
-				units.Add(new ServiceMessages.Unit { name = name, level = 1, isNew = true });
+				units.Add(new ServiceMessages.Unit { name = name, level = 1, power_level = 1, auto_level = 1, isNew = true });
 			}
 			else if (unit.level < 1)
 			{
 				unit.level = 1;
+				unit.power_level = unit.auto_level = 1;
 				unit.isNew = true;
 			}
 		}

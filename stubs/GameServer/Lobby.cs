@@ -62,6 +62,10 @@ namespace GameServer
 			server.Handle("UnitUpgrade", (c, m) => { Model.Unit.Upgrade(m.GetString(0), ProfileOf(c), Meta, server.Now); c.Send("Received"); });
 			server.Handle("UnitIsUpgradeReady", (c, m) => c.Send("UnitIsUpgradeReady", Model.Unit.IsUpgradeReady(ProfileOf(c), Meta, server.Now)));
 			server.Handle(Model.Unit.PAY_GEMS_TO_UPGRADE, (c, m) => { Model.Unit.PayGemsToUpgrade(ProfileOf(c), Meta, server.Now); c.Send("Received"); });
+			server.Handle("UnitLevelUpPowerup", (c, m) => { Model.Unit.LevelUpPowerup(m.GetString(0), ProfileOf(c), Meta); c.Send("Received"); });
+			server.Handle("LevelUpMinions", (c, m) => { Model.Unit.LevelUpMinions(m.GetString(0), ProfileOf(c), Meta); c.Send("Received"); });
+			server.Handle("UnitIsNotNew", (c, m) => { Model.Unit.UnitIsNotNew(m.GetString(0), ProfileOf(c)); c.Send("Received"); });
+			server.Handle("ProfileClaimLevelUpReward", (c, m) => { ClaimLevelUpReward(ProfileOf(c)); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)
@@ -98,6 +102,19 @@ namespace GameServer
 			c.Send("Received");
 		}
 
+		/// <summary>
+		/// The reward of the first level the player reached and has not claimed (the xp table's bundle of that level); the
+		/// last one claimed ends the level-up.
+		/// </summary>
+		private void ClaimLevelUpReward(PlayerProfileData profile)
+		{
+			if (!profile.xp_level_up)
+				return;
+			int level = Model.Profile.GetLevel(profile, Meta) - profile.xp_level_up_nlevels + 1;
+			profile.xp_level_up = --profile.xp_level_up_nlevels > 0;
+			Model.Profile.Reward(Meta.xp[level.ToString()].reward, profile, Meta);
+		}
+
 		private Message ProfileLoaded(LobbyConnection c)
 		{
 			Message m = Message.Create("ProfileLoaded");
@@ -117,7 +134,7 @@ namespace GameServer
 			profile.pub.id = Guid.NewGuid().ToString("N");
 			profile.pub.username = username;
 			foreach (UnitData unit in Meta.unitsData.Values.Where(u => !string.IsNullOrEmpty(u.token_name)))
-				profile.units.Add(new Unit { name = unit.id, level = STARTING_ARMY.Contains(unit.id) ? 1 : 0 });
+				profile.units.Add(new Unit { name = unit.id, level = STARTING_ARMY.Contains(unit.id) ? 1 : 0, power_level = STARTING_ARMY.Contains(unit.id) ? 1 : 0, auto_level = STARTING_ARMY.Contains(unit.id) ? 1 : 0 });
 			MetaContentParser.TotemData totem = Meta.totems[STARTING_ARMY[0]];
 			profile.totem_units.Add(new Unit { name = totem.tower, level = 1 });
 			profile.totem_units.Add(new Unit { name = totem.minion, level = 1 });

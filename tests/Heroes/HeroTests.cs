@@ -69,17 +69,23 @@ namespace Lanes.Tests.Heroes
 		}
 
 		/// <summary>
-		/// The server gives the player gems, tokens of a hero and iron; the client reloads its profile.
+		/// The server gives the player gems, tokens of a hero and a material; the client reloads its profile.
 		/// </summary>
-		private void Give(int gems, string hero, int tokens, int iron)
+		private void Give(int gems, string hero, int tokens, int quantity, string material = "iron")
 		{
 			ServerProfile.gems = 0;
 			Bundle bundle = new Bundle { gems = gems };
 			bundle.tokens.Add(new ServiceMessages.Token { id = lobby.Meta.unitsData[hero].token_name, quantity = tokens });
-			bundle.materials.Add(new ServiceMessages.Material { id = "iron", quantity = iron });
+			bundle.materials.Add(new ServiceMessages.Material { id = material, quantity = quantity });
 			Model.Profile.Reward(bundle, ServerProfile, lobby.Meta);
+			Reload();
+		}
+
+		private void Reload()
+		{
+			PlayerProfileData loaded = PlayerProfile.Instance.data;
 			PlayerProfile.Instance.Refresh();
-			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.gems == gems, 200));
+			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data != loaded, 200));
 		}
 
 		/// <summary>
@@ -168,6 +174,97 @@ namespace Lanes.Tests.Heroes
 			Assert.Equal(2, ServerKnight.level);
 			Assert.Null(ServerProfile.unit_upgrade);
 			Assert.Equal(0, ServerProfile.gems);
+		}
+
+		private ServiceMessages.Unit ServerUnit(string name, bool totem = false) => (totem ? ServerProfile.totem_units : ServerProfile.units).Single(u => u.name == name);
+
+		private void ClickCard(string hero)
+		{
+			Click(GameObject.Find("Button Army"));
+			Click(UnityEngine.Object.FindObjectsOfType<HeroCardController>().First(c => c.heroName == hero && c.gameObject.activeInHierarchy).gameObject);
+			Assert.True(header.panelProfileHero.activeSelf);
+		}
+
+		[Fact]
+		public void ANewHeroOpensWithTheUnlockPopupAndIsMarkedSeenOnTheServerALockedOneShowsItsToken()
+		{
+			Model.Profile.Reward(new Bundle { heroUnlock = "Rogue" }, ServerProfile, lobby.Meta);
+			Reload();
+			ClickCard("Rogue");
+			Assert.False(Profile.panelProfileHero.activeSelf);
+			Assert.False(header.backButton.activeSelf);
+			Assert.True(UnityHost.RunUntil(() => !ServerUnit("Rogue").isNew, 50));
+			GameObject popup = header.panelProfileHero.GetComponent<HeroIsNew>().popup_hero_unlocked;
+			Assert.False(popup.activeSelf);
+			Assert.True(UnityHost.RunUntil(() => popup.activeSelf, 100));
+			Assert.Equal("Rogue", popup.GetComponent<PopupHeroUnlocked>().heroName.text);
+
+			popup.SetActive(false);
+			UnityHost.RunFrames(5);
+			Assert.True(header.backButton.activeSelf);
+			ProfileHero profile = Profile.panelProfileHero.GetComponent<ProfileHero>();
+			Assert.True(profile.gameObject.activeSelf);
+			Assert.Equal("1", profile.unit_current_level.text);
+			Assert.Equal("icon_Dps", profile.unit_category_icon.spriteName);
+
+			Click(header.backButton);
+			ClickCard("Necromancer");
+			Assert.True(Profile.panelLocked.activeSelf);
+			Assert.False(Profile.panelProfileHero.activeSelf);
+			Assert.Equal("Necromancer_token2d", Profile.panelLocked.GetComponent<PanelHeroLocked>().token_icon.spriteName);
+		}
+
+		[Fact]
+		public void AHeroAboveItsSpellLevelUpgradesTheSpellOnTheServerAndTheCompletePopupShowsIt()
+		{
+			ServerUnit("Knight").level = 2;
+			Give(0, "Knight", 10, 2, "crystal");
+			OpenHero(1);
+			Click(Profile.panelProfileHero.GetComponent<ProfileHero>().button_powerup);
+			PanelAbility ability = UnityEngine.Object.FindObjectOfType<PanelAbility>();
+			Assert.True(ability.gameObject.activeSelf);
+			Assert.Equal("2", ability.level_value.text);
+			Assert.True(ability.button_upgrade.isEnabled);
+
+			Click(ability.button_upgrade.gameObject);
+			Assert.True(UnityHost.RunUntil(() => ServerUnit("Knight").power_level == 2, 200));
+			Assert.Equal(0, ServerProfile.tokens.Sum(t => t.quantity) + ServerProfile.materials.Sum(m => m.quantity));
+			Assert.False(ability.gameObject.activeSelf);
+			PopupUpgradeAbilityComplete popup = UnityEngine.Object.FindObjectOfType<PopupUpgradeAbilityComplete>();
+			Assert.Equal("2", popup.level_value.text);
+			Assert.True(popup.grid_stats.transform.childCount > 0);
+
+			// At the spell's last level the button opens the max-level panel.
+			popup.gameObject.SetActive(false);
+			ServerUnit("Knight").power_level = 5;
+			Reload();
+			Click(Profile.panelProfileHero.GetComponent<ProfileHero>().button_powerup);
+			Assert.True(Profile.panelProfileHero.GetComponent<ProfileHero>().button_powerup.GetComponent<AbilityButton>().panelAbilityMaxLevel.gameObject.activeSelf);
+			Assert.False(ability.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ALeaderAboveItsMinionsLevelsThemUpOnTheServer()
+		{
+			Give(0, "FireInvoker", 9, 2, "herb");
+			OpenHero(0);
+			Click(Profile.panelProfileHero.GetComponent<ProfileHero>().button_powerup);
+			PanelTotemUnitsUpgrade minions = UnityEngine.Object.FindObjectOfType<PanelTotemUnitsUpgrade>();
+			Assert.Equal("2", minions.level_value.text);
+			// The leader is not above its minions yet.
+			Assert.False(minions.button_upgrade.isEnabled);
+			Assert.True(minions.label_requeriment.gameObject.activeSelf);
+
+			ServerUnit("FireInvoker").level = 2;
+			Give(0, "FireInvoker", 10, 2, "herb");
+			minions.Initialize(AbilityButton.button_types.MINIONS);
+			Assert.True(minions.button_upgrade.isEnabled);
+			Click(minions.button_upgrade.gameObject);
+			Assert.True(UnityHost.RunUntil(() => ServerUnit("Footman", true).level == 2, 200));
+			Assert.Equal(9, ServerProfile.tokens.Sum(t => t.quantity));
+			PopupUpgradeTotemUnitsComplete popup = UnityEngine.Object.FindObjectOfType<PopupUpgradeTotemUnitsComplete>();
+			Assert.True(popup.gameObject.activeSelf);
+			Assert.Equal("2", popup.level_value.text);
 		}
 	}
 }
