@@ -84,13 +84,18 @@ public static class HeroScene
 			manager.buttonSpeedUp, navigation.panelHeroInfo, navigation.panelHeroUnlocked })
 			go.SetActive(false);
 
-		// The player's level and XP in the header, and the level-up popup with its reward box (tap to continue closes it).
+		// The player's level and XP in the header, and the level-up popup with its reward box: once its tween has played,
+		// tap to continue closes it, ready to play again.
 		Fill(Child(header.gameObject, "XP").AddComponent<XPcontroller>());
 		LevelUpXP levelUp = new GameObject("Level Up XP").AddComponent<LevelUpXP>();
 		levelUp.panel_level_up = Child(levelUp.gameObject, "Panel Level Up");
 		Fill(levelUp);
 		GachaNotificationPanelLevelUp boxes = Fill(levelUp.panel_level_up.AddComponent<GachaNotificationPanelLevelUp>());
-		Button(boxes.tap2continue, () => levelUp.panel_level_up.SetActive(false));
+		TweenScale tween = levelUp.panel_level_up.AddComponent<TweenScale>();
+		tween.duration = 0.5f;
+		tween.onFinished.Add(new EventDelegate(boxes.OnTweensFinished));
+		tween.onFinished.Add(new EventDelegate(boxes.showTap2continue));
+		Button(boxes.tap2continue, () => { levelUp.panel_level_up.SetActive(false); tween.ResetToBeginning(); tween.enabled = true; });
 		levelUp.panel_level_up.SetActive(false);
 
 		// The hero cards of the army panel show the running upgrade with its speed-up and ready buttons.

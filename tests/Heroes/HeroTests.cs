@@ -45,6 +45,7 @@ namespace Lanes.Tests.Heroes
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
 				new GameObject("TrackingClient").AddComponent<TrackingClient>();
+				session.AddComponent<FriendsManager>();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
 			UnityHost.LoadFirstScene("Splash");
@@ -265,6 +266,33 @@ namespace Lanes.Tests.Heroes
 			PopupUpgradeTotemUnitsComplete popup = UnityEngine.Object.FindObjectOfType<PopupUpgradeTotemUnitsComplete>();
 			Assert.True(popup.gameObject.activeSelf);
 			Assert.Equal("2", popup.level_value.text);
+		}
+
+		[Fact]
+		public void EachLevelReachedShowsItsPopupInTurnAndClaimsItsRewardOnTheServer()
+		{
+			Assert.Equal("1", GameObject.Find("XP").GetComponent<XPcontroller>().xp_level.text);
+			Model.Profile.Reward(new Bundle { xp = 160 }, ServerProfile, lobby.Meta);
+			Reload();
+			LevelUpXP levelUp = UnityEngine.Object.FindObjectOfType<LevelUpXP>();
+			Click(GameObject.Find("Button Army"));
+			Click(GameObject.Find("Button War Lobby"));
+			Assert.True(levelUp.panel_level_up.activeSelf);
+			Assert.Equal("1", levelUp.value_old.text);
+			Assert.Equal("2", levelUp.value_new.text);
+			Assert.False(levelUp.panel_level_up.GetComponent<GachaNotificationPanelLevelUp>().boxHUD.activeSelf);
+			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.xp_level_up_nlevels == 1, 200));
+			Assert.True(ServerProfile.xp_level_up);
+			Assert.Single(ServerProfile.gachas);
+
+			GameObject tap = levelUp.panel_level_up.GetComponent<GachaNotificationPanelLevelUp>().tap2continue;
+			Assert.True(UnityHost.RunUntil(() => tap.activeSelf, 50));
+			Click(tap);
+			Assert.True(levelUp.panel_level_up.activeSelf);
+			Assert.Equal("3", levelUp.value_new.text);
+			Assert.True(UnityHost.RunUntil(() => !ServerProfile.xp_level_up, 200));
+			Assert.Equal(0, ServerProfile.xp_level_up_nlevels);
+			Assert.Equal(2, ServerProfile.gachas.Count);
 		}
 	}
 }
