@@ -277,9 +277,9 @@ public class PanelQuestsController : MonoBehaviour
 		}
 		if (claimButton)
 		{
-			// Shown only for unlocked missions, and hidden when claimable if
+			// Shown only for unlocked missions, and hidden when not claimable if
 			// disableClaimIfNotCompleted is set.
-			claimButton.gameObject.SetActive(!(progress.locked && disableClaimIfLocked) && !progress.locked && !(canClaim && disableClaimIfNotCompleted));
+			claimButton.gameObject.SetActive(!(progress.locked && disableClaimIfLocked) && !progress.locked && !(!canClaim && disableClaimIfNotCompleted));
 			claimButton.isEnabled = canClaim;
 			var col = claimButton.GetComponent<UIButtonColor>().defaultColor;
 			col.a = 1;

@@ -34,7 +34,7 @@ public class QuestStageController : MonoBehaviour
 			check.SetActive(stageProgress != null && stageProgress.completed);
 		
 		if (text)
-			text.text = Model.QuestUtils.BakeConditionText(stage.text, stage.textArgs);
+			text.text = QuestUtils.BakeConditionText(stage.text, stage.textArgs);
 		
 		if (reward)
 			reward.Setup(stage.reward, stageProgress != null && stageProgress.completed && progress.locked);

@@ -33,6 +33,11 @@ namespace Lanes
 			return unit.name.GetUnitAvatar(avatar);
 		}
 
+		public static Sprite GetAvatarS(this UnitData unit, Avatar avatar)
+		{
+			return unit.id.GetUnitAvatar(avatar);
+		}
+
 		public static Sprite GetAvatarS(this Messages.UnitDescription unit, Avatar avatar)
 		{
 			return unit.name.GetUnitAvatar(avatar);
