@@ -4,7 +4,7 @@ using ServiceMessages;
 
 /// <summary>
 /// The player's profile as the lobby last sent it (ProfileLoaded). Scene singleton: the last one awoken is
-/// Instance. Each ProfileLoaded replaces data and broadcasts PROFILE_LOADED.
+/// Instance. Each ProfileLoaded is read into data and broadcasts PROFILE_LOADED.
 /// </summary>
 public class PlayerProfile : MonoBehaviour
 {
@@ -35,7 +35,8 @@ public class PlayerProfile : MonoBehaviour
 	{
 		if (m.Type == "ProfileLoaded")
 		{
-			PlayerProfileData loaded = new PlayerProfileData();
+			// Read into the profile already held: the screens keep the object they were given.
+			PlayerProfileData loaded = data ?? new PlayerProfileData();
 			loaded.ParseFromMessage(m);
 			data = loaded;
 			Messenger.Broadcast(MessengerEventsEnum.PROFILE_LOADED);

@@ -72,6 +72,7 @@ public static class MenuScene
 		foreach (GameObject panel in new[] { manager.panelNewsFeed, manager.panelArmy, manager.panelGatcha, manager.panelProfileHero,
 			manager.panelQuests, manager.panelClans, manager.panelWarningTeamEmpty, manager.panelWaitingMatch })
 			panel.SetActive(false);
+		ShopScene.Build(manager);
 		return manager;
 	}
 
@@ -108,12 +109,12 @@ public static class MenuScene
 	/// after the field, with the field's component; four parts for an object array. Parts go under parent (default: the
 	/// component's object); a prefab's parts belong to the prefab.
 	/// </summary>
-	static T Fill<T>(T component) where T : Component
+	internal static T Fill<T>(T component) where T : Component
 	{
 		return Fill(component, component.gameObject, false);
 	}
 
-	static T Fill<T>(T component, GameObject parent, bool prefab, params string[] skip) where T : Component
+	internal static T Fill<T>(T component, GameObject parent, bool prefab, params string[] skip) where T : Component
 	{
 		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
 		{
@@ -136,7 +137,7 @@ public static class MenuScene
 		return type == typeof(Transform) ? part.transform : part.AddComponent(type);
 	}
 
-	static GameObject Child(GameObject parent, string name, params Type[] components)
+	internal static GameObject Child(GameObject parent, string name, params Type[] components)
 	{
 		GameObject child = NGUITools.AddChild(parent);
 		child.name = name;

@@ -59,6 +59,11 @@ namespace GameServer
 			server.Handle("QuestsNow", (c, m) => c.Send("QuestsNow", StringDate.String(server.Now)));
 			server.Handle("ArmyUpdate", (c, m) => { Model.Army.OnArmyUpdate(m, ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("ArmySelect", (c, m) => { ProfileOf(c).currentArmy = m.GetInt(0); c.Send("Received"); });
+			server.Handle("QuestsClaim", (c, m) => { Model.Quests.Claim(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsPass", (c, m) => { Model.Quests.Pass(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsGetNext", (c, m) => { Model.Quests.GetNext(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsPayToGetNext", (c, m) => { Model.Quests.PayToGetNext(Meta, m.GetInt(0), ProfileOf(c), server.Now); c.Send("Received"); });
+			server.Handle("QuestsMarkSeenNextReady", (c, m) => { Model.Quests.MarkAsSeenNextReady(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)

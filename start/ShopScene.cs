@@ -1,0 +1,77 @@
+// The missions, gacha, shop, inventory and achievements part of the "Main_Menu" scene that Unity's scene file and
+// prefabs would hold: the missions panel (three mission tabs, the stages with their rewards, claim, skip and paid skip
+// with the skip prompt) behind its header button, and the war lobby's missions badge. MenuScene.Build calls Build.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+
+public static class ShopScene
+{
+	public static void Build(PanelHeaderManager manager)
+	{
+		manager.panelQuests.name = "Panel Quests";
+		Quests(manager.panelQuests);
+		HeaderButton(manager, manager.panelQuests);
+		MenuScene.Fill(MenuScene.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
+	}
+
+	static void HeaderButton(PanelHeaderManager manager, GameObject panel)
+	{
+		GameObject button = MenuScene.Child(manager.gridButtons.gameObject, panel.name.Replace("Panel", "Button"), typeof(BoxCollider), typeof(UIButton));
+		button.AddComponent<MenuButtonController>().panel = panel;
+	}
+
+	static void Quests(GameObject panel)
+	{
+		PanelQuestsController quests = panel.AddComponent<PanelQuestsController>();
+		quests.tasks = Enumerable.Range(0, 2).Select(i => Stage(MenuScene.Child(panel, "Stage " + i))).ToArray();
+		quests.button1 = Tab(panel, 0, quests.SetupQuest1);
+		quests.button2 = Tab(panel, 1, quests.SetupQuest2);
+		quests.button3 = Tab(panel, 2, quests.SetupQuest3);
+		quests.claimButton = Button(panel, "Button Claim", quests.Claim).GetComponent<UIButton>();
+		quests.skipButton = Skip(panel, "Button Skip", quests.Skip, null);
+		quests.paidSkipButton = Skip(panel, "Button Pay To Skip", quests.PayToSkip, quests.OnNotAffordableSkip);
+		quests.popup_confirmation_skip = MenuScene.Child(panel, "PopUp Confirmation Skip");
+		Button(quests.popup_confirmation_skip, "Button Confirm Skip", quests.ProceedSkip);
+		Button(quests.popup_confirmation_skip, "Button Cancel Skip", quests.closePopupSkip);
+		quests.popup_confirmation_skip.SetActive(false);
+		quests.this_panel = panel;
+		MenuScene.Fill(quests, panel, false);
+	}
+
+	static QuestButtonController Tab(GameObject panel, int id, EventDelegate.Callback select)
+	{
+		QuestButtonController tab = Button(panel, "Button Mission " + (id + 1), select).AddComponent<QuestButtonController>();
+		tab.id = id;
+		return MenuScene.Fill(tab);
+	}
+
+	static QuestStageController Stage(GameObject stage)
+	{
+		QuestStageController controller = MenuScene.Fill(stage.AddComponent<QuestStageController>());
+		MenuScene.Fill(MenuScene.Fill(controller.reward).gacha);
+		return controller;
+	}
+
+	static SkipButtonController Skip(GameObject panel, string name, UnityAction action, UnityAction notAffordable)
+	{
+		GameObject button = MenuScene.Child(panel, name, typeof(BoxCollider), typeof(UIButton));
+		SkipButtonController skip = button.AddComponent<SkipButtonController>();
+		skip.button = button.GetComponent<UIButton>();
+		skip.action = new UnityEvent();
+		skip.action.AddListener(action);
+		skip.onNotAffordable = new UnityEvent();
+		if (notAffordable != null)
+			skip.onNotAffordable.AddListener(notAffordable);
+		skip.button.onClick.Add(new EventDelegate(skip.Activate));
+		return MenuScene.Fill(skip);
+	}
+
+	static GameObject Button(GameObject parent, string name, EventDelegate.Callback click)
+	{
+		GameObject button = MenuScene.Child(parent, name, typeof(BoxCollider), typeof(UIButton));
+		button.GetComponent<UIButton>().onClick.Add(new EventDelegate(click));
+		return button;
+	}
+}
