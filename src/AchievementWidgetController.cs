@@ -3,7 +3,6 @@ using ServiceMessages;
 using Model;
 using Lanes;
 using InGame.Utils;
-using Analytics;
 
 public class AchievementWidgetController : MonoBehaviour 
 {

@@ -1,6 +1,8 @@
 // The missions, gacha, shop, inventory and achievements part of the "Main_Menu" scene that Unity's scene file and
 // prefabs would hold: the missions panel (three mission tabs, the stages with their rewards, claim, skip and paid skip
-// with the skip prompt) behind its header button, and the war lobby's missions badge. MenuScene.Build calls Build.
+// with the skip prompt) and the achievements panel (gem and avatar tabs with their badges, the scrolled grid of
+// achievement rows), each behind its header button, the war lobby's missions badge and the game services object.
+// MenuScene.Build calls Build.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -14,6 +16,26 @@ public static class ShopScene
 		Quests(manager.panelQuests);
 		HeaderButton(manager, manager.panelQuests);
 		MenuScene.Fill(MenuScene.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
+		HeaderButton(manager, Achievements(manager.panelQuests.transform.parent.gameObject));
+	}
+
+	static GameObject Achievements(GameObject uiRoot)
+	{
+		new GameObject("GameServicesManager", typeof(GameServicesManager));
+		GameObject panel = MenuScene.Child(uiRoot, "Panel Achievements");
+		panel.SetActive(false);
+		FillAchievements achievements = panel.AddComponent<FillAchievements>();
+		achievements.achievementPrefab = UnityHost.CreatePrefab("Achievement", typeof(UIWidget), typeof(UIDragScrollView));
+		AchievementWidgetController row = MenuScene.Fill(achievements.achievementPrefab.AddComponent<AchievementWidgetController>(), achievements.achievementPrefab, true);
+		row.claimButton.AddComponent<BoxCollider>();
+		row.claimButton.AddComponent<UIButton>().onClick.Add(new EventDelegate(row, "Claim"));
+		achievements.scrollView = MenuScene.Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		achievements.grid = MenuScene.Child(achievements.scrollView.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		achievements.ChallengeNotification = MenuScene.Child(panel, "Challenge Notification", typeof(UILabel));
+		achievements.AvatarNotification = MenuScene.Child(panel, "Avatar Notification", typeof(UILabel));
+		Button(panel, "Button Challenges", achievements.showChallenges);
+		Button(panel, "Button Avatars", achievements.showAvatars);
+		return panel;
 	}
 
 	static void HeaderButton(PanelHeaderManager manager, GameObject panel)
