@@ -1,7 +1,8 @@
 // The missions, gacha, shop, inventory and achievements part of the "Main_Menu" scene that Unity's scene file and
 // prefabs would hold: the missions panel (three mission tabs, the stages with their rewards, claim, skip and paid skip
 // with the skip prompt) and the achievements panel (gem and avatar tabs with their badges, the scrolled grid of
-// achievement rows), each behind its header button, the war lobby's missions badge and the game services object.
+// achievement rows), each behind its header button, the gem shop in the gatcha panel (its toggle, the grid the packs
+// are laid in, the pack prefab) with the store's popup, the war lobby's missions badge and the game services object.
 // MenuScene.Build calls Build.
 using System;
 using System.Linq;
@@ -17,6 +18,30 @@ public static class ShopScene
 		HeaderButton(manager, manager.panelQuests);
 		MenuScene.Fill(MenuScene.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
 		HeaderButton(manager, Achievements(manager.panelQuests.transform.parent.gameObject));
+		Gems(manager);
+	}
+
+	static void Gems(PanelHeaderManager manager)
+	{
+		GameObject gems = MenuScene.Child(manager.panelGatcha, "Panel Gems");
+		gems.SetActive(false);
+		GemsController shop = gems.AddComponent<GemsController>();
+		shop.grid_items = MenuScene.Child(gems, "Grid Gems", typeof(UIGrid)).GetComponent<UIGrid>();
+		shop.gem_button_prefab = UnityHost.CreatePrefab("Gem Pack", typeof(BoxCollider), typeof(UIButton), typeof(ShopGemsButton));
+		UIToggle toggle = manager.gemsToggle;
+		toggle.name = "Button Gems";
+		toggle.transform.SetParent(manager.panelGatcha.transform, false);
+		toggle.gameObject.AddComponent<BoxCollider>();
+		toggle.gameObject.AddComponent<UIButton>();
+		toggle.onChange.Add(new EventDelegate(() => gems.SetActive(toggle.value)));
+
+		GameObject popups = new GameObject("IAP PopUps");
+		GameObject popup = MenuScene.Child(popups, "PopUp IAP");
+		MenuScene.Child(popup, "in progress");
+		MenuScene.Child(popup, "succed");
+		MenuScene.Child(MenuScene.Child(popup, "Fail"), "label_error", typeof(UILabel));
+		popup.SetActive(false);
+		popups.AddComponent<IAPpopups>().popup = popup;
 	}
 
 	static GameObject Achievements(GameObject uiRoot)

@@ -43,6 +43,7 @@ namespace Lanes.Tests.Shop
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
 				new GameObject("TrackingClient").AddComponent<TrackingClient>();
+				new GameObject("IAPManager").AddComponent<IAPManager>();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
 			UnityHost.LoadFirstScene("Splash");
