@@ -2,7 +2,8 @@
 // prefabs would hold: the missions panel (three mission tabs, the stages with their rewards, claim, skip and paid skip
 // with the skip prompt) and the achievements panel (gem and avatar tabs with their badges, the scrolled grid of
 // achievement rows), each behind its header button, the gem shop in the gatcha panel (its toggle, the grid the packs
-// are laid in, the pack prefab) with the store's popup, the war lobby's missions badge and the game services object.
+// are laid in, the pack prefab) with the store's popup, the wish on the army panel with its wishlist drop surface, the
+// war lobby's missions badge and the game services object.
 // MenuScene.Build calls Build.
 using System;
 using System.Linq;
@@ -19,6 +20,9 @@ public static class ShopScene
 		MenuScene.Fill(MenuScene.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
 		HeaderButton(manager, Achievements(manager.panelQuests.transform.parent.gameObject));
 		Gems(manager);
+		GameObject wish = MenuScene.Child(manager.panelArmy, "Wish");
+		MenuScene.Fill(wish.AddComponent<Inventory.WishController>());
+		MenuScene.Child(wish, "wishlist", typeof(BoxCollider), typeof(UIWidget));
 	}
 
 	static void Gems(PanelHeaderManager manager)
