@@ -4,7 +4,8 @@ using ServiceMessages;
 
 /// <summary>
 /// The player's profile as the lobby last sent it (ProfileLoaded). Scene singleton: the last one awoken is
-/// Instance. Each ProfileLoaded replaces data and broadcasts PROFILE_LOADED.
+/// Instance. Each ProfileLoaded replaces data and broadcasts PROFILE_LOADED. A session taking over the logged-in
+/// client (GameFlow loaded again) broadcasts SESSION_REFRESH, on which the profile is asked for again.
 /// </summary>
 public class PlayerProfile : MonoBehaviour
 {
@@ -17,6 +18,7 @@ public class PlayerProfile : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
+		Messenger.AddListener(MessengerEventsEnum.SESSION_REFRESH, Refresh);
 	}
 
 	void Start()
@@ -27,6 +29,7 @@ public class PlayerProfile : MonoBehaviour
 
 	void OnDestroy()
 	{
+		Messenger.RemoveListener(MessengerEventsEnum.SESSION_REFRESH, Refresh);
 		if (session != null)
 			session.OnMessage -= OnMessage;
 	}

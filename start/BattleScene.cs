@@ -53,7 +53,8 @@ public static class BattleScene
 		Child(uiRoot, "EnemyAvatar", typeof(UITexture)).AddComponent<Hud_SetUITextureOnMessage>().message = MessengerEventsEnum.SET_ENEMY_AVATAR;
 		Child(uiRoot, "Label_EnemySurrendered", typeof(UILabel)).SetActive(false);
 
-		BuildHud(uiRoot);
+		GameObject hud = BuildHud(uiRoot);
+		BuildResultScreen(uiRoot, hud);
 	}
 
 	/// <summary>
@@ -129,6 +130,45 @@ public static class BattleScene
 
 		Child(hud, "Button_Retreat", typeof(BoxCollider), typeof(RetreatButtonController));
 		return hud;
+	}
+
+	static void BuildResultScreen(GameObject uiRoot, GameObject hud)
+	{
+		GameObject root = Child(uiRoot, "ResultScreen");
+		ResultScreen result = root.AddComponent<ResultScreen>();
+		result.HUD_Game = hud;
+		result.tap_to_continue = Child(root, "TapToContinue");
+		result.messages_parent = Child(root, "Messages", typeof(TweenScale));
+		result.panel_reward = Child(root, "PanelReward");
+		result.resultContainer = Child(root, "ResultContainer");
+		result.matchResult = new ResultScreen.MatchResult { victory = Child(result.resultContainer, "Victory"), defeat = Child(result.resultContainer, "Defeat"), draw = Child(result.resultContainer, "Draw") };
+		result.rankContainer = Child(root, "RankContainer");
+		result.badgesContainer = Child(result.rankContainer, "Badges");
+		result.eliteContainer = Child(result.rankContainer, "Elite");
+		result.eliteWelcome = Child(result.eliteContainer, "Welcome");
+		result.eliteWin = Child(result.eliteContainer, "Win");
+		result.eliteLose = Child(result.eliteContainer, "Lose");
+		result.eliteDraw = Child(result.eliteContainer, "Draw");
+		result.eloCurrent = new[] { Child(result.eliteContainer, "EloCurrent", typeof(UILabel)).GetComponent<UILabel>() };
+		result.eloDifference = new[] { Child(result.eliteContainer, "EloDifference", typeof(UILabel)).GetComponent<UILabel>() };
+		result.gridBadges = Child(result.badgesContainer, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		result.gridWaitingBadges = Child(result.badgesContainer, "Waiting", typeof(UIGrid)).GetComponent<UIGrid>();
+		result.rankFlagsCtrl = Child(result.badgesContainer, "RankFlags").AddComponent<RankFlagsCtrl>();
+		result.rankFlagsCtrl.rankLabel = Child(result.rankFlagsCtrl.gameObject, "Rank", typeof(UILabel)).GetComponent<UILabel>();
+		result.badgePrefab = UnityHost.CreatePrefab("Badge", typeof(UISprite), typeof(BadgeRanking));
+		result.badgePrefabFlying = UnityHost.CreatePrefab("BadgeFlying", typeof(BadgeRankingFlying));
+		result.badgePrefabFlying.GetComponent<BadgeRankingFlying>().glow = Part(result.badgePrefabFlying, "Glow");
+		GameObject messages = result.messages_parent;
+		result.badgePageMessage = new ResultScreen.BadgePageMessages
+		{
+			rankUp = Child(messages, "RankUp"), rankDown = Child(messages, "RankDown"), winRegular = Child(messages, "WinRegular"),
+			winStreak = Child(messages, "WinStreak"), lost = Child(messages, "Lost"), lostNoTrophies = Child(messages, "LostNoTrophies"),
+			draw = Child(messages, "Draw"),
+		};
+		result.badgePageTimes = new ResultScreen.BadgePageTimes();
+		result.elitePageTimes = new ResultScreen.ElitePageTimes();
+		UIEventListener.Get(Child(root, "Button_Continue", typeof(BoxCollider))).onClick = go => result.OnContinueClick();
+		UIEventListener.Get(Child(root, "Button_Rematch", typeof(BoxCollider))).onClick = go => result.OnRematchClick();
 	}
 
 	/// <summary>

@@ -7,8 +7,8 @@
 // It stops by itself a few seconds after Main_Menu is loaded, or after --frames frames (default 3000, two minutes
 // of game time), unless --keep-running is given. Exit code 0 when Main_Menu was reached.
 // With --battle the player then clicks Launch Battle in the war lobby (a Casual battle, matchmaking, a bot),
-// deploys a hero every few seconds and plays to the result screen; it stops a few seconds after the result
-// (default --frames 6000) with exit code 0 when the battle ended with a result.
+// deploys a hero every few seconds and plays to the result screen, prints what it shows and clicks its continue;
+// it stops a second after Main_Menu is back (default --frames 6000) with exit code 0 when it came back.
 using System;
 using System.IO;
 using System.Linq;
@@ -45,7 +45,7 @@ static class Program
 		DeclareScenes(port);
 		UnityHost.LoadFirstScene("Splash");
 
-		int menuFrame = -1, resultFrame = -1;
+		int menuFrame = -1, resultFrame = -1, continueFrame = -1, backFrame = -1;
 		string shownError = null;
 		for (int frame = 0; keepRunning || frame < maxFrames; frame++)
 		{
@@ -61,7 +61,11 @@ static class Program
 			shownError = error;
 			if (battle && menuFrame >= 0 && resultFrame < 0)
 				resultFrame = PlayBattle(frame, frame - menuFrame);
-			if (!keepRunning && menuFrame >= 0 && (battle ? resultFrame >= 0 && frame - resultFrame >= 100 : frame - menuFrame >= 75))
+			else if (resultFrame >= 0 && continueFrame < 0 && ContinueFromResult())
+				continueFrame = frame;
+			else if (continueFrame >= 0 && backFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
+				backFrame = frame;
+			if (!keepRunning && menuFrame >= 0 && (battle ? backFrame >= 0 && frame - backFrame >= 25 : frame - menuFrame >= 75))
 				break;
 		}
 
@@ -72,8 +76,9 @@ static class Program
 			battles.Server.Stop();
 		Console.WriteLine(menuFrame >= 0 ? "Main_Menu reached at frame " + menuFrame : "Main_Menu not reached");
 		if (battle)
-			Console.WriteLine(resultFrame >= 0 ? "Battle result at frame " + resultFrame : "No battle result");
-		return menuFrame >= 0 && (!battle || resultFrame >= 0) ? 0 : 1;
+			Console.WriteLine((resultFrame >= 0 ? "Battle result at frame " + resultFrame : "No battle result") + ", " +
+				(backFrame >= 0 ? "back in Main_Menu at frame " + backFrame : "not back in Main_Menu"));
+		return menuFrame >= 0 && (!battle || backFrame >= 0) ? 0 : 1;
 	}
 
 	/// <summary>
@@ -97,6 +102,21 @@ static class Program
 		if (battleFrame > 0 && battleFrame % 125 == 0)
 			game.DeployUnit((Common.UnitType)(battleFrame / 125 % 3), battleFrame / 375 % 2);
 		return -1;
+	}
+
+	/// <summary>
+	/// Once the result screen shows its result: prints which of victory, defeat and draw it shows and clicks its
+	/// continue. Whether it did.
+	/// </summary>
+	static bool ContinueFromResult()
+	{
+		ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+		if (screen == null || !screen.resultContainer.activeSelf)
+			return false;
+		ResultScreen.MatchResult shown = screen.matchResult;
+		Console.WriteLine("Result screen shows: " + string.Join(", ", new[] { shown.victory, shown.defeat, shown.draw }.Where(o => o.activeSelf).Select(o => o.name)));
+		UICamera.Click(GameObject.Find("Button_Continue"));
+		return true;
 	}
 
 	/// <summary>
