@@ -113,6 +113,21 @@ namespace Lanes.Tests.BattleViews
 			Assert.True(Run(() => !view.gameObject.activeSelf, 200));
 			Assert.Null(game.GetPlayerUnit(UnitType.Unit1));
 		}
+		[Fact]
+		public void WonBattleShowsVictoryOnTheResultScreenAndItsContinueGoesBackToTheMenu()
+		{
+			ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+			Assert.True(Run(() => game.GetSimulation() != null, 500));
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentEndMatch", "Win");
+			Assert.True(Run(() => screen.resultContainer.activeSelf, 500));
+			Assert.True(screen.matchResult.victory.activeSelf);
+			Assert.False(screen.matchResult.defeat.activeSelf || screen.matchResult.draw.activeSelf);
+
+			UICamera.Click(UnityEngine.GameObject.Find("Button_Continue"));
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu", 500));
+			Assert.Equal(PanelHeaderManager.PanelTypes.WARLOBBY, PanelHeaderManager.forcePanelToLoad);
+		}
+
 		/// <summary>
 		/// The server's full state replaces the battle: every object of the new simulation has its view, no view
 		/// is left bound to an object of the old one, and the leaders are the new simulation's.
