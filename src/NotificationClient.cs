@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
-/// Local notifications the device shows when the game is away: one per id, due after a delay; a new
-/// schedule for an id replaces the one it had.
+/// The device's local notifications: one pending notification per kind, shown at its time (a new schedule of a kind
+/// replaces the pending one).
 /// </summary>
 public static class NotificationClient
 {
@@ -14,16 +13,15 @@ public static class NotificationClient
 		NewMissionReady
 	}
 
-	static readonly Dictionary<NotificationID, DateTime> scheduled = new Dictionary<NotificationID, DateTime>();
+	static readonly Dictionary<NotificationID, DateTime> pending = new Dictionary<NotificationID, DateTime>();
 
 	public static void ScheduleNotification(NotificationID id, TimeSpan delay)
 	{
-		scheduled[id] = DateTime.UtcNow + delay;
-		Debug.Log("Notification " + id + " scheduled at " + scheduled[id]);
+		pending[id] = DateTime.Now + delay;
 	}
 
 	public static void CancelNotification(NotificationID id)
 	{
-		scheduled.Remove(id);
+		pending.Remove(id);
 	}
 }

@@ -66,6 +66,14 @@ namespace GameServer
 			server.Handle("LevelUpMinions", (c, m) => { Model.Unit.LevelUpMinions(m.GetString(0), ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("UnitIsNotNew", (c, m) => { Model.Unit.UnitIsNotNew(m.GetString(0), ProfileOf(c)); c.Send("Received"); });
 			server.Handle("ProfileClaimLevelUpReward", (c, m) => { ClaimLevelUpReward(ProfileOf(c)); c.Send("Received"); });
+			server.Handle("QuestsClaim", (c, m) => { Model.Quests.Claim(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsPass", (c, m) => { Model.Quests.Pass(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsGetNext", (c, m) => { Model.Quests.GetNext(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
+			server.Handle("QuestsPayToGetNext", (c, m) => { Model.Quests.PayToGetNext(Meta, m.GetInt(0), ProfileOf(c), server.Now); c.Send("Received"); });
+			server.Handle("ProfileSetWish", (c, m) => { ProfileOf(c).pub.wish = m.GetString(0); c.Send("Received"); });
+			server.Handle("AchievementsClaim", (c, m) => { Model.Achievements.Claim(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
+			server.Handle("AchievementsMarkSeen", (c, m) => { Model.Achievements.MarkAsSeen(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
+			server.Handle("QuestsMarkSeenNextReady", (c, m) => { Model.Quests.MarkAsSeenNextReady(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)
