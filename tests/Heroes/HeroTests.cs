@@ -84,9 +84,12 @@ namespace Lanes.Tests.Heroes
 
 		private void Reload()
 		{
-			PlayerProfileData loaded = PlayerProfile.Instance.data;
+			bool loaded = false;
+			Action onLoaded = () => loaded = true;
+			Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 			PlayerProfile.Instance.Refresh();
-			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data != loaded, 200));
+			Assert.True(UnityHost.RunUntil(() => loaded, 200));
+			Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 		}
 
 		/// <summary>
