@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ServiceMessages;
-using ModelViews;
 
 /// <summary>
 /// Fills up to six avatar slots. The three lists are index-aligned, slot i to container_i.

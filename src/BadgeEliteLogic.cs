@@ -1,6 +1,5 @@
 using UnityEngine;
 using ServiceMessages;
-using MessengerEnums;
 
 /// <summary>
 /// Badge for rank 0. Unlike BadgeLogic, it has no stars or reward notification.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ServiceMessages;
-using MessengerEnums;
 
 /// <summary>
 /// Badge for one non-elite rank, with a star row, friends, and a reward notification.

@@ -3,7 +3,6 @@
 using System.Collections;
 using UnityEngine;
 using System;
-using MessengerEnums;
 
 /// <summary>
 /// Scrollable list of rank badges with a rewards panel for the centred badge.

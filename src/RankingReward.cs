@@ -129,7 +129,7 @@ public class RankingReward : MonoBehaviour
 			{
 				foreach (string oneType in source)
 				{
-					int num = reward.gachas.Where((Gacha x) => x.type == oneType).Count();
+					int num = reward.gachas.Where((ServiceMessages.Gacha x) => x.type == oneType).Count();
 					list[0].GetChildByName("amount").GetComponent<UILabel>().text = num.ToString();
 					list[0].GetChildByName("icon").GetComponent<UISprite>().atlas = Atlas;
 					list[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = Content.Boxes[oneType].image;
@@ -181,7 +181,7 @@ public class RankingReward : MonoBehaviour
 		globalNotification.gameObject.SetActive(PlayerProfile.Instance.data.gachas.Count > 0);
 		// The claim is applied to the local profile first, then sent to the server with the same
 		// rank.
-		Lanes.Model.Rank.ClaimReward(profile.data, Lanes.Content.Parser, rank);
+		Model.Rank.ClaimReward(profile.data, Lanes.Content.Parser, rank);
 		Lanes.ClientSession.instance.Send("Claim", rank);
 		Messenger.Broadcast(MessengerEventsEnum.GATCHA_BOX_UPDATE_COUNTER);
 		TrackingClient.trackGetCurrency(boxName, 1, "rank_reward", rank.ToString());

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Scales the whole object (a notice popping in).
+/// </summary>
+public class OverallTweenScale : TweenScale
+{
+}
