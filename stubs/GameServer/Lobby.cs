@@ -29,6 +29,7 @@ namespace GameServer
 		public readonly LobbyServer Server;
 		public readonly Dictionary<string, PlayerProfileData> Profiles = new Dictionary<string, PlayerProfileData>();
 		public readonly Dictionary<string, string> Languages = new Dictionary<string, string>();
+		public readonly Dictionary<string, HashSet<string>> Friends = new Dictionary<string, HashSet<string>>();
 		public readonly MetaContentParser Meta;
 
 		private readonly string battleAddress;
@@ -59,6 +60,11 @@ namespace GameServer
 			server.Handle("QuestsNow", (c, m) => c.Send("QuestsNow", StringDate.String(server.Now)));
 			server.Handle("ArmyUpdate", (c, m) => { Model.Army.OnArmyUpdate(m, ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("ArmySelect", (c, m) => { ProfileOf(c).currentArmy = m.GetInt(0); c.Send("Received"); });
+			server.Handle(Model.Season.REMAINING_SECONDS, (c, m) => c.Send(Model.Season.REMAINING_SECONDS, Model.Season.RemainingSeconds()));
+			server.Handle(Model.Season.RANK_POSITION, (c, m) => c.Send(Model.Season.RANK_POSITION, (long)(SeasonRanking().FindIndex(p => p.pub.id == m.GetString(0)) + 1)));
+			server.Handle(Model.Season.RANKING, SeasonRankingPage);
+			server.Handle(Model.Rank.CLAIM, (c, m) => { Model.Rank.ClaimReward(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
+			server.Handle(Model.Friends.IS_FRIEND, (c, m) => c.Send(Model.Friends.IS_FRIEND, FriendsOf(ProfileOf(c).pub.id).Contains(m.GetString(0))));
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)
@@ -85,6 +91,38 @@ namespace GameServer
 			};
 			c.Send("LoginResponse", Lanes.MiniJSON.Json.Serialize(response));
 			c.Send(ProfileLoaded(c));
+		}
+
+		/// <summary>
+		/// The season's ranking: every player, the best rank first, then the most stars, then the highest elo.
+		/// </summary>
+		public List<PlayerProfileData> SeasonRanking()
+		{
+			return Profiles.Values.OrderBy(p => p.pub.rank).ThenByDescending(p => p.stars).ThenByDescending(p => p.pub.elo).ToList();
+		}
+
+		/// <summary>
+		/// The ranking's entries from one position to another (counted from 1); none past the last player.
+		/// </summary>
+		private void SeasonRankingPage(LobbyConnection c, Message m)
+		{
+			List<PlayerProfileData> ranking = SeasonRanking();
+			RankingList page = new RankingList();
+			for (long i = Math.Max(1, m.GetLong(0)); i <= Math.Min(m.GetLong(1), ranking.Count); i++)
+				page.entries.Add(new RankingEntry { ranking = i, last_season_ranking = ranking[(int)i - 1].last_season_rank, pub = ranking[(int)i - 1].pub });
+			Message answer = Message.Create(Model.Season.RANKING);
+			page.Serialize(answer);
+			c.Send(answer);
+		}
+
+		/// <summary>
+		/// The public ids of a player's friends.
+		/// </summary>
+		public HashSet<string> FriendsOf(string id)
+		{
+			if (!Friends.ContainsKey(id))
+				Friends[id] = new HashSet<string>();
+			return Friends[id];
 		}
 
 		private void ProfileSave(LobbyConnection c, Message m)
