@@ -72,6 +72,7 @@ public static class MenuScene
 		foreach (GameObject panel in new[] { manager.panelNewsFeed, manager.panelArmy, manager.panelGatcha, manager.panelProfileHero,
 			manager.panelQuests, manager.panelClans, manager.panelWarningTeamEmpty, manager.panelWaitingMatch })
 			panel.SetActive(false);
+		SocialScene.Build(manager);
 		return manager;
 	}
 

@@ -1,0 +1,131 @@
+// The social part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the header's clans panel
+// (with its header button): the season leaderboard (TopRanking with its slot prefab, the other player's profile panel,
+// the season's month and time left) and the rank ladder (PanelFriendsRanking with the badge prefabs and the rank
+// rewards), plus the friends list holder (FriendsManager) and AvatarManager.
+// MenuScene.Build calls SocialScene.Build(header).
+using System;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Menus.PanelControllers.Ranking;
+using UnityEngine;
+
+public static class SocialScene
+{
+	public static void Build(PanelHeaderManager header)
+	{
+		new GameObject("FriendsManager", typeof(FriendsManager));
+		new GameObject("AvatarManager", typeof(AvatarManager));
+		GameObject panel = header.panelClans;
+		panel.name = "Panel Social";
+		Child(header.gridButtons.gameObject, "Button Social", typeof(BoxCollider), typeof(UIButton)).AddComponent<MenuButtonController>().panel = panel;
+		SeasonRanking(Child(panel, "Panel Season Ranking"));
+		RankLadder(Child(panel, "Panel Rank Ladder"));
+	}
+
+	/// <summary>
+	/// The leaderboard: the scrolled grid of ranking slots, the player's overlaid slot, the profile panel a slot opens.
+	/// </summary>
+	static void SeasonRanking(GameObject panel)
+	{
+		panel.SetActive(false);
+		TopRanking top = panel.AddComponent<TopRanking>();
+		top.scroll = Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		top.grid = Child(top.scroll.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		top.slotPrefab = UnityHost.CreatePrefab("Ranking Slot", typeof(UIWidget), typeof(BoxCollider), typeof(UIButton));
+		RankingSlot slot = Fill(top.slotPrefab.AddComponent<RankingSlot>(), top.slotPrefab, true, "button");
+		slot.button = top.slotPrefab.GetComponent<UIButton>();
+		top.panelProfile = Child(panel, "Panel Friend Profile");
+		AddFriend addFriend = Fill(Child(top.panelProfile, "Add Friend").AddComponent<AddFriend>());
+		Fill(top.panelProfile.AddComponent<FriendProfileManager>()).addFriend = addFriend;
+		top.panelProfile.SetActive(false);
+		Fill(top);
+		Fill(Child(panel, "Time To End Season").AddComponent<TimeToEndSeason>());
+		Fill(Child(panel, "Season").AddComponent<SeasonController>());
+		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// The ladder: a badge per rank (stars, friends at that rank), the elite badge, and the centred rank's rewards.
+	/// </summary>
+	static void RankLadder(GameObject panel)
+	{
+		panel.SetActive(false);
+		PanelFriendsRanking ladder = panel.AddComponent<PanelFriendsRanking>();
+		ladder.scrollView = Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
+		ladder.grid = Child(ladder.scrollView, "Grid", typeof(UIGrid), typeof(UICenterOnChild));
+		ladder.grid.GetComponent<UIGrid>().cellWidth = 200;
+		GameObject friends = UnityHost.CreatePrefab("Friends At Rank", typeof(BoxCollider));
+		AnimationFriendsController animation = Fill(friends.AddComponent<AnimationFriendsController>(), friends, true);
+		foreach (GameObject layout in new[] { animation.friend1, animation.friend2, animation.friend3, animation.friend4, animation.friend5 })
+			Fill(layout.AddComponent<AnimationFriendsLogic>(), layout, true);
+		ladder.badge_prefab = UnityHost.CreatePrefab("Badge", typeof(BoxCollider));
+		BadgeLogic badge = Fill(ladder.badge_prefab.AddComponent<BadgeLogic>(), ladder.badge_prefab, true, "friends_prefab");
+		badge.friends_prefab = friends;
+		Part(badge.badge_star_prefab, true, "won", typeof(GameObject));
+		ladder.badge_elite_prefab = UnityHost.CreatePrefab("Badge Elite", typeof(BoxCollider));
+		Fill(ladder.badge_elite_prefab.AddComponent<BadgeEliteLogic>(), ladder.badge_elite_prefab, true, "friends_prefab").friends_prefab = friends;
+		ladder.rewards = Child(panel, "Rewards");
+		RankingReward rewards = Fill(ladder.rewards.AddComponent<RankingReward>(), ladder.rewards, false, "claim_button");
+		rewards.claim_button = Child(ladder.rewards, "Button Claim", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>();
+		rewards.claim_button.onClick.Add(new EventDelegate(rewards.ClaimOnClick));
+		foreach (GameObject item in new[] { rewards.item_1, rewards.item_2, rewards.item_3 })
+		{
+			Child(item, "amount", typeof(UILabel));
+			Child(item, "icon", typeof(UISprite));
+		}
+		Fill(ladder);
+		FriendsRanking rows = Child(panel, "Friends Ranking").AddComponent<FriendsRanking>();
+		rows.grid = Child(rows.gameObject, "Grid", typeof(UIGrid), typeof(UICenterOnChild));
+		rows.rowPrefab = UnityHost.CreatePrefab("Friend Ranking Row");
+		Fill(rows.rowPrefab.AddComponent<FriendRankingRow>(), rows.rowPrefab, true);
+		Fill(rows);
+		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// What the scene file would hold in the component's own public object fields still empty (other than skip): a part
+	/// named after the field with the field's component, itself filled when it is one of the game's components; four parts
+	/// for an object array. Parts go under parent (default: the component's object); a prefab's parts belong to the prefab.
+	/// </summary>
+	static T Fill<T>(T component) where T : Component
+	{
+		return Fill(component, component.gameObject, false);
+	}
+
+	static T Fill<T>(T component, GameObject parent, bool prefab, params string[] skip) where T : Component
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+		{
+			if (field.GetValue(component) != null || skip.Contains(field.Name))
+				continue;
+			if (field.FieldType == typeof(GameObject[]))
+				field.SetValue(component, Enumerable.Range(0, 4).Select(i => (GameObject)Part(parent, prefab, field.Name + i, typeof(GameObject))).ToArray());
+			else if (field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+			{
+				object part = Part(parent, prefab, field.Name, field.FieldType);
+				field.SetValue(component, part);
+				if (part is MonoBehaviour game && field.FieldType.Assembly == typeof(TopRanking).Assembly)
+					Fill(game, game.gameObject, prefab);
+			}
+		}
+		return component;
+	}
+
+	static object Part(GameObject parent, bool prefab, string name, Type type)
+	{
+		GameObject part = prefab ? UnityHost.CreatePrefab(name) : Child(parent, name);
+		part.transform.SetParent(parent.transform, false);
+		if (type == typeof(GameObject))
+			return part;
+		return type == typeof(Transform) ? part.transform : part.AddComponent(type);
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject child = NGUITools.AddChild(parent);
+		child.name = name;
+		foreach (Type type in components)
+			child.AddComponent(type);
+		return child;
+	}
+}
