@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using ServiceMessages;
+using UnityEngine;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Lanes.Tests.Social
+{
+	/// <summary>
+	/// The social panel of the start's Main_Menu (SocialScene) against the lobby stand-in on a free port of 127.0.0.1:
+	/// the season leaderboard and the rank ladder's rewards, as the player clicks.
+	/// </summary>
+	public class SocialTests : IDisposable
+	{
+		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
+		private readonly Lobby lobby;
+		private PanelHeaderManager header;
+
+		public SocialTests()
+		{
+			UnityHost.Reset();
+			string dir = Path.Combine(Path.GetTempPath(), "lanes-social-tests", Guid.NewGuid().ToString("N"));
+			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
+			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
+			UnityHost.RealTimeSleepMs = 2;
+			UnityHost.LogToConsole = false;
+			Time.fixedDeltaTime = 0.04f;
+			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
+			server.Start();
+			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
+			UnityHost.RegisterScene("GameFlow", () => {
+				GameObject session = new GameObject("Session");
+				ClientSession client = session.AddComponent<ClientSession>();
+				client.localhost = true;
+				client.tcpPort = server.Port;
+				session.AddComponent<PlayerProfile>();
+				session.AddComponent<CurrentServerTime>();
+				session.AddComponent<Tutorial>();
+				session.AddComponent<GameFlow>();
+				UnityEngine.Object.DontDestroyOnLoad(session);
+			});
+			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
+			UnityHost.LoadFirstScene("Splash");
+			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
+		}
+
+		public void Dispose()
+		{
+			UnityHost.Quit();
+			UnityHost.Reset();
+			server.Stop();
+		}
+
+		private PlayerProfileData Me => lobby.Profiles.Values.Single(p => p.device_id == UnityHost.DeviceId);
+
+		private PlayerProfileData AddPlayer(string name, int rank, int stars)
+		{
+			PlayerProfileData other = new PlayerProfileData { stars = stars, last_season_rank = rank + 1 };
+			other.pub.id = name + "-id";
+			other.pub.username = name;
+			other.pub.rank = rank;
+			return lobby.Profiles[name] = other;
+		}
+
+		private static void Click(string name)
+		{
+			UICamera.Click(GameObject.Find(name));
+			UnityHost.RunFrames(10);
+		}
+
+		[Fact]
+		public void TheLeaderboardListsThePlayersBestRankFirstAndOpensAnotherPlayersProfile()
+		{
+			AddPlayer("Ann", Me.pub.rank - 1, 0);
+			AddPlayer("Bob", Me.pub.rank, Me.stars + 1);
+			AddPlayer("Cid", Me.pub.rank + 1, 0);
+			Click("Button Social");
+			TopRanking top = GameObject.Find("Panel Season Ranking").GetComponent<TopRanking>();
+			Assert.True(UnityHost.RunUntil(() => !top.loading.activeSelf, 200));
+			RankingSlot[] slots = top.grid.GetComponentsInChildren<RankingSlot>().Where(s => !s.Cleared).OrderBy(s => int.Parse(s.position.text)).ToArray();
+			Assert.Equal(new[] { "Ann", "Bob", PlayerProfile.Instance.data.pub.username, "Cid" }, slots.Select(s => s.profile.username.text));
+			Assert.Equal(new[] { "1", "2", "3", "4" }, slots.Select(s => s.position.text));
+			Assert.True(slots[2].highlight.activeSelf);
+			Assert.False(top.notRanked.activeSelf);
+			Assert.Matches(@"^\d+d \d+h$", GameObject.Find("Time To End Season").GetComponent<TimeToEndSeason>().label.text);
+
+			lobby.FriendsOf(Me.pub.id).Add("Bob-id");
+			UICamera.Click(slots[1].gameObject);
+			Assert.True(UnityHost.RunUntil(() => top.panelProfile.activeSelf, 200));
+			FriendProfileManager profile = top.panelProfile.GetComponent<FriendProfileManager>();
+			Assert.Equal("Bob", profile.profile.username.text);
+			Assert.False(profile.addFriend.gameObject.activeSelf);
+		}
+	}
+}
