@@ -52,8 +52,13 @@ public static class SocialScene
 		panel.SetActive(false);
 		PanelFriendsRanking ladder = panel.AddComponent<PanelFriendsRanking>();
 		ladder.scrollView = Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
+		UIPanel clip = ladder.scrollView.GetComponent<UIPanel>();
+		clip.clipping = UIDrawCall.Clipping.SoftClip;
+		clip.baseClipRegion = new Vector4(0, 0, 1000, 300);
 		ladder.grid = Child(ladder.scrollView, "Grid", typeof(UIGrid), typeof(UICenterOnChild));
 		ladder.grid.GetComponent<UIGrid>().cellWidth = 200;
+		// The ladder reads the centred badge off the clip offset, the grid centred on the panel.
+		ladder.grid.transform.localPosition = new Vector3(-(Lanes.Content.RankStars.Count - 1) * 200 / 2f, 0, 0);
 		GameObject friends = UnityHost.CreatePrefab("Friends At Rank", typeof(BoxCollider));
 		AnimationFriendsController animation = Fill(friends.AddComponent<AnimationFriendsController>(), friends, true);
 		foreach (GameObject layout in new[] { animation.friend1, animation.friend2, animation.friend3, animation.friend4, animation.friend5 })

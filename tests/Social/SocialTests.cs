@@ -95,5 +95,29 @@ namespace Lanes.Tests.Social
 			Assert.Equal("Bob", profile.profile.username.text);
 			Assert.False(profile.addFriend.gameObject.activeSelf);
 		}
+
+
+		[Fact]
+		public void ClickingABadgeShowsItsRewardsAndTheClaimReachesTheServer()
+		{
+			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
+				.First(r => lobby.Meta.rankStars[r.ToString()].instant_reward?.gachas.Count > 0);
+			int boxes = Me.gachas.Count;
+			Me.ranking_rewards[rank].unlocked = PlayerProfile.Instance.data.ranking_rewards[rank].unlocked = true;
+			Click("Button Social");
+			GameObject badge = GameObject.Find("Badge" + rank);
+			Assert.True(badge.GetComponent<BadgeLogic>().notification.activeSelf);
+			Click("Badge" + rank);
+			RankingReward rewards = GameObject.Find("Rewards").GetComponent<RankingReward>();
+			Assert.True(rewards.instant_reward_panel.activeSelf);
+			Assert.True(rewards.claim_button.isEnabled);
+
+			Click("Button Claim");
+			Assert.True(UnityHost.RunUntil(() => Me.ranking_rewards[rank].claimed, 200));
+			Assert.True(Me.gachas.Count > boxes);
+			Assert.Equal(Me.gachas.Count, PlayerProfile.Instance.data.gachas.Count);
+			Assert.False(badge.GetComponent<BadgeLogic>().notification.activeSelf);
+			Assert.False(rewards.claim_button.gameObject.activeSelf);
+		}
 	}
 }
