@@ -1,5 +1,5 @@
 // The social part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the header's clans panel
-// (with its header button): the season leaderboard (TopRanking with its slot prefab, the other player's profile panel,
+// (with its header button and the count of rank rewards to claim): the season leaderboard (TopRanking with its slot prefab, the other player's profile panel,
 // the season's month and time left) and the rank ladder (PanelFriendsRanking with the badge prefabs and the rank
 // rewards), plus the friends list holder (FriendsManager) and AvatarManager.
 // MenuScene.Build calls SocialScene.Build(header).
@@ -17,7 +17,11 @@ public static class SocialScene
 		new GameObject("AvatarManager", typeof(AvatarManager));
 		GameObject panel = header.panelClans;
 		panel.name = "Panel Social";
-		Child(header.gridButtons.gameObject, "Button Social", typeof(BoxCollider), typeof(UIButton)).AddComponent<MenuButtonController>().panel = panel;
+		GameObject button = Child(header.gridButtons.gameObject, "Button Social", typeof(BoxCollider), typeof(UIButton));
+		button.SetActive(false);
+		button.AddComponent<MenuButtonController>().panel = panel;
+		button.AddComponent<RankNotification>().notification = Child(button, "Notification", typeof(UILabel));
+		button.SetActive(true);
 		SeasonRanking(Child(panel, "Panel Season Ranking"));
 		RankLadder(Child(panel, "Panel Rank Ladder"));
 	}
