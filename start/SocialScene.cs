@@ -24,6 +24,9 @@ public static class SocialScene
 		button.SetActive(true);
 		SeasonRanking(Child(panel, "Panel Season Ranking"));
 		RankLadder(Child(panel, "Panel Rank Ladder"));
+		Fill(Child(panel, "Button Share", typeof(BoxCollider), typeof(UIButton)).AddComponent<ShareSheetButton>()).text = "TID_SHARE_INVITE";
+		Child(panel, "Button WhatsApp", typeof(BoxCollider), typeof(UIButton)).AddComponent<WhatsAppShareButton>().shareText = "TID_SHARE_INVITE";
+		Child(panel, "Button Facebook", typeof(BoxCollider), typeof(UIButton), typeof(EnableOnFacebook));
 	}
 
 	/// <summary>

@@ -42,6 +42,7 @@ namespace Lanes.Tests.Social
 				session.AddComponent<Tutorial>();
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
+				new GameObject("SocialManager").AddComponent<SocialManager>();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
 			UnityHost.LoadFirstScene("Splash");
@@ -118,6 +119,19 @@ namespace Lanes.Tests.Social
 			Assert.Equal(Me.gachas.Count, PlayerProfile.Instance.data.gachas.Count);
 			Assert.False(badge.GetComponent<BadgeLogic>().notification.activeSelf);
 			Assert.False(rewards.claim_button.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TheShareButtonOpensTheShareSheetWithoutWhatsAppOrFacebook()
+		{
+			var sharing = VoxelBusters.NativePlugins.NPBinding.Sharing;
+			int shown = sharing.Shown.Count;
+			Click("Button Social");
+			Assert.Null(GameObject.Find("Button WhatsApp"));
+			Assert.False(GameObject.Find("Button Facebook").GetComponent<UIButton>().isEnabled);
+			Click("Button Share");
+			var sheet = Assert.IsType<VoxelBusters.NativePlugins.ShareSheet>(sharing.Shown.Skip(shown).Single());
+			Assert.Equal(InGame.Utils.LocUtils.Localize("TID_SHARE_INVITE"), sheet.Text);
 		}
 	}
 }
