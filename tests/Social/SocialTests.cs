@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using GameServer;
 using ServiceMessages;
+using Assets.Scripts.Menus.PanelControllers.Ranking;
 using UnityEngine;
 using Xunit;
 using GameObject = UnityEngine.GameObject;
@@ -88,6 +89,8 @@ namespace Lanes.Tests.Social
 			Assert.True(slots[2].highlight.activeSelf);
 			Assert.False(top.notRanked.activeSelf);
 			Assert.Matches(@"^\d+d \d+h$", GameObject.Find("Time To End Season").GetComponent<TimeToEndSeason>().label.text);
+			SeasonController season = GameObject.Find("Season").GetComponent<SeasonController>();
+			Assert.Equal((DateTime.Now.Year + " " + DateTime.Now.ToString("MMM", System.Globalization.CultureInfo.InvariantCulture)), season.year.text + " " + season.month.text);
 
 			lobby.FriendsOf(Me.pub.id).Add("Bob-id");
 			UICamera.Click(slots[1].gameObject);
@@ -119,6 +122,26 @@ namespace Lanes.Tests.Social
 			Assert.Equal(Me.gachas.Count, PlayerProfile.Instance.data.gachas.Count);
 			Assert.False(badge.GetComponent<BadgeLogic>().notification.activeSelf);
 			Assert.False(rewards.claim_button.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AClaimTheServerHasNotUnlockedPaysNothing()
+		{
+			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
+				.First(r => lobby.Meta.rankStars[r.ToString()].instant_reward?.gachas.Count > 0);
+			int boxes = Me.gachas.Count;
+			PlayerProfile.Instance.data.ranking_rewards[rank].unlocked = true;
+			Click("Button Social");
+			Click("Badge" + rank);
+			Click("Button Claim");
+			Assert.True(PlayerProfile.Instance.data.ranking_rewards[rank].claimed);
+			// A request sent after the claim is answered only once the claim was handled.
+			bool answered = false;
+			ClientSession.instance.OnMessage += m => answered |= m.Type == Model.Season.REMAINING_SECONDS;
+			ClientSession.instance.Send(Model.Season.REMAINING_SECONDS);
+			Assert.True(UnityHost.RunUntil(() => answered, 200));
+			Assert.False(Me.ranking_rewards[rank].claimed);
+			Assert.Equal(boxes, Me.gachas.Count);
 		}
 
 		[Fact]
