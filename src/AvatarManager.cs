@@ -25,6 +25,8 @@ public class AvatarManager : MonoBehaviour
 	private const int              FACEBOOK_TEXTURE_SIZE = 128;
 	
 	private static string           defaultPicture  = "Avatars/empty";
+	// The profile picture service ({0}: the Facebook ID): a setting, pointed at this machine, where none answers.
+	public static string            facebookPictureURL = "http://127.0.0.1:1/{0}/picture?type=large";
 
 	public enum Type
 	{
@@ -164,8 +166,8 @@ public class AvatarManager : MonoBehaviour
 
 	System.Collections.IEnumerator FetchFBPic ( Texture2D texture, string facebookId )
 	{
-		// Requests the large profile picture for this ID from the Facebook Graph API.
-		string url = string.Format ( "https://graph.facebook.com/{0}/picture?type=large", facebookId);
+		// Requests the large profile picture for this ID from the profile picture service.
+		string url = string.Format ( facebookPictureURL, facebookId);
 		WWW connection = new WWW ( url );
 
 		yield return connection;
