@@ -18,6 +18,32 @@ public class FriendsManager : MonoBehaviour
 		Instance = this;
 	}
 
+	void Start()
+	{
+		Lanes.ClientSession.instance.OnMessage += OnMessage;
+		ListRefresh();
+	}
+
+	void OnDestroy()
+	{
+		Lanes.ClientSession.instance.OnMessage -= OnMessage;
+	}
+
+	/// <summary>
+	/// The lobby's friends list replaces the one held; the panels showing friends are told.
+	/// </summary>
+	void OnMessage(Message m)
+	{
+		if (m.Type == Model.Friends.LIST_ANSWER)
+		{
+			var list = new PublicProfileList();
+			list.ParseFromMessage(m);
+			Friends = list.profiles;
+			FriendsLoaded = true;
+			Messenger.Broadcast(MessengerEventsEnum.FRIENDS_REFRESH);
+		}
+	}
+
 	public bool IsFriend(string publicId)
 	{
 		return Friends.Exists(f => f.id == publicId);

@@ -64,6 +64,7 @@ namespace GameServer
 			server.Handle(Model.Season.RANK_POSITION, (c, m) => c.Send(Model.Season.RANK_POSITION, (long)(SeasonRanking().FindIndex(p => p.pub.id == m.GetString(0)) + 1)));
 			server.Handle(Model.Season.RANKING, SeasonRankingPage);
 			server.Handle(Model.Rank.CLAIM, (c, m) => { Model.Rank.ClaimReward(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
+			server.Handle(Model.Friends.LIST, FriendsList);
 			server.Handle(Model.Friends.IS_FRIEND, (c, m) => c.Send(Model.Friends.IS_FRIEND, FriendsOf(ProfileOf(c).pub.id).Contains(m.GetString(0))));
 		}
 
@@ -123,6 +124,18 @@ namespace GameServer
 			if (!Friends.ContainsKey(id))
 				Friends[id] = new HashSet<string>();
 			return Friends[id];
+		}
+
+		/// <summary>
+		/// The public profiles of the player's friends.
+		/// </summary>
+		private void FriendsList(LobbyConnection c, Message m)
+		{
+			HashSet<string> friends = FriendsOf(ProfileOf(c).pub.id);
+			PublicProfileList list = new PublicProfileList { profiles = Profiles.Values.Where(p => friends.Contains(p.pub.id)).Select(p => p.pub).ToList() };
+			Message answer = Message.Create(Model.Friends.LIST_ANSWER);
+			list.Serialize(answer);
+			c.Send(answer);
 		}
 
 		private void ProfileSave(LobbyConnection c, Message m)

@@ -125,6 +125,22 @@ namespace Lanes.Tests.Social
 		}
 
 		[Fact]
+		public void FriendsShowOnTheBadgeOfTheirRank()
+		{
+			PlayerProfileData ann = AddPlayer("Ann", Me.pub.rank - 1, 0);
+			ann.pub.avatar = "Knight";
+			AddPlayer("Bob", Me.pub.rank - 2, 0);
+			lobby.FriendsOf(Me.pub.id).Add(ann.pub.id);
+			FriendsManager.Instance.ListRefresh();
+			Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Friends.Count == 1, 200));
+			Click("Button Social");
+			BadgeLogic badge = GameObject.Find("Badge" + ann.pub.rank).GetComponent<BadgeLogic>();
+			Assert.True(badge.friends_grid.activeSelf);
+			Assert.Equal("Ann", badge.friends_grid.GetComponentInChildren<AnimationFriendsController>().friendname.text);
+			Assert.False(GameObject.Find("Badge" + (ann.pub.rank - 1)).GetComponent<BadgeLogic>().friends_grid.activeSelf);
+		}
+
+		[Fact]
 		public void AClaimTheServerHasNotUnlockedPaysNothing()
 		{
 			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
