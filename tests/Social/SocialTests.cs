@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using ServiceMessages;
+using Assets.Scripts.Menus.PanelControllers.Ranking;
+using UnityEngine;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Lanes.Tests.Social
+{
+	/// <summary>
+	/// The social panel of the start's Main_Menu (SocialScene) against the lobby stand-in on a free port of 127.0.0.1:
+	/// the season leaderboard and the rank ladder's rewards, as the player clicks.
+	/// </summary>
+	public class SocialTests : IDisposable
+	{
+		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
+		private readonly Lobby lobby;
+		private PanelHeaderManager header;
+
+		public SocialTests()
+		{
+			UnityHost.Reset();
+			string dir = Path.Combine(Path.GetTempPath(), "lanes-social-tests", Guid.NewGuid().ToString("N"));
+			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
+			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
+			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
+			UnityHost.RealTimeSleepMs = 2;
+			UnityHost.LogToConsole = false;
+			Time.fixedDeltaTime = 0.04f;
+			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
+			server.Start();
+			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
+			UnityHost.RegisterScene("GameFlow", () => {
+				GameObject session = new GameObject("Session");
+				ClientSession client = session.AddComponent<ClientSession>();
+				client.localhost = true;
+				client.tcpPort = server.Port;
+				session.AddComponent<PlayerProfile>();
+				session.AddComponent<CurrentServerTime>();
+				session.AddComponent<Tutorial>();
+				session.AddComponent<GameFlow>();
+				UnityEngine.Object.DontDestroyOnLoad(session);
+				new GameObject("SocialManager").AddComponent<SocialManager>();
+			});
+			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
+			UnityHost.LoadFirstScene("Splash");
+			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
+		}
+
+		public void Dispose()
+		{
+			UnityHost.Quit();
+			UnityHost.Reset();
+			server.Stop();
+		}
+
+		private PlayerProfileData Me => lobby.Profiles.Values.Single(p => p.device_id == UnityHost.DeviceId);
+
+		private PlayerProfileData AddPlayer(string name, int rank, int stars)
+		{
+			PlayerProfileData other = new PlayerProfileData { stars = stars, last_season_rank = rank + 1 };
+			other.pub.id = name + "-id";
+			other.pub.username = name;
+			other.pub.rank = rank;
+			return lobby.Profiles[name] = other;
+		}
+
+		private static void Click(string name)
+		{
+			UICamera.Click(GameObject.Find(name));
+			UnityHost.RunFrames(10);
+		}
+
+		[Fact]
+		public void TheLeaderboardListsThePlayersBestRankFirstAndOpensAnotherPlayersProfile()
+		{
+			AddPlayer("Ann", Me.pub.rank - 1, 0);
+			AddPlayer("Bob", Me.pub.rank, Me.stars + 1);
+			AddPlayer("Cid", Me.pub.rank + 1, 0);
+			Click("Button Social");
+			TopRanking top = GameObject.Find("Panel Season Ranking").GetComponent<TopRanking>();
+			Assert.True(UnityHost.RunUntil(() => !top.loading.activeSelf, 200));
+			RankingSlot[] slots = top.grid.GetComponentsInChildren<RankingSlot>().Where(s => !s.Cleared).OrderBy(s => int.Parse(s.position.text)).ToArray();
+			Assert.Equal(new[] { "Ann", "Bob", PlayerProfile.Instance.data.pub.username, "Cid" }, slots.Select(s => s.profile.username.text));
+			Assert.Equal(new[] { "1", "2", "3", "4" }, slots.Select(s => s.position.text));
+			Assert.True(slots[2].highlight.activeSelf);
+			Assert.False(top.notRanked.activeSelf);
+			Assert.Matches(@"^\d+d \d+h$", GameObject.Find("Time To End Season").GetComponent<TimeToEndSeason>().label.text);
+			SeasonController season = GameObject.Find("Season").GetComponent<SeasonController>();
+			Assert.Equal((DateTime.Now.Year + " " + DateTime.Now.ToString("MMM", System.Globalization.CultureInfo.InvariantCulture)), season.year.text + " " + season.month.text);
+
+			lobby.FriendsOf(Me.pub.id).Add("Bob-id");
+			UICamera.Click(slots[1].gameObject);
+			Assert.True(UnityHost.RunUntil(() => top.panelProfile.activeSelf, 200));
+			FriendProfileManager profile = top.panelProfile.GetComponent<FriendProfileManager>();
+			Assert.Equal("Bob", profile.profile.username.text);
+			Assert.False(profile.addFriend.gameObject.activeSelf);
+		}
+
+
+		[Fact]
+		public void ClickingABadgeShowsItsRewardsAndTheClaimReachesTheServer()
+		{
+			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
+				.First(r => lobby.Meta.rankStars[r.ToString()].instant_reward?.gachas.Count > 0);
+			int boxes = Me.gachas.Count;
+			Me.ranking_rewards[rank].unlocked = PlayerProfile.Instance.data.ranking_rewards[rank].unlocked = true;
+			Click("Button Social");
+			GameObject badge = GameObject.Find("Badge" + rank);
+			Assert.True(badge.GetComponent<BadgeLogic>().notification.activeSelf);
+			Click("Badge" + rank);
+			RankingReward rewards = GameObject.Find("Rewards").GetComponent<RankingReward>();
+			Assert.True(rewards.instant_reward_panel.activeSelf);
+			Assert.True(rewards.claim_button.isEnabled);
+
+			Click("Button Claim");
+			Assert.True(UnityHost.RunUntil(() => Me.ranking_rewards[rank].claimed, 200));
+			Assert.True(Me.gachas.Count > boxes);
+			Assert.Equal(Me.gachas.Count, PlayerProfile.Instance.data.gachas.Count);
+			Assert.False(badge.GetComponent<BadgeLogic>().notification.activeSelf);
+			Assert.False(rewards.claim_button.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void FriendsShowOnTheBadgeOfTheirRank()
+		{
+			PlayerProfileData ann = AddPlayer("Ann", Me.pub.rank - 1, 0);
+			ann.pub.avatar = "Knight";
+			AddPlayer("Bob", Me.pub.rank - 2, 0);
+			lobby.FriendsOf(Me.pub.id).Add(ann.pub.id);
+			FriendsManager.Instance.ListRefresh();
+			Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Friends.Count == 1, 200));
+			Click("Button Social");
+			BadgeLogic badge = GameObject.Find("Badge" + ann.pub.rank).GetComponent<BadgeLogic>();
+			Assert.True(badge.friends_grid.activeSelf);
+			Assert.Equal("Ann", badge.friends_grid.GetComponentInChildren<AnimationFriendsController>().friendname.text);
+			Assert.False(GameObject.Find("Badge" + (ann.pub.rank - 1)).GetComponent<BadgeLogic>().friends_grid.activeSelf);
+		}
+
+		[Fact]
+		public void AClaimTheServerHasNotUnlockedPaysNothing()
+		{
+			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
+				.First(r => lobby.Meta.rankStars[r.ToString()].instant_reward?.gachas.Count > 0);
+			int boxes = Me.gachas.Count;
+			PlayerProfile.Instance.data.ranking_rewards[rank].unlocked = true;
+			Click("Button Social");
+			Click("Badge" + rank);
+			Click("Button Claim");
+			Assert.True(PlayerProfile.Instance.data.ranking_rewards[rank].claimed);
+			// A request sent after the claim is answered only once the claim was handled.
+			bool answered = false;
+			ClientSession.instance.OnMessage += m => answered |= m.Type == Model.Season.REMAINING_SECONDS;
+			ClientSession.instance.Send(Model.Season.REMAINING_SECONDS);
+			Assert.True(UnityHost.RunUntil(() => answered, 200));
+			Assert.False(Me.ranking_rewards[rank].claimed);
+			Assert.Equal(boxes, Me.gachas.Count);
+		}
+
+		[Fact]
+		public void TheShareButtonOpensTheShareSheetWithoutWhatsAppOrFacebook()
+		{
+			var sharing = VoxelBusters.NativePlugins.NPBinding.Sharing;
+			int shown = sharing.Shown.Count;
+			Click("Button Social");
+			Assert.Null(GameObject.Find("Button WhatsApp"));
+			Assert.False(GameObject.Find("Button Facebook").GetComponent<UIButton>().isEnabled);
+			Click("Button Share");
+			var sheet = Assert.IsType<VoxelBusters.NativePlugins.ShareSheet>(sharing.Shown.Skip(shown).Single());
+			Assert.Equal(InGame.Utils.LocUtils.Localize("TID_SHARE_INVITE"), sheet.Text);
+		}
+	}
+}
