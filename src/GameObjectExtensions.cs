@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class GameObjectExtensions
+public static class UnityExtension
 {
     /// <summary>
     /// The first descendant with this name, nearest levels first; null when there is none.
