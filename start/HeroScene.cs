@@ -43,7 +43,13 @@ public static class HeroScene
 		navigation.backButton = header.backButton;
 		Fill(navigation);
 		PanelHeroLocked locked = manager.panelLocked.AddComponent<PanelHeroLocked>();
+		// The info button asks the navigation for the hero's info panel.
 		locked.navigationInfoButton = Child(manager.containerOptNavigations, "Button Info");
+		Button(locked.navigationInfoButton, () => {
+			Common.Parameters info = new Common.Parameters();
+			info.Add("action", "info");
+			Messenger<Common.Parameters>.Broadcast(MessengerEventsEnum.HERO_PROFILE_NAVIGATION, info);
+		});
 		Fill(locked).body_req_parent.AddComponent<UILabel>();
 		FillGridIconsDescHero icons = locked.scrollViewIcons.AddComponent<FillGridIconsDescHero>();
 		icons.grid = Child(locked.scrollViewIcons, "grid", typeof(UIGrid)).GetComponent<UIGrid>();

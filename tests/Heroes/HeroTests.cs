@@ -210,6 +210,11 @@ namespace Lanes.Tests.Heroes
 			Assert.True(profile.gameObject.activeSelf);
 			Assert.Equal("1", profile.unit_current_level.text);
 			Assert.Equal("icon_Dps", profile.unit_category_icon.spriteName);
+			Click(GameObject.Find("Button Info"));
+			Assert.False(profile.gameObject.activeSelf);
+			PanelInfo info = header.panelProfileHero.GetComponent<NavigationController>().panelHeroInfo.GetComponent<PanelInfo>();
+			Assert.True(info.gameObject.activeSelf);
+			Assert.Equal("Rogue", info.unit_name.text);
 
 			Click(header.backButton);
 			ClickCard("Necromancer");
