@@ -49,7 +49,8 @@ namespace Lanes.Tests.Heroes
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
 			UnityHost.LoadFirstScene("Splash");
-			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded && CurrentServerTime.Instance.now() > DateTime.MinValue, 1500));
+			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
+			Assert.True(UnityHost.RunUntil(() => CurrentServerTime.Instance.now() > DateTime.MinValue, 1500), "server time");
 		}
 
 		public void Dispose()
