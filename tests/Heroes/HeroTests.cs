@@ -45,7 +45,6 @@ namespace Lanes.Tests.Heroes
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
 				new GameObject("TrackingClient").AddComponent<TrackingClient>();
-				session.AddComponent<FriendsManager>();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
 			UnityHost.LoadFirstScene("Splash");
