@@ -94,6 +94,7 @@ public static class HeroScene
 		// tap to continue closes it, ready to play again.
 		Fill(Child(header.gameObject, "XP").AddComponent<XPcontroller>());
 		LevelUpXP levelUp = new GameObject("Level Up XP").AddComponent<LevelUpXP>();
+		levelUp.gameObject.AddComponent<PlayAnimHeroLevelUp>();
 		levelUp.panel_level_up = Child(levelUp.gameObject, "Panel Level Up");
 		Fill(levelUp);
 		GachaNotificationPanelLevelUp boxes = Fill(levelUp.panel_level_up.AddComponent<GachaNotificationPanelLevelUp>());
