@@ -14,52 +14,12 @@ namespace Lanes.Tests.Heroes
 	/// profile, its timed upgrade with speed-up, ability and minion upgrades, and the player's level-up reward, as the
 	/// player clicks, each reaching the server's rule.
 	/// </summary>
-	public class HeroTests : IDisposable
+	public class HeroTests : MenuFixture
 	{
-		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
-		private readonly Lobby lobby;
-		private PanelHeaderManager header;
-
 		public HeroTests()
 		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-hero-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 2;
-			UnityHost.LogToConsole = false;
-			Time.fixedDeltaTime = 0.04f;
-			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
-			server.Start();
-
-			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
-			UnityHost.RegisterScene("GameFlow", () => {
-				GameObject session = new GameObject("Session");
-				ClientSession client = session.AddComponent<ClientSession>();
-				client.localhost = true;
-				client.tcpPort = server.Port;
-				session.AddComponent<PlayerProfile>();
-				session.AddComponent<CurrentServerTime>();
-				session.AddComponent<Tutorial>();
-				session.AddComponent<GameFlow>();
-				UnityEngine.Object.DontDestroyOnLoad(session);
-				new GameObject("TrackingClient").AddComponent<TrackingClient>();
-			});
-			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
-			UnityHost.LoadFirstScene("Splash");
-			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
 			Assert.True(UnityHost.RunUntil(() => CurrentServerTime.Instance.now() > DateTime.MinValue, 1500), "server time");
 		}
-
-		public void Dispose()
-		{
-			UnityHost.Quit();
-			UnityHost.Reset();
-			server.Stop();
-		}
-
-		private PlayerProfileData ServerProfile => lobby.Profiles.Values.Single();
 
 		private PanelProfileHeroManager Profile => header.panelProfileHero.GetComponent<PanelProfileHeroManager>();
 

@@ -13,57 +13,8 @@ namespace Lanes.Tests.Menus
 	/// The Main_Menu of the start (MenuScene around the war lobby) against the lobby stand-in on a free port of
 	/// 127.0.0.1: the header's panel switching and the army panel's team editing, as the player clicks and drags.
 	/// </summary>
-	public class MenuTests : IDisposable
+	public class MenuTests : MenuFixture
 	{
-		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
-		private readonly Lobby lobby;
-		private PanelHeaderManager header;
-
-		public MenuTests()
-		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-menus-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 2;
-			UnityHost.LogToConsole = false;
-			Time.fixedDeltaTime = 0.04f;
-			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
-			server.Start();
-
-			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
-			UnityHost.RegisterScene("GameFlow", () => {
-				GameObject session = new GameObject("Session");
-				ClientSession client = session.AddComponent<ClientSession>();
-				client.localhost = true;
-				client.tcpPort = server.Port;
-				session.AddComponent<PlayerProfile>();
-				session.AddComponent<CurrentServerTime>();
-				session.AddComponent<Tutorial>();
-				session.AddComponent<GameFlow>();
-				UnityEngine.Object.DontDestroyOnLoad(session);
-			});
-			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
-			UnityHost.LoadFirstScene("Splash");
-			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
-		}
-
-		public void Dispose()
-		{
-			UnityHost.Quit();
-			UnityHost.Reset();
-			server.Stop();
-		}
-
-		private PlayerProfileData ServerProfile => lobby.Profiles.Values.Single();
-
-		private static void Click(string name)
-		{
-			UICamera.Click(GameObject.Find(name));
-			UnityHost.RunFrames(10);
-		}
-
 		private static GameObject Slot(int i) => GameObject.Find("Slot " + i);
 
 		[Fact]

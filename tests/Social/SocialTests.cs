@@ -14,49 +14,8 @@ namespace Lanes.Tests.Social
 	/// The social panel of the start's Main_Menu (SocialScene) against the lobby stand-in on a free port of 127.0.0.1:
 	/// the season leaderboard and the rank ladder's rewards, as the player clicks.
 	/// </summary>
-	public class SocialTests : IDisposable
+	public class SocialTests : MenuFixture
 	{
-		private readonly LobbyServer server = new LobbyServer(0) { Log = line => { } };
-		private readonly Lobby lobby;
-		private PanelHeaderManager header;
-
-		public SocialTests()
-		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-social-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 2;
-			UnityHost.LogToConsole = false;
-			Time.fixedDeltaTime = 0.04f;
-			lobby = new Lobby(server, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:5055");
-			server.Start();
-			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
-			UnityHost.RegisterScene("GameFlow", () => {
-				GameObject session = new GameObject("Session");
-				ClientSession client = session.AddComponent<ClientSession>();
-				client.localhost = true;
-				client.tcpPort = server.Port;
-				session.AddComponent<PlayerProfile>();
-				session.AddComponent<CurrentServerTime>();
-				session.AddComponent<Tutorial>();
-				session.AddComponent<GameFlow>();
-				UnityEngine.Object.DontDestroyOnLoad(session);
-				new GameObject("SocialManager").AddComponent<SocialManager>();
-			});
-			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));
-			UnityHost.LoadFirstScene("Splash");
-			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
-		}
-
-		public void Dispose()
-		{
-			UnityHost.Quit();
-			UnityHost.Reset();
-			server.Stop();
-		}
-
 		private PlayerProfileData Me => lobby.Profiles.Values.Single(p => p.device_id == UnityHost.DeviceId);
 
 		private PlayerProfileData AddPlayer(string name, int rank, int stars)
@@ -66,12 +25,6 @@ namespace Lanes.Tests.Social
 			other.pub.username = name;
 			other.pub.rank = rank;
 			return lobby.Profiles[name] = other;
-		}
-
-		private static void Click(string name)
-		{
-			UICamera.Click(GameObject.Find(name));
-			UnityHost.RunFrames(10);
 		}
 
 		[Fact]
@@ -99,7 +52,6 @@ namespace Lanes.Tests.Social
 			Assert.Equal("Bob", profile.profile.username.text);
 			Assert.False(profile.addFriend.gameObject.activeSelf);
 		}
-
 
 		[Fact]
 		public void ClickingABadgeShowsItsRewardsAndTheClaimReachesTheServer()
