@@ -7,6 +7,32 @@ using UnityEngine;
 /// </summary>
 public class FriendsController : MonoBehaviour
 {
+	public static FriendsController Instance { get; private set; }
+
+	/// <summary>
+	/// The player a request went out about (accept, decline, block, unfriend), for its answer, which names no one.
+	/// </summary>
+	public string RequestFriendId = string.Empty;
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	public bool IsFriend(string publicId)
+	{
+		return FriendsManager.Instance.IsFriend(publicId);
+	}
+
+	public void TrackGiftRequested(GiftStatus status)
+	{
+		TrackingClient.trackCustomEvent("gift_request", new Dictionary<string, string>
+		{
+			{ "token_id", status.gift_request },
+			{ "amount", status.gift_request_total.ToString() },
+		});
+	}
+
 	/// <summary>
 	/// Reports a friend request sent from somewhere in the game (the battle's result screen, the
 	/// friends panel...), with whom it went to.

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using MessagePacker;
-using ExtensionMethods;
-using net.quarevik.timeutils;
 
 /// <summary>
 /// Friends screen. It rebuilds the request, friend and blocked grids from FriendsManager's lists,

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Prime31;
-using ExtensionMethods;
-using MessagePacker;
 
 /// <summary>
 /// GiftList must be set before the panel is activated, because OnEnable reads it.

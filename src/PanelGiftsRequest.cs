@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ExtensionMethods;
 
 public class PanelGiftsRequest : MonoBehaviour
 {

@@ -73,6 +73,7 @@ public static class MenuScene
 			manager.panelQuests, manager.panelClans, manager.panelWarningTeamEmpty, manager.panelWaitingMatch })
 			panel.SetActive(false);
 		SocialScene.Build(manager);
+		FriendsScene.Build(manager);
 		ShopScene.Build(manager);
 		HeroScene.Build(manager);
 		return manager;

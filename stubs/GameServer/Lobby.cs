@@ -17,7 +17,7 @@ namespace GameServer
 	/// clock. Profiles are kept by device id while the server runs; a new device gets a profile set up by the
 	/// project's own first-time rules.
 	/// </summary>
-	public class Lobby
+	public partial class Lobby
 	{
 		public static readonly string[] CONTENT_FILES = { "content.json.gz", "metagamecontent.json.gz", "localization.json.gz" };
 
@@ -66,6 +66,7 @@ namespace GameServer
 			server.Handle(Model.Rank.CLAIM, (c, m) => { Model.Rank.ClaimReward(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
 			server.Handle(Model.Friends.LIST, FriendsList);
 			server.Handle(Model.Friends.IS_FRIEND, (c, m) => c.Send(Model.Friends.IS_FRIEND, FriendsOf(ProfileOf(c).pub.id).Contains(m.GetString(0))));
+			FriendsAndGifts(server);
 			server.Handle("UnitUpgrade", (c, m) => { Model.Unit.Upgrade(m.GetString(0), ProfileOf(c), Meta, server.Now); c.Send("Received"); });
 			server.Handle("UnitIsUpgradeReady", (c, m) => c.Send("UnitIsUpgradeReady", Model.Unit.IsUpgradeReady(ProfileOf(c), Meta, server.Now)));
 			server.Handle(Model.Unit.PAY_GEMS_TO_UPGRADE, (c, m) => { Model.Unit.PayGemsToUpgrade(ProfileOf(c), Meta, server.Now); c.Send("Received"); });

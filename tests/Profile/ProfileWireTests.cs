@@ -103,7 +103,7 @@ namespace ProfileTests
             Assert.Equal(p.pub.username, rankingBack.entries[0].pub.username);
 
             var gifts = new GiftReceivedList();
-            gifts.gifts.Add(new GiftReceived { profile = p.pub, token = new ServiceMessages.Token { id = "Knight", quantity = 4 } });
+            gifts.gifts.Add(new ServiceMessages.GiftReceived { profile = p.pub, token = new ServiceMessages.Token { id = "Knight", quantity = 4 } });
             var statuses = new GiftStatusList();
             statuses.giftStatus.Add(new GiftStatus { user_id = "u1", gift_request = "Knight", gift_request_total = 20, last_gift_request = DateTime.Now });
             var friends = new PublicProfileList();

@@ -1,0 +1,71 @@
+// The friends part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the social panel: the
+// friends list (requests received, friends, blocked players; a row prefab with its buttons), the gift request (the
+// tokens to ask for) and the gifts received, the count of friends online, and FriendsController.
+// MenuScene.Build calls FriendsScene.Build(header) after SocialScene's.
+using UnityEngine;
+
+public static class FriendsScene
+{
+	public static void Build(PanelHeaderManager header)
+	{
+		new GameObject("FriendsController", typeof(FriendsController));
+		GameObject social = header.panelClans;
+		MenuScene.Child(social, "Friends Online", typeof(UILabel), typeof(NumFriendsOnLine));
+		GameObject panel = MenuScene.Child(social, "Panel Friends");
+		panel.SetActive(false);
+		PanelFriendsManager friends = panel.AddComponent<PanelFriendsManager>();
+		friends.panelFriends = MenuScene.Child(panel, "Friends");
+		friends.scrollView = MenuScene.Child(friends.panelFriends, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		friends.table = MenuScene.Child(friends.scrollView.gameObject, "Table", typeof(UITable)).GetComponent<UITable>();
+		friends.grid_request = MenuScene.Child(friends.table.gameObject, "Grid Requests", typeof(UIGrid));
+		friends.grid_friends = MenuScene.Child(friends.table.gameObject, "Grid Friends", typeof(UIGrid));
+		friends.grid_blocked = MenuScene.Child(friends.table.gameObject, "Grid Blocked", typeof(UIGrid));
+		friends.rowPrefab = UnityHost.CreatePrefab("Friend Slot", typeof(UIWidget), typeof(UIDragScrollView));
+		FriendSlot slot = MenuScene.Fill(friends.rowPrefab.AddComponent<FriendSlot>(), friends.rowPrefab, true);
+		Button(Part(slot.requestButtons, "Button Accept"), null, slot, "OnAcceptClick");
+		Button(Part(slot.requestButtons, "Button Decline"), null, slot, "OnDeclineClick");
+		Button(Part(slot.friendButtons, "Button Unfriend"), null, slot, "OnUnfriendClick");
+		Button(Part(slot.friendButtons, "Button Block"), null, slot, "OnBlockClick");
+		Button(Part(slot.blockedButtons, "Button Unblock"), null, slot, "OnBlockClick");
+		Button(slot.buttonSendGift, null, slot, "OnSendGiftClick");
+		friends.buttonGiftRequest = Button(panel, "Button Gift Request", friends, "OnGiftRequestClick").GetComponent<UIButton>();
+
+		friends.panelGiftsRequest = MenuScene.Child(panel, "Panel Gifts Request");
+		friends.panelGiftsRequest.SetActive(false);
+		PanelGiftsRequest request = friends.panelGiftsRequest.AddComponent<PanelGiftsRequest>();
+		request.grid = MenuScene.Child(request.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		request.prefab = UnityHost.CreatePrefab("Gift Token", typeof(UIWidget), typeof(BoxCollider));
+		MenuScene.Fill(request.prefab.AddComponent<GiftToken>(), request.prefab, true);
+
+		friends.panelGiftsCollect = MenuScene.Child(panel, "Panel Gifts Received");
+		friends.panelGiftsCollect.SetActive(false);
+		PanelGiftsReceived received = friends.panelGiftsCollect.AddComponent<PanelGiftsReceived>();
+		received.grid = MenuScene.Child(received.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		received.prefab = UnityHost.CreatePrefab("Gift Received", typeof(UIWidget));
+		MenuScene.Fill(received.prefab.AddComponent<GiftReceived>(), received.prefab, true);
+
+		MenuScene.Fill(friends);
+		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// A part of a prefab.
+	/// </summary>
+	static GameObject Part(GameObject parent, string name)
+	{
+		GameObject part = UnityHost.CreatePrefab(name);
+		part.transform.SetParent(parent.transform, false);
+		return part;
+	}
+
+	/// <summary>
+	/// A button (under parent, or parent itself when name is null) whose click calls target's method.
+	/// </summary>
+	static GameObject Button(GameObject parent, string name, MonoBehaviour target, string method)
+	{
+		GameObject button = name == null ? parent : MenuScene.Child(parent, name);
+		button.AddComponent<BoxCollider>();
+		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+		return button;
+	}
+}

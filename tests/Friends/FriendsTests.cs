@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using ServiceMessages;
+using UnityEngine;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Lanes.Tests.Friends
+{
+	/// <summary>
+	/// The friends panel of the start's Main_Menu (FriendsScene) against the lobby stand-in: friend requests and gifts,
+	/// as the player clicks.
+	/// </summary>
+	public class FriendsTests : MenuFixture
+	{
+		private PlayerProfileData Me => lobby.Profiles.Values.Single(p => p.device_id == UnityHost.DeviceId);
+
+		private PlayerProfileData AddPlayer(string name)
+		{
+			PlayerProfileData other = new PlayerProfileData();
+			other.pub.id = name + "-id";
+			other.pub.username = name;
+			return lobby.Profiles[name] = other;
+		}
+
+		private static FriendSlot Row(string id) => GameObject.Find("Panel Friends").GetComponentsInChildren<FriendSlot>().SingleOrDefault(s => s.profile.id == id);
+
+		[Fact]
+		public void AcceptingARequestMakesBothFriendsAndMovesTheRowToTheFriends()
+		{
+			AddPlayer("Ann");
+			lobby.FriendRequests[Me.pub.id] = new List<string> { "Ann-id" };
+			FriendsManager.Instance.ListRefresh();
+			Click("Button Social");
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id") != null, 200));
+			Assert.Equal(FriendSlot.PanelMode.FriendRequest, Row("Ann-id").CurrentMode);
+
+			UICamera.Click(Row("Ann-id").requestButtons.transform.Find("Button Accept").gameObject);
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
+			Assert.Contains("Ann-id", lobby.FriendsOf(Me.pub.id));
+			Assert.Contains(Me.pub.id, lobby.FriendsOf("Ann-id"));
+			Assert.Empty(lobby.FriendRequests[Me.pub.id]);
+			Assert.True(FriendsManager.Instance.IsFriend("Ann-id"));
+		}
+
+		[Fact]
+		public void AGiftWaitingIsClaimedIntoTheProfileAndATokenRequestReachesTheServer()
+		{
+			string token = lobby.Meta.unitsData[Me.units.First(u => u.level > 0).name].token_name;
+			int held = Me.tokens.Where(t => t.id == token).Sum(t => t.quantity);
+			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { new ServiceMessages.GiftReceived { profile = AddPlayer("Ann").pub, token = new ServiceMessages.Token { id = token, quantity = 2 } } };
+			Click("Button Social");
+			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.tokens.Where(t => t.id == token).Sum(t => t.quantity) == held + 2, 200));
+			Assert.NotNull(GameObject.Find("Panel Gifts Received").GetComponentInChildren<global::GiftReceived>());
+			Assert.Empty(lobby.GiftsWaiting.GetValueOrDefault(Me.pub.id) ?? new List<ServiceMessages.GiftReceived>());
+
+			Click("Button Gift Request");
+			GiftToken row = GameObject.Find("Panel Gifts Request").GetComponentsInChildren<GiftToken>().First(t => t.name == token);
+			UICamera.Click(row.gameObject);
+			Assert.True(UnityHost.RunUntil(() => lobby.GiftStatuses.ContainsKey(Me.pub.id) && lobby.GiftStatuses[Me.pub.id].gift_request == token, 200));
+			Assert.True(lobby.GiftStatuses[Me.pub.id].gift_request_total > 0);
+			Assert.False(GameObject.Find("Panel Friends").GetComponent<PanelFriendsManager>().buttonGiftRequest.gameObject.activeSelf);
+		}
+	}
+}
