@@ -9,13 +9,14 @@ using ServiceMessages;
 /// </summary>
 public class FriendSlot : MonoBehaviour
 {
-	public enum PanelMode { FriendRequest, Friend, Blocked }
+	public enum PanelMode { FriendRequest, Friend, Blocked, SearchResult }
 
 	public UILabel username;
 	public UILabel rank;
 	public GameObject requestButtons;
 	public GameObject friendButtons;
 	public GameObject blockedButtons;
+	public GameObject searchButtons;
 	public GameObject processing;
 	public GameObject online;
 	public GameObject busy;
@@ -26,8 +27,10 @@ public class FriendSlot : MonoBehaviour
 	public PanelMode CurrentMode { get; private set; }
 	public bool IsOnline { get; private set; }
 	public bool IsBusy { get; private set; }
+	public bool FriendRequestSent { get; private set; }
 
 	GiftStatus giftStatus;
+	string source;
 
 	public void InitWithProfile(PublicProfile p)
 	{
@@ -39,12 +42,23 @@ public class FriendSlot : MonoBehaviour
 		buttonSendGift.SetActive(false);
 	}
 
+	/// <summary>
+	/// A player found by a search (source: "friendcode" or "facebook"), to send a friend request to.
+	/// </summary>
+	public void InitWithSearchResult(PublicProfile p, string source)
+	{
+		this.source = source;
+		InitWithProfile(p);
+		EnableMode(PanelMode.SearchResult);
+	}
+
 	public void EnableMode(PanelMode mode)
 	{
 		CurrentMode = mode;
 		requestButtons.SetActive(mode == PanelMode.FriendRequest);
 		friendButtons.SetActive(mode == PanelMode.Friend);
 		blockedButtons.SetActive(mode == PanelMode.Blocked);
+		searchButtons.SetActive(mode == PanelMode.SearchResult && !FriendRequestSent);
 	}
 
 	public void SetOnline(bool value)
@@ -87,6 +101,14 @@ public class FriendSlot : MonoBehaviour
 			giftStatus.gift_request_received += amount;
 		}
 		SetGiftStatus(giftStatus);
+	}
+
+	public void OnAddClick()
+	{
+		FriendRequestSent = true;
+		searchButtons.SetActive(false);
+		ClientSession.instance.Send(Model.Friends.REQUEST, profile.id);
+		FriendsController.TrackRequestFriend(profile, source);
 	}
 
 	public void OnAcceptClick() { Request(Model.Friends.ACCEPT_REQUEST); }

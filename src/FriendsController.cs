@@ -24,6 +24,15 @@ public class FriendsController : MonoBehaviour
 		return FriendsManager.Instance.IsFriend(publicId);
 	}
 
+	public void TrackSearchFriend(string code, string source)
+	{
+		TrackingClient.trackCustomEvent("friend_search", new Dictionary<string, string>
+		{
+			{ "source", source },
+			{ "code", code },
+		});
+	}
+
 	public void TrackGiftRequested(GiftStatus status)
 	{
 		TrackingClient.trackCustomEvent("gift_request", new Dictionary<string, string>

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MessagePacker;
-using ExtensionMethods;
-using Prime31;
+using System.Linq;
 
 /// <summary>
 /// Friend search screen, by friend code or by the player's Facebook friends.

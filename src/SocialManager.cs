@@ -24,4 +24,25 @@ public class SocialManager : MonoBehaviour
 		if (IsFacebookLoggedIn)
 			Debug.Log("SocialManager.FacebookTrackPurchase : " + amount + " " + currency);
 	}
+
+	/// <summary>
+	/// No social network to log in to: the player stays logged out.
+	/// </summary>
+	public void FacebookLogin()
+	{
+		Debug.Log("SocialManager.FacebookLogin : no social network");
+	}
+
+	/// <summary>
+	/// The logged-in player's Facebook friends (a list of dictionaries with an "id"); none without a social network.
+	/// </summary>
+	public void FacebookGetFriends(System.Action<object> onFriends)
+	{
+		onFriends(new System.Collections.Generic.List<object>());
+	}
+
+	public void FacebookSendInvites()
+	{
+		Debug.Log("SocialManager.FacebookSendInvites : no social network");
+	}
 }

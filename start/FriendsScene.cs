@@ -1,6 +1,6 @@
 // The friends part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the social panel: the
 // friends list (requests received, friends, blocked players; a row prefab with its buttons), the gift request (the
-// tokens to ask for) and the gifts received, the count of friends online, and FriendsController.
+// tokens to ask for) and the gifts received, the search by friend code or Facebook, the count of friends online, and FriendsController.
 // MenuScene.Build calls FriendsScene.Build(header) after SocialScene's.
 using UnityEngine;
 
@@ -28,6 +28,7 @@ public static class FriendsScene
 		Button(Part(slot.friendButtons, "Button Block"), null, slot, "OnBlockClick");
 		Button(Part(slot.blockedButtons, "Button Unblock"), null, slot, "OnBlockClick");
 		Button(slot.buttonSendGift, null, slot, "OnSendGiftClick");
+		Button(Part(slot.searchButtons, "Button Add"), null, slot, "OnAddClick");
 		friends.buttonGiftRequest = Button(panel, "Button Gift Request", friends, "OnGiftRequestClick").GetComponent<UIButton>();
 
 		friends.panelGiftsRequest = MenuScene.Child(panel, "Panel Gifts Request");
@@ -45,6 +46,25 @@ public static class FriendsScene
 		MenuScene.Fill(received.prefab.AddComponent<GiftReceived>(), received.prefab, true);
 
 		MenuScene.Fill(friends);
+		panel.SetActive(true);
+		Search(MenuScene.Child(social, "Panel Search Friends"), friends.rowPrefab);
+	}
+
+	/// <summary>
+	/// The search by friend code (the code typed in the input's label) or among the Facebook friends, with its results.
+	/// </summary>
+	static void Search(GameObject panel, GameObject rowPrefab)
+	{
+		panel.SetActive(false);
+		PanelSearchFriendsManager search = panel.AddComponent<PanelSearchFriendsManager>();
+		search.rowPrefab = rowPrefab;
+		search.panelResults = MenuScene.Child(panel, "Results");
+		search.scrollView = MenuScene.Child(search.panelResults, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		search.grid = MenuScene.Child(search.scrollView.gameObject, "Grid", typeof(UIGrid));
+		search.buttonUsernameSearch = Button(panel, "Button Search", search, "OnButtonSearchClick").GetComponent<UIButton>();
+		Button(panel, "Button Facebook Search", search, "OnButtonFacebookClick");
+		Button(panel, "Button Invite", search, "OnButtonSendInvitesClick");
+		MenuScene.Fill(search);
 		panel.SetActive(true);
 	}
 

@@ -44,6 +44,28 @@ namespace Lanes.Tests.Friends
 		}
 
 		[Fact]
+		public void ARequestToAPlayerFoundByFriendCodeReachesTheirRequests()
+		{
+			AddPlayer("Bob");
+			Click("Button Social");
+			PanelSearchFriendsManager search = GameObject.Find("Panel Search Friends").GetComponent<PanelSearchFriendsManager>();
+			search.labelFriendCode.text = "Bob-id";
+			search.OnInputSearchChange();
+			Click("Button Search");
+			Assert.True(UnityHost.RunUntil(() => search.grid.GetComponentInChildren<FriendSlot>() != null, 200));
+			FriendSlot row = search.grid.GetComponentInChildren<FriendSlot>();
+			Assert.Equal("Bob", row.username.text);
+
+			UICamera.Click(row.searchButtons.transform.Find("Button Add").gameObject);
+			Assert.True(UnityHost.RunUntil(() => lobby.FriendRequests.GetValueOrDefault("Bob-id")?.Contains(Me.pub.id) == true, 200));
+			Assert.True(row.FriendRequestSent);
+
+			search.labelFriendCode.text = "nobody";
+			Click("Button Search");
+			Assert.True(UnityHost.RunUntil(() => search.grid.GetComponentInChildren<FriendSlot>() == null, 200));
+		}
+
+		[Fact]
 		public void AGiftWaitingIsClaimedIntoTheProfileAndATokenRequestReachesTheServer()
 		{
 			string token = lobby.Meta.unitsData[Me.units.First(u => u.level > 0).name].token_name;
