@@ -11,7 +11,8 @@ namespace GameServer
 	{
 		/// <summary>
 		/// Per public id: who asked to be their friend, whom they blocked, their gift request, the gifts waiting for them,
-		/// and their lobby connection once they asked about friends (for the pushes).
+		/// and their lobby connection once they asked about friends (online for their friends; not busy: battles are not
+		/// followed here).
 		/// </summary>
 		public readonly Dictionary<string, List<string>> FriendRequests = new Dictionary<string, List<string>>();
 		public readonly Dictionary<string, HashSet<string>> Blocked = new Dictionary<string, HashSet<string>>();
@@ -21,7 +22,14 @@ namespace GameServer
 
 		private void FriendsAndGifts(LobbyServer server)
 		{
-			server.Closed += c => { foreach (string id in online.Where(o => o.Value == c).Select(o => o.Key).ToList()) online.Remove(id); };
+			server.Closed += c => {
+				foreach (string id in online.Where(o => o.Value == c).Select(o => o.Key).ToList())
+				{
+					online.Remove(id);
+					foreach (string friend in FriendsOf(id))
+						Push(friend, Model.Friends.ONLINE_STATUS, id, false, false);
+				}
+			};
 			server.Handle(Model.Friends.LIST_REQUESTS, (c, m) => SendProfiles(c, Model.Friends.LIST_REQUESTS_ANSWER, RequestsOf(IdOf(c))));
 			server.Handle(Model.Friends.LIST_BLOCKED, (c, m) => SendProfiles(c, Model.Friends.LIST_BLOCKED_ANSWER, BlockedOf(IdOf(c))));
 			server.Handle(Model.Friends.REQUEST, FriendRequest);
@@ -67,7 +75,16 @@ namespace GameServer
 		private string IdOf(LobbyConnection c)
 		{
 			string id = ProfileOf(c).pub.id;
-			online[id] = c;
+			if (!online.ContainsKey(id))
+			{
+				// Now online: their friends online are told, and they are told of them.
+				online[id] = c;
+				foreach (string friend in FriendsOf(id).Where(online.ContainsKey))
+				{
+					Push(friend, Model.Friends.ONLINE_STATUS, id, true, false);
+					c.Send(Model.Friends.ONLINE_STATUS, friend, true, false);
+				}
+			}
 			return id;
 		}
 

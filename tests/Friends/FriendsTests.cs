@@ -44,6 +44,50 @@ namespace Lanes.Tests.Friends
 		}
 
 		[Fact]
+		public void BlockingAFriendEndsTheFriendshipAndUnblockingMakesThemFriendsAgain()
+		{
+			AddPlayer("Ann");
+			lobby.FriendsOf(Me.pub.id).Add("Ann-id");
+			lobby.FriendsOf("Ann-id").Add(Me.pub.id);
+			FriendsManager.Instance.ListRefresh();
+			Click("Button Social");
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
+
+			UICamera.Click(Row("Ann-id").friendButtons.transform.Find("Button Block").gameObject);
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.CurrentMode == FriendSlot.PanelMode.Blocked, 200));
+			Assert.DoesNotContain(Me.pub.id, lobby.FriendsOf("Ann-id"));
+			Assert.True(FriendsManager.Instance.IsBlocked("Ann-id"));
+
+			UICamera.Click(Row("Ann-id").blockedButtons.transform.Find("Button Unblock").gameObject);
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
+			Assert.Contains(Me.pub.id, lobby.FriendsOf("Ann-id"));
+			Assert.Empty(lobby.Blocked[Me.pub.id]);
+		}
+
+		[Fact]
+		public void AGiftSentToAFriendTakesTheTokenAndFillsTheirRequestUpToItsTotal()
+		{
+			string token = lobby.Meta.unitsData[Me.units.First(u => u.level > 0).name].token_name;
+			OnServer(p => Model.Gifts.AddGiftToProfile(p, token, 5));
+			AddPlayer("Ann");
+			lobby.FriendsOf(Me.pub.id).Add("Ann-id");
+			lobby.FriendsOf("Ann-id").Add(Me.pub.id);
+			lobby.GiftStatuses["Ann-id"] = new GiftStatus { user_id = "Ann-id", gift_request = token, gift_request_total = 3, gift_request_received = 2 };
+			int held = Me.tokens.First(t => t.id == token).quantity;
+			FriendsManager.Instance.ListRefresh();
+			Click("Button Social");
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.buttonSendGift.activeSelf == true, 200));
+
+			UICamera.Click(Row("Ann-id").buttonSendGift);
+			Assert.True(UnityHost.RunUntil(() => lobby.GiftsWaiting.ContainsKey("Ann-id"), 200));
+			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.tokens.First(t => t.id == token).quantity == held - 1, 200));
+			Assert.Equal(held - 1, Me.tokens.First(t => t.id == token).quantity);
+			Assert.Equal(3, lobby.GiftStatuses["Ann-id"].gift_request_received);
+			Assert.Equal(Me.pub.id, lobby.GiftsWaiting["Ann-id"].Single().profile.id);
+			Assert.False(Row("Ann-id").buttonSendGift.activeSelf);
+		}
+
+		[Fact]
 		public void ARequestToAPlayerFoundByFriendCodeReachesTheirRequests()
 		{
 			AddPlayer("Bob");
