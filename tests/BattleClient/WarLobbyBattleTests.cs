@@ -15,76 +15,8 @@ namespace Lanes.Tests.BattleClient
 	/// From the war lobby of Main_Menu into a battle, against the lobby and battle server stand-ins on free ports
 	/// of 127.0.0.1; the battle server steps once per frame, as in the start.
 	/// </summary>
-	public class WarLobbyBattleTests : IDisposable
+	public class WarLobbyBattleTests : BattleFixture
 	{
-		private readonly LobbyServer lobbyServer = new LobbyServer(0) { Log = line => { } };
-		private readonly BattleServer battles;
-		private readonly Lobby lobby;
-		private Hud_ErrorPanel errorPanel;
-
-		public WarLobbyBattleTests()
-		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-battleclient-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 2;
-			UnityHost.LogToConsole = false;
-			Time.fixedDeltaTime = 0.04f;
-
-			LobbyServer battleNet = new LobbyServer(0);
-			battleNet.Start();
-			lobby = new Lobby(lobbyServer, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:" + battleNet.Port);
-			battles = new BattleServer(battleNet, lobby);
-			battleNet.Log = line => { };
-			lobbyServer.Start();
-
-			UnityHost.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
-			UnityHost.RegisterScene("GameFlow", () => {
-				GameObject session = new GameObject("Session");
-				ClientSession client = session.AddComponent<ClientSession>();
-				client.localhost = true;
-				client.tcpPort = lobbyServer.Port;
-				session.AddComponent<PlayerProfile>();
-				session.AddComponent<CurrentServerTime>();
-				session.AddComponent<Tutorial>();
-				session.AddComponent<GameFlow>();
-				UnityEngine.Object.DontDestroyOnLoad(session);
-			});
-			UnityHost.RegisterScene("Main_Menu", () => WarLobbyScene.Build());
-			UnityHost.RegisterScene("Battle_castles", () => { BattleScene.Build(); ErrorPanel(); });
-			UnityHost.LoadFirstScene("Splash");
-			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu", 1500));
-		}
-
-		public void Dispose()
-		{
-			UnityHost.Quit();
-			UnityHost.Reset();
-			lobbyServer.Stop();
-			battles.Server.Stop();
-		}
-
-		private void ErrorPanel()
-		{
-			GameObject hud = new GameObject("Hud_ErrorPanel");
-			errorPanel = hud.AddComponent<Hud_ErrorPanel>();
-			errorPanel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			errorPanel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			errorPanel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
-		}
-
-		private bool Run(Func<bool> condition, int maxFrames)
-		{
-			for (int i = 0; i < maxFrames && !condition(); i++)
-			{
-				UnityHost.Frame();
-				battles.Step();
-			}
-			return condition();
-		}
-
 		/// <summary>
 		/// The player presses Casual in the war lobby; true once the battle has run a second.
 		/// </summary>

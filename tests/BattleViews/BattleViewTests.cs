@@ -15,69 +15,14 @@ namespace Lanes.Tests.BattleViews
 	/// the lobby and the battle server on free ports of 127.0.0.1, each frame of the client followed by one of the
 	/// battle server, as the start runs them.
 	/// </summary>
-	public class BattleViewTests : IDisposable
+	public class BattleViewTests : BattleFixture
 	{
-		private readonly LobbyServer lobbyServer = new LobbyServer(0) { Log = line => { } };
-		private readonly BattleServer battles;
 		private GameManager game;
 
 		public BattleViewTests()
 		{
-			UnityHost.Reset();
-			string dir = Path.Combine(Path.GetTempPath(), "lanes-battleview-tests", Guid.NewGuid().ToString("N"));
-			UnityHost.PlayerPrefsPath = Path.Combine(dir, "prefs.json");
-			UnityHost.PersistentDataPath = Path.Combine(dir, "data");
-			UnityHost.DeviceId = Guid.NewGuid().ToString("N");
-			UnityHost.RealTimeSleepMs = 1;
-			UnityHost.LogToConsole = false;
-			Time.fixedDeltaTime = 0.04f;
-
-			LobbyServer battleServer = new LobbyServer(0);
-			battleServer.Start();
-			Lobby lobby = new Lobby(lobbyServer, Path.Combine(AppContext.BaseDirectory, "Content"), "127.0.0.1:" + battleServer.Port);
-			battles = new BattleServer(battleServer, lobby);
-			battleServer.Log = line => { };
-			lobbyServer.Start();
-
-			UnityHost.RegisterScene("Splash", () => new UnityEngine.GameObject("Splash").AddComponent<Splash>().delay = 0.1f);
-			UnityHost.RegisterScene("GameFlow", () => {
-				var session = new UnityEngine.GameObject("Session");
-				var client = session.AddComponent<ClientSession>();
-				client.localhost = true;
-				client.tcpPort = lobbyServer.Port;
-				session.AddComponent<PlayerProfile>();
-				session.AddComponent<CurrentServerTime>();
-				session.AddComponent<Tutorial>();
-				session.AddComponent<GameFlow>();
-				UnityEngine.Object.DontDestroyOnLoad(session);
-			});
-			UnityHost.RegisterScene("Main_Menu", () => WarLobbyScene.Build());
-			UnityHost.RegisterScene("Battle_castles", BattleScene.Build);
-			UnityHost.LoadFirstScene("Splash");
-			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu", 1500));
 			UICamera.Click(UnityEngine.GameObject.Find("Button_Casual"));
 			Assert.True(Run(() => (game = GameManager.Instance) != null && UnityEngine.GameObject.Find("HUD_Game") != null, 1500));
-		}
-
-		public void Dispose()
-		{
-			UnityHost.Quit();
-			UnityHost.Reset();
-			lobbyServer.Stop();
-			battles.Server.Stop();
-		}
-
-		/// <summary>
-		/// Frames of the client, each followed by a frame of the battle server, until the condition holds.
-		/// </summary>
-		private bool Run(Func<bool> condition, int maxFrames)
-		{
-			for (int i = 0; i < maxFrames && !condition(); i++)
-			{
-				UnityHost.Frame();
-				battles.Step();
-			}
-			return condition();
 		}
 
 		[Fact]
