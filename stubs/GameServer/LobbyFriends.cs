@@ -128,13 +128,19 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Friends both ways (or no more), the other player told to reload their lists.
+		/// Friends both ways (or no more), the other player told to reload their lists; both online, each sees the other
+		/// online (or no more).
 		/// </summary>
 		private void MakeFriends(string id, string other, bool friends)
 		{
 			if (friends) { FriendsOf(id).Add(other); FriendsOf(other).Add(id); }
 			else { FriendsOf(id).Remove(other); FriendsOf(other).Remove(id); }
 			Push(other, Model.Friends.REFRESH);
+			if (online.ContainsKey(id) && online.ContainsKey(other))
+			{
+				Push(other, Model.Friends.ONLINE_STATUS, id, friends, false);
+				Push(id, Model.Friends.ONLINE_STATUS, other, friends, false);
+			}
 		}
 
 		/// <summary>

@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using game;
 using ServiceMessages;
 using UnityEngine;
 using Xunit;
@@ -23,24 +28,49 @@ namespace Lanes.Tests.Friends
 			return lobby.Profiles[name] = other;
 		}
 
+		/// <summary>
+		/// Another player's client on the lobby: logged in, sending requests (the answers are not read).
+		/// </summary>
+		private sealed class OtherClient : IDisposable
+		{
+			private readonly TcpClient tcp;
+
+			public OtherClient(int port, string name)
+			{
+				tcp = new TcpClient("127.0.0.1", port);
+				Send("LoginExtended", Lanes.MiniJSON.Json.Serialize(new Dictionary<string, object> { { "deviceId", name }, { "language", "en" }, { "username", name } }));
+			}
+
+			public void Send(string type, params object[] parameters)
+			{
+				MemoryStream body = new MemoryStream();
+				new GameProtoSerializer().Serialize(body, Message.Create(type, parameters).ToGameRequest());
+				tcp.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)), 0, 4);
+				tcp.GetStream().Write(body.ToArray(), 0, (int)body.Length);
+			}
+
+			public void Dispose() => tcp.Close();
+		}
+
 		private static FriendSlot Row(string id) => GameObject.Find("Panel Friends").GetComponentsInChildren<FriendSlot>().SingleOrDefault(s => s.profile.id == id);
 
 		[Fact]
-		public void AcceptingARequestMakesBothFriendsAndMovesTheRowToTheFriends()
+		public void ARequestFromAnotherClientShowsAtOnceAndTheAcceptedFriendCountsOnlineUntilTheyLeave()
 		{
-			AddPlayer("Ann");
-			lobby.FriendRequests[Me.pub.id] = new List<string> { "Ann-id" };
-			FriendsManager.Instance.ListRefresh();
 			Click("Button Social");
-			Assert.True(UnityHost.RunUntil(() => Row("Ann-id") != null, 200));
-			Assert.Equal(FriendSlot.PanelMode.FriendRequest, Row("Ann-id").CurrentMode);
-
-			UICamera.Click(Row("Ann-id").requestButtons.transform.Find("Button Accept").gameObject);
-			Assert.True(UnityHost.RunUntil(() => Row("Ann-id")?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
-			Assert.Contains("Ann-id", lobby.FriendsOf(Me.pub.id));
-			Assert.Contains(Me.pub.id, lobby.FriendsOf("Ann-id"));
-			Assert.Empty(lobby.FriendRequests[Me.pub.id]);
-			Assert.True(FriendsManager.Instance.IsFriend("Ann-id"));
+			UILabel online = GameObject.Find("Friends Online").GetComponent<UILabel>();
+			using (OtherClient ann = new OtherClient(server.Port, "Ann"))
+			{
+				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann"), 200));
+				ann.Send(Model.Friends.REQUEST, Me.pub.id);
+				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Requests.Count == 1, 200));
+				string id = lobby.Profiles["Ann"].pub.id;
+				Assert.True(UnityHost.RunUntil(() => Row(id) != null, 200));
+				UICamera.Click(Row(id).requestButtons.transform.Find("Button Accept").gameObject);
+				Assert.True(UnityHost.RunUntil(() => Row(id)?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
+				Assert.Equal("1", online.text);
+			}
+			Assert.True(UnityHost.RunUntil(() => online.text == "0", 200));
 		}
 
 		[Fact]
