@@ -74,6 +74,28 @@ namespace Lanes.Tests.Friends
 		}
 
 		[Fact]
+		public void ADeclinedRequestAndAnUnfriendedFriendLeaveTheList()
+		{
+			AddPlayer("Ann");
+			AddPlayer("Bob");
+			lobby.FriendRequests[Me.pub.id] = new List<string> { "Ann-id" };
+			lobby.FriendsOf(Me.pub.id).Add("Bob-id");
+			lobby.FriendsOf("Bob-id").Add(Me.pub.id);
+			FriendsManager.Instance.ListRefresh();
+			Click("Button Social");
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id") != null && Row("Bob-id") != null, 200));
+
+			UICamera.Click(Row("Ann-id").requestButtons.transform.Find("Button Decline").gameObject);
+			Assert.True(UnityHost.RunUntil(() => Row("Ann-id") == null, 200));
+			UICamera.Click(Row("Bob-id").friendButtons.transform.Find("Button Unfriend").gameObject);
+			Assert.True(UnityHost.RunUntil(() => Row("Bob-id") == null, 200));
+			Assert.Empty(lobby.FriendRequests[Me.pub.id]);
+			Assert.Empty(lobby.FriendsOf(Me.pub.id));
+			Assert.Empty(lobby.FriendsOf("Bob-id"));
+			Assert.Empty(FriendsManager.Instance.Friends);
+		}
+
+		[Fact]
 		public void BlockingAFriendEndsTheFriendshipAndUnblockingMakesThemFriendsAgain()
 		{
 			AddPlayer("Ann");
