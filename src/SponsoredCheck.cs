@@ -6,7 +6,6 @@ using Lanes;
 using ServiceMessages;
 
 using UnityEngine;
-using Rank;
 using System;
 
 public class SponsoredCheck : MonoBehaviour

@@ -75,6 +75,7 @@ public static class MenuScene
 		SocialScene.Build(manager);
 		ShopScene.Build(manager);
 		HeroScene.Build(manager);
+		ProfileScene.Build(manager);
 		return manager;
 	}
 

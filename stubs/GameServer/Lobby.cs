@@ -81,6 +81,10 @@ namespace GameServer
 			server.Handle("AchievementsClaim", (c, m) => { Model.Achievements.Claim(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
 			server.Handle("AchievementsMarkSeen", (c, m) => { Model.Achievements.MarkAsSeen(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
 			server.Handle("QuestsMarkSeenNextReady", (c, m) => { Model.Quests.MarkAsSeenNextReady(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
+			server.Handle(Model.Sponsored.GET_NEW_SPONSORED, (c, m) => { Model.Sponsored.GetNewSponsoredHeroes(ProfileOf(c), Meta); c.Send("Received"); });
+			server.Handle(Model.Sponsored.SPONSORED_RESTORE, (c, m) => { Model.Sponsored.SpnosoredHardReset(ProfileOf(c)); c.Send("Received"); });
+			// The advert network's word that the sponsored hero's video was watched (AdsController.PlayAd).
+			server.Handle(Model.Sponsored.IS_READY_TO_EQUIP, (c, m) => { Model.Sponsored.SetReadytoEquip(ProfileOf(c), Meta, m.GetString(0)); c.Send("Received"); });
 		}
 
 		public PlayerProfileData ProfileOf(LobbyConnection c)
