@@ -78,6 +78,7 @@ namespace GameServer
 			server.Handle("QuestsGetNext", (c, m) => { Model.Quests.GetNext(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
 			server.Handle("QuestsPayToGetNext", (c, m) => { Model.Quests.PayToGetNext(Meta, m.GetInt(0), ProfileOf(c), server.Now); c.Send("Received"); });
 			server.Handle("ProfileSetWish", (c, m) => { ProfileOf(c).pub.wish = m.GetString(0); c.Send("Received"); });
+			server.Handle("ProfileSetAvatar", (c, m) => { ProfileOf(c).pub.avatar = m.GetString(0); c.Send("Received"); });
 			server.Handle("AchievementsClaim", (c, m) => { Model.Achievements.Claim(ProfileOf(c), Meta, m.GetInt(0)); c.Send("Received"); });
 			server.Handle("AchievementsMarkSeen", (c, m) => { Model.Achievements.MarkAsSeen(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });
 			server.Handle("QuestsMarkSeenNextReady", (c, m) => { Model.Quests.MarkAsSeenNextReady(ProfileOf(c), m.GetInt(0), m.GetBoolean(1)); c.Send("Received"); });

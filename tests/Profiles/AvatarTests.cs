@@ -1,0 +1,28 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Lanes.Tests.Profiles
+{
+	/// <summary>
+	/// The player's profile panel of the start's Main_Menu (ProfileScene) against the lobby stand-in: an avatar an
+	/// achievement gave is picked, reaches the server's profile and shows.
+	/// </summary>
+	public class AvatarTests : MenuFixture
+	{
+		[Fact]
+		public void PickingAnOwnedAvatarReachesTheServerAndShows()
+		{
+			OnServer(p => p.achievements.ForEach(a => a.claimed = Content.Achievements[a.id.ToString()].reward.avatar != string.Empty));
+			Click("Avatar Widget");
+			string hero = PlayerProfile.Instance.data.units.Select(u => u.name)
+				.First(name => GameObject.Find("avatarSelect_" + name).GetComponent<UIButton>().isEnabled);
+			Click("avatarSelect_" + hero);
+			Assert.True(UnityHost.RunUntil(() => ServerProfile.pub.avatar == hero, 200), "on the server");
+			Assert.Equal(hero + "_avatar", UserProfileController.Instance.avatar.sprite.spriteName);
+			Assert.True(UserProfileController.Instance.avatar.sprite.gameObject.activeInHierarchy);
+			Assert.True(GameObject.Find("avatarSelect_" + hero).GetComponent<SelectAvatar>().frame.activeSelf);
+		}
+	}
+}
