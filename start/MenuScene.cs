@@ -76,6 +76,7 @@ public static class MenuScene
 		FriendsScene.Build(manager);
 		ShopScene.Build(manager);
 		HeroScene.Build(manager);
+		ProfileScene.Build(manager);
 		return manager;
 	}
 
