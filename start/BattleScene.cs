@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Common;
 using InGame.View;
 using UnityEngine;
+using static SceneParts;
 using GameObject = UnityEngine.GameObject;
 
 public static class BattleScene
@@ -271,14 +272,5 @@ public static class BattleScene
 		GameObject part = UnityHost.CreatePrefab(name, components);
 		part.transform.SetParent(prefab.transform, false);
 		return part;
-	}
-
-	static GameObject Child(GameObject parent, string name, params Type[] components)
-	{
-		GameObject child = NGUITools.AddChild(parent);
-		child.name = name;
-		foreach (Type type in components)
-			child.AddComponent(type);
-		return child;
 	}
 }

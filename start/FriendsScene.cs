@@ -10,16 +10,16 @@ public static class FriendsScene
 	{
 		new GameObject("FriendsController", typeof(FriendsController));
 		GameObject social = header.panelClans;
-		MenuScene.Child(social, "Friends Online", typeof(UILabel), typeof(NumFriendsOnLine));
-		GameObject panel = MenuScene.Child(social, "Panel Friends");
+		SceneParts.Child(social, "Friends Online", typeof(UILabel), typeof(NumFriendsOnLine));
+		GameObject panel = SceneParts.Child(social, "Panel Friends");
 		panel.SetActive(false);
 		PanelFriendsManager friends = panel.AddComponent<PanelFriendsManager>();
-		friends.panelFriends = MenuScene.Child(panel, "Friends");
-		friends.scrollView = MenuScene.Child(friends.panelFriends, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
-		friends.table = MenuScene.Child(friends.scrollView.gameObject, "Table", typeof(UITable)).GetComponent<UITable>();
-		friends.grid_request = MenuScene.Child(friends.table.gameObject, "Grid Requests", typeof(UIGrid));
-		friends.grid_friends = MenuScene.Child(friends.table.gameObject, "Grid Friends", typeof(UIGrid));
-		friends.grid_blocked = MenuScene.Child(friends.table.gameObject, "Grid Blocked", typeof(UIGrid));
+		friends.panelFriends = SceneParts.Child(panel, "Friends");
+		friends.scrollView = SceneParts.Child(friends.panelFriends, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		friends.table = SceneParts.Child(friends.scrollView.gameObject, "Table", typeof(UITable)).GetComponent<UITable>();
+		friends.grid_request = SceneParts.Child(friends.table.gameObject, "Grid Requests", typeof(UIGrid));
+		friends.grid_friends = SceneParts.Child(friends.table.gameObject, "Grid Friends", typeof(UIGrid));
+		friends.grid_blocked = SceneParts.Child(friends.table.gameObject, "Grid Blocked", typeof(UIGrid));
 		friends.rowPrefab = UnityHost.CreatePrefab("Friend Slot", typeof(UIWidget), typeof(UIDragScrollView));
 		FriendSlot slot = MenuScene.Fill(friends.rowPrefab.AddComponent<FriendSlot>(), friends.rowPrefab, true);
 		Button(Part(slot.requestButtons, "Button Accept"), null, slot, "OnAcceptClick");
@@ -31,23 +31,23 @@ public static class FriendsScene
 		Button(Part(slot.searchButtons, "Button Add"), null, slot, "OnAddClick");
 		friends.buttonGiftRequest = Button(panel, "Button Gift Request", friends, "OnGiftRequestClick").GetComponent<UIButton>();
 
-		friends.panelGiftsRequest = MenuScene.Child(panel, "Panel Gifts Request");
+		friends.panelGiftsRequest = SceneParts.Child(panel, "Panel Gifts Request");
 		friends.panelGiftsRequest.SetActive(false);
 		PanelGiftsRequest request = friends.panelGiftsRequest.AddComponent<PanelGiftsRequest>();
-		request.grid = MenuScene.Child(request.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		request.grid = SceneParts.Child(request.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
 		request.prefab = UnityHost.CreatePrefab("Gift Token", typeof(UIWidget), typeof(BoxCollider));
 		MenuScene.Fill(request.prefab.AddComponent<GiftToken>(), request.prefab, true);
 
-		friends.panelGiftsCollect = MenuScene.Child(panel, "Panel Gifts Received");
+		friends.panelGiftsCollect = SceneParts.Child(panel, "Panel Gifts Received");
 		friends.panelGiftsCollect.SetActive(false);
 		PanelGiftsReceived received = friends.panelGiftsCollect.AddComponent<PanelGiftsReceived>();
-		received.grid = MenuScene.Child(received.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		received.grid = SceneParts.Child(received.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
 		received.prefab = UnityHost.CreatePrefab("Gift Received", typeof(UIWidget));
 		MenuScene.Fill(received.prefab.AddComponent<GiftReceived>(), received.prefab, true);
 
 		MenuScene.Fill(friends);
 		panel.SetActive(true);
-		Search(MenuScene.Child(social, "Panel Search Friends"), friends.rowPrefab);
+		Search(SceneParts.Child(social, "Panel Search Friends"), friends.rowPrefab);
 	}
 
 	/// <summary>
@@ -58,9 +58,9 @@ public static class FriendsScene
 		panel.SetActive(false);
 		PanelSearchFriendsManager search = panel.AddComponent<PanelSearchFriendsManager>();
 		search.rowPrefab = rowPrefab;
-		search.panelResults = MenuScene.Child(panel, "Results");
-		search.scrollView = MenuScene.Child(search.panelResults, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
-		search.grid = MenuScene.Child(search.scrollView.gameObject, "Grid", typeof(UIGrid));
+		search.panelResults = SceneParts.Child(panel, "Results");
+		search.scrollView = SceneParts.Child(search.panelResults, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		search.grid = SceneParts.Child(search.scrollView.gameObject, "Grid", typeof(UIGrid));
 		search.buttonUsernameSearch = Button(panel, "Button Search", search, "OnButtonSearchClick").GetComponent<UIButton>();
 		Button(panel, "Button Facebook Search", search, "OnButtonFacebookClick");
 		Button(panel, "Button Invite", search, "OnButtonSendInvitesClick");
@@ -83,7 +83,7 @@ public static class FriendsScene
 	/// </summary>
 	static GameObject Button(GameObject parent, string name, MonoBehaviour target, string method)
 	{
-		GameObject button = name == null ? parent : MenuScene.Child(parent, name);
+		GameObject button = name == null ? parent : SceneParts.Child(parent, name);
 		button.AddComponent<BoxCollider>();
 		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
 		return button;

@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using static SceneParts;
 
 public static class HeroScene
 {
@@ -160,14 +161,5 @@ public static class HeroScene
 			field.SetValue(component, field.FieldType == typeof(GameObject) ? part : field.FieldType == typeof(Transform) ? part.transform : part.AddComponent(field.FieldType));
 		}
 		return component;
-	}
-
-	static GameObject Child(GameObject parent, string name, params Type[] components)
-	{
-		GameObject child = NGUITools.AddChild(parent);
-		child.name = name;
-		foreach (Type type in components)
-			child.AddComponent(type);
-		return child;
 	}
 }

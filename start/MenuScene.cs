@@ -8,6 +8,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using static SceneParts;
 
 public static class MenuScene
 {
@@ -130,23 +131,5 @@ public static class MenuScene
 				field.SetValue(component, Part(parent, prefab, field.Name, field.FieldType));
 		}
 		return component;
-	}
-
-	static object Part(GameObject parent, bool prefab, string name, Type type)
-	{
-		GameObject part = prefab ? UnityHost.CreatePrefab(name) : Child(parent, name);
-		part.transform.SetParent(parent.transform, false);
-		if (type == typeof(GameObject))
-			return part;
-		return type == typeof(Transform) ? part.transform : part.AddComponent(type);
-	}
-
-	internal static GameObject Child(GameObject parent, string name, params Type[] components)
-	{
-		GameObject child = NGUITools.AddChild(parent);
-		child.name = name;
-		foreach (Type type in components)
-			child.AddComponent(type);
-		return child;
 	}
 }

@@ -13,25 +13,25 @@ public static class ProfileScene
 		new GameObject("AdsController", typeof(AdsController));
 		GameObject army = header.panelArmy;
 		army.AddComponent<SponsoredCheck>();
-		GameObject sponsored = MenuScene.Child(army, "Sponsored PopUp");
+		GameObject sponsored = SceneParts.Child(army, "Sponsored PopUp");
 		sponsored.SetActive(false);
 		SponsoredPopUp popUp = sponsored.AddComponent<SponsoredPopUp>();
-		popUp.popUp = MenuScene.Child(sponsored, "PopUp");
-		popUp.buttonViewAd = MenuScene.Child(popUp.popUp, "Button View Ad", typeof(BoxCollider), typeof(UIButton));
+		popUp.popUp = SceneParts.Child(sponsored, "PopUp");
+		popUp.buttonViewAd = SceneParts.Child(popUp.popUp, "Button View Ad", typeof(BoxCollider), typeof(UIButton));
 		popUp.buttonViewAd.GetComponent<UIButton>().onClick.Add(new EventDelegate(popUp.OnWatchVideoButtonClicked));
 		MenuScene.Fill(popUp, popUp.popUp, false);
 		sponsored.SetActive(true);
 
-		GameObject panel = MenuScene.Child(header.transform.parent.gameObject, "Panel User Profile");
+		GameObject panel = SceneParts.Child(header.transform.parent.gameObject, "Panel User Profile");
 		panel.SetActive(false);
 		header.avatarWidget.gameObject.AddComponent<BoxCollider>();
 		header.avatarWidget.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => panel.SetActive(true)));
 		UserProfileController user = panel.AddComponent<UserProfileController>();
-		user.avatar = MenuScene.Child(panel, "Avatar").AddComponent<UserAvatar>();
+		user.avatar = SceneParts.Child(panel, "Avatar").AddComponent<UserAvatar>();
 		MenuScene.Fill(user.avatar);
-		UIScrollView scrollView = MenuScene.Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		UIScrollView scrollView = SceneParts.Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
 
-		GameObject avatars = MenuScene.Child(scrollView.gameObject, "Avatars", typeof(UIGrid));
+		GameObject avatars = SceneParts.Child(scrollView.gameObject, "Avatars", typeof(UIGrid));
 		avatars.GetComponent<UIGrid>().maxPerLine = 4;
 		FillAvatarSelectors selectors = avatars.AddComponent<FillAvatarSelectors>();
 		selectors.scrollView = scrollView;
@@ -42,7 +42,7 @@ public static class ProfileScene
 		selectors.avatarButtonPrefab.GetComponent<SelectAvatar>().frame.SetActive(false);
 		MenuScene.Fill(selectors);
 
-		GameObject flags = MenuScene.Child(scrollView.gameObject, "Flags", typeof(UIGrid));
+		GameObject flags = SceneParts.Child(scrollView.gameObject, "Flags", typeof(UIGrid));
 		flags.GetComponent<UIGrid>().maxPerLine = 4;
 		FillFlags fill = flags.AddComponent<FillFlags>();
 		fill.scrollView = scrollView;

@@ -17,20 +17,20 @@ public static class ShopScene
 		manager.panelQuests.name = "Panel Quests";
 		Quests(manager.panelQuests);
 		HeaderButton(manager, manager.panelQuests);
-		MenuScene.Fill(MenuScene.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
+		MenuScene.Fill(SceneParts.Child(manager.panelWarLobby, "Missions Notification").AddComponent<WarLobbyNotifications>());
 		HeaderButton(manager, Achievements(manager.panelQuests.transform.parent.gameObject));
 		Gems(manager);
-		GameObject wish = MenuScene.Child(manager.panelArmy, "Wish");
+		GameObject wish = SceneParts.Child(manager.panelArmy, "Wish");
 		MenuScene.Fill(wish.AddComponent<Inventory.WishController>());
-		MenuScene.Child(wish, "wishlist", typeof(BoxCollider), typeof(UIWidget));
+		SceneParts.Child(wish, "wishlist", typeof(BoxCollider), typeof(UIWidget));
 	}
 
 	static void Gems(PanelHeaderManager manager)
 	{
-		GameObject gems = MenuScene.Child(manager.panelGatcha, "Panel Gems");
+		GameObject gems = SceneParts.Child(manager.panelGatcha, "Panel Gems");
 		gems.SetActive(false);
 		GemsController shop = gems.AddComponent<GemsController>();
-		shop.grid_items = MenuScene.Child(gems, "Grid Gems", typeof(UIGrid)).GetComponent<UIGrid>();
+		shop.grid_items = SceneParts.Child(gems, "Grid Gems", typeof(UIGrid)).GetComponent<UIGrid>();
 		shop.gem_button_prefab = UnityHost.CreatePrefab("Gem Pack", typeof(BoxCollider), typeof(UIButton), typeof(ShopGemsButton));
 		UIToggle toggle = manager.gemsToggle;
 		toggle.name = "Button Gems";
@@ -40,10 +40,10 @@ public static class ShopScene
 		toggle.onChange.Add(new EventDelegate(() => gems.SetActive(toggle.value)));
 
 		GameObject popups = new GameObject("IAP PopUps");
-		GameObject popup = MenuScene.Child(popups, "PopUp IAP");
-		MenuScene.Child(popup, "in progress");
-		MenuScene.Child(popup, "succed");
-		MenuScene.Child(MenuScene.Child(popup, "Fail"), "label_error", typeof(UILabel));
+		GameObject popup = SceneParts.Child(popups, "PopUp IAP");
+		SceneParts.Child(popup, "in progress");
+		SceneParts.Child(popup, "succed");
+		SceneParts.Child(SceneParts.Child(popup, "Fail"), "label_error", typeof(UILabel));
 		popup.SetActive(false);
 		popups.AddComponent<IAPpopups>().popup = popup;
 	}
@@ -51,17 +51,17 @@ public static class ShopScene
 	static GameObject Achievements(GameObject uiRoot)
 	{
 		new GameObject("GameServicesManager", typeof(GameServicesManager));
-		GameObject panel = MenuScene.Child(uiRoot, "Panel Achievements");
+		GameObject panel = SceneParts.Child(uiRoot, "Panel Achievements");
 		panel.SetActive(false);
 		FillAchievements achievements = panel.AddComponent<FillAchievements>();
 		achievements.achievementPrefab = UnityHost.CreatePrefab("Achievement", typeof(UIWidget), typeof(UIDragScrollView));
 		AchievementWidgetController row = MenuScene.Fill(achievements.achievementPrefab.AddComponent<AchievementWidgetController>(), achievements.achievementPrefab, true);
 		row.claimButton.AddComponent<BoxCollider>();
 		row.claimButton.AddComponent<UIButton>().onClick.Add(new EventDelegate(row, "Claim"));
-		achievements.scrollView = MenuScene.Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
-		achievements.grid = MenuScene.Child(achievements.scrollView.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
-		achievements.ChallengeNotification = MenuScene.Child(panel, "Challenge Notification", typeof(UILabel));
-		achievements.AvatarNotification = MenuScene.Child(panel, "Avatar Notification", typeof(UILabel));
+		achievements.scrollView = SceneParts.Child(panel, "Scroll View", typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		achievements.grid = SceneParts.Child(achievements.scrollView.gameObject, "Grid", typeof(UIGrid)).GetComponent<UIGrid>();
+		achievements.ChallengeNotification = SceneParts.Child(panel, "Challenge Notification", typeof(UILabel));
+		achievements.AvatarNotification = SceneParts.Child(panel, "Avatar Notification", typeof(UILabel));
 		Button(panel, "Button Challenges", achievements.showChallenges);
 		Button(panel, "Button Avatars", achievements.showAvatars);
 		return panel;
@@ -69,21 +69,21 @@ public static class ShopScene
 
 	static void HeaderButton(PanelHeaderManager manager, GameObject panel)
 	{
-		GameObject button = MenuScene.Child(manager.gridButtons.gameObject, panel.name.Replace("Panel", "Button"), typeof(BoxCollider), typeof(UIButton));
+		GameObject button = SceneParts.Child(manager.gridButtons.gameObject, panel.name.Replace("Panel", "Button"), typeof(BoxCollider), typeof(UIButton));
 		button.AddComponent<MenuButtonController>().panel = panel;
 	}
 
 	static void Quests(GameObject panel)
 	{
 		PanelQuestsController quests = panel.AddComponent<PanelQuestsController>();
-		quests.tasks = Enumerable.Range(0, 2).Select(i => Stage(MenuScene.Child(panel, "Stage " + i))).ToArray();
+		quests.tasks = Enumerable.Range(0, 2).Select(i => Stage(SceneParts.Child(panel, "Stage " + i))).ToArray();
 		quests.button1 = Tab(panel, 0, quests.SetupQuest1);
 		quests.button2 = Tab(panel, 1, quests.SetupQuest2);
 		quests.button3 = Tab(panel, 2, quests.SetupQuest3);
 		quests.claimButton = Button(panel, "Button Claim", quests.Claim).GetComponent<UIButton>();
 		quests.skipButton = Skip(panel, "Button Skip", quests.Skip, null);
 		quests.paidSkipButton = Skip(panel, "Button Pay To Skip", quests.PayToSkip, quests.OnNotAffordableSkip);
-		quests.popup_confirmation_skip = MenuScene.Child(panel, "PopUp Confirmation Skip");
+		quests.popup_confirmation_skip = SceneParts.Child(panel, "PopUp Confirmation Skip");
 		Button(quests.popup_confirmation_skip, "Button Confirm Skip", quests.ProceedSkip);
 		Button(quests.popup_confirmation_skip, "Button Cancel Skip", quests.closePopupSkip);
 		quests.popup_confirmation_skip.SetActive(false);
@@ -107,7 +107,7 @@ public static class ShopScene
 
 	static SkipButtonController Skip(GameObject panel, string name, UnityAction action, UnityAction notAffordable)
 	{
-		GameObject button = MenuScene.Child(panel, name, typeof(BoxCollider), typeof(UIButton));
+		GameObject button = SceneParts.Child(panel, name, typeof(BoxCollider), typeof(UIButton));
 		SkipButtonController skip = button.AddComponent<SkipButtonController>();
 		skip.button = button.GetComponent<UIButton>();
 		skip.action = new UnityEvent();
@@ -121,7 +121,7 @@ public static class ShopScene
 
 	static GameObject Button(GameObject parent, string name, EventDelegate.Callback click)
 	{
-		GameObject button = MenuScene.Child(parent, name, typeof(BoxCollider), typeof(UIButton));
+		GameObject button = SceneParts.Child(parent, name, typeof(BoxCollider), typeof(UIButton));
 		button.GetComponent<UIButton>().onClick.Add(new EventDelegate(click));
 		return button;
 	}

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Menus.PanelControllers.Ranking;
 using UnityEngine;
+using static SceneParts;
 
 public static class SocialScene
 {
@@ -121,23 +122,5 @@ public static class SocialScene
 			}
 		}
 		return component;
-	}
-
-	static object Part(GameObject parent, bool prefab, string name, Type type)
-	{
-		GameObject part = prefab ? UnityHost.CreatePrefab(name) : Child(parent, name);
-		part.transform.SetParent(parent.transform, false);
-		if (type == typeof(GameObject))
-			return part;
-		return type == typeof(Transform) ? part.transform : part.AddComponent(type);
-	}
-
-	static GameObject Child(GameObject parent, string name, params Type[] components)
-	{
-		GameObject child = NGUITools.AddChild(parent);
-		child.name = name;
-		foreach (Type type in components)
-			child.AddComponent(type);
-		return child;
 	}
 }
