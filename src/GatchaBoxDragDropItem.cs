@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Dragon.Headquarters;
-using Dragon.Battle;
 public class GatchaBoxDragDropItem : UIDragDropItem {
 	public bool Dragging {
 		get {

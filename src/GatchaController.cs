@@ -4,6 +4,9 @@ using System.Linq;
 using System.Collections;
 using Common;
 using InGame.Utils ;
+using Lanes;
+using ServiceMessages;
+using GameObject = UnityEngine.GameObject;
 
 public class GatchaController : MonoBehaviour {
 	
