@@ -79,10 +79,17 @@ public static class SocialScene
 		Fill(ladder.badge_elite_prefab.AddComponent<BadgeEliteLogic>(), ladder.badge_elite_prefab, true, "friends_prefab").friends_prefab = friends;
 		ladder.rewards = Child(panel, "Rewards");
 		RankingReward rewards = Fill(ladder.rewards.AddComponent<RankingReward>(), ladder.rewards, false, "claim_button");
+		rewards.grid.AddComponent<UIGrid>();
 		rewards.claim_button = Child(ladder.rewards, "Button Claim", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>();
 		rewards.claim_button.onClick.Add(new EventDelegate(rewards.ClaimOnClick));
+		// The grid lays out the two reward panels; the box, its claim button and mark belong to the instant one.
+		Under(rewards.grid, rewards.instant_reward_panel, rewards.season_reward_panel);
+		Under(rewards.instant_reward_panel, rewards.box_icon, rewards.claimed_notification, rewards.claim_button.gameObject, rewards.instant_reward_label.gameObject);
+		Under(rewards.box_icon, rewards.box_icon_sprite.gameObject);
+		Under(rewards.season_reward_panel, rewards.season_reward_label.gameObject, rewards.grid_season_reward.gameObject);
 		foreach (GameObject item in new[] { rewards.item_1, rewards.item_2, rewards.item_3 })
 		{
+			Under(rewards.grid_season_reward.gameObject, item);
 			Child(item, "amount", typeof(UILabel));
 			Child(item, "icon", typeof(UISprite));
 		}
@@ -93,6 +100,15 @@ public static class SocialScene
 		Fill(rows.rowPrefab.AddComponent<FriendRankingRow>(), rows.rowPrefab, true);
 		Fill(rows);
 		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// The parts moved under parent, as the scene file nests them.
+	/// </summary>
+	static void Under(GameObject parent, params GameObject[] parts)
+	{
+		foreach (GameObject part in parts)
+			part.transform.SetParent(parent.transform, false);
 	}
 
 	/// <summary>

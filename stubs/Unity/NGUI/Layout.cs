@@ -229,7 +229,8 @@ public class UICenterOnChild : MonoBehaviour
     public OnCenterCallback onCenter;
     public GameObject centeredObject { get; private set; }
 
-    /// <summary>Scrolls the parent scroll view (at once) so target sits at the panel's center; then onCenter and onFinished.</summary>
+    /// <summary>Springs the parent scroll view (on its next Update) so target sits at the panel's center, then onFinished;
+    /// onCenter at once.</summary>
     public void CenterOn(Transform target)
     {
         if (target == null) return;
@@ -240,11 +241,11 @@ public class UICenterOnChild : MonoBehaviour
             var clip = p.finalClipRegion;
             var local = p.transform.InverseTransformPoint(target.position);
             var offset = new Vector3(sv.canMoveHorizontally ? local.x - clip.x : 0f, sv.canMoveVertically ? local.y - clip.y : 0f, 0f);
-            sv.MoveRelative(-offset);
+            SpringPanel.Begin(p.gameObject, p.transform.localPosition - offset, springStrength).onFinished = onFinished;
         }
         centeredObject = target.gameObject;
         onCenter?.Invoke(centeredObject);
-        onFinished?.Invoke();
+        if (p == null) onFinished?.Invoke();
     }
 }
 
