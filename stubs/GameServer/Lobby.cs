@@ -104,6 +104,8 @@ namespace GameServer
 				Profiles[c.DeviceId] = NewProfile(c.DeviceId, login["username"].ToString());
 				Server.Log("new profile " + Profiles[c.DeviceId].pub.id + " for device " + c.DeviceId);
 			}
+			else
+				Model.Season.CheckSeason(Profiles[c.DeviceId], Meta);
 
 			var response = new Dictionary<string, object> {
 				{ "version", "0.7" },
