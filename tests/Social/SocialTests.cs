@@ -56,24 +56,44 @@ namespace Lanes.Tests.Social
 		[Fact]
 		public void ClickingABadgeShowsItsRewardsAndTheClaimReachesTheServer()
 		{
-			int rank = lobby.Meta.rankStars.Keys.Select(int.Parse).Where(r => r > 0 && r < Me.initial_season_rank)
-				.First(r => lobby.Meta.rankStars[r.ToString()].instant_reward?.gachas.Count > 0);
+			// Climbed this season from 20 to 18 to 15: both reached ranks' rewards are unlocked.
+			OnServer(p => { p.initial_season_rank = 20; p.pub.rank = 15; p.ranking_rewards[18].unlocked = p.ranking_rewards[15].unlocked = true; });
 			int boxes = Me.gachas.Count;
-			Me.ranking_rewards[rank].unlocked = PlayerProfile.Instance.data.ranking_rewards[rank].unlocked = true;
 			Click("Button Social");
-			GameObject badge = GameObject.Find("Badge" + rank);
-			Assert.True(badge.GetComponent<BadgeLogic>().notification.activeSelf);
-			Click("Badge" + rank);
+			BadgeLogic badge = GameObject.Find("Badge15").GetComponent<BadgeLogic>();
+			Assert.True(badge.myRankSelection.activeSelf);
+			Assert.True(badge.notification.activeSelf);
 			RankingReward rewards = GameObject.Find("Rewards").GetComponent<RankingReward>();
-			Assert.True(rewards.instant_reward_panel.activeSelf);
-			Assert.True(rewards.claim_button.isEnabled);
-
 			Click("Button Claim");
-			Assert.True(UnityHost.RunUntil(() => Me.ranking_rewards[rank].claimed, 200));
-			Assert.True(Me.gachas.Count > boxes);
+			Assert.True(UnityHost.RunUntil(() => Me.ranking_rewards[15].claimed && rewards.claimed_notification.activeSelf, 200));
+			Assert.Equal(boxes + 1, Me.gachas.Count);
 			Assert.Equal(Me.gachas.Count, PlayerProfile.Instance.data.gachas.Count);
-			Assert.False(badge.GetComponent<BadgeLogic>().notification.activeSelf);
-			Assert.False(rewards.claim_button.gameObject.activeSelf);
+			Assert.False(badge.notification.activeSelf);
+
+			foreach (int rank in Enumerable.Range(1, 25))
+			{
+				Click("Badge" + rank);
+				RankStar content = lobby.Meta.rankStars[rank.ToString()];
+				Assert.Equal(rank < 20, rewards.instant_reward_panel.activeSelf);
+				Assert.Equal(lobby.Meta.boxes[content.instant_reward.gachas[0].type].image, rewards.box_icon_sprite.spriteName);
+				Assert.Equal(rank < 20 && rank != 15, rewards.box_icon_sprite.gameObject.activeInHierarchy);
+				Assert.True(rewards.season_reward_panel.activeSelf);
+				Assert.Equal(content.season_reward.gems.ToString(), rewards.item_1.GetChildByName("amount").GetComponent<UILabel>().text);
+				Assert.Equal(rank == 18, rewards.claim_button.gameObject.activeInHierarchy && rewards.claim_button.isEnabled);
+				Assert.Equal(rank == 15, rewards.claimed_notification.activeInHierarchy);
+			}
+
+			// Back a month later: the login turns the season, paying rank 15's season reward and lowering the rank.
+			Me.season = Model.Season.Current() - 1;
+			int gems = Me.gems;
+			header = null;
+			ClientSession.instance.RestartClient();
+			Assert.True(UnityHost.RunUntil(() => header != null && header.bInfoLoaded, 1500));
+			PlayerProfileData turned = PlayerProfile.Instance.data;
+			Assert.Equal(new[] { 15, 23, 23 }, new[] { turned.last_season_rank, turned.pub.rank, turned.initial_season_rank });
+			Assert.Equal(gems + lobby.Meta.seasonRewards["15"].reward.gems, turned.gems);
+			Assert.Equal(boxes + 2, turned.gachas.Count);
+			Assert.False(turned.ranking_rewards[15].claimed);
 		}
 
 		[Fact]
