@@ -69,6 +69,9 @@ public class FriendsManager : MonoBehaviour
 		}
 		else if (m.Type == Model.Friends.REQUEST_RECEIVED || m.Type == Model.Friends.REFRESH)
 		{
+			// A request that arrives (the sender's id and name) shows in a notice.
+			if (m.Type == Model.Friends.REQUEST_RECEIVED)
+				FindObjectOfType<NotificationController>().OnFriendRequest(m.GetString(0), m.GetString(1));
 			ListRefresh();
 		}
 		else if (m.Type == Model.Friends.ONLINE_STATUS)

@@ -46,7 +46,7 @@ public class NotificationController : MonoBehaviour
 
 	private bool IsLocked()
 	{
-		return GatchaController.isPlaying || FriendsChallengeManager.IsPlaying;
+		return GatchaController.isPlaying || ChallengeClient.IsPlaying;
 	}
 
 	/// <summary>

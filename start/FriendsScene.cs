@@ -1,6 +1,7 @@
 // The friends part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the social panel: the
 // friends list (requests received, friends, blocked players; a row prefab with its buttons), the gift request (the
-// tokens to ask for) and the gifts received, the search by friend code or Facebook, the count of friends online, and FriendsController.
+// tokens to ask for) and the gifts received, the search by friend code or Facebook, the count of friends online, and FriendsController;
+// over every panel, the friend and challenge notices (NotificationController).
 // MenuScene.Build calls FriendsScene.Build(header) after SocialScene's.
 using UnityEngine;
 
@@ -48,6 +49,32 @@ public static class FriendsScene
 		MenuScene.Fill(friends);
 		panel.SetActive(true);
 		Search(SceneParts.Child(social, "Panel Search Friends"), friends.rowPrefab);
+		Notifications(header.transform.parent.gameObject);
+	}
+
+	/// <summary>
+	/// The notices over every panel (NotificationController), each panel hidden until used: a friend request, a friend's
+	/// challenge (name, avatar, accept, decline), the co-op challenge, a friend challenged while offline who is online now.
+	/// </summary>
+	static void Notifications(GameObject uiRoot)
+	{
+		NotificationController notices = SceneParts.Child(uiRoot, "Notifications").AddComponent<NotificationController>();
+		notices.PanelFriendRequest = SceneParts.Child(notices.gameObject, "Panel Friend Request");
+		notices.LabelRequestUser = SceneParts.Child(notices.PanelFriendRequest, "Label User", typeof(UILabel)).GetComponent<UILabel>();
+		notices.PanelFriendChallenge = SceneParts.Child(notices.gameObject, "Panel Friend Challenge");
+		notices.LabelChallengeUser = SceneParts.Child(notices.PanelFriendChallenge, "Label User", typeof(UILabel)).GetComponent<UILabel>();
+		notices.AvatarChallengeUser = SceneParts.Child(notices.PanelFriendChallenge, "Avatar").AddComponent<PlayerAvatarDisplay>();
+		SceneParts.Child(notices.AvatarChallengeUser.gameObject, "Sprite", typeof(UISprite));
+		SceneParts.Child(notices.AvatarChallengeUser.gameObject, "Texture", typeof(UITexture));
+		Button(notices.PanelFriendChallenge, "Button Accept", notices, "OnButtonAcceptChallengeClick");
+		Button(notices.PanelFriendChallenge, "Button Decline", notices, "OnButtonCancelChallengeClick");
+		notices.PanelCoopChallenge = SceneParts.Child(notices.gameObject, "Panel Coop Challenge");
+		notices.PanelOfflineChallenge = SceneParts.Child(notices.gameObject, "Panel Offline Challenge");
+		notices.LabelOfflineChallengeUser = SceneParts.Child(notices.PanelOfflineChallenge, "Label User", typeof(UILabel)).GetComponent<UILabel>();
+		Button(notices.PanelOfflineChallenge, "Button Accept", notices, "OnButtonAcceptChallengeOfflineClick");
+		Button(notices.PanelOfflineChallenge, "Button Decline", notices, "OnButtonCancelChallengeOfflineClick");
+		foreach (GameObject panel in new[] { notices.PanelFriendRequest, notices.PanelFriendChallenge, notices.PanelCoopChallenge, notices.PanelOfflineChallenge })
+			panel.SetActive(false);
 	}
 
 	/// <summary>

@@ -1,5 +1,5 @@
 // The war lobby's part of the "Main_Menu" scene that Unity's scene file would hold: the panel with its
-// PanelWarLobbyManager, footers, Ranked/Casual and Launch Battle buttons, and the waiting panel that carries the
+// PanelWarLobbyManager, footers, Ranked/Casual, Launch Battle and friends-challenge buttons, and the waiting panel that carries the
 // FightLauncher with its MatchMakingClient and TimeOut. Program.cs adds it to Main_Menu's root objects.
 using System;
 using UnityEngine;
@@ -17,6 +17,7 @@ public static class WarLobbyScene
 		Child(panel, "Button_Ranked", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(lobby.OnButtonRankedPressed));
 		Child(panel, "Button_Casual", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(lobby.OnButtonCasualPressed));
 		Child(panel, "Button_LaunchBattle", typeof(BoxCollider), typeof(UIButton), typeof(OnClickLaunchBattle));
+		Child(panel, "Button_FriendsChallenge", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(lobby.OnButtonFriendsChallengePressed));
 		new GameObject("ChallengeClient", typeof(ChallengeClient));
 		return lobby;
 	}

@@ -67,6 +67,7 @@ namespace GameServer
 			server.Handle(Model.Friends.LIST, FriendsList);
 			server.Handle(Model.Friends.IS_FRIEND, (c, m) => c.Send(Model.Friends.IS_FRIEND, FriendsOf(ProfileOf(c).pub.id).Contains(m.GetString(0))));
 			FriendsAndGifts(server);
+			FriendChallenges(server);
 			server.Handle("UnitUpgrade", (c, m) => { Model.Unit.Upgrade(m.GetString(0), ProfileOf(c), Meta, server.Now); c.Send("Received"); });
 			server.Handle("UnitIsUpgradeReady", (c, m) => c.Send("UnitIsUpgradeReady", Model.Unit.IsUpgradeReady(ProfileOf(c), Meta, server.Now)));
 			server.Handle(Model.Unit.PAY_GEMS_TO_UPGRADE, (c, m) => { Model.Unit.PayGemsToUpgrade(ProfileOf(c), Meta, server.Now); c.Send("Received"); });

@@ -84,6 +84,7 @@ namespace GameServer
 					Push(friend, Model.Friends.ONLINE_STATUS, id, true, false);
 					c.Send(Model.Friends.ONLINE_STATUS, friend, true, false);
 				}
+				AnnounceAvailable(id);
 			}
 			return id;
 		}
@@ -154,7 +155,7 @@ namespace GameServer
 			if (error.Length == 0)
 			{
 				RequestsOf(to).Add(id);
-				Push(to, Model.Friends.REQUEST_RECEIVED, id);
+				Push(to, Model.Friends.REQUEST_RECEIVED, id, ProfileOf(c).pub.username);
 			}
 			c.Send(Model.Friends.REQUEST_ANSWER, error.Length == 0, error);
 		}
