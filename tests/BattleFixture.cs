@@ -49,7 +49,7 @@ namespace Lanes.Tests
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
 			});
-			UnityHost.RegisterScene("Main_Menu", () => WarLobbyScene.Build());
+			UnityHost.RegisterScene("Main_Menu", MainMenu);
 			UnityHost.RegisterScene("Battle_castles", () => { BattleScene.Build(); ErrorPanel(); });
 			UnityHost.LoadFirstScene("Splash");
 			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu", 1500));
@@ -61,6 +61,14 @@ namespace Lanes.Tests
 			UnityHost.Reset();
 			lobbyServer.Stop();
 			battles.Server.Stop();
+		}
+
+		/// <summary>
+		/// The root objects of Main_Menu: the war lobby (the whole menu of the start where a test needs it).
+		/// </summary>
+		protected virtual void MainMenu()
+		{
+			WarLobbyScene.Build();
 		}
 
 		private void ErrorPanel()

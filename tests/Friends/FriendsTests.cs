@@ -64,6 +64,8 @@ namespace Lanes.Tests.Friends
 				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann"), 200));
 				ann.Send(Model.Friends.REQUEST, Me.pub.id);
 				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Requests.Count == 1, 200));
+				NotificationController notices = UnityEngine.Object.FindObjectOfType<NotificationController>();
+				Assert.True(notices.PanelFriendRequest.activeSelf && notices.LabelRequestUser.text == "Ann");
 				string id = lobby.Profiles["Ann"].pub.id;
 				Assert.True(UnityHost.RunUntil(() => Row(id) != null, 200));
 				UICamera.Click(Row(id).requestButtons.transform.Find("Button Accept").gameObject);
