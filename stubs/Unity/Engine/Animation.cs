@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine, written for this project: Animator keeps its parameters and current state
-// (nothing is animated); AnimationCurve evaluates linearly between keys.
+// (nothing is animated) and runs the states and transitions declared for it, as its controller asset would, once a
+// frame after Update; AnimationCurve evaluates linearly between keys.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +35,11 @@ namespace UnityEngine
         Dictionary<int, AnimatorControllerParameter> declared = new Dictionary<int, AnimatorControllerParameter>();
         Dictionary<int, object> values = new Dictionary<int, object>();
         int stateHash; float stateStart;
+        List<State> states = new List<State>();
+        List<Transition> transitions = new List<Transition>();
+
+        class State { public int hash; public string onEnter, onExit; }
+        class Transition { public int from, to; public string[] conditions; }
 
         /// <summary>Stand-in state length in seconds (normalizedTime = elapsed * speed / this).</summary>
         public float stateLength = 1f;
@@ -51,6 +57,52 @@ namespace UnityEngine
         {
             declared = new Dictionary<int, AnimatorControllerParameter>(declared);
             values = new Dictionary<int, object>(values);
+            if (states.Count > 0) Runtime.animators.Add(this);
+        }
+
+        /// <summary>Stand-in only: declares a state as the controller asset would (the first one is the default
+        /// state). On entering and on leaving it, the named methods run on the animator's object (SendMessage), as the
+        /// asset's state events would.</summary>
+        public void AddState(string name, string onEnter = null, string onExit = null)
+        {
+            if (states.Count == 0) Runtime.animators.Add(this);
+            states.Add(new State { hash = StringToHash(name), onEnter = onEnter, onExit = onExit });
+        }
+        /// <summary>Stand-in only: a transition of the controller asset, from a state (null: from any state) to
+        /// another, taken when all conditions hold (a trigger or bool parameter set, "!name" a bool unset; the
+        /// triggers are used up) or, with no condition, once the state has played its length. The first declared that
+        /// holds is taken.</summary>
+        public void AddTransition(string from, string to, params string[] conditions)
+        {
+            transitions.Add(new Transition { from = from == null ? 0 : StringToHash(from), to = StringToHash(to), conditions = conditions });
+        }
+
+        /// <summary>The frame's step of the declared state machine: enters the default state, then takes the first
+        /// transition whose conditions hold.</summary>
+        internal void Step()
+        {
+            if (!isActiveAndEnabled) return;
+            State current = states.Find(st => st.hash == stateHash);
+            if (current == null && stateHash == 0) { Enter(null, states[0]); return; }
+            foreach (Transition t in transitions)
+            {
+                if (t.from != 0 && t.from != stateHash || !Holds(t)) continue;
+                foreach (string c in t.conditions)
+                    if (declared.TryGetValue(StringToHash(c), out var p) && p.type == AnimatorControllerParameterType.Trigger) values[p.nameHash] = false;
+                Enter(current, states.Find(st => st.hash == t.to));
+                return;
+            }
+        }
+        bool Holds(Transition t)
+        {
+            if (t.conditions.Length == 0) return GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f;
+            return t.conditions.All(c => c.StartsWith("!") ? !GetBool(c.Substring(1)) : GetBool(c));
+        }
+        void Enter(State from, State to)
+        {
+            if (from?.onExit != null) gameObject.SendMessage(from.onExit, SendMessageOptions.DontRequireReceiver);
+            Play(to.hash);
+            if (to.onEnter != null) gameObject.SendMessage(to.onEnter, SendMessageOptions.DontRequireReceiver);
         }
 
         /// <summary>Stand-in only: declares a parameter as the controller asset would.</summary>
@@ -102,7 +154,8 @@ namespace UnityEngine
         public void Rebind() { values.Clear(); stateHash = 0; stateStart = Time.time; }
     }
 
-    /// <summary>State machine script asset; the stand-in animator never calls these.</summary>
+    /// <summary>State machine script asset; the stand-in animator never calls these (its declared states name the
+    /// methods to run instead).</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }

@@ -18,6 +18,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         internal static readonly List<NavMeshAgent> agents = new List<NavMeshAgent>();
+        internal static readonly List<Animator> animators = new List<Animator>();
         internal static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         internal static int creatingAssets, deferDepth, tick;
         static readonly List<GameObject> deferred = new List<GameObject>();
@@ -27,7 +28,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             objects.Clear(); behaviours.Clear(); pendingStart.Clear(); coroutines.Clear(); invokes.Clear();
-            pendingDestroy.Clear(); deferred.Clear(); agents.Clear(); creatingAssets = 0; deferDepth = 0; tick = 0;
+            pendingDestroy.Clear(); deferred.Clear(); agents.Clear(); animators.Clear(); creatingAssets = 0; deferDepth = 0; tick = 0;
         }
 
         internal static void Register(GameObject go)
@@ -241,6 +242,7 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             invokes.RemoveAll(i => i.cancelled || i.target.destroyed);
             agents.RemoveAll(a => a.destroyed || a.attachedGameObject == null || a.attachedGameObject.destroyed);
+            animators.RemoveAll(a => a.destroyed || a.attachedGameObject == null || a.attachedGameObject.destroyed);
         }
 
         // ---- Instantiate ----

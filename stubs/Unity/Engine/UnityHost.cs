@@ -82,6 +82,7 @@ namespace UnityEngine
             foreach (var agent in Runtime.agents.ToArray()) if (!agent.destroyed && agent.attachedGameObject != null && !agent.attachedGameObject.isAsset) agent.Step(Time.deltaTime);
             Runtime.RunInvokes();
             Runtime.RunCoroutines(Runtime.Phase.Update, frameTick);
+            foreach (var animator in Runtime.animators.ToArray()) if (!animator.destroyed && animator.attachedGameObject != null && !animator.attachedGameObject.isAsset) animator.Step();
             RunPass("LateUpdate");
             Runtime.RunCoroutines(Runtime.Phase.EndOfFrame, ++Runtime.tick);
 
