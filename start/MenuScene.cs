@@ -76,6 +76,7 @@ public static class MenuScene
 		SocialScene.Build(manager);
 		FriendsScene.Build(manager);
 		ShopScene.Build(manager);
+		GatchaScene.Build(manager);
 		HeroScene.Build(manager);
 		ProfileScene.Build(manager);
 		return manager;

@@ -74,6 +74,8 @@ namespace GameServer
 			server.Handle("LevelUpMinions", (c, m) => { Model.Unit.LevelUpMinions(m.GetString(0), ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("UnitIsNotNew", (c, m) => { Model.Unit.UnitIsNotNew(m.GetString(0), ProfileOf(c)); c.Send("Received"); });
 			server.Handle("ProfileClaimLevelUpReward", (c, m) => { ClaimLevelUpReward(ProfileOf(c)); c.Send("Received"); });
+			server.Handle(Model.Gacha.THROW, (c, m) => { Message answer = Message.Create(Model.Gacha.ANSWER); Model.Gacha.OnGachaThrow(m.GetInt(0), Meta, ProfileOf(c), new Random()).Serialize(answer); c.Send(answer); });
+			server.Handle(Model.Gacha.GUARANTEED, (c, m) => { Model.Gacha.changeGuaranteedBox(ProfileOf(c), Meta); c.Send("Received"); });
 			server.Handle("QuestsClaim", (c, m) => { Model.Quests.Claim(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
 			server.Handle("QuestsPass", (c, m) => { Model.Quests.Pass(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
 			server.Handle("QuestsGetNext", (c, m) => { Model.Quests.GetNext(ProfileOf(c), Meta, m.GetInt(0), StringDate.String(server.Now)); c.Send("Received"); });
