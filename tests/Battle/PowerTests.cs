@@ -93,6 +93,10 @@ namespace Lanes.Tests.Battle
         {
             GameObject dragon, rogue;
             Simulation sim = Duel("Dragon", "Rogue", out dragon, out rogue, -20, -10);
+            // FarEnemy sorts its targets by the formula "hp": a footman beside the rogue has a health written "5.2928925E-05".
+            GameObject footman = sim.SpawnUnit(Arena.Content.units["Footman"], Arena.Invoker(sim, PlayerTeam.Blue).SummonerComponent.factory, 1, GameButton.ServerCreateMinion, 2, 0, -10)[0];
+            footman.AddModifiers(Root, "Root", true);
+            footman.LivingComponent.health = 5.2928925E-05f;
             Arena.View view = Arena.View.On(dragon);
             Arena.Powerup(sim, 1, UnitType.Unit1);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace InGame.Utils
 {
@@ -99,12 +100,12 @@ namespace InGame.Utils
                     throw new FormatException("Missing ')' in " + s);
                 return v;
             }
-            int start = pos;
-            while (pos < s.Length && (char.IsDigit(s[pos]) || s[pos] == '.'))
-                pos++;
-            if (start == pos)
+            // A number may carry an exponent, as a float's text does when it is tiny ("5.2928925E-05").
+            Match number = Regex.Match(s.Substring(pos), @"^[\d.]+(E[-+]?\d+)?", RegexOptions.IgnoreCase);
+            if (!number.Success)
                 throw new FormatException("Number expected at '" + s.Substring(pos) + "' in " + s);
-            return double.Parse(s.Substring(start, pos - start), CultureInfo.InvariantCulture);
+            pos += number.Length;
+            return double.Parse(number.Value, CultureInfo.InvariantCulture);
         }
     }
 }
