@@ -55,6 +55,7 @@ public static class BattleScene
 		Child(uiRoot, "Label_EnemySurrendered", typeof(UILabel)).SetActive(false);
 
 		GameObject hud = BuildHud(uiRoot);
+		BuildPlayerButtons(hud, gameManager);
 		BuildResultScreen(uiRoot, hud);
 	}
 
@@ -131,6 +132,19 @@ public static class BattleScene
 
 		Child(hud, "Button_Retreat", typeof(BoxCollider), typeof(RetreatButtonController));
 		return hud;
+	}
+
+	/// <summary>
+	/// The HUD's surrender button and its chat buttons, one per chat message id, wired to the GameManager.
+	/// </summary>
+	static void BuildPlayerButtons(GameObject hud, GameManager gameManager)
+	{
+		Child(hud, "Button_Surrender", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(gameManager.Surrender));
+		for (int i = 0; i < 4; i++)
+		{
+			int msgId = i;
+			Child(hud, "Button_Chat" + i, typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(() => gameManager.OnChat(msgId)));
+		}
 	}
 
 	static void BuildResultScreen(GameObject uiRoot, GameObject hud)

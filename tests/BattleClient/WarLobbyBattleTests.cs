@@ -47,14 +47,23 @@ namespace Lanes.Tests.BattleClient
 		}
 
 		[Fact]
-		public void SurrenderEndsTheBattleWithTheEnemyAsWinnerAndTheProfileBackInTheLobby()
+		public void ChatIsEchoedAndSurrenderEndsTheBattleInDefeatWithTheProfileBackInTheLobby()
 		{
 			Assert.True(LaunchCasual());
 			GameManager game = GameManager.Instance;
+			int chat = -1;
+			Action<int, int> onChat = (player, msgId) => chat = player == game.GetPlayerConfig().connection.id ? msgId : -1;
+			Messenger<int, int>.AddListener(MessengerEventsEnum.BATTLE_CHAT_RECEIVED, onChat);
+			Assert.True(Run(() => GameObject.Find("HUD_Game") != null, 500));
+			UICamera.Click(GameObject.Find("Button_Chat2"));
+			Assert.True(Run(() => chat == 2, 100));
+			Messenger<int, int>.RemoveListener(MessengerEventsEnum.BATTLE_CHAT_RECEIVED, onChat);
 
-			game.Surrender();
+			UICamera.Click(GameObject.Find("Button_Surrender"));
 
-			Assert.True(Run(() => game.GameResult != null, 200));
+			ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+			Assert.True(Run(() => screen.resultContainer.activeSelf, 300));
+			Assert.True(screen.matchResult.defeat.activeSelf);
 			Assert.Equal(game.GetEnemyTeam(), game.GameResult.winner);
 			Assert.Equal(1, game.GameResult.profile.numBattles);
 			Assert.Equal(1, lobby.Profiles[UnityHost.DeviceId].numBattles);
