@@ -179,6 +179,8 @@ public class ResultScreen : MonoBehaviour {
 
     private IEnumerator FinishSequence()
     {
+        // The profile the player had going into the battle, copied before the new one GameManager asked for comes in.
+        ServiceMessages.PlayerProfileData before = PlayerProfile.Instance.data.Copy();
         DataProvider db = DataProvider.Instance;
 
         if (addFriend != null && db != null) {
@@ -219,9 +221,6 @@ public class ResultScreen : MonoBehaviour {
             rankContainer.SetActive(true);
 
             ServiceMessages.PlayerProfileData after = gm.GameResult.profile;
-            // before is read from the local profile while after comes from the game result, so the
-            // two can be compared.
-            ServiceMessages.PlayerProfileData before = PlayerProfile.Instance.data.Copy();
 
             // Rank 0 is the elite tier, which shows a rating instead of stars.
             if(after.pub.rank == 0) {
