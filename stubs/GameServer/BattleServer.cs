@@ -131,6 +131,9 @@ namespace GameServer
 		internal void Close(BattleRoom room)
 		{
 			rooms.Remove(room.Id);
+			// A rematch joins the finished room's id again: the new battle there meets a bot where this one had one.
+			if (room.Players.Any(p => p.IsBot()))
+				botRooms.Add(room.Id);
 		}
 
 		private void Leave(LobbyConnection c)

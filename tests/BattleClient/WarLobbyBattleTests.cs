@@ -71,6 +71,34 @@ namespace Lanes.Tests.BattleClient
 			Assert.True(Run(() => !UnityEngine.Object.FindObjectOfType<PhotonGameClient>().IsConnected, 50));
 		}
 
+		/// <summary>
+		/// The rank page compares the profile going into the battle with the result's; rematch plays again in the room.
+		/// </summary>
+		[Fact]
+		public void ARankedWinShowsTheStarGainedAndRematchPlaysASecondBattleInTheRoom()
+		{
+			UICamera.Click(GameObject.Find("Button_Ranked"));
+			Assert.True(Run(() => GameManager.Instance != null && GameObject.Find("HUD_Game") != null, 1000));
+			GameManager first = GameManager.Instance;
+			string roomId = battles.Rooms.Single().Id;
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentEndMatch", "Win");
+			ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+			Assert.True(Run(() => screen.resultContainer.activeSelf, 500));
+			UICamera.Click(GameObject.Find("Button_Continue"));
+
+			Assert.True(Run(() => screen.tap_to_continue.activeSelf, 500));
+			Assert.True(screen.badgePageMessage.winRegular.activeSelf);
+			// The star won has flown into its slot.
+			Assert.Single(screen.gridBadges.GetComponentsInChildren<BadgeRanking>(), b => b.name.EndsWith("_Won") && b.Type == BadgeRanking.TypeEnum.Current);
+
+			UICamera.Click(GameObject.Find("Button_Rematch"));
+			Assert.True(Run(() => GameManager.Instance != first && GameManager.Instance != null && GameManager.Instance.GetSimulation() != null
+				&& GameManager.Instance.GetSimulation().GetFrame() >= 25, 1500));
+			Assert.Equal(roomId, battles.Rooms.Single().Id);
+			Assert.Equal(EGameMode.Ranked, battles.Rooms.Single().Mode.Mode);
+			Assert.Single(battles.Rooms.Single().Players, p => p.IsBot());
+		}
+
 		[Fact]
 		public void ALostBattleConnectionShowsTheErrorPanel()
 		{
