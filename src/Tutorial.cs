@@ -1,5 +1,8 @@
+using System.Collections;
 using System.Collections.Generic;
+using Common;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The player's tutorial: the steps the profile has completed and the step running now (tutorialId).
@@ -27,11 +30,32 @@ public class Tutorial : MonoBehaviour
 	{
 		Instance = this;
 		Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, RefreshFromProfile);
+		Messenger<Parameters>.AddListener(MessengerEventsEnum.TUTORIAL_BATTLE_FINISHED, OnBattleFinished);
 	}
 
 	void OnDestroy()
 	{
 		Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, RefreshFromProfile);
+		Messenger<Parameters>.RemoveListener(MessengerEventsEnum.TUTORIAL_BATTLE_FINISHED, OnBattleFinished);
+	}
+
+	/// <summary>
+	/// A tutorial battle is over (the result screen leaves the scene to the tutorial): once the player has seen its
+	/// result and continued, GameFlow takes them to the next step, a won battle's step being completed by then.
+	/// </summary>
+	private void OnBattleFinished(Parameters parameters)
+	{
+		if (Instance == this && GameManager.NextGameMode.IsTutorial())
+			StartCoroutine(NextStepAfterResult(FindObjectOfType<ResultScreen>()));
+	}
+
+	private IEnumerator NextStepAfterResult(ResultScreen screen)
+	{
+		while (!screen.resultContainer.activeSelf)
+			yield return null;
+		while (screen.resultContainer.activeSelf)
+			yield return null;
+		SceneManager.LoadSceneAsync("GameFlow");
 	}
 
 	public bool IsTutorialCompleted(string id)

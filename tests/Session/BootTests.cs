@@ -15,7 +15,8 @@ namespace Lanes.Tests.Session
 	{
 		private static readonly string shippedContent = Path.Combine(AppContext.BaseDirectory, "Content");
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "lanes-session-tests", Guid.NewGuid().ToString("N"));
-		private LobbyServer server;
+		private LobbyServer server, battleNet;
+		private string battleAddress = "127.0.0.1:5055";
 		private Lobby lobby;
 		private int port;
 
@@ -30,6 +31,7 @@ namespace Lanes.Tests.Session
 			UnityHost.Quit();
 			UnityHost.Reset();
 			StopServer();
+			battleNet?.Stop();
 		}
 
 		private void Reset()
@@ -44,7 +46,7 @@ namespace Lanes.Tests.Session
 		private void StartServer(string contentDir = null)
 		{
 			server = new LobbyServer(port) { Log = line => { } };
-			lobby = new Lobby(server, contentDir ?? shippedContent, "127.0.0.1:5055");
+			lobby = new Lobby(server, contentDir ?? shippedContent, battleAddress);
 			server.Start();
 			port = server.Port;
 		}
@@ -220,17 +222,35 @@ namespace Lanes.Tests.Session
 			Assert.Null(error);
 		}
 
+		/// <summary>
+		/// Against the battle server stand-in too (stepped once per frame, as in the start).
+		/// </summary>
 		[Fact]
-		public void WithTutorialsOnANewPlayerBootsIntoTheFirstTutorialBattle()
+		public void WithTutorialsOnANewPlayerBootsIntoTheFirstTutorialBattleAndItsWinGoesOnToTheMenu()
 		{
 			PlayerPrefs.SetString("tutorial", bool.TrueString);
+			battleNet = new LobbyServer(0);
+			battleNet.Start();
+			battleAddress = "127.0.0.1:" + battleNet.Port;
 			StartServer();
+			BattleServer battles = new BattleServer(battleNet, lobby);
+			battleNet.Log = line => { };
+			UnityHost.RegisterScene("Battle_castles", () => { BattleScene.Build(); ErrorPanel(); });
 			Boot();
 
 			Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_castles", 1500));
 			Assert.Equal("FirstBattle", Tutorial.Instance.tutorialId);
 			Assert.Equal(Common.EGameMode.Tutorial0, GameManager.NextGameMode);
 			Assert.Equal("Tutorial", PhotonGameClient.BattleConfig.sceneId);
+
+			Assert.True(UnityHost.RunUntil(() => { battles.Step(); return GameManager.Instance.GetSimulation() != null; }, 1000));
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentEndMatch", "Win");
+			ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+			Assert.True(UnityHost.RunUntil(() => { battles.Step(); return screen.resultContainer.activeSelf; }, 500));
+			UICamera.Click(UnityEngine.GameObject.Find("Button_Continue"));
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+			Assert.True(Tutorial.Instance.IsTutorialCompleted("FirstBattle"));
+			Assert.Equal("AfterFirstBattle", Tutorial.Instance.tutorialId);
 		}
 	}
 }
