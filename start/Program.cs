@@ -9,6 +9,9 @@
 // With --battle the player then clicks Launch Battle in the war lobby (a Casual battle, matchmaking, a bot),
 // deploys a hero every few seconds and plays to the result screen, prints what it shows and clicks its continue;
 // it stops a second after Main_Menu is back (default --frames 6000) with exit code 0 when it came back.
+// With it, --ranked clicks Ranked instead; --surrender has the player chat and surrender ten seconds into the battle;
+// --rematch clicks the first result's Rematch and plays the second battle; --tutorial turns tutorials on, so the new
+// player starts in the first tutorial battle and is taken on to Main_Menu from its result.
 using System;
 using System.IO;
 using System.Linq;
@@ -19,6 +22,10 @@ using UnityEngine.SceneManagement;
 
 static class Program
 {
+	static string launchButton = "Button_LaunchBattle";
+	static bool surrender, rematch, rankPage;
+	static GameManager finished;
+
 	static int Main(string[] args)
 	{
 		bool withServer = !args.Contains("--no-server");
@@ -27,6 +34,12 @@ static class Program
 		bool battle = args.Contains("--battle");
 		int battlePort = Option(args, "--battle-port", BattleServer.DEFAULT_PORT);
 		int maxFrames = Option(args, "--frames", battle ? 6000 : 3000);
+		launchButton = args.Contains("--ranked") ? "Button_Ranked" : launchButton;
+		surrender = args.Contains("--surrender");
+		rematch = args.Contains("--rematch");
+		bool tutorial = args.Contains("--tutorial");
+		if (tutorial)
+			Tutorial.DefaultEnabledState = bool.TrueString;
 
 		LobbyServer server = null;
 		BattleServer battles = null;
@@ -59,10 +72,13 @@ static class Program
 			if (error != null && error != shownError)
 				Console.WriteLine("Error panel shows: " + error);
 			shownError = error;
-			if (battle && menuFrame >= 0 && resultFrame < 0)
-				resultFrame = PlayBattle(frame, frame - menuFrame);
-			else if (resultFrame >= 0 && continueFrame < 0 && ContinueFromResult())
+			if (battle && (menuFrame >= 0 || tutorial) && resultFrame < 0)
+				resultFrame = PlayBattle(frame, menuFrame >= 0 ? frame - menuFrame : -1);
+			else if (resultFrame >= 0 && continueFrame < 0 && rematch && ContinueFromResult("Button_Rematch"))
+				(resultFrame, rematch) = (-1, false);
+			else if (resultFrame >= 0 && continueFrame < 0 && ContinueFromResult("Button_Continue"))
 				continueFrame = frame;
+			else if (continueFrame >= 0 && backFrame < 0 && ContinueFromRankPage()) { }
 			else if (continueFrame >= 0 && backFrame < 0 && SceneManager.GetActiveScene().name == "Main_Menu")
 				backFrame = frame;
 			if (!keepRunning && menuFrame >= 0 && (battle ? backFrame >= 0 && frame - backFrame >= 25 : frame - menuFrame >= 75))
@@ -88,17 +104,23 @@ static class Program
 	static int PlayBattle(int frame, int sinceMenu)
 	{
 		if (sinceMenu == 25)
-			UICamera.Click(GameObject.Find("Button_LaunchBattle"));
+			UICamera.Click(GameObject.Find(launchButton));
 		GameManager game = GameManager.Instance;
-		if (game == null || game.GetSimulation() == null)
+		if (game == null || game == finished || game.GetSimulation() == null)
 			return -1;
 		if (game.GameResult != null)
 		{
+			finished = game;
 			Console.WriteLine("Battle over: winner " + game.GameResult.winner + ", the player was " + game.GetPlayerTeam() + " (" +
 				(game.GameResult.winner == game.GetPlayerTeam() ? "victory" : game.GameResult.winner == Common.PlayerTeam.None ? "draw" : "defeat") + ")");
 			return frame;
 		}
 		int battleFrame = game.GetSimulation().GetFrame();
+		if (surrender && battleFrame == 250)
+		{
+			UICamera.Click(GameObject.Find("Button_Chat0"));
+			UICamera.Click(GameObject.Find("Button_Surrender"));
+		}
 		if (battleFrame > 0 && battleFrame % 125 == 0)
 			game.DeployUnit((Common.UnitType)(battleFrame / 125 % 3), battleFrame / 375 % 2);
 		return -1;
@@ -106,17 +128,32 @@ static class Program
 
 	/// <summary>
 	/// Once the result screen shows its result: prints which of victory, defeat and draw it shows and clicks its
-	/// continue. Whether it did.
+	/// continue (or the rematch, once). Whether it did.
 	/// </summary>
-	static bool ContinueFromResult()
+	static bool ContinueFromResult(string button)
 	{
 		ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
 		if (screen == null || !screen.resultContainer.activeSelf)
 			return false;
 		ResultScreen.MatchResult shown = screen.matchResult;
 		Console.WriteLine("Result screen shows: " + string.Join(", ", new[] { shown.victory, shown.defeat, shown.draw }.Where(o => o.activeSelf).Select(o => o.name)));
-		UICamera.Click(GameObject.Find("Button_Continue"));
+		UICamera.Click(GameObject.Find(button));
 		return true;
+	}
+
+	/// <summary>
+	/// Once a Ranked result's rank page waits for its tap: prints its message and the stars it shows, and taps on.
+	/// </summary>
+	static bool ContinueFromRankPage()
+	{
+		ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+		if (rankPage || screen == null || !screen.tap_to_continue.activeSelf)
+			return false;
+		ResultScreen.BadgePageMessages shown = screen.badgePageMessage;
+		Console.WriteLine("Rank page shows: " + string.Join(", ", new[] { shown.rankUp, shown.rankDown, shown.winRegular, shown.winStreak, shown.lost, shown.lostNoTrophies, shown.draw }.Where(o => o.activeSelf).Select(o => o.name))
+			+ "; stars " + string.Join(" ", screen.gridBadges.GetComponentsInChildren<BadgeRanking>().Select(b => b.name)));
+		UICamera.Click(GameObject.Find("Button_Continue"));
+		return rankPage = true;
 	}
 
 	/// <summary>
