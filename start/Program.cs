@@ -169,7 +169,7 @@ static class Program
 		loading.tips.AddComponent<TipsLabelController>().label = loading.tips.AddComponent<UILabel>();
 	}
 
-	static void ErrorPanel()
+	internal static void ErrorPanel()
 	{
 		GameObject hud = new GameObject("Hud_ErrorPanel");
 		Hud_ErrorPanel panel = hud.AddComponent<Hud_ErrorPanel>();
@@ -177,6 +177,8 @@ static class Program
 		panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
 		panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
 		panel.restartButton = NGUITools.AddChild(hud).AddComponent<UIButton>();
+		panel.restartButton.gameObject.AddComponent<BoxCollider>();
+		panel.restartButton.onClick.Add(new EventDelegate(panel.OnRestartClick));
 	}
 
 	static int Option(string[] args, string name, int value)

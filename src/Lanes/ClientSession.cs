@@ -97,6 +97,7 @@ namespace Lanes {
 		// Use this for initialization
 		void Awake () {
 			instance = this;
+			LocUtils.LoadKeptLocalization();
 			Messenger<string>.AddListener(MessengerEventsEnum.LANGUAGE_CHANGED, LanguageChanged);
 			gameClient = FindObjectOfType<PhotonGameClient>();
 

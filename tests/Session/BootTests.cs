@@ -56,16 +56,6 @@ namespace Lanes.Tests.Session
 			server = null;
 		}
 
-		private static Hud_ErrorPanel ErrorPanel()
-		{
-			var hud = new UnityEngine.GameObject("Hud_ErrorPanel");
-			var panel = hud.AddComponent<Hud_ErrorPanel>();
-			panel.errorTitle = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
-			return panel;
-		}
-
 		private void Boot()
 		{
 			UnityHost.RegisterScene("Splash", () => new UnityEngine.GameObject("Splash").AddComponent<Splash>().delay = 0.2f);
@@ -80,9 +70,9 @@ namespace Lanes.Tests.Session
 				session.AddComponent<GameFlow>();
 				UnityEngine.Object.DontDestroyOnLoad(session);
 				new UnityEngine.GameObject("TrackingClient").AddComponent<TrackingClient>();
-				ErrorPanel();
+				Program.ErrorPanel();
 			});
-			UnityHost.RegisterScene("Main_Menu", () => ErrorPanel());
+			UnityHost.RegisterScene("Main_Menu", () => Program.ErrorPanel());
 			UnityHost.LoadFirstScene("Splash");
 		}
 
@@ -109,6 +99,7 @@ namespace Lanes.Tests.Session
 			Assert.Equal(lobby.Profiles[UnityHost.DeviceId].pub.id, PlayerProfile.Instance.data.pub.id);
 			Assert.Equal(PlayerProfile.Instance.data.pub.id, ClientSession.instance.UserId);
 			Assert.NotEqual("TID_YOU", LocUtils.Localize("TID_YOU"));
+			Assert.Equal(LocUtils.Localize("TID_YOU"), lobby.Profiles[UnityHost.DeviceId].pub.username);
 		}
 
 		[Fact]
@@ -116,6 +107,9 @@ namespace Lanes.Tests.Session
 		{
 			StartServer();
 			StopServer();
+			// The localization kept from an earlier download gives the texts before any login.
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "localization.json.gz"), File.ReadAllText(Path.Combine(shippedContent, "localization.json"))
+				.Replace("\"You\"", "\"Kept you\"").Replace("\"Connection error\"", "\"Kept error\""));
 			Boot();
 
 			Assert.True(UnityHost.RunUntil(() => !string.IsNullOrEmpty(ShownError()), 1500));
@@ -125,12 +119,14 @@ namespace Lanes.Tests.Session
 			Assert.True(panel.gameObject.activeSelf);
 			Assert.Equal(title, panel.errorTitle.text);
 			Assert.Equal(body, panel.errorLabel.text);
+			Assert.Equal("Kept error", title);
 			Assert.False(InMenu());
 
 			StartServer();
-			panel.OnRestartClick();
+			UICamera.Click(panel.restartButton.gameObject);
 			Assert.True(UnityHost.RunUntil(InMenu, 1500));
 			Assert.True(ClientSession.IsConnected);
+			Assert.Equal("Kept you", lobby.Profiles[UnityHost.DeviceId].pub.username);
 		}
 
 		[Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Lanes;
 
@@ -26,6 +28,18 @@ namespace InGame.Utils
 		{
 			parser = new LocalizationParser(json);
 			Downloaded = true;
+		}
+
+		/// <summary>
+		/// The texts until the lobby's localization is loaded: the one kept from an earlier download, else the one
+		/// that ships in Content/.
+		/// </summary>
+		public static void LoadKeptLocalization()
+		{
+			string path = Path.Combine(Application.persistentDataPath, Globals.LocalizationFile);
+			if (!File.Exists(path))
+				path = Path.Combine(AppContext.BaseDirectory, "Content", "localization.json");
+			parser = new LocalizationParser(File.ReadAllText(path));
 		}
 
 		public static string GetLanguage()
