@@ -140,6 +140,7 @@ public class PanelHeaderManager : MonoBehaviour
         panelBackground.SetActive(false);
         panelAfterLoading.SetActive(true);
         panelAvatar.SetActive(true);
+        GetComponent<LabelsManager>().UpdateValues();
 
         // The back button stays only when loading lands on the hero profile.
         if (panelAfterLoading.name != "Panel Profile Hero")

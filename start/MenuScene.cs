@@ -19,6 +19,10 @@ public static class MenuScene
 		GameObject exit = new GameObject("PopUpExit");
 		Child(exit, "Content").SetActive(false);
 		exit.AddComponent<PopUpExit>();
+		// The prompt quits, or its cancel closes it.
+		GameObject prompt = exit.transform.GetChild(0).gameObject;
+		Child(prompt, "Button Accept Exit", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(exit.GetComponent<PopUpExit>().OnButtonAcceptPressed));
+		Child(prompt, "Button Cancel Exit", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(prompt.AddComponent<Deactivate>().Do));
 
 		BattleScene.RegisterPrefabs();
 		MainMenuCamera camera = new GameObject("MainMenuCamera", typeof(Camera)).AddComponent<MainMenuCamera>();
@@ -59,6 +63,8 @@ public static class MenuScene
 		manager.backButton.SetActive(false);
 		manager.avatarWidget = Child(header, "Avatar Widget").AddComponent<TweenAlpha>();
 		manager.avatarWidget.enabled = false;
+		// The support button opens the FAQ of the support SDK, kept by GameFlow's HelpShiftManager.
+		Child(header, "Button Help", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(() => HelpShiftManager.instance.ShowFAQ()));
 		manager.panelWarLobby = warLobby.gameObject;
 		manager.panelArmy = ArmyPanel(uiRoot);
 		manager.panelNewsFeed = Child(uiRoot, "Panel News Feed");

@@ -42,6 +42,7 @@ static class Program
 		UnityHost.FrameTime = 0.04f;
 		Time.fixedDeltaTime = 0.04f;
 		UnityHost.RealTimeSleepMs = 5;
+		UnityHost.Platform = RuntimePlatform.Android;
 		DeclareScenes(port);
 		UnityHost.LoadFirstScene("Splash");
 

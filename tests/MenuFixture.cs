@@ -44,6 +44,7 @@ namespace Lanes.Tests
 				UnityEngine.Object.DontDestroyOnLoad(session);
 				new GameObject("TrackingClient").AddComponent<TrackingClient>();
 				new GameObject("IAPManager").AddComponent<IAPManager>();
+				new GameObject("HelpShiftManager").AddComponent<HelpShiftManager>();
 				new GameObject("SocialManager").AddComponent<SocialManager>();
 			});
 			UnityHost.RegisterScene("Main_Menu", () => header = MenuScene.Build(WarLobbyScene.Build()));

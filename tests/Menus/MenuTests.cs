@@ -22,6 +22,8 @@ namespace Lanes.Tests.Menus
 		{
 			MainMenuCamera camera = MainMenuCamera.instance;
 			Assert.Same(header.panelWarLobby, header.currentPanel);
+			Assert.Equal(PlayerProfile.Instance.data.pub.username, LabelsManager.instance.header_username.text);
+			Assert.Equal(ServerProfile.gems.ToString(), LabelsManager.instance.header_gems.text);
 			Assert.True(header.panelWarLobby.activeSelf);
 			Assert.False(header.panelLoading.activeSelf);
 			UnityHost.RunFrames(10);
@@ -45,13 +47,38 @@ namespace Lanes.Tests.Menus
 		}
 
 		[Fact]
-		public void BackKeyWithNoBackButtonOpensTheExitPrompt()
+		public void BackKeyWithNoBackButtonOpensTheExitPromptWhichClosesOrQuits()
 		{
 			GameObject prompt = GameObject.Find("PopUpExit").transform.GetChild(0).gameObject;
 			Assert.False(prompt.activeSelf);
 			UnityHost.KeysDownThisFrame.Add(KeyCode.Escape);
 			UnityHost.RunFrames(1);
 			Assert.True(prompt.activeSelf);
+
+			Click("Button Cancel Exit");
+			Assert.False(prompt.activeSelf);
+			Assert.False(UnityHost.QuitRequested);
+			UnityHost.KeysDownThisFrame.Add(KeyCode.Escape);
+			UnityHost.RunFrames(1);
+			Click("Button Accept Exit");
+			Assert.True(UnityHost.QuitRequested);
+		}
+
+		[Fact]
+		public void OnThePhoneTheHelpButtonOpensTheSupportFaq()
+		{
+			UnityHost.Platform = RuntimePlatform.Android;
+			try
+			{
+				OnServer(p => { });
+				Click("Button Help");
+				Assert.True(HelpShiftManager.IsOpen);
+				Assert.Equal(InGame.Utils.LocUtils.GetLanguage(), HelpShiftManager.instance.help.language);
+			}
+			finally
+			{
+				UnityHost.Platform = RuntimePlatform.LinuxPlayer;
+			}
 		}
 
 		[Fact]
