@@ -1,7 +1,7 @@
 // The hero part of the "Main_Menu" scene that Unity's scene file and prefabs would hold: the hero profile panel the
 // header opens for a hero (PanelProfileHeroManager with the profile, the locked hero panel, the info and unlock popups,
 // the upgrade panel with its timer and speed-up, the ability and minion panels and their popups), the speed-up's gem
-// payment, the hero cards' upgrade overlay, the player's XP in the header and the player level-up popup.
+// payment and the no-gems popup, the hero cards' upgrade overlay, the player's XP in the header and the player level-up popup.
 // MenuScene.Build calls HeroScene.Build(header) once the header and its panels are there.
 using System;
 using System.Linq;
@@ -14,6 +14,16 @@ public static class HeroScene
 	public static void Build(PanelHeaderManager header)
 	{
 		new GameObject("PayGemsToUpgrade", typeof(PayGemsToUpgradeController));
+		// Too few gems for a speed-up or a paid skip: the popup's accept opens the gem shop; either button closes it.
+		Popup noGems = MenuScene.Fill(Child(new GameObject("PopUp No Gems"), "PopUp").AddComponent<Popup>());
+		noGems.header.text = "Not enough gems";
+		noGems.body.text = "You need more gems for this. Get them in the shop.";
+		Deactivate closeNoGems = noGems.gameObject.AddComponent<Deactivate>();
+		Button(noGems.accept.gameObject, header.openShopGems);
+		noGems.accept.onClick.Add(new EventDelegate(closeNoGems.Do));
+		Button(noGems.cancel.gameObject, closeNoGems.Do);
+		noGems.gameObject.SetActive(false);
+		noGems.transform.parent.gameObject.AddComponent<PopupNoGems>().popup = noGems;
 		// The profile shows the hero's model, framed by its mesh.
 		foreach (string name in Lanes.Content.UnitsData.Values.Select(u => u.prefab).Distinct())
 			UnityHost.CreatePrefab("Mesh", typeof(SkinnedMeshRenderer)).transform.SetParent(((GameObject)Resources.Load("Characters/" + name)).transform, false);
@@ -60,6 +70,7 @@ public static class HeroScene
 		unlocked.navigation_options = manager.containerOptNavigations;
 		unlocked.back_button = header.backButton;
 		Fill(unlocked);
+		Button(Child(unlocked.gameObject, "Button Close Unlocked"), unlocked.gameObject.AddComponent<Deactivate>().Do);
 		panel.AddComponent<HeroIsNew>().popup_hero_unlocked = navigation.panelHeroUnlocked;
 
 		// The ability button opens the spell's or the minions' upgrade panel, or its max-level panel.

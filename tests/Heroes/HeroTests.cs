@@ -101,17 +101,22 @@ namespace Lanes.Tests.Heroes
 		{
 			Give(0, "Knight", 20, 10);
 			StartKnightUpgrade();
-			int noGems = 0;
-			Action count = () => noGems++;
-			Messenger.AddListener(MessengerEventsEnum.SHOW_POPUP_NO_GEMS, count);
+			Popup noGems = UnityEngine.Object.FindObjectOfType<PopupNoGems>().popup;
+			Assert.False(noGems.gameObject.activeSelf);
 
 			Click(Profile.buttonSpeedUp);
-			UnityHost.RunFrames(20);
-			Messenger.RemoveListener(MessengerEventsEnum.SHOW_POPUP_NO_GEMS, count);
-			Assert.Equal(1, noGems);
+			UnityHost.RunFrames(10);
+			Assert.True(noGems.gameObject.activeSelf);
+			Assert.Equal("Not enough gems", noGems.header.text);
 			Assert.NotNull(ServerProfile.unit_upgrade);
 			Assert.Equal(1, ServerKnight.level);
 			Assert.False(Profile.popupUpgradeCompleted.activeSelf);
+
+			// Its accept leads to the gem shop.
+			Click(noGems.accept.gameObject);
+			Assert.False(noGems.gameObject.activeSelf);
+			Assert.Same(header.panelGatcha, header.currentPanel);
+			Assert.True(header.gemsToggle.value);
 		}
 
 		[Fact]
@@ -163,8 +168,8 @@ namespace Lanes.Tests.Heroes
 			Assert.True(UnityHost.RunUntil(() => popup.activeSelf, 100));
 			Assert.Equal("Rogue", popup.GetComponent<PopupHeroUnlocked>().heroName.text);
 
-			popup.SetActive(false);
-			UnityHost.RunFrames(5);
+			Click(popup.transform.Find("Button Close Unlocked").gameObject);
+			Assert.False(popup.activeSelf);
 			Assert.True(header.backButton.activeSelf);
 			ProfileHero profile = Profile.panelProfileHero.GetComponent<ProfileHero>();
 			Assert.True(profile.gameObject.activeSelf);
