@@ -1,6 +1,7 @@
 // The friends part of the "Main_Menu" scene that Unity's scene file and prefabs would hold, in the social panel: the
 // friends list (requests received, friends, blocked players; a row prefab with its buttons), the gift request (the
-// tokens to ask for) and the gifts received, the search by friend code or Facebook, the count of friends online, and FriendsController.
+// tokens to ask for) and the gifts received, the search by friend code or Facebook, the count of friends online, the panels'
+// help texts, and FriendsController.
 // MenuScene.Build calls FriendsScene.Build(header) after SocialScene's.
 using UnityEngine;
 
@@ -11,6 +12,11 @@ public static class FriendsScene
 		new GameObject("FriendsController", typeof(FriendsController));
 		GameObject social = header.panelClans;
 		SceneParts.Child(social, "Friends Online", typeof(UILabel), typeof(NumFriendsOnLine));
+		// The panels' help, a text for each help they ask for; before them, so that it wakes first and hears their first.
+		GameObject help = SceneParts.Child(social, "Friends Help", typeof(FriendsListHelpPanel));
+		SceneParts.Child(help, "instructions", typeof(UILabel)).GetComponent<UILabel>().text = "Enter a friend code to find a player.";
+		SceneParts.Child(help, "no_players_found", typeof(UILabel)).GetComponent<UILabel>().text = "No player has this friend code.";
+		SceneParts.Child(help, "show_nofriends", typeof(UILabel)).GetComponent<UILabel>().text = "No friends yet: find players by their friend code.";
 		GameObject panel = SceneParts.Child(social, "Panel Friends");
 		panel.SetActive(false);
 		PanelFriendsManager friends = panel.AddComponent<PanelFriendsManager>();

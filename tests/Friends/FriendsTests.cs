@@ -144,6 +144,8 @@ namespace Lanes.Tests.Friends
 		{
 			AddPlayer("Bob");
 			Click("Button Social");
+			Transform help = UnityEngine.Object.FindObjectOfType<FriendsListHelpPanel>().transform;
+			Assert.True(help.Find("show_nofriends").gameObject.activeInHierarchy);
 			PanelSearchFriendsManager search = GameObject.Find("Panel Search Friends").GetComponent<PanelSearchFriendsManager>();
 			search.labelFriendCode.text = "Bob-id";
 			search.OnInputSearchChange();
@@ -159,6 +161,8 @@ namespace Lanes.Tests.Friends
 			search.labelFriendCode.text = "nobody";
 			Click("Button Search");
 			Assert.True(UnityHost.RunUntil(() => search.grid.GetComponentInChildren<FriendSlot>() == null, 200));
+			Assert.True(UnityHost.RunUntil(() => help.Find("no_players_found").gameObject.activeInHierarchy, 200));
+			Assert.Equal(1, help.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 		}
 
 		[Fact]
