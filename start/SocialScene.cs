@@ -44,6 +44,8 @@ public static class SocialScene
 		slot.button = top.slotPrefab.GetComponent<UIButton>();
 		top.panelProfile = Child(panel, "Panel Friend Profile");
 		AddFriend addFriend = Fill(Child(top.panelProfile, "Add Friend").AddComponent<AddFriend>());
+		addFriend.content.AddComponent<BoxCollider>();
+		addFriend.content.AddComponent<UIButton>().onClick.Add(new EventDelegate(addFriend.Add));
 		Fill(top.panelProfile.AddComponent<FriendProfileManager>()).addFriend = addFriend;
 		top.panelProfile.SetActive(false);
 		Fill(top);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameServer;
@@ -51,6 +52,12 @@ namespace Lanes.Tests.Social
 			FriendProfileManager profile = top.panelProfile.GetComponent<FriendProfileManager>();
 			Assert.Equal("Bob", profile.profile.username.text);
 			Assert.False(profile.addFriend.gameObject.activeSelf);
+
+			UICamera.Click(slots[0].gameObject);
+			Assert.True(UnityHost.RunUntil(() => profile.addFriend.content.activeInHierarchy, 200));
+			UICamera.Click(profile.addFriend.content);
+			Assert.True(UnityHost.RunUntil(() => lobby.FriendRequests.GetValueOrDefault("Ann-id")?.Contains(Me.pub.id) == true, 200));
+			Assert.True(profile.addFriend.labelSent.activeSelf);
 		}
 
 		[Fact]
@@ -123,6 +130,7 @@ namespace Lanes.Tests.Social
 			Click("Button Share");
 			var sheet = Assert.IsType<VoxelBusters.NativePlugins.ShareSheet>(sharing.Shown.Skip(shown).Single());
 			Assert.Equal(InGame.Utils.LocUtils.Localize("TID_SHARE_INVITE"), sheet.Text);
+			Assert.NotEqual("TID_SHARE_INVITE", sheet.Text);
 		}
 	}
 }
