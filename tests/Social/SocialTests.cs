@@ -54,7 +54,9 @@ namespace Lanes.Tests.Social
 			Assert.False(profile.addFriend.gameObject.activeSelf);
 
 			UICamera.Click(slots[0].gameObject);
-			Assert.True(UnityHost.RunUntil(() => profile.addFriend.content.activeInHierarchy, 200));
+			Assert.True(UnityHost.RunUntil(() => profile.profile.username.text == "Ann", 200));
+			UnityHost.RunFrames(2);
+			Assert.True(profile.addFriend.content.activeInHierarchy);
 			UICamera.Click(profile.addFriend.content);
 			Assert.True(UnityHost.RunUntil(() => lobby.FriendRequests.GetValueOrDefault("Ann-id")?.Contains(Me.pub.id) == true, 200));
 			Assert.True(profile.addFriend.labelSent.activeSelf);
