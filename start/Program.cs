@@ -55,6 +55,7 @@ static class Program
 		UnityHost.FrameTime = 0.04f;
 		Time.fixedDeltaTime = 0.04f;
 		UnityHost.RealTimeSleepMs = 5;
+		UnityHost.Platform = RuntimePlatform.Android;
 		DeclareScenes(port);
 		UnityHost.LoadFirstScene("Splash");
 
@@ -206,7 +207,7 @@ static class Program
 		loading.tips.AddComponent<TipsLabelController>().label = loading.tips.AddComponent<UILabel>();
 	}
 
-	static void ErrorPanel()
+	internal static void ErrorPanel()
 	{
 		GameObject hud = new GameObject("Hud_ErrorPanel");
 		Hud_ErrorPanel panel = hud.AddComponent<Hud_ErrorPanel>();
@@ -214,6 +215,8 @@ static class Program
 		panel.errorLabel = NGUITools.AddChild(hud).AddComponent<UILabel>();
 		panel.labelButton = NGUITools.AddChild(hud).AddComponent<UILabel>();
 		panel.restartButton = NGUITools.AddChild(hud).AddComponent<UIButton>();
+		panel.restartButton.gameObject.AddComponent<BoxCollider>();
+		panel.restartButton.onClick.Add(new EventDelegate(panel.OnRestartClick));
 	}
 
 	static int Option(string[] args, string name, int value)
