@@ -231,7 +231,7 @@ namespace Lanes.Tests.Session
 			StartServer();
 			BattleServer battles = new BattleServer(battleNet, lobby);
 			battleNet.Log = line => { };
-			UnityHost.RegisterScene("Battle_castles", () => { BattleScene.Build(); ErrorPanel(); });
+			UnityHost.RegisterScene("Battle_castles", () => { BattleScene.Build(); Program.ErrorPanel(); });
 			Boot();
 
 			Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_castles", 1500));
