@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The player's social login (Facebook). No social network is reached from here, so the player stays
-/// logged out and no login is ever in progress.
+/// logged out and no login is ever in progress. Like the other managers of GameFlow, it lives on through every scene.
 /// </summary>
 public class SocialManager : MonoBehaviour
 {
@@ -13,7 +13,14 @@ public class SocialManager : MonoBehaviour
 
 	void Awake()
 	{
+		// The first instance lives on; the copy a reloaded GameFlow makes goes.
+		if (Instance != null)
+		{
+			Destroy(gameObject);
+			return;
+		}
 		Instance = this;
+		DontDestroyOnLoad(gameObject);
 	}
 
 	/// <summary>

@@ -74,6 +74,7 @@ namespace Lanes.Tests.Menus
 				Click("Button Help");
 				Assert.True(HelpShiftManager.IsOpen);
 				Assert.Equal(InGame.Utils.LocUtils.GetLanguage(), HelpShiftManager.instance.help.language);
+				Assert.Equal(ServerProfile.pub.id, HelpShiftManager.instance.help.userIdentifier);
 			}
 			finally
 			{
