@@ -10,8 +10,8 @@
 // deploys a hero every few seconds and plays to the result screen, prints what it shows and clicks its continue;
 // it stops a second after Main_Menu is back (default --frames 6000) with exit code 0 when it came back.
 // With it, --ranked clicks Ranked instead; --surrender has the player chat and surrender ten seconds into the battle;
-// --rematch clicks the first result's Rematch and plays the second battle; --tutorial turns tutorials on, so the new
-// player starts in the first tutorial battle and is taken on to Main_Menu from its result.
+// --rematch clicks the first result's Rematch and plays the second battle (default --frames 12000); --tutorial turns
+// tutorials on, so the new player starts in the first tutorial battle and is taken on to Main_Menu from its result.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,7 +33,7 @@ static class Program
 		int port = Option(args, "--port", LobbyServer.DEFAULT_PORT);
 		bool battle = args.Contains("--battle");
 		int battlePort = Option(args, "--battle-port", BattleServer.DEFAULT_PORT);
-		int maxFrames = Option(args, "--frames", battle ? 6000 : 3000);
+		int maxFrames = Option(args, "--frames", battle ? (args.Contains("--rematch") ? 12000 : 6000) : 3000);
 		launchButton = args.Contains("--ranked") ? "Button_Ranked" : launchButton;
 		surrender = args.Contains("--surrender");
 		rematch = args.Contains("--rematch");
