@@ -1,12 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Common;
-using game;
 using GameServer;
 using Messages;
 using ServiceMessages;
@@ -28,56 +22,12 @@ namespace Lanes.Tests.Friends
 			MenuScene.Build(WarLobbyScene.Build());
 		}
 
-		/// <summary>
-		/// Another player's client on a server: it sends requests and keeps what comes back.
-		/// </summary>
-		private sealed class Peer : IDisposable
-		{
-			private readonly TcpClient tcp;
-			private readonly List<Message> received = new List<Message>();
-
-			public Peer(int port)
-			{
-				tcp = new TcpClient("127.0.0.1", port);
-				new Thread(() => {
-					BinaryReader reader = new BinaryReader(tcp.GetStream());
-					try
-					{
-						for (;;)
-						{
-							byte[] body = reader.ReadBytes(IPAddress.NetworkToHostOrder(reader.ReadInt32()));
-							Message m = new Message((GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(body), null, typeof(GameReply)));
-							lock (received)
-								received.Add(m);
-						}
-					}
-					catch (Exception) { }
-				}) { IsBackground = true }.Start();
-			}
-
-			public void Send(string type, params object[] parameters)
-			{
-				MemoryStream body = new MemoryStream();
-				new GameProtoSerializer().Serialize(body, Message.Create(type, parameters).ToGameRequest());
-				tcp.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)), 0, 4);
-				tcp.GetStream().Write(body.ToArray(), 0, (int)body.Length);
-			}
-
-			public Message Last(string type)
-			{
-				lock (received)
-					return received.LastOrDefault(m => m.Type == type);
-			}
-
-			public void Dispose() => tcp.Close();
-		}
-
 		[Fact]
 		public void AChallengeAcceptedIsOneChallengeBattleOfBothAndADeclinedOneIsToldToTheChallenger()
 		{
 			string me = PlayerProfile.Instance.data.pub.id;
 			using Peer ann = new Peer(lobbyServer.Port);
-			ann.Send("LoginExtended", MiniJSON.Json.Serialize(new Dictionary<string, object> { { "deviceId", "Ann" }, { "language", "en" }, { "username", "Ann" } }));
+			ann.Login("Ann");
 			Assert.True(Run(() => lobby.Profiles.ContainsKey("Ann"), 200));
 			PlayerProfileData annProfile = lobby.Profiles["Ann"], myProfile = lobby.Profiles[UnityHost.DeviceId];
 			double annElo = annProfile.pub.elo, myElo = myProfile.pub.elo;

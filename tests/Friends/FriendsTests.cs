@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using game;
 using ServiceMessages;
 using UnityEngine;
 using Xunit;
@@ -28,30 +24,6 @@ namespace Lanes.Tests.Friends
 			return lobby.Profiles[name] = other;
 		}
 
-		/// <summary>
-		/// Another player's client on the lobby: logged in, sending requests (the answers are not read).
-		/// </summary>
-		private sealed class OtherClient : IDisposable
-		{
-			private readonly TcpClient tcp;
-
-			public OtherClient(int port, string name)
-			{
-				tcp = new TcpClient("127.0.0.1", port);
-				Send("LoginExtended", Lanes.MiniJSON.Json.Serialize(new Dictionary<string, object> { { "deviceId", name }, { "language", "en" }, { "username", name } }));
-			}
-
-			public void Send(string type, params object[] parameters)
-			{
-				MemoryStream body = new MemoryStream();
-				new GameProtoSerializer().Serialize(body, Message.Create(type, parameters).ToGameRequest());
-				tcp.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)), 0, 4);
-				tcp.GetStream().Write(body.ToArray(), 0, (int)body.Length);
-			}
-
-			public void Dispose() => tcp.Close();
-		}
-
 		private static FriendSlot Row(string id) => GameObject.Find("Panel Friends").GetComponentsInChildren<FriendSlot>().SingleOrDefault(s => s.profile.id == id);
 
 		[Fact]
@@ -59,8 +31,9 @@ namespace Lanes.Tests.Friends
 		{
 			Click("Button Social");
 			UILabel online = GameObject.Find("Friends Online").GetComponent<UILabel>();
-			using (OtherClient ann = new OtherClient(server.Port, "Ann"))
+			using (Peer ann = new Peer(server.Port))
 			{
+				ann.Login("Ann");
 				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann"), 200));
 				ann.Send(Model.Friends.REQUEST, Me.pub.id);
 				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Requests.Count == 1, 200));
