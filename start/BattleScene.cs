@@ -88,6 +88,8 @@ public static class BattleScene
 		Hud_MinionDeploy minionDeploy = minions.AddComponent<Hud_MinionDeploy>();
 		minionDeploy.icon = Child(minions, "Icon", typeof(UI2DSprite)).GetComponent<UI2DSprite>();
 		minionDeploy.label = Child(minions, "Label", typeof(UILabel)).GetComponent<UILabel>();
+		// The first tutorial battle's leaders have no minion spawner (Tutorial0): that battle holds no active minion button.
+		minions.SetActive(GameManager.NextGameMode != EGameMode.Tutorial0);
 
 		GameObject powerup = Child(hud, "Hud_Powerup", typeof(Animator));
 		Child(powerup, "Icon", typeof(UITexture));

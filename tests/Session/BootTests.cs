@@ -239,7 +239,10 @@ namespace Lanes.Tests.Session
 			Assert.Equal(Common.EGameMode.Tutorial0, GameManager.NextGameMode);
 			Assert.Equal("Tutorial", PhotonGameClient.BattleConfig.sceneId);
 
-			Assert.True(UnityHost.RunUntil(() => { battles.Step(); return GameManager.Instance.GetSimulation() != null; }, 1000));
+			int exceptions = 0;
+			Application.logMessageReceived += (message, stack, type) => exceptions += type == LogType.Exception ? 1 : 0;
+			Assert.True(UnityHost.RunUntil(() => { battles.Step(); return UnityEngine.GameObject.Find("HUD_Game") != null; }, 1000));
+			UnityHost.RunUntil(() => { battles.Step(); return false; }, 25);
 			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send("DevelopmentEndMatch", "Win");
 			ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
 			Assert.True(UnityHost.RunUntil(() => { battles.Step(); return screen.resultContainer.activeSelf; }, 500));
@@ -247,6 +250,7 @@ namespace Lanes.Tests.Session
 			Assert.True(UnityHost.RunUntil(InMenu, 1500));
 			Assert.True(Tutorial.Instance.IsTutorialCompleted("FirstBattle"));
 			Assert.Equal("AfterFirstBattle", Tutorial.Instance.tutorialId);
+			Assert.Equal(0, exceptions);
 		}
 	}
 }
