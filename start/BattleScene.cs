@@ -137,15 +137,27 @@ public static class BattleScene
 	}
 
 	/// <summary>
-	/// The HUD's surrender button and its chat buttons, one per chat message id, wired to the GameManager.
+	/// The HUD's surrender button and its chat buttons, one per chat message id (showing its text), wired to the
+	/// GameManager; a chat received shows its text on the side of the player who sent it.
 	/// </summary>
 	static void BuildPlayerButtons(GameObject hud, GameManager gameManager)
 	{
+		string[] chatTexts = { "Hello!", "Well played!", "Wow!", "Oops!" };
 		Child(hud, "Button_Surrender", typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(gameManager.Surrender));
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < chatTexts.Length; i++)
 		{
 			int msgId = i;
-			Child(hud, "Button_Chat" + i, typeof(BoxCollider), typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(() => gameManager.OnChat(msgId)));
+			GameObject button = Child(hud, "Button_Chat" + i, typeof(BoxCollider), typeof(UIButton));
+			button.GetComponent<UIButton>().onClick.Add(new EventDelegate(() => gameManager.OnChat(msgId)));
+			Child(button, "Label", typeof(UILabel)).GetComponent<UILabel>().text = chatTexts[i];
+		}
+		foreach (bool isPlayer in new[] { true, false })
+		{
+			Hud_Chat chat = Child(hud, isPlayer ? "Hud_PlayerChat" : "Hud_EnemyChat").AddComponent<Hud_Chat>();
+			chat.isPlayer = isPlayer;
+			chat.texts = chatTexts;
+			chat.label = Child(chat.gameObject, "Label", typeof(UILabel)).GetComponent<UILabel>();
+			chat.label.gameObject.SetActive(false);
 		}
 	}
 

@@ -47,17 +47,23 @@ namespace Lanes.Tests.BattleClient
 		}
 
 		[Fact]
-		public void ChatIsEchoedAndSurrenderEndsTheBattleInDefeatWithTheProfileBackInTheLobby()
+		public void ChatShowsOnTheSendersSideAndSurrenderEndsTheBattleInDefeatWithTheProfileBackInTheLobby()
 		{
 			Assert.True(LaunchCasual());
 			GameManager game = GameManager.Instance;
-			int chat = -1;
-			Action<int, int> onChat = (player, msgId) => chat = player == game.GetPlayerConfig().connection.id ? msgId : -1;
-			Messenger<int, int>.AddListener(MessengerEventsEnum.BATTLE_CHAT_RECEIVED, onChat);
 			Assert.True(Run(() => GameObject.Find("HUD_Game") != null, 500));
+			UILabel mine = GameObject.Find("Hud_PlayerChat").GetComponent<Hud_Chat>().label, theirs = GameObject.Find("Hud_EnemyChat").GetComponent<Hud_Chat>().label;
 			UICamera.Click(GameObject.Find("Button_Chat2"));
-			Assert.True(Run(() => chat == 2, 100));
-			Messenger<int, int>.RemoveListener(MessengerEventsEnum.BATTLE_CHAT_RECEIVED, onChat);
+			Assert.True(Run(() => mine.gameObject.activeSelf, 100));
+			Assert.Equal(GameObject.Find("Button_Chat2").GetComponentInChildren<UILabel>().text, mine.text);
+			Assert.False(theirs.gameObject.activeSelf);
+			// The bot's chat, echoed by the battle server as the bot's command.
+			ServiceMessages.Message botChat = ServiceMessages.Message.Create("BotButtonClick");
+			new Messages.PlayerCommand { buttonId = GameButton.Chat, key = 1 }.Serialize(botChat);
+			UnityEngine.Object.FindObjectOfType<PhotonGameClient>().Send(botChat);
+			Assert.True(Run(() => theirs.gameObject.activeSelf, 100));
+			Assert.Equal(GameObject.Find("Button_Chat1").GetComponentInChildren<UILabel>().text, theirs.text);
+			Assert.True(Run(() => !mine.gameObject.activeSelf && !theirs.gameObject.activeSelf, 150));
 
 			UICamera.Click(GameObject.Find("Button_Surrender"));
 
