@@ -38,6 +38,7 @@ public class NotificationController : MonoBehaviour
 	private bool isOpen = false;
 	private bool isHidden = false;
 
+	private string requestFriendId = string.Empty;
 	private string challengeFriendId = string.Empty;
 	private string challengeFriendName = string.Empty;
 	private string challengeFriendAvatar = string.Empty;
@@ -110,15 +111,21 @@ public class NotificationController : MonoBehaviour
 		if (isOpen) { return; }
 		gameObject.SetActive(true);
 
+		requestFriendId = publicId;
 		LabelRequestUser.text = username;
 
 		Reset();
 		PanelFriendRequest.SetActive(true);
 	}
 
+	/// <summary>
+	/// Answers the request shown as the friends panel's accept and decline do, and closes the notice.
+	/// </summary>
 	public void OnButtonFriendRequestClick(bool accept)
 	{
-
+		FriendsController.Instance.RequestFriendId = requestFriendId;
+		Lanes.ClientSession.instance.Send(accept ? Model.Friends.ACCEPT_REQUEST : Model.Friends.DECLINE_REQUEST, requestFriendId);
+		Close();
 	}
 
 	private void EndChallengeRequest()

@@ -58,14 +58,18 @@ public static class FriendsScene
 	}
 
 	/// <summary>
-	/// The notices over every panel (NotificationController), each panel hidden until used: a friend request, a friend's
-	/// challenge (name, avatar, accept, decline), the co-op challenge, a friend challenged while offline who is online now.
+	/// The notices over every panel (NotificationController), each panel hidden until used: a friend request (accept,
+	/// decline), a friend's challenge (name, avatar, accept, decline), the co-op challenge, a friend challenged while offline
+	/// who is online now.
 	/// </summary>
 	static void Notifications(GameObject uiRoot)
 	{
 		NotificationController notices = SceneParts.Child(uiRoot, "Notifications").AddComponent<NotificationController>();
 		notices.PanelFriendRequest = SceneParts.Child(notices.gameObject, "Panel Friend Request");
 		notices.LabelRequestUser = SceneParts.Child(notices.PanelFriendRequest, "Label User", typeof(UILabel)).GetComponent<UILabel>();
+		foreach (bool accept in new[] { true, false })
+			SceneParts.Child(notices.PanelFriendRequest, accept ? "Button Accept" : "Button Decline", typeof(BoxCollider), typeof(UIButton))
+				.GetComponent<UIButton>().onClick.Add(new EventDelegate(() => notices.OnButtonFriendRequestClick(accept)));
 		notices.PanelFriendChallenge = SceneParts.Child(notices.gameObject, "Panel Friend Challenge");
 		notices.LabelChallengeUser = SceneParts.Child(notices.PanelFriendChallenge, "Label User", typeof(UILabel)).GetComponent<UILabel>();
 		notices.AvatarChallengeUser = SceneParts.Child(notices.PanelFriendChallenge, "Avatar").AddComponent<PlayerAvatarDisplay>();

@@ -153,15 +153,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The public profiles of the player's friends.
+		/// The public profiles of the player's friends, then which of them are online, each time the list is asked for
+		/// (a menu loaded again starts with nobody online).
 		/// </summary>
 		private void FriendsList(LobbyConnection c, Message m)
 		{
-			HashSet<string> friends = FriendsOf(ProfileOf(c).pub.id);
+			HashSet<string> friends = FriendsOf(IdOf(c));
 			PublicProfileList list = new PublicProfileList { profiles = Profiles.Values.Where(p => friends.Contains(p.pub.id)).Select(p => p.pub).ToList() };
 			Message answer = Message.Create(Model.Friends.LIST_ANSWER);
 			list.Serialize(answer);
 			c.Send(answer);
+			foreach (string friend in friends.Where(online.ContainsKey))
+				c.Send(Model.Friends.ONLINE_STATUS, friend, true, false);
 		}
 
 		private void ProfileSave(LobbyConnection c, Message m)

@@ -77,13 +77,10 @@ namespace GameServer
 			string id = ProfileOf(c).pub.id;
 			if (!online.ContainsKey(id))
 			{
-				// Now online: their friends online are told, and they are told of them.
+				// Now online: their friends online are told (and they of them with the friends list).
 				online[id] = c;
 				foreach (string friend in FriendsOf(id).Where(online.ContainsKey))
-				{
 					Push(friend, Model.Friends.ONLINE_STATUS, id, true, false);
-					c.Send(Model.Friends.ONLINE_STATUS, friend, true, false);
-				}
 				AnnounceAvailable(id);
 			}
 			return id;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceMessages;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using GameObject = UnityEngine.GameObject;
 
@@ -26,24 +27,48 @@ namespace Lanes.Tests.Friends
 
 		private static FriendSlot Row(string id) => GameObject.Find("Panel Friends").GetComponentsInChildren<FriendSlot>().SingleOrDefault(s => s.profile.id == id);
 
+		/// <summary>
+		/// Requests answered on their notice; the friend online shows again once Main_Menu loads again.
+		/// </summary>
 		[Fact]
-		public void ARequestFromAnotherClientShowsAtOnceAndTheAcceptedFriendCountsOnlineUntilTheyLeave()
+		public void ARequestFromAnotherClientIsAnsweredOnItsNoticeAndTheAcceptedFriendCountsOnlineUntilTheyLeave()
 		{
 			Click("Button Social");
 			UILabel online = GameObject.Find("Friends Online").GetComponent<UILabel>();
+			NotificationController notices = UnityEngine.Object.FindObjectOfType<NotificationController>();
 			using (Peer ann = new Peer(server.Port))
+			using (Peer bob = new Peer(server.Port))
 			{
 				ann.Login("Ann");
-				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann"), 200));
+				bob.Login("Bob");
+				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann") && lobby.Profiles.ContainsKey("Bob"), 200));
 				ann.Send(Model.Friends.REQUEST, Me.pub.id);
 				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.Requests.Count == 1, 200));
-				NotificationController notices = UnityEngine.Object.FindObjectOfType<NotificationController>();
 				Assert.True(notices.PanelFriendRequest.activeSelf && notices.LabelRequestUser.text == "Ann");
-				string id = lobby.Profiles["Ann"].pub.id;
+				string id = lobby.Profiles["Ann"].pub.id, bobId = lobby.Profiles["Bob"].pub.id;
 				Assert.True(UnityHost.RunUntil(() => Row(id) != null, 200));
-				UICamera.Click(Row(id).requestButtons.transform.Find("Button Accept").gameObject);
+				UICamera.Click(notices.PanelFriendRequest.transform.Find("Button Accept").gameObject);
+				Assert.False(notices.PanelFriendRequest.activeSelf);
 				Assert.True(UnityHost.RunUntil(() => Row(id)?.CurrentMode == FriendSlot.PanelMode.Friend, 200));
+				Assert.Contains(id, lobby.FriendsOf(Me.pub.id));
+				Assert.Contains(Me.pub.id, lobby.FriendsOf(id));
 				Assert.Equal("1", online.text);
+
+				bob.Send(Model.Friends.REQUEST, Me.pub.id);
+				Assert.True(UnityHost.RunUntil(() => notices.PanelFriendRequest.activeSelf && Row(bobId) != null, 200));
+				UICamera.Click(notices.PanelFriendRequest.transform.Find("Button Decline").gameObject);
+				Assert.False(notices.PanelFriendRequest.activeSelf);
+				Assert.True(UnityHost.RunUntil(() => Row(bobId) == null, 200));
+				Assert.Empty(lobby.FriendRequests[Me.pub.id]);
+				Assert.DoesNotContain(bobId, lobby.FriendsOf(Me.pub.id));
+
+				PanelHeaderManager before = header;
+				SceneManager.LoadScene("Main_Menu");
+				Assert.True(UnityHost.RunUntil(() => header != before && header.bInfoLoaded, 200));
+				Click("Button Social");
+				online = GameObject.Find("Friends Online").GetComponent<UILabel>();
+				Assert.True(UnityHost.RunUntil(() => online.text == "1", 200));
+				Assert.True(FriendsManager.Instance.IsFriendOnline(id));
 			}
 			Assert.True(UnityHost.RunUntil(() => online.text == "0", 200));
 		}
