@@ -541,6 +541,8 @@ namespace Lanes {
 
 			if ( _contentUpdate ) {
 				_contentUpdate = false;
+			}
+			if ( client != null ) {
 				client.ShutdownClient();
 			}
 
@@ -583,6 +585,7 @@ namespace Lanes {
 					onError("Connection lost");
                 } else {
 					yield return new WaitForSeconds(5f);
+					checkConnection = CheckConnection();
 					StartCoroutine( checkConnection );
                 }
 			}

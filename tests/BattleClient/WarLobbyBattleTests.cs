@@ -105,15 +105,22 @@ namespace Lanes.Tests.BattleClient
 		}
 
 		[Fact]
-		public void ALostBattleConnectionShowsTheErrorPanel()
+		public void ALostBattleConnectionShowsTheErrorPanelWhoseReloadLogsInAgainOnANewConnection()
 		{
 			Assert.True(LaunchCasual());
+			int closed = 0;
+			lobbyServer.Closed += c => closed++;
 
 			battles.Server.Stop();
 
 			Assert.True(Run(() => errorPanel.gameObject.activeSelf && errorPanel.errorTitle.text != string.Empty, 100));
 			Assert.Equal(ConnectionError.ERROR_GAME_DISCONNECT, ConnectionError.lastError);
 			Assert.Equal(LocUtils.Localize("TID_START_SESSION_ERROR_TITLE_CONNECTION"), errorPanel.errorTitle.text);
+
+			// The session restarts: the lobby connection it had is closed.
+			errorPanel.OnRestartClick();
+			Assert.True(Run(() => SceneManager.GetActiveScene().name == "Main_Menu" && ClientSession.IsConnected, 1500));
+			Assert.True(Run(() => closed == 1, 50));
 		}
 
 		[Fact]

@@ -146,6 +146,20 @@ namespace Lanes.Tests.Session
 		}
 
 		[Fact]
+		public void ALostInternetConnectionIsNoticedLongAfterTheLogin()
+		{
+			StartServer();
+			Boot();
+			Assert.True(UnityHost.RunUntil(InMenu, 1500));
+			int closed = 0;
+			server.Closed += c => closed++;
+
+			UnityHost.RunFrames(400);
+			UnityHost.InternetReachability = NetworkReachability.NotReachable;
+			Assert.True(UnityHost.RunUntil(() => closed > 0, 200));
+		}
+
+		[Fact]
 		public void AnErrorWhilePausedRestartsTheSessionOnResume()
 		{
 			StartServer();
