@@ -46,9 +46,8 @@ namespace Lanes
         }
         public float GetFloat(string key)
         {
-            // Parsing uses the current culture, so the decimal separator in the table must match
-            // it.
-            return float.Parse(parser.globals[key]);
+            // The table is written with a dot as the decimal mark, whatever the device's culture.
+            return float.Parse(parser.globals[key], System.Globalization.CultureInfo.InvariantCulture);
         }
         public string GetString(string key)
         {

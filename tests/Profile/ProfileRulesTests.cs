@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Common;
 using Lanes;
@@ -334,7 +335,13 @@ namespace ProfileTests
 
             Profile.Reward(new Bundle { gems = 100, tokens = { new ServiceMessages.Token { id = "FireInvoker", quantity = 40 } }, materials = { new ServiceMessages.Material { id = "crystal", quantity = 5 }, new ServiceMessages.Material { id = "herb", quantity = 5 }, new ServiceMessages.Material { id = "iron", quantity = 20 } } }, p, content);
             Model.Unit.Upgrade("FireInvoker", p, content, now);
-            Assert.True(Model.Unit.CostToFinishUpgrade(p, content, now) > 0);
+            int cost = Model.Unit.CostToFinishUpgrade(p, content, now);
+            Assert.True(cost > 0);
+            // The same on a device whose decimal mark is a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal(cost, Model.Unit.CostToFinishUpgrade(p, content, now)); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Model.Unit.PayGemsToUpgrade(p, content, now);
             Assert.Null(p.unit_upgrade);
             Assert.Equal(2, Model.Unit.FindUnit("FireInvoker", p).level);
