@@ -179,15 +179,15 @@ public class TrackingClient : MonoBehaviour
 
 	private IEnumerator TrackStartSessionCoroutine() {
 		string country_code = "none";			
-		// On a failed lookup country_code stays "none"; a successful reply must contain
-		// country.code or the lookup throws.
+		// On a failed lookup, or a reply without country.code, country_code stays "none".
 		WWW www = new WWW (countryLookupURL);
 
 		yield return www;
 		if (string.IsNullOrEmpty(www.error)) {
 			var dict = Json.Deserialize(www.text) as Dictionary<string, object>;
-			var country = dict["country"] as Dictionary<string, object>;
-			country_code = country ["code"].ToString ();
+			var country = dict != null && dict.ContainsKey("country") ? dict["country"] as Dictionary<string, object> : null;
+			if (country != null && country.ContainsKey("code"))
+				country_code = country ["code"].ToString ();
 		}
 
 		var profile = this.playerProfile.data;
