@@ -183,7 +183,7 @@ public class AvatarManager : MonoBehaviour
 			catch ( Exception e )
 			{
 				Debug.LogError( "FetchFBPic exception: " + e.ToString() );
-				texture = Resources.Load<Texture2D>(defaultPicture);
+				texture.LoadImage(Resources.Load<Texture2D>(defaultPicture).EncodeToPNG());
 			}
 		}
 		else
@@ -191,7 +191,7 @@ public class AvatarManager : MonoBehaviour
 			// Could not connect to Facebook servers to get this players avatar image :(
 			// The user is not connected to the internet, the Facebook servers are down or the player just doesn't have an avatar set
 			Debug.LogError ( "FetchFBPic connection error: " + connection.error );
-			texture = Resources.Load<Texture2D>(defaultPicture);
+			texture.LoadImage(Resources.Load<Texture2D>(defaultPicture).EncodeToPNG());
 		}
 	}
 

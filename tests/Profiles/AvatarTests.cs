@@ -24,5 +24,18 @@ namespace Lanes.Tests.Profiles
 			Assert.True(UserProfileController.Instance.avatar.sprite.gameObject.activeInHierarchy);
 			Assert.True(GameObject.Find("avatarSelect_" + hero).GetComponent<SelectAvatar>().frame.activeSelf);
 		}
+
+		[Fact]
+		public void AFacebookAvatarWhosePictureCannotBeFetchedShowsTheDefaultPicture()
+		{
+			Texture2D picture = new Texture2D(2, 2);
+			picture.LoadImage(new byte[] { 1, 2, 3 });
+			UnityHost.RegisterResource("Avatars/empty", picture);
+			OnServer(p => p.pub.avatar = "<fb>42");
+			Click("Avatar Widget");
+			UITexture shown = UserProfileController.Instance.avatar.texture;
+			Assert.True(shown.gameObject.activeInHierarchy);
+			Assert.True(UnityHost.RunUntil(() => ((Texture2D)shown.mainTexture).EncodeToPNG().SequenceEqual(picture.EncodeToPNG()), 100));
+		}
 	}
 }
