@@ -98,6 +98,8 @@ public class HelpShiftManager : MonoBehaviour {
 	}
 	
 	public void ShowFAQ () {
+		if (help == null)
+			return;
 		Dictionary<string, object> config = new Dictionary<string, object>();
 		isOpen = true;
         float total = PlayerPrefs.GetFloat("total_purchases");

@@ -14,7 +14,7 @@ namespace Lanes
         {
             Range, Health, Damage, Shield, Mana, Speed
         }
-        [System.Diagnostics.DebuggerDisplay("{id}(name)")]
+        [System.Diagnostics.DebuggerDisplay("{id}({name})")]
         public class Skill
         {
             public string id;
