@@ -54,11 +54,11 @@ public class Hud_ManaBar : MonoBehaviour
 
 			// With mana 2.4: segments 1 and 2 are full, segment 3 is 40% wide, segments 4 and up
 			// are empty.
-			if (manaID < fl)
+			if (manaID <= fl)
 			{
 				displayWidth = maxWidth;
 			}
-			else if (manaID == fl)
+			else if (manaID == fl + 1)
 			{
 				fp = mn - fl;
 				if (fp >= 1.0f)

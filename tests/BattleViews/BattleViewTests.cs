@@ -58,6 +58,20 @@ namespace Lanes.Tests.BattleViews
 			Assert.True(Run(() => !view.gameObject.activeSelf, 200));
 			Assert.Null(game.GetPlayerUnit(UnitType.Unit1));
 		}
+		/// <summary>
+		/// The mana bar's segments count from 1: with mana between 1 and 2 the first is full, the second partly.
+		/// </summary>
+		[Fact]
+		public void ManaBarShowsAFullSegmentPerWholeMana()
+		{
+			int Width(int id) => UnityEngine.GameObject.Find("Hud_ManaBar" + id).GetComponent<Hud_ManaBar>().manaBar.width;
+			Assert.True(Run(() => game.GetPlayerMana() > 1.3f, 1000));
+			Assert.True(game.GetPlayerMana() < 1.9f);
+			Assert.Equal(100, Width(1));
+			Assert.InRange(Width(2), 30, 90);
+			Assert.Equal(2, Width(3));
+		}
+
 		[Fact]
 		public void WonBattleShowsVictoryOnTheResultScreenAndItsContinueGoesBackToTheMenu()
 		{
