@@ -474,6 +474,10 @@ public class Hud_Character : MonoBehaviour {
 	    }
 
         var simulation = gameManager.GetSimulation();
+	    if (simulation == null)
+	    {
+	        return;
+	    }
 
 	    var units = simulation.GetObjects()
 	        .Where(o => o.type == GameObjectType.Unit && 

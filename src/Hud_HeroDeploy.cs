@@ -670,6 +670,10 @@ public class Hud_HeroDeploy : MonoBehaviour
         }
 
         Simulation sim = gameManager.GetSimulation();
+        if (sim == null)
+        {
+            return;
+        }
 
         // Only the local player's units with a hero type count; one unit per type is assumed,
         // since a later unit overwrites an earlier entry.
