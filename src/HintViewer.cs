@@ -580,7 +580,9 @@ public class HintViewer : MonoBehaviour {
 			if (firstTarget != null) {
 				var firstTargetGO = firstTarget != null ? CoreGame.GameUtils.FindUnityGameObject(firstTarget.gameObjectId) : null;
 
-				position = firstTargetGO.transform.position;
+				// A first target without a view object leaves the area at its reach, as with no target.
+				position = firstTargetGO != null ? firstTargetGO.transform.position :
+					globals.GetPosition(model.posx + Common.GameUtils.SpeedFactor(model) * distance, lane);
 				if (firstTargetGO != null) {
 					// Get target min radius
 					var firstTargetHint = firstTargetGO.GetComponent<HintViewer> ();
