@@ -165,10 +165,10 @@ public class AnimBridge : MonoBehaviour
     {
       if (effect.animHash != animState.shortNameHash)
       {
-        // An entry is removed only when Stop reports the effect was running; one that is already
-        // stopped stays in the list.
-        if (effect.Stop())
-          effectsToStop.Remove(effect);
+        // The entry goes once its state is left, even when the effect had already stopped, so it
+        // cannot stop the effect when it is played again later.
+        effect.Stop();
+        effectsToStop.Remove(effect);
       }
     }
   }

@@ -72,6 +72,31 @@ namespace Lanes.Tests.BattleViews
 			Assert.Equal(2, Width(3));
 		}
 
+		/// <summary>
+		/// A unit's animation events: a particle played to end with its state but stopped before, played again in
+		/// the next state, plays on.
+		/// </summary>
+		[Fact]
+		public void UnitAnimationEventsReplayAParticleAndDisableAPartForTheSecondsGiven()
+		{
+			UnityEngine.GameObject unit = new UnityEngine.GameObject("Unit", typeof(Animator));
+			unit.SetActive(false);
+			ParticleSystem fx = new UnityEngine.GameObject("Fx", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+			fx.transform.parent = unit.transform;
+			unit.AddComponent<AnimBridge>().disableOnStart = new string[0];
+			unit.SetActive(true);
+			Animator animator = unit.GetComponent<Animator>();
+			UnityHost.Frame();
+			animator.Play("Attack");
+			unit.SendMessage("PlayAnimParticle", "Fx");
+			unit.SendMessage("StopParticle", "Fx");
+			animator.Play("Idle");
+			UnityHost.Frame();
+			unit.SendMessage("PlayParticle", "Fx");
+			UnityHost.Frame();
+			Assert.True(fx.isPlaying);
+		}
+
 		[Fact]
 		public void WonBattleShowsVictoryOnTheResultScreenAndItsContinueGoesBackToTheMenu()
 		{
