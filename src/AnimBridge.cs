@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 [RequireComponent(typeof(Animator))]
 public class AnimBridge : MonoBehaviour
@@ -351,11 +352,11 @@ public class AnimBridge : MonoBehaviour
 
   public void DisableGameObjectTemp(string args)
   {
-    // The argument format is "name,seconds" and spaces are removed; anything that is not a valid
-    // number does nothing.
+    // The argument format is "name,seconds" (a dot before any decimals, on every device) and
+    // spaces are removed; anything that is not a valid number does nothing.
     string[] array = args.Replace(" ", string.Empty).Split(',');
     float time = 0f;
-    if(array.Length >= 2 && float.TryParse(array[1], out time))
+    if(array.Length >= 2 && float.TryParse(array[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
       StartCoroutine(DisableGameObjectTempImpl(array[0], time));
   }
   

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Common;
@@ -74,7 +75,8 @@ namespace Lanes.Tests.BattleViews
 
 		/// <summary>
 		/// A unit's animation events: a particle played to end with its state but stopped before, played again in
-		/// the next state, plays on.
+		/// the next state, plays on; a part disabled for "0.5" seconds is back after them on a device whose
+		/// decimals follow a comma.
 		/// </summary>
 		[Fact]
 		public void UnitAnimationEventsReplayAParticleAndDisableAPartForTheSecondsGiven()
@@ -95,6 +97,13 @@ namespace Lanes.Tests.BattleViews
 			unit.SendMessage("PlayParticle", "Fx");
 			UnityHost.Frame();
 			Assert.True(fx.isPlaying);
+
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			unit.SendMessage("DisableGameObjectTemp", "Fx, 0.5");
+			CultureInfo.CurrentCulture = culture;
+			Assert.False(fx.gameObject.activeSelf);
+			Assert.True(Run(() => fx.gameObject.activeSelf, 20));
 		}
 
 		[Fact]
