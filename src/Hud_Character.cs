@@ -287,7 +287,7 @@ public class Hud_Character : MonoBehaviour {
 		}
 		else
 		{
-			this.colliderEnabled = false;
+			this.ColliderEnabled = false;
 		}
 	}
 
@@ -408,8 +408,9 @@ public class Hud_Character : MonoBehaviour {
             var pwCd = gameManager.GetPowerupCooldown(unitType);
             animator.SetBool(Parameter.HasPwCooldown, pwCd > 0);
 
-            // The button can be clicked only when the tier is unlocked and the cooldown is over.
-            ColliderEnabled = unlocked && cd <= 0;
+            // The button can be clicked only when the tier is unlocked and the cooldown is over,
+            // and never for a slot without a unit.
+            ColliderEnabled = unlocked && cd <= 0 && (int)unitType < gameManager.GetPlayerConfig().units.Count;
 
             if (state.active)
 			{

@@ -342,7 +342,7 @@ public class Hud_HeroDeploy : MonoBehaviour
         }
         else
         {
-            colliderEnabled = false;
+            ColliderEnabled = false;
         }
     }
 
@@ -506,8 +506,8 @@ public class Hud_HeroDeploy : MonoBehaviour
             }
 
             // The button takes clicks only once the tier is unlocked and the deploy cooldown is
-            // over.
-            ColliderEnabled = tierReady && cooldown <= 0;
+            // over, and never for a slot without a unit.
+            ColliderEnabled = tierReady && cooldown <= 0 && (int)UnitType < gm.GetPlayerConfig().units.Count;
 
             if (state.active)
             {
