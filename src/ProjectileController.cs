@@ -55,7 +55,7 @@ class ProjectileController : MonoBehaviour
 	/// <summary>
 	/// Starts disabled so Update never runs before Setup has supplied data.
 	/// </summary>
-	public ProjectileController()
+	void Awake()
 	{
 		enabled = false;
 	}
