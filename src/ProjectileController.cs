@@ -127,8 +127,9 @@ class ProjectileController : MonoBehaviour
 		if (chainData != null && chainData.Count > 0)
 		{
 			// Clearing data first makes Setup treat the next entry as current rather than queueing
-			// it again.
+			// it again; the next leg tracks its own target, whether or not the last one died.
 			data = null;
+			gotoDeadTargetPos = false;
 			Setup (chainData [0]);
 			chainData.RemoveAt (0);
 		}
