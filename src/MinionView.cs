@@ -1260,10 +1260,10 @@ public class MinionView : MonoBehaviour, ViewInterface
         Debug.DrawRay(wallDownHit.point, Vector2.up * 4, Color.yellow, shoveData.time);
         Debug.DrawRay(initRcPos, Vector2.up * 2, Color.yellow, shoveData.time);
 
-        // With no wall hit, falls back to 0 or 20 (or -20) from MAX_LANE_HALFWIDTH and the sign of
-        // the target z, so clamping still has two bounds.
-        var upWall = wallUpDetected ? wallUpHit.point.z : MAX_LANE_HALFWIDTH - MAX_LANE_HALFWIDTH * Mathf.Sign(targetPosition.z);
-        var backWall = wallDownDetected ? wallDownHit.point.z : MAX_LANE_HALFWIDTH + MAX_LANE_HALFWIDTH * Mathf.Sign(targetPosition.z);
+        // With no wall hit, falls back to 20 and 0 (or 0 and -20) from MAX_LANE_HALFWIDTH and the
+        // sign of the target z, so clamping still has two bounds on the target's side.
+        var upWall = wallUpDetected ? wallUpHit.point.z : MAX_LANE_HALFWIDTH * Mathf.Sign(targetPosition.z) + MAX_LANE_HALFWIDTH;
+        var backWall = wallDownDetected ? wallDownHit.point.z : MAX_LANE_HALFWIDTH * Mathf.Sign(targetPosition.z) - MAX_LANE_HALFWIDTH;
 
         // Pulls each wall point slightly toward the ray origin so the clamped spot stays off the
         // wall surface.
