@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 [RequireComponent(typeof(Animator))]
 public class AnimBridge : MonoBehaviour
@@ -165,10 +166,10 @@ public class AnimBridge : MonoBehaviour
     {
       if (effect.animHash != animState.shortNameHash)
       {
-        // An entry is removed only when Stop reports the effect was running; one that is already
-        // stopped stays in the list.
-        if (effect.Stop())
-          effectsToStop.Remove(effect);
+        // The entry goes once its state is left, even when the effect had already stopped, so it
+        // cannot stop the effect when it is played again later.
+        effect.Stop();
+        effectsToStop.Remove(effect);
       }
     }
   }
@@ -351,11 +352,11 @@ public class AnimBridge : MonoBehaviour
 
   public void DisableGameObjectTemp(string args)
   {
-    // The argument format is "name,seconds" and spaces are removed; anything that is not a valid
-    // number does nothing.
+    // The argument format is "name,seconds" (a dot before any decimals, on every device) and
+    // spaces are removed; anything that is not a valid number does nothing.
     string[] array = args.Replace(" ", string.Empty).Split(',');
     float time = 0f;
-    if(array.Length >= 2 && float.TryParse(array[1], out time))
+    if(array.Length >= 2 && float.TryParse(array[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
       StartCoroutine(DisableGameObjectTempImpl(array[0], time));
   }
   

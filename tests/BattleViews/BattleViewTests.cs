@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Common;
@@ -58,6 +59,53 @@ namespace Lanes.Tests.BattleViews
 			Assert.True(Run(() => !view.gameObject.activeSelf, 200));
 			Assert.Null(game.GetPlayerUnit(UnitType.Unit1));
 		}
+		/// <summary>
+		/// The mana bar's segments count from 1: with mana between 1 and 2 the first is full, the second partly.
+		/// </summary>
+		[Fact]
+		public void ManaBarShowsAFullSegmentPerWholeMana()
+		{
+			int Width(int id) => UnityEngine.GameObject.Find("Hud_ManaBar" + id).GetComponent<Hud_ManaBar>().manaBar.width;
+			Assert.True(Run(() => game.GetPlayerMana() > 1.3f, 1000));
+			Assert.True(game.GetPlayerMana() < 1.9f);
+			Assert.Equal(100, Width(1));
+			Assert.InRange(Width(2), 30, 90);
+			Assert.Equal(2, Width(3));
+		}
+
+		/// <summary>
+		/// A unit's animation events: a particle played to end with its state but stopped before, played again in
+		/// the next state, plays on; a part disabled for "0.5" seconds is back after them on a device whose
+		/// decimals follow a comma.
+		/// </summary>
+		[Fact]
+		public void UnitAnimationEventsReplayAParticleAndDisableAPartForTheSecondsGiven()
+		{
+			UnityEngine.GameObject unit = new UnityEngine.GameObject("Unit", typeof(Animator));
+			unit.SetActive(false);
+			ParticleSystem fx = new UnityEngine.GameObject("Fx", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+			fx.transform.parent = unit.transform;
+			unit.AddComponent<AnimBridge>().disableOnStart = new string[0];
+			unit.SetActive(true);
+			Animator animator = unit.GetComponent<Animator>();
+			UnityHost.Frame();
+			animator.Play("Attack");
+			unit.SendMessage("PlayAnimParticle", "Fx");
+			unit.SendMessage("StopParticle", "Fx");
+			animator.Play("Idle");
+			UnityHost.Frame();
+			unit.SendMessage("PlayParticle", "Fx");
+			UnityHost.Frame();
+			Assert.True(fx.isPlaying);
+
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			unit.SendMessage("DisableGameObjectTemp", "Fx, 0.5");
+			CultureInfo.CurrentCulture = culture;
+			Assert.False(fx.gameObject.activeSelf);
+			Assert.True(Run(() => fx.gameObject.activeSelf, 20));
+		}
+
 		[Fact]
 		public void WonBattleShowsVictoryOnTheResultScreenAndItsContinueGoesBackToTheMenu()
 		{
