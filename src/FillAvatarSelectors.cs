@@ -61,14 +61,14 @@ public class FillAvatarSelectors : MonoBehaviour
 			SelectAvatar selectButton;
 
             //Check if button from pool is reusable
-			if (cardsPool.Count < profileData.units.Count)
+			button = cardsPool.Find(delegate (GameObject u) { return u.name == "avatarSelect_" + data.name; });
+			if (button == null)
 			{
 				button = NGUITools.AddChild(gameObject, avatarButtonPrefab);
 				button.name = "avatarSelect_" + data.name;
 				NGUITools.AdjustDepth (button, childDepth);
 				cardsPool.Add(button);
 			}else{
-                button = cardsPool.Find(delegate (GameObject u) { return u.name == "avatarSelect_" + data.name; });
                 button.transform.parent = gameObject.transform;
             }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using ServiceMessages;
 using Xunit;
 using GameObject = UnityEngine.GameObject;
 
@@ -14,7 +15,8 @@ namespace Lanes.Tests.Profiles
 		[Fact]
 		public void PickingAnOwnedAvatarReachesTheServerAndShows()
 		{
-			OnServer(p => p.achievements.ForEach(a => a.claimed = Content.Achievements[a.id.ToString()].reward.avatar != string.Empty));
+			Unit gained = ServerProfile.units.Last();
+			OnServer(p => { p.units.Remove(gained); p.achievements.ForEach(a => a.claimed = Content.Achievements[a.id.ToString()].reward.avatar != string.Empty); });
 			Click("Avatar Widget");
 			string hero = PlayerProfile.Instance.data.units.Select(u => u.name)
 				.First(name => GameObject.Find("avatarSelect_" + name).GetComponent<UIButton>().isEnabled);
@@ -23,6 +25,13 @@ namespace Lanes.Tests.Profiles
 			Assert.Equal(hero + "_avatar", UserProfileController.Instance.avatar.sprite.spriteName);
 			Assert.True(UserProfileController.Instance.avatar.sprite.gameObject.activeInHierarchy);
 			Assert.True(GameObject.Find("avatarSelect_" + hero).GetComponent<SelectAvatar>().frame.activeSelf);
+
+			// A hero gained since: reopened, the picker has one button per hero, the new one's too.
+			GameObject.Find("Panel User Profile").SetActive(false);
+			OnServer(p => p.units.Add(gained));
+			Click("Avatar Widget");
+			Assert.NotNull(GameObject.Find("avatarSelect_" + gained.name));
+			Assert.Equal(ServerProfile.units.Count, GameObject.Find("Avatars").transform.childCount);
 		}
 	}
 }
