@@ -35,8 +35,8 @@ public class XPcontroller : MonoBehaviour
 			xp_points.text = current_points.ToString();
 
 		// The next level is the first entry whose XP exceeds the current points. This assumes the
-		// entries are in ascending order. At or beyond the top entry, First throws.
-		string s_next_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).First().Key;
+		// entries are in ascending order. At or beyond the top entry it is the top entry, so the bar is full.
+		string s_next_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).DefaultIfEmpty(Content.Parser.xp.Last()).First().Key;
         int next_level = int.Parse(s_next_level);
 		int prev_level = next_level - 1;
 

@@ -267,5 +267,17 @@ namespace Lanes.Tests.Heroes
 			Assert.Equal(0, ServerProfile.xp_level_up_nlevels);
 			Assert.Equal(2, ServerProfile.gachas.Count);
 		}
+
+		[Fact]
+		public void AtTheTopLevelTheXPBarIsFull()
+		{
+			OnServer(p => p.pub.xp = lobby.Meta.xp.Values.Max(e => e.xp));
+			PanelHeaderManager before = header;
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Main_Menu");
+			Assert.True(UnityHost.RunUntil(() => header != before && header.bInfoLoaded, 200));
+			XPcontroller xp = GameObject.Find("XP").GetComponent<XPcontroller>();
+			Assert.Equal(ServerProfile.pub.xp.ToString(), xp.xp_points_max.text);
+			Assert.Equal(1f, xp.bar_fill.fillAmount);
+		}
 	}
 }
