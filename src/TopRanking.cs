@@ -202,6 +202,8 @@ public class TopRanking : MonoBehaviour {
 		bottom = -1;
 		lastHidden = -1;
 		centerOnPlayer = false;
+		ClientSession.instance.OnMessage -= OnPlayerRanking;
+		ClientSession.instance.OnMessage -= OnRankingPage;
 		foreach(var p in pages) {
 			p.Destroy();
 		}

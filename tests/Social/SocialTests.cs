@@ -34,6 +34,9 @@ namespace Lanes.Tests.Social
 			AddPlayer("Ann", Me.pub.rank - 1, 0);
 			AddPlayer("Bob", Me.pub.rank, Me.stars + 1);
 			AddPlayer("Cid", Me.pub.rank + 1, 0);
+			// Left before its ranking came, then opened again: each player is listed once.
+			UICamera.Click(GameObject.Find("Button Social"));
+			Click("Button Quests");
 			Click("Button Social");
 			TopRanking top = GameObject.Find("Panel Season Ranking").GetComponent<TopRanking>();
 			Assert.True(UnityHost.RunUntil(() => !top.loading.activeSelf, 200));
