@@ -352,7 +352,7 @@ public class TopRanking : MonoBehaviour {
 				// previous bottom becomes the total count.
 				if(top == -1 && bottom == -1 && noEntries) {
 					noEntries.SetActive(true);
-				} else if(top != 1) {
+				} else {
 					nRanks = bottom;
 					if(nRanks.HasValue && nRanks.Value < dontCenterFirstNRanks) {
 						scroll.enabled = false;
