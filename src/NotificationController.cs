@@ -78,7 +78,7 @@ public class NotificationController : MonoBehaviour
 		}
 
 		isHidden = false;
-		activeObject = targetObject;
+		activeObject = isOpen ? targetObject : null;
 		targetObject.SetActive(isOpen);
 	}
 

@@ -74,6 +74,45 @@ namespace Lanes.Tests.Friends
 		}
 
 		[Fact]
+		public void AChallengeTakenBackWhileItsNoticeWaitsDoesNotComeBack()
+		{
+			NotificationController notices = UnityEngine.Object.FindObjectOfType<NotificationController>();
+			using (Peer ann = new Peer(server.Port))
+			using (Peer bob = new Peer(server.Port))
+			{
+				ann.Login("Ann");
+				bob.Login("Bob");
+				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann") && lobby.Profiles.ContainsKey("Bob"), 200));
+				string annId = lobby.Profiles["Ann"].pub.id, bobId = lobby.Profiles["Bob"].pub.id;
+				foreach (string id in new[] { annId, bobId })
+				{
+					lobby.FriendsOf(Me.pub.id).Add(id);
+					lobby.FriendsOf(id).Add(Me.pub.id);
+				}
+				bob.Send(Model.Friends.LIST_REQUESTS);
+				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.IsFriendOnline(bobId), 200));
+				ann.Send("ChallengeBroadcast");
+				Assert.True(UnityHost.RunUntil(() => notices.PanelFriendChallenge.activeSelf, 200));
+				// Ann takes hers back while the player's own challenge to both holds the notice; then both decline his.
+				for (int round = 0; round < 2; round++)
+				{
+					Click("Button_FriendsChallenge");
+					Assert.True(UnityHost.RunUntil(() => ChallengeClient.IsPlaying && !notices.PanelFriendChallenge.activeSelf, 200));
+					if (round == 0)
+						ann.Send("ChallengeBroadcastCancel");
+					Assert.True(UnityHost.RunUntil(() => !lobby.Challenges.ContainsKey(annId), 200));
+					UnityHost.RunFrames(20);
+					Assert.True(ChallengeClient.IsPlaying);
+					foreach (Peer friend in new[] { ann, bob })
+						friend.Send("ChallengeRequestRejected", Me.pub.id);
+					Assert.True(UnityHost.RunUntil(() => !ChallengeClient.IsPlaying, 200));
+					UnityHost.RunFrames(5);
+					Assert.False(notices.PanelFriendChallenge.activeSelf);
+				}
+			}
+		}
+
+		[Fact]
 		public void ADeclinedRequestAndAnUnfriendedFriendLeaveTheList()
 		{
 			AddPlayer("Ann");
