@@ -101,6 +101,12 @@ public class RankingSlot : MonoBehaviour
         {
             highlight.SetActive(isPlayer);
         }
+        if (button)
+        {
+            // A recycled slot drops the click of the entry it held before.
+            EventDelegate.Remove(button.onClick, GoToProfile);
+            EventDelegate.Remove(button.onClick, mainController.GoToPlayerRanks);
+        }
         if (isPlayer)
         {
             // The player's own row is clickable only for GoToPlayerRanks. Any other variation

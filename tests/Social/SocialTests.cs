@@ -63,6 +63,14 @@ namespace Lanes.Tests.Social
 			UICamera.Click(profile.addFriend.content);
 			Assert.True(UnityHost.RunUntil(() => lobby.FriendRequests.GetValueOrDefault("Ann-id")?.Contains(Me.pub.id) == true, 200));
 			Assert.True(profile.addFriend.labelSent.activeSelf);
+
+			// The player's own row reloads the list around it; the row given to another player opens their profile.
+			AddPlayer("Dan", Me.pub.rank - 1, 0);
+			UICamera.Click(slots[2].gameObject);
+			Assert.True(UnityHost.RunUntil(() => !slots[2].Cleared && !slots[2].highlight.activeSelf, 200));
+			UICamera.Click(slots[2].gameObject);
+			Assert.False(slots[2].Cleared);
+			Assert.True(UnityHost.RunUntil(() => profile.profile.username.text == slots[2].profile.username.text, 200));
 		}
 
 		[Fact]
