@@ -142,6 +142,7 @@ public class RankingSlot : MonoBehaviour
     internal void Clear()
     {
         ranking = -1;
+        prevVisible = false;
         foreach (var v in hideOnLoading)
         {
             v.SetActive(false);
