@@ -38,6 +38,11 @@ public class PanelSearchFriendsManager : MonoBehaviour
         Lanes.ClientSession.instance.OnMessage += OnMessage;
     }
 
+    void OnDestroy()
+    {
+        Lanes.ClientSession.instance.OnMessage -= OnMessage;
+    }
+
     void OnEnable()
     {
         // Each enable starts from an empty search.

@@ -65,6 +65,7 @@ namespace Lanes.Tests.Friends
 				PanelHeaderManager before = header;
 				SceneManager.LoadScene("Main_Menu");
 				Assert.True(UnityHost.RunUntil(() => header != before && header.bInfoLoaded, 200));
+				Assert.DoesNotContain(ClientSession.instance.OnMessage.GetInvocationList(), d => d.Target is UnityEngine.Object o && o == null);
 				Click("Button Social");
 				online = GameObject.Find("Friends Online").GetComponent<UILabel>();
 				Assert.True(UnityHost.RunUntil(() => online.text == "1", 200));
