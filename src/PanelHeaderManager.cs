@@ -148,11 +148,8 @@ public class PanelHeaderManager : MonoBehaviour
             HideBackButton();
         }
 
-        if (panelAfterLoading != currentPanel)
-        {
-            currentPanel = panelAfterLoading;
-            SetCameraPosition();
-        }
+        currentPanel = panelAfterLoading;
+        SetCameraPosition();
 
         bInfoLoaded = true;
     }

@@ -47,6 +47,24 @@ namespace Lanes.Tests.Menus
 		}
 
 		[Fact]
+		public void AMenuLoadedOnTheNewsFeedShowsItOnTheBackground()
+		{
+			PanelHeaderManager.forcePanelToLoad = PanelHeaderManager.PanelTypes.NEWS_FEED;
+			try
+			{
+				PanelHeaderManager before = header;
+				UnityEngine.SceneManagement.SceneManager.LoadScene("Main_Menu");
+				Assert.True(UnityHost.RunUntil(() => header != before && header.bInfoLoaded, 200));
+				Assert.True(header.panelNewsFeed.activeSelf);
+				Assert.True(header.panelBackground.activeSelf);
+			}
+			finally
+			{
+				PanelHeaderManager.forcePanelToLoad = PanelHeaderManager.PanelTypes.NONE;
+			}
+		}
+
+		[Fact]
 		public void BackKeyWithNoBackButtonOpensTheExitPromptWhichClosesOrQuits()
 		{
 			GameObject prompt = GameObject.Find("PopUpExit").transform.GetChild(0).gameObject;
