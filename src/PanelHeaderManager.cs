@@ -235,6 +235,7 @@ public class PanelHeaderManager : MonoBehaviour
         if (currentPanel.name == "Panel Gatcha" || currentPanel.name == "Panel Altar")
         {
             MainMenuCamera.instance.SetCameraPosition(MainMenuCamera.CameraPositions.GATCHA, 2f, 7f);
+            bClickableUnit = false;
         }
         else if (currentPanel.name == "Panel War Lobby")
         {
@@ -250,6 +251,7 @@ public class PanelHeaderManager : MonoBehaviour
         {
             MainMenuCamera.instance.SetCameraPosition(MainMenuCamera.CameraPositions.NULL, 2f, 7f);
             panelBackground.SetActive(true);
+            bClickableUnit = false;
         }
 
         MainMenuController.instance.SetNewState(currentPanel);
