@@ -6,12 +6,13 @@ public class WarLobbyNotifications : MonoBehaviour {
     public UILabel target_value;
 
     /// <summary>
-    /// Clears and hides the value label each time the object is enabled.
+    /// Clears and hides the value label each time the object is enabled, then starts CheckNewMissions.
     /// </summary>
     void OnEnable()
     {
         value.text = string.Empty;
         value.gameObject.SetActive(false);
+        StartCoroutine(CheckNewMissions());
     }
 
     /// <summary>

@@ -14,6 +14,11 @@ namespace Lanes.Tests.Shop
 		[Fact]
 		public void ClaimingACompletedMissionRewardsItOnTheServerAndPayingSkipsItsWait()
 		{
+			// The war lobby's missions badge shows what its target shows.
+			WarLobbyNotifications badge = GameObject.Find("Missions Notification").GetComponent<WarLobbyNotifications>();
+			badge.target_value.text = "2";
+			Assert.True(UnityHost.RunUntil(() => badge.value.text == "2" && badge.value.gameObject.activeSelf, 50));
+
 			Click("Button Quests");
 			PanelQuestsController quests = header.panelQuests.GetComponent<PanelQuestsController>();
 			quests.disableClaimIfNotCompleted = true;
