@@ -21,6 +21,7 @@ public class PanelFriendsRanking : MonoBehaviour
     int nbadges = 25;
     UICenterOnChild centerOnchild;
     GameObject _badgeElite;
+    bool checkingSelected;
 
     System.Collections.Generic.List<GameObject> badges = new System.Collections.Generic.List<GameObject>();
 
@@ -32,6 +33,7 @@ public class PanelFriendsRanking : MonoBehaviour
         }
         Destroy(_badgeElite);
         badges.Clear();
+        checkingSelected = false;
         Messenger<int>.RemoveListener(MessengerEventsEnum.CENTER_BADGE_RANKING, centerBadge);
         Messenger.RemoveListener(MessengerEventsEnum.FRIENDS_REFRESH, onFriendsRefresh);
     }
@@ -118,7 +120,7 @@ public class PanelFriendsRanking : MonoBehaviour
 
     /// <summary>
     /// Rechecks every 0.4s, resetting selected badges other than the centred one, and restarts
-    /// itself without end.
+    /// itself without end; scrollStart starts it once while the panel is enabled.
     /// </summary>
     IEnumerator checkSelected()
     {
@@ -165,7 +167,11 @@ public class PanelFriendsRanking : MonoBehaviour
 
     void scrollStart()
     {
-        StartCoroutine(checkSelected());
+        if (!checkingSelected)
+        {
+            checkingSelected = true;
+            StartCoroutine(checkSelected());
+        }
         PlayTweens.ResetAndPlayReverse(rewards, 23);
         PlayTweens.ResetAndPlayReverse(rank_selected, 29);
         PlayTweens.ResetAndPlay(getBadge(nbadges - currentRank), 28);
