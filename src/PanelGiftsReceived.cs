@@ -31,5 +31,7 @@ public class PanelGiftsReceived : MonoBehaviour
                 row.GetComponent<GiftReceived>().LoadReceivedGift(gift);
             }
         }
+
+        grid.Reposition();
     }
 }

@@ -210,7 +210,8 @@ namespace Lanes.Tests.Friends
 		{
 			string token = lobby.Meta.unitsData[Me.units.First(u => u.level > 0).name].token_name;
 			int held = Me.tokens.Where(t => t.id == token).Sum(t => t.quantity);
-			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { new ServiceMessages.GiftReceived { profile = AddPlayer("Ann").pub, token = new ServiceMessages.Token { id = token, quantity = 2 } } };
+			ServiceMessages.GiftReceived gift = new ServiceMessages.GiftReceived { profile = AddPlayer("Ann").pub, token = new ServiceMessages.Token { id = token, quantity = 2 } };
+			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { gift };
 			Click("Button Social");
 			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.tokens.Where(t => t.id == token).Sum(t => t.quantity) == held + 2, 200));
 			Assert.NotNull(GameObject.Find("Panel Gifts Received").GetComponentInChildren<global::GiftReceived>());
@@ -222,6 +223,14 @@ namespace Lanes.Tests.Friends
 			Assert.True(UnityHost.RunUntil(() => lobby.GiftStatuses.ContainsKey(Me.pub.id) && lobby.GiftStatuses[Me.pub.id].gift_request == token, 200));
 			Assert.True(lobby.GiftStatuses[Me.pub.id].gift_request_total > 0);
 			Assert.False(GameObject.Find("Panel Friends").GetComponent<PanelFriendsManager>().buttonGiftRequest.gameObject.activeSelf);
+
+			// Two gifts the next time the panel opens: each row in its own place.
+			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { gift, gift };
+			Click("Button Quests");
+			Click("Button Social");
+			Transform grid = GameObject.Find("Panel Gifts Received").GetComponent<PanelGiftsReceived>().grid.transform;
+			Assert.True(UnityHost.RunUntil(() => grid.childCount == 2, 200));
+			Assert.NotEqual(grid.GetChild(0).localPosition, grid.GetChild(1).localPosition);
 		}
 	}
 }
