@@ -211,6 +211,11 @@ public class SkipButtonController : MonoBehaviour
         // the click can report it.
         bool enabledness = Affordable || (onNotAffordable.GetPersistentEventCount() != 0);
 
+        if (!button)
+        {
+            return;
+        }
+
         switch (behaviorOnClaimable)
         {
             case BehaviorOnClaimable.DisableIfClaim:
