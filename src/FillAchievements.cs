@@ -98,17 +98,23 @@ public class FillAchievements : MonoBehaviour {
 
 	/// <summary>
 	/// Subscribes before sending the request so the reply cannot arrive unheard; the listener
-	/// removes itself once it runs, so each call handles exactly one reply.
+	/// removes itself once it runs and is held once, so calls before a reply rebuild the grid once.
 	/// </summary>
 	public void Reload() 
 	{
 		// NOTE: reload profile data to refresh data
+		Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, MsgReceiveProfileLoaded);
 		Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, MsgReceiveProfileLoaded);
 		Lanes.ClientSession.instance.Send("ProfileRequest");
 
 		// Update player name
 		Messenger<ServiceMessages.PublicProfile>.Broadcast(MessengerEventsEnum.UPDATE_PROFILE, profile.pub);
 		// END NOTE
+	}
+
+	void OnDestroy()
+	{
+		Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, MsgReceiveProfileLoaded);
 	}
 
 	void MsgReceiveProfileLoaded()
