@@ -237,6 +237,11 @@ public class PanelQuestsController : MonoBehaviour
 			new_notification.SetActive( newQuest[(int)currentQuest] );
 		}
 
+		// Fetches the next mission automatically as soon as it is available, without the
+		// confirmation popup.
+		if (Model.Quests.CanGetNext(playerProfileData, Content.Parser, (int)currentQuest, CurrentServerTime.Instance.now()))
+			ProceedSkip();
+		
 		UpdateBodyButton(progress, canGetNextNow);
 		UpdateQuestButtons();
 	}

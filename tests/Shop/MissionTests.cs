@@ -51,21 +51,5 @@ namespace Lanes.Tests.Shop
 			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.quests[0].id == ServerProfile.quests[0].id, 200));
 			Assert.Equal(ServerProfile.gems, PlayerProfile.Instance.data.gems);
 		}
-
-		[Fact]
-		public void AReadyNextMissionComesOnlyThroughTheSkipPrompt()
-		{
-			OnServer(p => p.quests[0].stages[0].completed = true);
-			Click("Button Quests");
-			Click("Button Claim");
-			Assert.True(UnityHost.RunUntil(() => ServerProfile.quests[0].locked, 200));
-			// Its wait is over: the mission stays until the player confirms the skip.
-			OnServer(p => p.quests[0].timestamp = Common.StringDate.String(server.Now.AddHours(-2)));
-			UnityHost.RunFrames(20);
-			Assert.Equal("q_first_battle", ServerProfile.quests[0].id);
-			Click("Button Skip");
-			Click("Button Confirm Skip");
-			Assert.True(UnityHost.RunUntil(() => ServerProfile.quests[0].id != "q_first_battle" && !ServerProfile.quests[0].locked, 200));
-		}
 	}
 }
