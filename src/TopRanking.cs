@@ -202,6 +202,8 @@ public class TopRanking : MonoBehaviour {
 		bottom = -1;
 		lastHidden = -1;
 		centerOnPlayer = false;
+		ClientSession.instance.OnMessage -= OnPlayerRanking;
+		ClientSession.instance.OnMessage -= OnRankingPage;
 		foreach(var p in pages) {
 			p.Destroy();
 		}
@@ -350,7 +352,7 @@ public class TopRanking : MonoBehaviour {
 				// previous bottom becomes the total count.
 				if(top == -1 && bottom == -1 && noEntries) {
 					noEntries.SetActive(true);
-				} else if(top != 1) {
+				} else {
 					nRanks = bottom;
 					if(nRanks.HasValue && nRanks.Value < dontCenterFirstNRanks) {
 						scroll.enabled = false;

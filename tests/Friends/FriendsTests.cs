@@ -65,12 +65,52 @@ namespace Lanes.Tests.Friends
 				PanelHeaderManager before = header;
 				SceneManager.LoadScene("Main_Menu");
 				Assert.True(UnityHost.RunUntil(() => header != before && header.bInfoLoaded, 200));
+				Assert.DoesNotContain(ClientSession.instance.OnMessage.GetInvocationList(), d => d.Target is UnityEngine.Object o && o == null);
 				Click("Button Social");
 				online = GameObject.Find("Friends Online").GetComponent<UILabel>();
 				Assert.True(UnityHost.RunUntil(() => online.text == "1", 200));
 				Assert.True(FriendsManager.Instance.IsFriendOnline(id));
 			}
 			Assert.True(UnityHost.RunUntil(() => online.text == "0", 200));
+		}
+
+		[Fact]
+		public void AChallengeTakenBackWhileItsNoticeWaitsDoesNotComeBack()
+		{
+			NotificationController notices = UnityEngine.Object.FindObjectOfType<NotificationController>();
+			using (Peer ann = new Peer(server.Port))
+			using (Peer bob = new Peer(server.Port))
+			{
+				ann.Login("Ann");
+				bob.Login("Bob");
+				Assert.True(UnityHost.RunUntil(() => lobby.Profiles.ContainsKey("Ann") && lobby.Profiles.ContainsKey("Bob"), 200));
+				string annId = lobby.Profiles["Ann"].pub.id, bobId = lobby.Profiles["Bob"].pub.id;
+				foreach (string id in new[] { annId, bobId })
+				{
+					lobby.FriendsOf(Me.pub.id).Add(id);
+					lobby.FriendsOf(id).Add(Me.pub.id);
+				}
+				bob.Send(Model.Friends.LIST_REQUESTS);
+				Assert.True(UnityHost.RunUntil(() => FriendsManager.Instance.IsFriendOnline(bobId), 200));
+				ann.Send("ChallengeBroadcast");
+				Assert.True(UnityHost.RunUntil(() => notices.PanelFriendChallenge.activeSelf, 200));
+				// Ann takes hers back while the player's own challenge to both holds the notice; then both decline his.
+				for (int round = 0; round < 2; round++)
+				{
+					Click("Button_FriendsChallenge");
+					Assert.True(UnityHost.RunUntil(() => ChallengeClient.IsPlaying && !notices.PanelFriendChallenge.activeSelf, 200));
+					if (round == 0)
+						ann.Send("ChallengeBroadcastCancel");
+					Assert.True(UnityHost.RunUntil(() => !lobby.Challenges.ContainsKey(annId), 200));
+					UnityHost.RunFrames(20);
+					Assert.True(ChallengeClient.IsPlaying);
+					foreach (Peer friend in new[] { ann, bob })
+						friend.Send("ChallengeRequestRejected", Me.pub.id);
+					Assert.True(UnityHost.RunUntil(() => !ChallengeClient.IsPlaying, 200));
+					UnityHost.RunFrames(5);
+					Assert.False(notices.PanelFriendChallenge.activeSelf);
+				}
+			}
 		}
 
 		[Fact]
@@ -170,7 +210,8 @@ namespace Lanes.Tests.Friends
 		{
 			string token = lobby.Meta.unitsData[Me.units.First(u => u.level > 0).name].token_name;
 			int held = Me.tokens.Where(t => t.id == token).Sum(t => t.quantity);
-			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { new ServiceMessages.GiftReceived { profile = AddPlayer("Ann").pub, token = new ServiceMessages.Token { id = token, quantity = 2 } } };
+			ServiceMessages.GiftReceived gift = new ServiceMessages.GiftReceived { profile = AddPlayer("Ann").pub, token = new ServiceMessages.Token { id = token, quantity = 2 } };
+			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { gift };
 			Click("Button Social");
 			Assert.True(UnityHost.RunUntil(() => PlayerProfile.Instance.data.tokens.Where(t => t.id == token).Sum(t => t.quantity) == held + 2, 200));
 			Assert.NotNull(GameObject.Find("Panel Gifts Received").GetComponentInChildren<global::GiftReceived>());
@@ -182,6 +223,14 @@ namespace Lanes.Tests.Friends
 			Assert.True(UnityHost.RunUntil(() => lobby.GiftStatuses.ContainsKey(Me.pub.id) && lobby.GiftStatuses[Me.pub.id].gift_request == token, 200));
 			Assert.True(lobby.GiftStatuses[Me.pub.id].gift_request_total > 0);
 			Assert.False(GameObject.Find("Panel Friends").GetComponent<PanelFriendsManager>().buttonGiftRequest.gameObject.activeSelf);
+
+			// Two gifts the next time the panel opens: each row in its own place.
+			lobby.GiftsWaiting[Me.pub.id] = new List<ServiceMessages.GiftReceived> { gift, gift };
+			Click("Button Quests");
+			Click("Button Social");
+			Transform grid = GameObject.Find("Panel Gifts Received").GetComponent<PanelGiftsReceived>().grid.transform;
+			Assert.True(UnityHost.RunUntil(() => grid.childCount == 2, 200));
+			Assert.NotEqual(grid.GetChild(0).localPosition, grid.GetChild(1).localPosition);
 		}
 	}
 }

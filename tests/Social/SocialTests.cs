@@ -34,6 +34,9 @@ namespace Lanes.Tests.Social
 			AddPlayer("Ann", Me.pub.rank - 1, 0);
 			AddPlayer("Bob", Me.pub.rank, Me.stars + 1);
 			AddPlayer("Cid", Me.pub.rank + 1, 0);
+			// Left before its ranking came, then opened again: each player is listed once.
+			UICamera.Click(GameObject.Find("Button Social"));
+			Click("Button Quests");
 			Click("Button Social");
 			TopRanking top = GameObject.Find("Panel Season Ranking").GetComponent<TopRanking>();
 			Assert.True(UnityHost.RunUntil(() => !top.loading.activeSelf, 200));
@@ -60,6 +63,14 @@ namespace Lanes.Tests.Social
 			UICamera.Click(profile.addFriend.content);
 			Assert.True(UnityHost.RunUntil(() => lobby.FriendRequests.GetValueOrDefault("Ann-id")?.Contains(Me.pub.id) == true, 200));
 			Assert.True(profile.addFriend.labelSent.activeSelf);
+
+			// The player's own row reloads the list around it; the row given to another player opens their profile.
+			AddPlayer("Dan", Me.pub.rank - 1, 0);
+			UICamera.Click(slots[2].gameObject);
+			Assert.True(UnityHost.RunUntil(() => !slots[2].Cleared && !slots[2].highlight.activeSelf, 200));
+			UICamera.Click(slots[2].gameObject);
+			Assert.False(slots[2].Cleared);
+			Assert.True(UnityHost.RunUntil(() => profile.profile.username.text == slots[2].profile.username.text, 200));
 		}
 
 		[Fact]
