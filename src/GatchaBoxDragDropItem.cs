@@ -80,7 +80,7 @@ public class GatchaBoxDragDropItem : UIDragDropItem {
 	/// The dragging state is reset in both cases.
 	/// </summary>
 	protected override void OnDragDropRelease(GameObject surface) {
-		TutorialBoxEndpos end = surface.GetComponent<TutorialBoxEndpos>();
+		TutorialBoxEndpos end = surface != null ? surface.GetComponent<TutorialBoxEndpos>() : null;
 		if (end) {
 			GatchaController.GetSM().SetTrigger("GoToUnlocking");
 			Messenger.Broadcast(MessengerEventsEnum.GATCHA_BOX_DRAG);

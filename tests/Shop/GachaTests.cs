@@ -33,6 +33,11 @@ namespace Lanes.Tests.Shop
 			UICamera.DragAndDrop(box, gatcha.boxesUI, new Vector2(0, 200));
 			UnityHost.RunFrames(30);
 			Assert.Equal(3, ServerProfile.gachas.Count);
+			// Released over nothing, the copy goes and the panel stops dragging.
+			UICamera.DragAndDrop(box, null, new Vector2(0, 200));
+			UnityHost.RunFrames(5);
+			Assert.Single(Object.FindObjectsOfType<GatchaBoxDragDropItem>());
+			Assert.False(gatcha.SM.GetBool("IsDragging"));
 
 			List<GachaAnswer> answers = new List<GachaAnswer>();
 			ClientSession.instance.OnMessage += m => { if (m.Type == "GachaAnswer") { answers.Add(new GachaAnswer()); answers.Last().ParseFromMessage(m); } };
