@@ -245,7 +245,7 @@ public class TeamSlotController : UIDragDropItem
         }
 
 		ChangeTransitionValues(Transition.OutsideSlot);
-        var card = surface.GetComponent<HeroCardController>();
+        var card = surface != null ? surface.GetComponent<HeroCardController>() : null;
         // A card is taken only if it is free, of this slot's tier and has a level other than 0; a
         // sponsored card also needs CanEquip.
         if (card != null && card.assigned == false && card.tier == tier && card.level != 0)
@@ -259,7 +259,7 @@ public class TeamSlotController : UIDragDropItem
         {
 			// Dropping on an empty slot of the same tier moves the hero there and clears this
 			// slot; on an occupied slot the two swap.
-			var slot = surface.GetComponent<TeamSlotController>();
+			var slot = surface != null ? surface.GetComponent<TeamSlotController>() : null;
 			if(slot != null && slot.tier == tier)
 			{
 				if (slot.isEmpty)

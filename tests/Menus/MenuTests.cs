@@ -88,6 +88,11 @@ namespace Lanes.Tests.Menus
 			Click("Button Army");
 			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
 			Assert.Equal(Lobby.STARTING_ARMY.Length, GameObject.Find("Grid Team").transform.childCount);
+			// Released over nothing, the copy goes and the team stays.
+			UICamera.DragAndDrop(Slot(1), null, new Vector2(120, 0));
+			UnityHost.RunFrames(5);
+			Assert.Equal(Lobby.STARTING_ARMY.Length, UnityEngine.Object.FindObjectsOfType<TeamSlotController>().Length);
+			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
 
 			UICamera.DragAndDrop(Slot(1), Slot(2), new Vector2(120, 0));
 			UnityHost.RunFrames(5);
