@@ -293,6 +293,7 @@ public class GatchaController : MonoBehaviour {
         Destroy( prize );
         Destroy( newUnitUnlocked );
         gachaAnswer = null;
+        isPendingReward = false;
         label_reward_description.enabled = false;
         label_reward_num.enabled = false;
 		

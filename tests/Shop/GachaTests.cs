@@ -73,5 +73,21 @@ namespace Lanes.Tests.Shop
 			foreach (Bundle hero in answers.SelectMany(a => a.rewards).Where(r => r.heroUnlock != string.Empty))
 				Assert.True(ServerProfile.units.Single(u => u.name == hero.heroUnlock).level > 0);
 		}
+
+		[Fact]
+		public void ABoxEndingWithANewHeroLeavesThePanelReadyWhenOpenedAgain()
+		{
+			lobby.Meta.boxes["box_wood"].slots.Clear();
+			OnServer(p => p.gachas.Add(new ServiceMessages.Gacha { type = "box_wood" }));
+			Click("Button Gatcha");
+			GatchaController gatcha = GameObject.Find("Panel Gatcha").GetComponent<GatchaController>();
+			UICamera.DragAndDrop(gatcha.gatchaBoxDragDrop.gameObject, GameObject.Find("End Position"), new Vector2(0, 200));
+			Assert.True(UnityHost.RunUntil(() => gatcha.panelNewHeroUnlocked.activeSelf, 300));
+			Click("Button View Later");
+			Click("Button Army");
+			Click("Button Gatcha");
+			Assert.False(GatchaController.isPlaying);
+			Assert.Equal(LocUtils.Localize("TID_GATCHA_NO_MAGIC_BOXES"), gatcha.title.text);
+		}
 	}
 }
