@@ -161,7 +161,7 @@ public class PanelTeamManager : MonoBehaviour
 			
 			UnityEngine.GameObject heroCard = null;			
 			//create and fill cards
-			if (cardsPool.Count < PlayerProfile.Instance.data.units.Count)
+			if (!cardsPool.Exists((u) => { return u.name == (string)serviceUnit.name; }))
 			{				
 						heroCard = NGUITools.AddChild(grid.gameObject, HeroCardPrefab);
 						heroCard.name = (string)serviceUnit.name;

@@ -114,6 +114,7 @@ namespace Lanes.Tests.Menus
 		[Fact]
 		public void TheTeamPagerSavesTheEditedTeamAndSelectsTheNextOnTheServer()
 		{
+			Content.UnitsData["Necromancer"].disabled = true;
 			Click("Button Army");
 			UICamera.DragAndDrop(Slot(2), Slot(3), new Vector2(120, 0));
 			UnityHost.RunFrames(5);
@@ -130,6 +131,8 @@ namespace Lanes.Tests.Menus
 			Click("Button Prev Team");
 			Assert.True(UnityHost.RunUntil(() => ServerProfile.currentArmy == 0, 200));
 			Assert.Equal(ServerProfile.armies[0].heroes, GridTeamManager.instance.GetSlotNames());
+			// A unit not offered has no card; each other keeps its one card.
+			Assert.Equal(PlayerProfile.Instance.data.units.Count - 1, UnityEngine.Object.FindObjectsOfType<HeroCardController>().Length);
 		}
 	}
 }
