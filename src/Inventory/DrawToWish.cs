@@ -50,7 +50,7 @@ public class DrawToWish : UIDragDropItem
 
     protected override void OnDragDropRelease(GameObject surface)
     {
-        if(surface.name == "wishlist")
+        if(surface != null && surface.name == "wishlist")
         {
             MakeWish ();
         }

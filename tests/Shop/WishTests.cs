@@ -23,6 +23,13 @@ namespace Lanes.Tests.Shop
 			Assert.True(wish.tokenGameObject.activeSelf);
 			Assert.False(wish.materialGameObject.activeSelf);
 			Assert.Equal("Knight_token2d", wish.tokenSprite.spriteName);
+
+			// A card dragged over nothing goes back where it was.
+			GameObject card = new GameObject("Card", typeof(BoxCollider));
+			card.transform.parent = wish.transform;
+			card.AddComponent<Inventory.DrawToWish>().destroyFromClone = new GameObject[0];
+			UICamera.DragAndDrop(card, null, new Vector2(0, 100));
+			Assert.Same(wish.transform, card.transform.parent);
 		}
 	}
 }
