@@ -323,7 +323,7 @@ public class HeroCardController : UIDragDropItem
         if (isSponsored)
         {
             sponsored_in_team.SetActive(assigned);
-            sponsored_available.SetActive(assigned || isReadyToEquip);
+            sponsored_available.SetActive(!assigned && isReadyToEquip);
 
             // update in playerProfile
             Model.Sponsored.setEquipped(playerProfile.data, heroName, bAssigned);

@@ -41,6 +41,16 @@ namespace Lanes.Tests.Profiles
 				Assert.True(UnityHost.RunUntil(() => !popUp.popUp.activeSelf, 300), "video watched");
 				Assert.True(ServerProfile.sponsored.units.Single(u => u.name == hero).canEquip);
 				Assert.True(Model.Sponsored.CanEquip(PlayerProfile.Instance.data, Content.Parser, hero));
+
+				// Put in the team, the card shows in-team instead of available.
+				AdsController.instance.advertLoaded = true;
+				Click("Button War Lobby");
+				Click("Button Army");
+				HeroCardController card = GameObject.Find(hero).GetComponent<HeroCardController>();
+				Assert.True(card.sponsored_available.activeSelf);
+				UICamera.DragAndDrop(card.gameObject, Object.FindObjectsOfType<TeamSlotController>().First(t => t.tier == card.tier).gameObject, new Vector2(0, 100));
+				Assert.True(card.sponsored_in_team.activeSelf);
+				Assert.False(card.sponsored_available.activeSelf);
 			}
 			finally
 			{
