@@ -59,19 +59,21 @@ public class PanelAbility : MonoBehaviour
 	}
 
     /// <summary>
-    /// The button needs the spell cost to be affordable and the hero level to exceed the spell
-    /// level, even on the minion panel.
+    /// The button needs the shown ability's cost to be affordable and the hero level to exceed
+    /// that ability's level (the spell's, or the minions' on the minion panel).
     /// </summary>
     private void SetButtonState(ServiceMessages.Upgrade upgrade, ServiceMessages.Unit unit) {
         bool canUpgrade = false;
+        bool minions = button_type == AbilityButton.button_types.MINIONS;
+        int abilityLevel = minions ? unit.auto_level : unit.power_level;
         if (upgrade != null) {
-            canUpgrade = Model.Profile.Have(upgrade.powerup_cost, PlayerProfile.Instance.data);
+            canUpgrade = Model.Profile.Have(minions ? upgrade.auto_cost : upgrade.powerup_cost, PlayerProfile.Instance.data);
         }
-        button_upgrade.isEnabled = (canUpgrade && unit.level>unit.power_level);
-		label_requeriment.text = LocUtils.Localize ("TID_YOU_NEED_HERO_LEVEL", LocUtils.Localize (Content.UnitsData [unit.name].name), (unit.power_level+1).ToString ());
-		// The level requirement text shows only when the hero level does not exceed the spell
-		// level.
-		label_requeriment.gameObject.SetActive (unit.level<=unit.power_level);
+        button_upgrade.isEnabled = (canUpgrade && unit.level>abilityLevel);
+		label_requeriment.text = LocUtils.Localize ("TID_YOU_NEED_HERO_LEVEL", LocUtils.Localize (Content.UnitsData [unit.name].name), (abilityLevel+1).ToString ());
+		// The level requirement text shows only when the hero level does not exceed the
+		// ability's level.
+		label_requeriment.gameObject.SetActive (unit.level<=abilityLevel);
         grid_button.repositionNow = true;
     }
 

@@ -199,6 +199,10 @@ namespace Lanes.Tests.Heroes
 			Assert.True(ability.gameObject.activeSelf);
 			Assert.Equal("2", ability.level_value.text);
 			Assert.True(ability.button_upgrade.isEnabled);
+			// Shown for the minions, the panel weighs their cost (a hero has none) and level, not the spell's.
+			ability.Initialize(AbilityButton.button_types.MINIONS);
+			Assert.False(ability.button_upgrade.isEnabled);
+			ability.Initialize(AbilityButton.button_types.SPELLS);
 
 			Click(ability.button_upgrade.gameObject);
 			Assert.True(UnityHost.RunUntil(() => ServerUnit("Knight").power_level == 2, 200));
