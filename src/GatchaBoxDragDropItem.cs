@@ -34,7 +34,7 @@ public class GatchaBoxDragDropItem : UIDragDropItem {
 			gachaBoxDrag.transform.localRotation = this.transform.localRotation;
 			gachaBoxDrag.transform.localScale = new Vector3(
 				this.transform.localScale.x*1.4f,
-				this.transform.localScale.z*1.4f, 
+				this.transform.localScale.y*1.4f, 
 				this.transform.localScale.z*1.4f);
 
 				// The copy always shows the first box held.
