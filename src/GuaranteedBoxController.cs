@@ -41,7 +41,10 @@ public class GuaranteedBoxController : MonoBehaviour
 		if (PlayerProfile.Instance.data.guaranteed_box != null)
 		{
 			if (PlayerProfile.Instance.data.guaranteed_box.id == 0)
+			{
 				ChangeGuaranteedBox();
+				yield break;
+			}
 
 			DateTime started = PlayerProfile.Instance.data.guaranteed_box.started;
 			duration = new TimeSpan(0, 0, timer);

@@ -19,8 +19,8 @@ namespace Lanes.Tests.Shop
 			System.Action onLoaded = () => loads++;
 			Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 			Click("Button Gatcha");
-			// The panel renews the expired guaranteed box on offer (twice, each with a reload).
-			Assert.True(UnityHost.RunUntil(() => loads == 2, 100));
+			// The panel asks for a guaranteed box on offer, with a reload.
+			Assert.True(UnityHost.RunUntil(() => loads == 1, 100));
 			Assert.NotEqual(0, ServerProfile.guaranteed_box.id);
 			GatchaController gatcha = GameObject.Find("Panel Gatcha").GetComponent<GatchaController>();
 			GameObject box = gatcha.gatchaBoxDragDrop.gameObject, end = GameObject.Find("End Position");
@@ -59,7 +59,7 @@ namespace Lanes.Tests.Shop
 					UICamera.Click(end);
 				}
 				// The last tap reloads the profile.
-				Assert.True(UnityHost.RunUntil(() => loads == i + 3, 100));
+				Assert.True(UnityHost.RunUntil(() => loads == i + 2, 100));
 			}
 			Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 
