@@ -187,6 +187,7 @@ public class GatchaController : MonoBehaviour {
 	private void OnDestroy() {
 		Messenger.RemoveListener( MessengerEventsEnum.GATCHA_BOX_TAP, BoxTapCallBack );
 		Messenger.RemoveListener( MessengerEventsEnum.GATCHA_BOX_READY, EmptyVoidEnter );
+		Lanes.ClientSession.instance.OnMessage -= OnMessage;
 	}
 
     #endregion
