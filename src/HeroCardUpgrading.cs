@@ -87,7 +87,13 @@ public class HeroCardUpgrading : MonoBehaviour {
 
         if(PanelHeaderManager.instance.moreOptions) PanelHeaderManager.instance.moreOptions.Hide();
         Messenger<Common.Parameters>.Broadcast(MessengerEventsEnum.PAY_GEMS_TO_UPGRADE, eventParams);
+        Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
         Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED,ProfileLoaded);
+    }
+
+    void OnDestroy()
+    {
+        Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
     }
 
     private void ProfileLoaded()
