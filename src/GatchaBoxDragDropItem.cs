@@ -34,7 +34,7 @@ public class GatchaBoxDragDropItem : UIDragDropItem {
 			gachaBoxDrag.transform.localRotation = this.transform.localRotation;
 			gachaBoxDrag.transform.localScale = new Vector3(
 				this.transform.localScale.x*1.4f,
-				this.transform.localScale.z*1.4f, 
+				this.transform.localScale.y*1.4f, 
 				this.transform.localScale.z*1.4f);
 
 				// The copy always shows the first box held.
@@ -80,7 +80,7 @@ public class GatchaBoxDragDropItem : UIDragDropItem {
 	/// The dragging state is reset in both cases.
 	/// </summary>
 	protected override void OnDragDropRelease(GameObject surface) {
-		TutorialBoxEndpos end = surface.GetComponent<TutorialBoxEndpos>();
+		TutorialBoxEndpos end = surface != null ? surface.GetComponent<TutorialBoxEndpos>() : null;
 		if (end) {
 			GatchaController.GetSM().SetTrigger("GoToUnlocking");
 			Messenger.Broadcast(MessengerEventsEnum.GATCHA_BOX_DRAG);

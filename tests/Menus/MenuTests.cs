@@ -106,6 +106,11 @@ namespace Lanes.Tests.Menus
 			Click("Button Army");
 			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
 			Assert.Equal(Lobby.STARTING_ARMY.Length, GameObject.Find("Grid Team").transform.childCount);
+			// Released over nothing, the copy goes and the team stays.
+			UICamera.DragAndDrop(Slot(1), null, new Vector2(120, 0));
+			UnityHost.RunFrames(5);
+			Assert.Equal(Lobby.STARTING_ARMY.Length, UnityEngine.Object.FindObjectsOfType<TeamSlotController>().Length);
+			Assert.Equal(Lobby.STARTING_ARMY, GridTeamManager.instance.GetSlotNames());
 
 			UICamera.DragAndDrop(Slot(1), Slot(2), new Vector2(120, 0));
 			UnityHost.RunFrames(5);
@@ -127,6 +132,7 @@ namespace Lanes.Tests.Menus
 		[Fact]
 		public void TheTeamPagerSavesTheEditedTeamAndSelectsTheNextOnTheServer()
 		{
+			Content.UnitsData["Necromancer"].disabled = true;
 			Click("Button Army");
 			UICamera.DragAndDrop(Slot(2), Slot(3), new Vector2(120, 0));
 			UnityHost.RunFrames(5);
@@ -143,6 +149,8 @@ namespace Lanes.Tests.Menus
 			Click("Button Prev Team");
 			Assert.True(UnityHost.RunUntil(() => ServerProfile.currentArmy == 0, 200));
 			Assert.Equal(ServerProfile.armies[0].heroes, GridTeamManager.instance.GetSlotNames());
+			// A unit not offered has no card; each other keeps its one card.
+			Assert.Equal(PlayerProfile.Instance.data.units.Count - 1, UnityEngine.Object.FindObjectsOfType<HeroCardController>().Length);
 		}
 	}
 }

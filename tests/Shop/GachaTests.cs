@@ -19,8 +19,8 @@ namespace Lanes.Tests.Shop
 			System.Action onLoaded = () => loads++;
 			Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 			Click("Button Gatcha");
-			// The panel renews the expired guaranteed box on offer (twice, each with a reload).
-			Assert.True(UnityHost.RunUntil(() => loads == 2, 100));
+			// The panel asks for a guaranteed box on offer, with a reload.
+			Assert.True(UnityHost.RunUntil(() => loads == 1, 100));
 			Assert.NotEqual(0, ServerProfile.guaranteed_box.id);
 			GatchaController gatcha = GameObject.Find("Panel Gatcha").GetComponent<GatchaController>();
 			GameObject box = gatcha.gatchaBoxDragDrop.gameObject, end = GameObject.Find("End Position");
@@ -33,6 +33,11 @@ namespace Lanes.Tests.Shop
 			UICamera.DragAndDrop(box, gatcha.boxesUI, new Vector2(0, 200));
 			UnityHost.RunFrames(30);
 			Assert.Equal(3, ServerProfile.gachas.Count);
+			// Released over nothing, the copy goes and the panel stops dragging.
+			UICamera.DragAndDrop(box, null, new Vector2(0, 200));
+			UnityHost.RunFrames(5);
+			Assert.Single(Object.FindObjectsOfType<GatchaBoxDragDropItem>());
+			Assert.False(gatcha.SM.GetBool("IsDragging"));
 
 			List<GachaAnswer> answers = new List<GachaAnswer>();
 			ClientSession.instance.OnMessage += m => { if (m.Type == "GachaAnswer") { answers.Add(new GachaAnswer()); answers.Last().ParseFromMessage(m); } };
@@ -54,7 +59,7 @@ namespace Lanes.Tests.Shop
 					UICamera.Click(end);
 				}
 				// The last tap reloads the profile.
-				Assert.True(UnityHost.RunUntil(() => loads == i + 3, 100));
+				Assert.True(UnityHost.RunUntil(() => loads == i + 2, 100));
 			}
 			Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, onLoaded);
 
@@ -67,6 +72,22 @@ namespace Lanes.Tests.Shop
 				Assert.Equal(tokens.GetValueOrDefault(token.id) + token.quantity, ServerProfile.tokens.Single(t => t.id == token.id).quantity);
 			foreach (Bundle hero in answers.SelectMany(a => a.rewards).Where(r => r.heroUnlock != string.Empty))
 				Assert.True(ServerProfile.units.Single(u => u.name == hero.heroUnlock).level > 0);
+		}
+
+		[Fact]
+		public void ABoxEndingWithANewHeroLeavesThePanelReadyWhenOpenedAgain()
+		{
+			lobby.Meta.boxes["box_wood"].slots.Clear();
+			OnServer(p => p.gachas.Add(new ServiceMessages.Gacha { type = "box_wood" }));
+			Click("Button Gatcha");
+			GatchaController gatcha = GameObject.Find("Panel Gatcha").GetComponent<GatchaController>();
+			UICamera.DragAndDrop(gatcha.gatchaBoxDragDrop.gameObject, GameObject.Find("End Position"), new Vector2(0, 200));
+			Assert.True(UnityHost.RunUntil(() => gatcha.panelNewHeroUnlocked.activeSelf, 300));
+			Click("Button View Later");
+			Click("Button Army");
+			Click("Button Gatcha");
+			Assert.False(GatchaController.isPlaying);
+			Assert.Equal(LocUtils.Localize("TID_GATCHA_NO_MAGIC_BOXES"), gatcha.title.text);
 		}
 	}
 }
