@@ -159,8 +159,10 @@ namespace GameServer
 			byte[] frame = new byte[4 + body.Length];
 			BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)).CopyTo(frame, 0);
 			body.ToArray().CopyTo(frame, 4);
+			// A client already gone takes nothing more; its own Serve loop ends its connection.
 			lock (sendLock)
-				stream.Write(frame, 0, frame.Length);
+				try { stream.Write(frame, 0, frame.Length); }
+				catch (Exception e) when (e is IOException || e is ObjectDisposedException) { tcp.Close(); }
 		}
 
 		/// <summary>
