@@ -428,17 +428,18 @@ namespace Model
             int numTiers = content.guaranteedboxes.First().Value.tiers.Count;
 
             // Ids run from 1 to numBoxes, and the loop retries until it finds an active id that
-            // differs from the current one; if none qualifies, it never ends.
+            // differs from the current one, unless that is the only active box; with no active
+            // box it never ends.
+            int numActive = content.guaranteedboxes.Values.Count(b => b.isActive);
             int id = random.Next(1, numBoxes + 1);
-            while(id == playerProfile.guaranteed_box.id || !content.guaranteedboxes[id.ToString()].isActive){
+            while((id == playerProfile.guaranteed_box.id && numActive > 1) || !content.guaranteedboxes[id.ToString()].isActive){
                 id = random.Next(1, numBoxes + 1);
                
             }
 
-            // The tier must differ from the current one, so with a single tier this loop never
-            // ends.
+            // The tier must differ from the current one, unless there is a single tier.
             int tier = random.Next(0, numTiers);
-            while(tier == playerProfile.guaranteed_box.tier || tier >= numTiers){
+            while((tier == playerProfile.guaranteed_box.tier && numTiers > 1) || tier >= numTiers){
                 tier = random.Next(0, numTiers);
             }
 

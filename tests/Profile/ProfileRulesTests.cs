@@ -201,6 +201,14 @@ namespace ProfileTests
             Assert.Equal(1000 - content.guaranteedboxes[offered.ToString()].tiers[tier].cost, p.gems);
             Assert.Equal(offered, p.gachas.Last().guaranteed_id);
             Assert.NotEqual(offered, p.guaranteed_box.id);
+
+            // With one active box of one tier the offer stays that box.
+            content.guaranteedboxes["1"].isActive = content.guaranteedboxes["2"].isActive = false;
+            content.guaranteedboxes.Values.ToList().ForEach(b => b.tiers.RemoveAt(1));
+            p.guaranteed_box.id = 3;
+            p.guaranteed_box.tier = 0;
+            Assert.True(System.Threading.Tasks.Task.Run(() => Model.Gacha.changeGuaranteedBox(p, content, false)).Wait(5000));
+            Assert.Equal(3, p.guaranteed_box.id);
         }
 
         [Fact]
