@@ -171,7 +171,7 @@ namespace Model
             {
                 // A locked unit (level below 1) has its unlock put in front, ahead of the other
                 // rewards.
-                guaranteedReward.Insert(0, new Bundle{ heroUnlock = box.token });
+                guaranteedReward.Insert(0, new Bundle{ heroUnlock = unit.id });
             }
 
             return guaranteedReward;

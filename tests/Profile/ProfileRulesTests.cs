@@ -156,6 +156,8 @@ namespace ProfileTests
         public void GachaThrowOpensTheQueueAndGrantsWhatItAnswers()
         {
             var p = Profiles.New(content);
+            // The guaranteed box's token is its unit's token, not the unit's id.
+            content.guaranteedboxes["3"].token = content.unitsData["Necromancer"].token_name = "Necromancer_token";
             p.gachas.Add(new ServiceMessages.Gacha { type = "box_wood" });
             p.gachas.Add(new ServiceMessages.Gacha { type = "Guaranteed", guaranteed_id = 3, guaranteed_tier = 0 });
 
@@ -165,7 +167,7 @@ namespace ProfileTests
             var all = Bundle.Pack(answer.rewards);
             Assert.Equal(all.gems, p.gems);
             Assert.Equal(all.tokens.Sum(t => t.quantity), p.tokens.Sum(t => t.quantity));
-            Assert.Contains(all.tokens, t => t.id == "Necromancer" && t.quantity >= 15);
+            Assert.Contains(all.tokens, t => t.id == "Necromancer_token" && t.quantity >= 15);
             // The wood box unlocks the first row of the unlock order, the guaranteed box its own hero.
             Assert.Equal(new[] { "Rogue", "Necromancer" }, answer.rewards.Select(b => b.heroUnlock).Where(h => h != string.Empty));
             Assert.Equal(1, Model.Unit.FindUnit("Rogue", p).level);
