@@ -135,10 +135,12 @@ public class GameManager : MonoBehaviour
 		lock (locker)
 		{
 			// The lock is held while messages are processed, so AddMessage calls from the network
-			// side wait until the whole batch and the pending commands are done.
+			// side wait until the whole batch and the pending commands are done. A message whose
+			// handler fails is logged, and the rest of the batch is still handled and cleared.
 			msgList.ForEach(m => 
 			{ 
-				ProcessMessage(m); 
+				try { ProcessMessage(m); }
+				catch (Exception e) { Debug.LogException(e); }
 			});
 			msgList.Clear();
 			ProcessServerCommands();
