@@ -176,14 +176,27 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Rebuilds the local match from a full server snapshot. Tickets are cleared and every unit
-	/// view is hidden first, then the start info is applied again, and views whose ids are missing
-	/// from the snapshot are removed before the simulation takes the restored state.
+	/// Rebuilds the local match from a full server snapshot. Views whose ids are missing from the
+	/// snapshot are removed first, then tickets are cleared and every unit view is hidden, the
+	/// start info is applied again, and the simulation takes the restored state.
 	/// </summary>
 	void OnGameStateRestore(Message m)
 	{
 		GameStateRestore gameStateRestore = new GameStateRestore();
 		gameStateRestore.ParseFromMessage(m);
+
+		// These queries are lazy and read the old simulation's objects and their views only when
+		// the loop runs. That is before the views are hidden and ProcessGameStartInfo replaces
+		// the simulation, so the order of these steps matters.
+		var existUnits = simulation.GetObjects().Select(u => u.gameObjectId);
+		var newUnits = gameStateRestore.state.units.Select(u => u.id);
+		// Each dead id is looked up by its Unity object, and that object must carry a
+		// ModelConnection for the Remove call below.
+		var deadUnits = existUnits.Except(newUnits).Select(id => CoreGame.GameUtils.FindUnityGameObject(id));
+		foreach (var deadUnit in deadUnits)
+		{
+			deadUnit.GetComponent<ModelConnection>().Remove();
+		}
 
 		ticketSystem.Clear();
 
@@ -195,18 +208,6 @@ public class GameManager : MonoBehaviour
 		
 		gameInfo = gameStateRestore.startInfo;
 		ProcessGameStartInfo();
-
-		// These queries are lazy and read the old simulation's objects only when the loop runs.
-		// That is before ServerGameRestore replaces them, so the order of these steps matters.
-		var existUnits = simulation.GetObjects().Select(u => u.gameObjectId);
-		var newUnits = gameStateRestore.state.units.Select(u => u.id);
-		// Each dead id is looked up by its Unity object, and that object must carry a
-		// ModelConnection for the Remove call below.
-		var deadUnits = existUnits.Except(newUnits).Select(id => CoreGame.GameUtils.FindUnityGameObject(id));
-		foreach (var deadUnit in deadUnits)
-		{
-			deadUnit.GetComponent<ModelConnection>().Remove();
-		}
 		
 		this.simulation.ServerGameRestore(gameStateRestore);
 	}
