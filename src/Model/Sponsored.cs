@@ -46,19 +46,19 @@ namespace Model
 
 
         /// <summary>
-        /// Returns false whenever the SPONSORED_FEATURE global is 0; otherwise it makes sure
-        /// sponsored data exists before callers read it.
+        /// Makes sure sponsored data exists before callers read it, then returns false whenever
+        /// the SPONSORED_FEATURE global is 0.
         /// </summary>
         public static bool isFeatureActivated(PlayerProfileData profile, MetaContentParser content)
         {
+            if (profile.sponsored == null)
+                Validate(profile);
+
             if (content.Globals.GetInt("SPONSORED_FEATURE") == 0)
             {
 
                 return false;
             }
-
-            if (profile.sponsored == null)
-                Validate(profile);
 
             return true;
 

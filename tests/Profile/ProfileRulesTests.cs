@@ -293,6 +293,13 @@ namespace ProfileTests
             Assert.All(lent, n => Assert.Equal(0, Model.Unit.FindUnit(n, p).level));
             Assert.Equal(1, Sponsored.GetLevel(p, lent[0]));
 
+            // With the feature off, a profile without sponsored data asks for heroes and gets none.
+            var off = Profiles.New(content);
+            content.globals["SPONSORED_FEATURE"] = "0";
+            Sponsored.GetNewSponsoredHeroes(off, content);
+            Assert.Empty(off.sponsored.units);
+            content.globals["SPONSORED_FEATURE"] = "1";
+
             Assert.False(Sponsored.CanEquip(p, content, lent[0]));
             Sponsored.SetReadytoEquip(p, content, lent[0]);
             Assert.True(Sponsored.CanEquip(p, content, lent[0]));
