@@ -226,12 +226,12 @@ namespace Model
         {
             Quest quest;
 
-			// CreateQuestForSlot returns null with quest null when no candidate exists, so reading
-			// quest.obtain on the next line would then throw.
-			profile.quests[i] = CreateQuestForSlot(content, i, random, profile, out quest, giveFirst);
+			// CreateQuestForSlot returns null with quest null when no candidate exists; the slot then
+			// holds an empty progress (an id not in content), which the next Fill tries to replace.
+			profile.quests[i] = CreateQuestForSlot(content, i, random, profile, out quest, giveFirst) ?? new QuestProgress();
             // Once and First quests are recorded in questRegister, which keeps them out of later
             // slot selection.
-            if (quest.obtain == Quest.Obtain.Once || quest.obtain == Quest.Obtain.First)
+            if (quest != null && (quest.obtain == Quest.Obtain.Once || quest.obtain == Quest.Obtain.First))
             {
                 if (!profile.questRegister.Contains(quest.id))
                 {

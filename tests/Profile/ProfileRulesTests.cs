@@ -129,6 +129,14 @@ namespace ProfileTests
             Quests.PayToGetNext(content, 2, p, now.AddHours(1));
             Assert.Equal(1000 - cost, p.gems);
             Assert.True(Quests.CanGetNext(p, content, 2, now.AddHours(1)));
+
+            // A column of once-only quests runs out: its last slot stays empty and the pass goes on.
+            content.quests["q_win_row"].obtain = content.quests["q_battles10b"].obtain = Quest.Obtain.Once;
+            var once = Profiles.New(content);
+            Quests.Pass(once, content, 2);
+            Quests.Pass(once, content, 2);
+            Assert.Equal(3, once.questRegister.Count(id => content.quests[id].slot == 2));
+            Assert.Equal(string.Empty, once.quests[5].id);
         }
 
         [Fact]
