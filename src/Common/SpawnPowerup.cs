@@ -34,10 +34,10 @@ namespace Common
             // UnitDescription instance.
             UnitDescription uniDesc = power.unitParameter.Copy();
             var invokers = simulation.GetObjectsByType(GameObjectType.Invoker);
-            // Takes the first invoker whose summoner belongs to playerId; if none exists, invoker
-            // is null and the next line throws.
+            // Takes the first invoker whose summoner belongs to playerId; if none exists, there is
+            // no factory and nothing spawns.
             var invoker = invokers.FirstOrDefault(i => i.SummonerComponent.playerId == playerId);
-            GameObjectFactory factory = invoker.SummonerComponent.factory;
+            GameObjectFactory factory = invoker != null ? invoker.SummonerComponent.factory : null;
             List<GameObject> spawned = simulation.SpawnUnit(uniDesc,
                 factory,
                 lane,
