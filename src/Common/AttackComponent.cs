@@ -134,8 +134,11 @@ namespace Common
                     break;
             }
             // If oldTotal is zero, for example when charge plus recover equals the old
-            // attack_speed while idle, this divides by zero.
-            cooldown = (cooldown*newTotal)/oldTotal;
+            // attack_speed while idle, the old phase had no length and the cooldown is kept.
+            if (oldTotal != 0)
+            {
+                cooldown = (cooldown*newTotal)/oldTotal;
+            }
         }
 
         public override void Update(float deltaTime)

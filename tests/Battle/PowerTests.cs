@@ -173,6 +173,26 @@ namespace Lanes.Tests.Battle
             Assert.True(knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=20%")), "Slow"));
         }
 
+        /// <summary>
+        /// A knight hasted to attack as fast as it charges and recovers has no idle gap; a further
+        /// haste while it waits for an enemy leaves it able to attack.
+        /// </summary>
+        [Fact]
+        public void AnAttackSpeedChangeWithNoIdleGapKeepsTheUnitAttacking()
+        {
+            GameObject knight, golem;
+            Simulation sim = Duel("Knight", "Golem", out knight, out golem, -10, -8);
+            knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=-50%"), true), "Haste", true);
+            Arena.Run(sim, 3);
+            golem.posx = 10;
+            Arena.Run(sim, 1);
+            knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=-20%"), true), "Haste2", true);
+            golem.posx = -8;
+            float hp = golem.health;
+            Arena.Run(sim, 2);
+            Assert.True(golem.health < hp);
+        }
+
         [Fact]
         public void AnAreaAttackHitsEveryVictimEvenWhenTheFirstDies()
         {
