@@ -95,7 +95,7 @@ namespace Common
             mana = Math.Min(MAX_MANA, mana + amount);
         }
 
-        private void IncreaseSuperCharge(float amount)
+        internal void IncreaseSuperCharge(float amount)
         {
             if (!SuperChargeEnabled)
             {

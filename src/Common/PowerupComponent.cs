@@ -106,11 +106,17 @@ namespace Common
 		internal bool Interrupt ()
 		{
 			if (Attacking) {
-				// Cancel power charge and restore the mana
-				if (state == State.Charging) {
+				// Cancel power charge and restore the mana. Only the first power of an active cast
+				// drained any (an automatic or chained power costs none), and the invoker's own
+				// power drained super charge, which it takes only when idle and off cooldown.
+				if (state == State.Charging && currentPowerup == PowerType.Active && depth == 0) {
 					var power = GetPowerup (currentPowerup, depth);
-					invoker.ManaComponent.IncreaseMana (power.cost);
 					nextCooldownFrame = 0;
+					state = State.Idle;
+					if (gameObject == invoker)
+						invoker.ManaComponent.IncreaseSuperCharge (power.cost);
+					else
+						invoker.ManaComponent.IncreaseMana (power.cost);
 				}
 				depth = 0;
 				state = State.Idle;

@@ -137,6 +137,13 @@ namespace Lanes.Tests.Battle
             rogue.AddModifiers(Root, "Root", true);
             Arena.Powerup(sim, 1, UnitType.Invoker);
             Assert.Equal(0f, mana.SuperCharge);
+            // A stun during the charge gives the super charge back, not mana.
+            float before = mana.Mana;
+            GameUtils.AttackUnit(new AttackContext(null, Arena.Invoker(sim, PlayerTeam.Red), sim, new HitParams { stun_time = 0.5f }));
+            Assert.Equal(3f, mana.SuperCharge);
+            Assert.Equal(before, mana.Mana);
+            Arena.Run(sim, 0.6f);
+            Arena.Powerup(sim, 1, UnitType.Invoker);
             Arena.Run(sim, 0.6f);
             Assert.Equal(450f - 200f, rogue.health, 1);
             Assert.True(Arena.RunUntil(sim, () => rogue.stunCooldown > 0, 1.5f));
