@@ -132,17 +132,17 @@ namespace Common
 				canMove &= attack == null || !attack.HasEnemy;
 
 				if (canMove) {
+					var oldState = state;
 					state = State.Idle;
 
-					// State is reset to Idle first, so the Walking check below fires OnViewWalk
-					// only when the unit was not already walking.
+					// The state before the reset to Idle is kept, so the Walking check below fires
+					// OnViewWalk only when the unit was not already walking.
 					float prevPosx = gameObject.posx + stats.speed * deltaTime;
 					canMove = !GameUtils.MoveCollides (simulation, prevPosx, gameObject, colFactor);
 
 					if (canMove) {
 						gameObject.posx = prevPosx;
 
-						var oldState = state;
 						state = State.Walking;
 
 						if (oldState != State.Walking) {

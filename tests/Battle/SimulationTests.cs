@@ -191,6 +191,10 @@ namespace Lanes.Tests.Battle
             Assert.Equal(GameButton.SpawnUnit, spawn.buttonId);
             Assert.Equal(knight.gameObjectId, spawn.objectId);
             Assert.Equal("Knight", spawn.unit);
+            // Walking on frame after frame is one walk.
+            Arena.View view = Arena.View.On(knight);
+            Arena.Run(sim, 1);
+            Assert.Single(view.events, e => e.type == ViewEventArgs.VIEW_WALK);
 
             PlayerCommand kill = Arena.Command(2, GameButton.KillUnit);
             kill.objectId = knight.gameObjectId;
