@@ -27,6 +27,10 @@ namespace ProfileTests
             Assert.Equal(2, content.boxes["box_wood"].slots.Count);
             Assert.Equal(2, content.guaranteedboxes["3"].tiers.Count);
             Assert.Equal(EGameModeUtils.Flags.Tutorial | EGameModeUtils.Flags.Ranked | EGameModeUtils.Flags.Casual, content.conditions["c_win3"].modes);
+            // Modes apart by a space are two modes.
+            string json = System.IO.File.ReadAllText(System.AppContext.BaseDirectory + "Content/metagamecontent.json");
+            var spaced = new MetaContentParser(json.Replace("[\"c_win3\", \"win\", \"\", \"\", \"\", \"0\", \"3\", \"\"", "[\"c_win3\", \"win\", \"\", \"\", \"\", \"0\", \"3\", \"Ranked Casual\""));
+            Assert.Equal(EGameModeUtils.Flags.Ranked | EGameModeUtils.Flags.Casual, spaced.conditions["c_win3"].modes);
             Assert.Same(content.conditions["c_win3"], content.quests["q_win3"].stages[0].conditions[0]);
             Assert.Equal(10, content.bundles["Q_BIG"].materials[0].quantity);
             Assert.All(new object[] { content.unitsData, content.tokens, content.materials, content.unlockOrder, content.unitFilters,

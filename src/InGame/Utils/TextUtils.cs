@@ -44,11 +44,10 @@ namespace InGame.Utils
       char[]                   separators,
       Func<string,string>      transformTokens) where T : struct, IConvertible
     {
-      // All whitespace is stripped before splitting, so "A | B" and "A|B" parse the same, and a
-      // space separator never splits anything after this.
-      source = source.RemoveChars(' ', '\n', '\r', '\t');
+      // All whitespace is stripped from each token after splitting, so "A | B" and "A|B" parse
+      // the same, and a space separator still splits "A B".
       // Unknown names are always logged on this path, because ignoreMisses is passed as false.
-      return ParseFlags<T>(source.Split(separators), transformTokens, false);
+      return ParseFlags<T>(source.Split(separators).Select(s => s.RemoveChars(' ', '\n', '\r', '\t')), transformTokens, false);
     }
 
     /// <summary>
