@@ -337,9 +337,8 @@ namespace InGame.Utils {
                     while (it.MoveNext())
                     {
                         TIndex index = selector(it.Current);
-                        // Cases expect Compare to return exactly -1, 0 or 1; other values are
-                        // ignored.
-                        switch (comparator.Compare(bestIndex, index))
+                        // Only the sign of Compare counts, as comparers may return any value.
+                        switch (Math.Sign(comparator.Compare(bestIndex, index)))
                         {
                         case  1 :
                             bestIndex = index;
