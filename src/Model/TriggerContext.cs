@@ -74,11 +74,11 @@ namespace Model
         public double EvalExpression(string expression)
         {
             // Make substitution of keys defined in contextValues with their values
-            foreach (var c in contextValues)
+            foreach (var c in contextValues.OrderByDescending(k => k.Key.Length))
             {
-                // Keys are replaced in dictionary order with plain Replace, so a key that is a
-                // substring of another key can rewrite part of it. Invariant culture keeps "." as
-                // the decimal separator, e.g. 1.5 becomes "1.5" and not "1,5".
+                // Longer keys are replaced first, so a key that is a substring of another key
+                // cannot rewrite part of it. Invariant culture keeps "." as the decimal separator,
+                // e.g. 1.5 becomes "1.5" and not "1,5".
                 expression = expression.Replace(c.Key, c.Value.ToString(CultureInfo.InvariantCulture));
             }
 
