@@ -137,6 +137,13 @@ namespace Lanes.Tests.Battle
             rogue.AddModifiers(Root, "Root", true);
             Arena.Powerup(sim, 1, UnitType.Invoker);
             Assert.Equal(0f, mana.SuperCharge);
+            // A stun during the charge gives the super charge back, not mana.
+            float before = mana.Mana;
+            GameUtils.AttackUnit(new AttackContext(null, Arena.Invoker(sim, PlayerTeam.Red), sim, new HitParams { stun_time = 0.5f }));
+            Assert.Equal(3f, mana.SuperCharge);
+            Assert.Equal(before, mana.Mana);
+            Arena.Run(sim, 0.6f);
+            Arena.Powerup(sim, 1, UnitType.Invoker);
             Arena.Run(sim, 0.6f);
             Assert.Equal(450f - 200f, rogue.health, 1);
             Assert.True(Arena.RunUntil(sim, () => rogue.stunCooldown > 0, 1.5f));
@@ -171,6 +178,26 @@ namespace Lanes.Tests.Battle
             Assert.False(knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=20%")), "Slow"));
             Assert.Equal(0f, knight.LivingComponent.evasionTime);
             Assert.True(knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=20%")), "Slow"));
+        }
+
+        /// <summary>
+        /// A knight hasted to attack as fast as it charges and recovers has no idle gap; a further
+        /// haste while it waits for an enemy leaves it able to attack.
+        /// </summary>
+        [Fact]
+        public void AnAttackSpeedChangeWithNoIdleGapKeepsTheUnitAttacking()
+        {
+            GameObject knight, golem;
+            Simulation sim = Duel("Knight", "Golem", out knight, out golem, -10, -8);
+            knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=-50%"), true), "Haste", true);
+            Arena.Run(sim, 3);
+            golem.posx = 10;
+            Arena.Run(sim, 1);
+            knight.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed=-20%"), true), "Haste2", true);
+            golem.posx = -8;
+            float hp = golem.health;
+            Arena.Run(sim, 2);
+            Assert.True(golem.health < hp);
         }
 
         [Fact]

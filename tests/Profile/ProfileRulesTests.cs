@@ -28,6 +28,10 @@ namespace ProfileTests
             Assert.Equal(2, content.boxes["box_wood"].slots.Count);
             Assert.Equal(2, content.guaranteedboxes["3"].tiers.Count);
             Assert.Equal(EGameModeUtils.Flags.Tutorial | EGameModeUtils.Flags.Ranked | EGameModeUtils.Flags.Casual, content.conditions["c_win3"].modes);
+            // Modes apart by a space are two modes.
+            string json = System.IO.File.ReadAllText(System.AppContext.BaseDirectory + "Content/metagamecontent.json");
+            var spaced = new MetaContentParser(json.Replace("[\"c_win3\", \"win\", \"\", \"\", \"\", \"0\", \"3\", \"\"", "[\"c_win3\", \"win\", \"\", \"\", \"\", \"0\", \"3\", \"Ranked Casual\""));
+            Assert.Equal(EGameModeUtils.Flags.Ranked | EGameModeUtils.Flags.Casual, spaced.conditions["c_win3"].modes);
             Assert.Same(content.conditions["c_win3"], content.quests["q_win3"].stages[0].conditions[0]);
             Assert.Equal(10, content.bundles["Q_BIG"].materials[0].quantity);
             Assert.All(new object[] { content.unitsData, content.tokens, content.materials, content.unlockOrder, content.unitFilters,
@@ -130,6 +134,14 @@ namespace ProfileTests
             Quests.PayToGetNext(content, 2, p, now.AddHours(1));
             Assert.Equal(1000 - cost, p.gems);
             Assert.True(Quests.CanGetNext(p, content, 2, now.AddHours(1)));
+
+            // A column of once-only quests runs out: its last slot stays empty and the pass goes on.
+            content.quests["q_win_row"].obtain = content.quests["q_battles10b"].obtain = Quest.Obtain.Once;
+            var once = Profiles.New(content);
+            Quests.Pass(once, content, 2);
+            Quests.Pass(once, content, 2);
+            Assert.Equal(3, once.questRegister.Count(id => content.quests[id].slot == 2));
+            Assert.Equal(string.Empty, once.quests[5].id);
         }
 
         [Fact]
@@ -157,6 +169,8 @@ namespace ProfileTests
         public void GachaThrowOpensTheQueueAndGrantsWhatItAnswers()
         {
             var p = Profiles.New(content);
+            // The guaranteed box's token is its unit's token, not the unit's id.
+            content.guaranteedboxes["3"].token = content.unitsData["Necromancer"].token_name = "Necromancer_token";
             p.gachas.Add(new ServiceMessages.Gacha { type = "box_wood" });
             p.gachas.Add(new ServiceMessages.Gacha { type = "Guaranteed", guaranteed_id = 3, guaranteed_tier = 0 });
 
@@ -166,7 +180,7 @@ namespace ProfileTests
             var all = Bundle.Pack(answer.rewards);
             Assert.Equal(all.gems, p.gems);
             Assert.Equal(all.tokens.Sum(t => t.quantity), p.tokens.Sum(t => t.quantity));
-            Assert.Contains(all.tokens, t => t.id == "Necromancer" && t.quantity >= 15);
+            Assert.Contains(all.tokens, t => t.id == "Necromancer_token" && t.quantity >= 15);
             // The wood box unlocks the first row of the unlock order, the guaranteed box its own hero.
             Assert.Equal(new[] { "Rogue", "Necromancer" }, answer.rewards.Select(b => b.heroUnlock).Where(h => h != string.Empty));
             Assert.Equal(1, Model.Unit.FindUnit("Rogue", p).level);
@@ -202,6 +216,14 @@ namespace ProfileTests
             Assert.Equal(1000 - content.guaranteedboxes[offered.ToString()].tiers[tier].cost, p.gems);
             Assert.Equal(offered, p.gachas.Last().guaranteed_id);
             Assert.NotEqual(offered, p.guaranteed_box.id);
+
+            // With one active box of one tier the offer stays that box.
+            content.guaranteedboxes["1"].isActive = content.guaranteedboxes["2"].isActive = false;
+            content.guaranteedboxes.Values.ToList().ForEach(b => b.tiers.RemoveAt(1));
+            p.guaranteed_box.id = 3;
+            p.guaranteed_box.tier = 0;
+            Assert.True(System.Threading.Tasks.Task.Run(() => Model.Gacha.changeGuaranteedBox(p, content, false)).Wait(5000));
+            Assert.Equal(3, p.guaranteed_box.id);
         }
 
         [Fact]
@@ -283,6 +305,13 @@ namespace ProfileTests
             Assert.All(lent, n => Assert.Equal(Model.Unit.Tier.Champion, Model.Unit.GetTier(n, content)));
             Assert.All(lent, n => Assert.Equal(0, Model.Unit.FindUnit(n, p).level));
             Assert.Equal(1, Sponsored.GetLevel(p, lent[0]));
+
+            // With the feature off, a profile without sponsored data asks for heroes and gets none.
+            var off = Profiles.New(content);
+            content.globals["SPONSORED_FEATURE"] = "0";
+            Sponsored.GetNewSponsoredHeroes(off, content);
+            Assert.Empty(off.sponsored.units);
+            content.globals["SPONSORED_FEATURE"] = "1";
 
             Assert.False(Sponsored.CanEquip(p, content, lent[0]));
             Sponsored.SetReadytoEquip(p, content, lent[0]);
