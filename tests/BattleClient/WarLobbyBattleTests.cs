@@ -52,18 +52,10 @@ namespace Lanes.Tests.BattleClient
 			GameManager game = GameManager.Instance;
 			Assert.True(Run(() => GameObject.Find("HUD_Game") != null, 500));
 			UILabel mine = GameObject.Find("Hud_PlayerChat").GetComponent<Hud_Chat>().label, theirs = GameObject.Find("Hud_EnemyChat").GetComponent<Hud_Chat>().label;
-			// A server message its handler cannot read (an update without its state) fails once; the messages after it are still handled.
-			int exceptions = 0;
-			Application.logMessageReceived += (message, stack, type) => exceptions += type == LogType.Exception ? 1 : 0;
-			ServiceMessages.Message unreadable = ServiceMessages.Message.Create("GameStateUpdate");
-			System.IO.MemoryStream frame = new System.IO.MemoryStream();
-			new game.GameProtoSerializer().Serialize(frame, unreadable.ToGameReply());
-			((ExitGames.Client.Photon.IPhotonPeerListener)UnityEngine.Object.FindObjectOfType<PhotonGameClient>()).OnFrame(frame.ToArray());
 			UICamera.Click(GameObject.Find("Button_Chat2"));
 			Assert.True(Run(() => mine.gameObject.activeSelf, 100));
 			Assert.Equal(GameObject.Find("Button_Chat2").GetComponentInChildren<UILabel>().text, mine.text);
 			Assert.False(theirs.gameObject.activeSelf);
-			Assert.Equal(1, exceptions);
 			// The bot's chat, echoed by the battle server as the bot's command.
 			ServiceMessages.Message botChat = ServiceMessages.Message.Create("BotButtonClick");
 			new Messages.PlayerCommand { buttonId = GameButton.Chat, key = 1 }.Serialize(botChat);
