@@ -69,7 +69,7 @@ public class MatchMakingClient : PhotonBaseClient
 		base.OnDisconnect (message);
 		if (IsError)
 		{
-			ConnectionError.lastError = "matchmaking";
+			ConnectionError.lastError = ConnectionError.ERROR_MATCHMAKING;
 			Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_DISCONNECT,message);
 		}
 	}
@@ -83,7 +83,7 @@ public class MatchMakingClient : PhotonBaseClient
 			return;
 		base.OnError ( error );
 
-		ConnectionError.lastError = "matchmaking";
+		ConnectionError.lastError = ConnectionError.ERROR_MATCHMAKING;
 		Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_ERROR,error);
 		
 		if ( onTrackResult != null )

@@ -124,7 +124,7 @@ public class PhotonGameClient : PhotonBaseClient
         // config.
         if (IsError)
         {
-			ConnectionError.lastError = "game_disconnect";
+			ConnectionError.lastError = ConnectionError.ERROR_GAME_DISCONNECT;
 			Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_DISCONNECT, message);
         }
         // Clearing the config stops the next connection from reusing this battle's settings.
@@ -145,12 +145,12 @@ public class PhotonGameClient : PhotonBaseClient
         // The error key tells whether the failure came while connecting or after being connected.
         if (IsConnected)
         {
-			ConnectionError.lastError = "game_disconnect";
+			ConnectionError.lastError = ConnectionError.ERROR_GAME_DISCONNECT;
             Disconnect();
         }
         else
         {
-			ConnectionError.lastError = "game_connect";
+			ConnectionError.lastError = ConnectionError.ERROR_GAME_CONNECT;
         }
         
         timeout.End();
