@@ -85,7 +85,7 @@ namespace Lanes {
 				{ "username", username },
 				{ "language", LocUtils.GetLanguage() },
 				{ "platform", Application.platform },
-				{ "version", "0.7" },
+				{ "version", Globals.ServerVersion },
 				{ "clientVersion", Application.version }
 			};
 
@@ -118,7 +118,7 @@ namespace Lanes {
             string platform = "android";
 
 			// Get server ip/content url targeted at this version
-            string serverURL = string.Format("http://{0}/{1}/{2}", string.Empty, platform, "0.7");
+            string serverURL = string.Format("http://{0}/{1}/{2}", string.Empty, platform, Globals.ServerVersion);
 			WWW www = new WWW(serverURL);
 			
 			yield return www;
@@ -440,8 +440,8 @@ namespace Lanes {
 			string newVersion = null;
 			if ( response_obj.ContainsKey("version") ) { 
 				string server_version = response_obj["version"].ToString();
-				Debug.Log("Expected version: " + "0.7" + ", Server version: " + server_version);
-				if ("0.7" != server_version) {
+				Debug.Log("Expected version: " + Globals.ServerVersion + ", Server version: " + server_version);
+				if (Globals.ServerVersion != server_version) {
 					newVersion = server_version;
 					_stopTimeout = true;
 					_oldVersion = true;
