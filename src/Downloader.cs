@@ -15,7 +15,7 @@ public static class Downloader
 	private const string CHECKSUMS_FILE = "content_checksums.json";
 
 	// Core content first: the other two are read against it.
-	private static readonly string[] FILES = { "content.json.gz", "metagamecontent.json.gz", "localization.json.gz" };
+	private static readonly string[] FILES = { Globals.ContentFile, Globals.MetaContentFile, Globals.LocalizationFile };
 
 	public static bool AllDownloaded
 	{
@@ -86,7 +86,7 @@ public static class Downloader
 	/// </summary>
 	public static void onChecksumUpdated(string filename, string checksum)
 	{
-		if (filename == "content.json.gz")
+		if (filename == Globals.ContentFile)
 			CoreContent.Invalidate();
 		Dictionary<string, object> kept = LoadContentChecksum();
 		kept.Remove(filename);
@@ -96,9 +96,9 @@ public static class Downloader
 	private static void Load(string name, string text)
 	{
 		Debug.Log("Downloader : loading " + name);
-		if (name == "content.json.gz")
+		if (name == Globals.ContentFile)
 			CoreContent.LoadContent(text);
-		else if (name == "metagamecontent.json.gz")
+		else if (name == Globals.MetaContentFile)
 			Content.LoadContent(text);
 		else
 			LocUtils.LoadLocalization(text);

@@ -491,7 +491,7 @@ namespace Lanes {
 			Downloader.onChecksumUpdated( filename, checksum );
 
 			// Reload session in case important content has changed	
-			if ( filename != "localization.json.gz" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("Battle_") == false )
+			if ( filename != Globals.LocalizationFile && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("Battle_") == false )
 			{
 				Send( "ProfileFlush" );
 				_contentUpdate = true;
