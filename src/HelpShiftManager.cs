@@ -102,7 +102,6 @@ public class HelpShiftManager : MonoBehaviour {
 			return;
 		Dictionary<string, object> config = new Dictionary<string, object>();
 		isOpen = true;
-        float total = PlayerPrefs.GetFloat("total_purchases");
 		config.Add ("enableContactUs", "always");
 		string language = InGame.Utils.LocUtils.GetLanguage();
 		help.setSDKLanguage(language);

@@ -22,8 +22,7 @@ public class PhotonGameClient : PhotonBaseClient
 
 	private string Room()
 	{
-		var sRoom = "BattleRoom";
-		return sRoom;
+		return "BattleRoom";
 	}
 
 	void Awake()

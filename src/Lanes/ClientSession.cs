@@ -74,8 +74,7 @@ namespace Lanes {
         private static IEnumerator checkConnection;
 
 		private static string GetDeviceId() {
-			string uid = AndroidDeviceId.generateDeviceUniqueIdentifier();
-			return uid;
+			return AndroidDeviceId.generateDeviceUniqueIdentifier();
 		}
 
 		private string GetLoginString(string deviceId, string username) {
