@@ -74,8 +74,7 @@ namespace Lanes {
         private static IEnumerator checkConnection;
 
 		private static string GetDeviceId() {
-			string uid = AndroidDeviceId.generateDeviceUniqueIdentifier();
-			return uid;
+			return AndroidDeviceId.generateDeviceUniqueIdentifier();
 		}
 
 		private string GetLoginString(string deviceId, string username) {
@@ -85,7 +84,7 @@ namespace Lanes {
 				{ "username", username },
 				{ "language", LocUtils.GetLanguage() },
 				{ "platform", Application.platform },
-				{ "version", "0.7" },
+				{ "version", Globals.ServerVersion },
 				{ "clientVersion", Application.version }
 			};
 
@@ -118,7 +117,7 @@ namespace Lanes {
             string platform = "android";
 
 			// Get server ip/content url targeted at this version
-            string serverURL = string.Format("http://{0}/{1}/{2}", string.Empty, platform, "0.7");
+            string serverURL = string.Format("http://{0}/{1}/{2}", string.Empty, platform, Globals.ServerVersion);
 			WWW www = new WWW(serverURL);
 			
 			yield return www;
@@ -440,8 +439,8 @@ namespace Lanes {
 			string newVersion = null;
 			if ( response_obj.ContainsKey("version") ) { 
 				string server_version = response_obj["version"].ToString();
-				Debug.Log("Expected version: " + "0.7" + ", Server version: " + server_version);
-				if ("0.7" != server_version) {
+				Debug.Log("Expected version: " + Globals.ServerVersion + ", Server version: " + server_version);
+				if (Globals.ServerVersion != server_version) {
 					newVersion = server_version;
 					_stopTimeout = true;
 					_oldVersion = true;
@@ -491,7 +490,7 @@ namespace Lanes {
 			Downloader.onChecksumUpdated( filename, checksum );
 
 			// Reload session in case important content has changed	
-			if ( filename != "localization.json.gz" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("Battle_") == false )
+			if ( filename != Globals.LocalizationFile && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("Battle_") == false )
 			{
 				Send( "ProfileFlush" );
 				_contentUpdate = true;
