@@ -22,15 +22,15 @@ namespace InGame.Utils
       // The output buffer is sized to the input length, since removing chars can only shorten it;
       // j counts the kept chars.
       var n = s.Length;
-      var charsToRemove = new char[n];
+      var keptChars = new char[n];
       var j = 0;
       for (var i = 0; i < n; ++i)
       {
         var c = s[i];
         if (!chars.Contains(c))
-          charsToRemove[j++] = c;
+          keptChars[j++] = c;
       }
-      return new String(charsToRemove, 0, j);
+      return new String(keptChars, 0, j);
     }
 
     /// <summary>
@@ -84,12 +84,12 @@ namespace InGame.Utils
       // reported as unknown.
       foreach (var s in source.Where(s => !String.IsNullOrEmpty(s)))
       {
-        var s1 = transformTokens(s);
-        var i = names.IndexOf(s1);
+        var name = transformTokens(s);
+        var i = names.IndexOf(name);
         if (i < 0)
         {
           if (!ignoreMisses)
-            Common.Logger.LogWarning(string.Format("Unknown enum flag {1} (from {0})", s, s1));
+            Common.Logger.LogWarning(string.Format("Unknown enum flag {1} (from {0})", s, name));
         }
         else
           flags |= (int)values.GetValue(i);

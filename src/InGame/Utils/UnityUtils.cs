@@ -20,12 +20,10 @@ namespace InGame.Utils
         /// </summary>
         public static void Clone<T>(T source, T target)
         {
-            FieldInfo[] fiSource = source.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-            int i = 0;
-            for (i = 0; i < fiSource.Length; i++)
+            FieldInfo[] fields = source.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+            for (int i = 0; i < fields.Length; i++)
             {
-                var o = fiSource[i].GetValue(source);
-                fiSource[i].SetValue(target, o);
+                fields[i].SetValue(target, fields[i].GetValue(source));
             }
         }
 
@@ -131,24 +129,23 @@ namespace InGame.Utils
 
             // The scrollable range is the content bounds shrunk by half the clip size on each
             // side, widened by softness for soft clipping.
-            float l = b.min.x + hw;
-            float r = b.max.x - hw;
-            float b1 = b.min.y + hh;
-            float t = b.max.y - hh;
+            float left = b.min.x + hw;
+            float right = b.max.x - hw;
+            float bottom = b.min.y + hh;
+            float top = b.max.y - hh;
 
             if (panel.clipping == UIDrawCall.Clipping.SoftClip) {
-                l -= panel.clipSoftness.x;
-                r += panel.clipSoftness.x;
-                b1 -= panel.clipSoftness.y;
-                t += panel.clipSoftness.y;
+                left -= panel.clipSoftness.x;
+                right += panel.clipSoftness.x;
+                bottom -= panel.clipSoftness.y;
+                top += panel.clipSoftness.y;
             }
 
-            Vector2 clipP = panel.clipOffset;
-            Vector2 off = new Vector2 (clipP.x + panel.baseClipRegion.x, panel.clipOffset.y + panel.baseClipRegion.y);
-            x = Mathf.InverseLerp (l, r, off.x);
+            Vector2 off = new Vector2 (panel.clipOffset.x + panel.baseClipRegion.x, panel.clipOffset.y + panel.baseClipRegion.y);
+            x = Mathf.InverseLerp (left, right, off.x);
             // Top and bottom are swapped so y is 0 at the top and 1 at the bottom, matching NGUI
             // scroll bar values.
-            y = Mathf.InverseLerp (t, b1, off.y);
+            y = Mathf.InverseLerp (top, bottom, off.y);
         }
 
         private static float? spare_RandomNormal = null;

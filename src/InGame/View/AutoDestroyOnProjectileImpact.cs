@@ -17,19 +17,19 @@ namespace InGame.View
       // while the particles already emitted finish.
       if (waitForParticles)
       {
-        var lst = GetComponentsInChildren<ParticleSystem> ();
-        foreach (var ps in lst)
+        var particleSystems = GetComponentsInChildren<ParticleSystem> ();
+        foreach (var ps in particleSystems)
         {
           ps.loop = false;
           ps.Stop();
         }
         
-        var lst2 = GetComponentsInChildren<TrailRenderer> ();
-        foreach (var tr in lst2)
+        var trails = GetComponentsInChildren<TrailRenderer> ();
+        foreach (var tr in trails)
           tr.enabled = false;
 
-        var lst3 = GetComponentsInChildren<MeshRenderer> ();
-        foreach (var mr in lst3)
+        var meshRenderers = GetComponentsInChildren<MeshRenderer> ();
+        foreach (var mr in meshRenderers)
           mr.enabled = false;
 
         {
