@@ -90,9 +90,9 @@ namespace Model
                     {
                         context.trigger = "upgrade";
                         context.value = 1;
-                        context.contextValues["level"] = (float)unit.level;
-                        context.contextValues["auto_level"] = (float)unit.auto_level;
-                        context.contextValues["power_level"] = (float)unit.power_level;
+                        context.contextValues["level"] = unit.level;
+                        context.contextValues["auto_level"] = unit.auto_level;
+                        context.contextValues["power_level"] = unit.power_level;
                         OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                         Achievements.OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                     }
@@ -101,7 +101,7 @@ namespace Model
                     {
                         context.trigger = "upgrade_level";
                         context.value = unit.level;
-                        context.contextValues[unit.name] = (float)unit.level;
+                        context.contextValues[unit.name] = unit.level;
                         OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                         Achievements.OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                     }
@@ -110,7 +110,7 @@ namespace Model
                     {
                         context.trigger = "upgrade_auto";
                         context.value = unit.auto_level;
-                        context.contextValues[unit.name] = (float)unit.auto_level;
+                        context.contextValues[unit.name] = unit.auto_level;
                         OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                         Achievements.OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                     }
@@ -119,7 +119,7 @@ namespace Model
                     {
                         context.trigger = "upgrade_power";
                         context.value = unit.power_level;
-                        context.contextValues[unit.name] = (float)unit.power_level;
+                        context.contextValues[unit.name] = unit.power_level;
                         OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                         Achievements.OnTrigger(Common.EGameMode.None, profile, metacontent, context);
                     }
@@ -310,11 +310,10 @@ namespace Model
 			bool questChained = false;
 			if(content.quests.ContainsKey(currentQuestId))
 			{
-                var chain = content.quests[currentQuestId].chain;
-                string chainQuestId = chain;
+                string chainQuestId = content.quests[currentQuestId].chain;
                 // When a chained quest exists and is not already satisfied by the current state,
                 // it replaces this slot directly and the second row is left untouched.
-                if (!string.IsNullOrEmpty(chain) && content.quests.ContainsKey(chainQuestId))
+                if (!string.IsNullOrEmpty(chainQuestId) && content.quests.ContainsKey(chainQuestId))
 				{
 					Quest chainQuest = content.quests[chainQuestId];
 					QuestProgress newMission = CreateQuest(chainQuest);
@@ -617,8 +616,7 @@ namespace Model
 			var tempQuestsNoCompleted = tempQuests.Where(kv => !CanComplete(content, profile, kv.Key, kv.Value));
 			List<KeyValuePair<Quest, QuestProgress>> questCandidates = tempQuestsNoCompleted.ToList();
 
-			var tempQuestsFirst = tempQuestsNoCompleted.Where(q=> q.Key.obtain == Quest.Obtain.First).ToList();
-			List<KeyValuePair<Quest, QuestProgress>> firstQuests = tempQuestsFirst.ToList();
+			List<KeyValuePair<Quest, QuestProgress>> firstQuests = tempQuestsNoCompleted.Where(q=> q.Key.obtain == Quest.Obtain.First).ToList();
 
 			List<TriggerContext.Unit> units = TriggerContext.UnitsFromProfile(profile, content, TriggerContext.Team.Player);
 			QuestProgress progress = null;
@@ -763,8 +761,7 @@ namespace Model
             // the cooldown is over.
             var remainingtime = System.TimeSpan.FromHours(content.quests[quest.id].timeNext) - elapsedTime;
             var remainingSeconds = remainingtime.TotalSeconds;
-            var cost =  Economy.Cost((int)remainingSeconds, content.Globals.GetFloat("TIME_COST_QUEST_MULTIPLIER"), content.Globals.GetFloat("TIME_COST_QUEST_EXPONENT"));
-            return cost;
+            return Economy.Cost((int)remainingSeconds, content.Globals.GetFloat("TIME_COST_QUEST_MULTIPLIER"), content.Globals.GetFloat("TIME_COST_QUEST_EXPONENT"));
         }
 
         public static void PayToGetNext(MetaContentParser content, int slot, PlayerProfileData profile, DateTime now)
