@@ -93,14 +93,14 @@ namespace Model
 			IEnumerable<ServiceMessages.Unit> unlockedUnits = profile.units.Where(u => u.level > 0);
 			// Several units can share a token, so token names are deduplicated and empty ones
 			// dropped.
-			IEnumerable<string> heroes = content.unitsData.Values
+			IEnumerable<string> heroTokens = content.unitsData.Values
 				.Where(u => unlockedUnits.Select(inner => inner.name).Contains(u.id))
 				.Select(u => u.token_name)
 				.Distinct()
 				.Where(t => !string.IsNullOrEmpty(t));
 
 			List<ServiceMessages.Token> tokens = new List<ServiceMessages.Token>();
-			foreach (string tid in heroes)
+			foreach (string tid in heroTokens)
 			{
 				ServiceMessages.Token token = MaxTokensToRequest(content, tid);
 				tokens.Add(token);
@@ -112,12 +112,12 @@ namespace Model
 		/// Returns true when no request is open; an open request blocks a new one until
 		/// GIFT_REQUEST_TIME seconds have passed since it was made.
 		/// </summary>
-		public static bool CanRequestGift(MetaContentParser content, GiftStatus profile, DateTime now)
+		public static bool CanRequestGift(MetaContentParser content, GiftStatus status, DateTime now)
 		{
-			if (!string.IsNullOrEmpty(profile.gift_request))
+			if (!string.IsNullOrEmpty(status.gift_request))
 			{
 				int giftRequestTime = content.Globals.GetInt("GIFT_REQUEST_TIME");
-				if ((now - profile.last_gift_request).TotalSeconds < giftRequestTime)
+				if ((now - status.last_gift_request).TotalSeconds < giftRequestTime)
 					return false;
 			}
 			return true;
@@ -169,8 +169,8 @@ namespace Model
 				context.trigger = "gift";
 				// Quests and achievements see the gift both as a total under "tokens" and under
 				// the token id itself.
-				context.contextValues.Add("tokens", (float)amount);
-				context.contextValues.Add(tokenId, (float)amount);
+				context.contextValues.Add("tokens", amount);
+				context.contextValues.Add(tokenId, amount);
 				context.value = 0;
 				Quests.OnTrigger(Common.EGameMode.None, profile, content, context);
 				Achievements.OnTrigger(Common.EGameMode.None, profile, content, context);
