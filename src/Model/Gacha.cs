@@ -209,8 +209,8 @@ namespace Model
         {
             Bundle bundle = new Bundle();
             // The three weights do not need to add up to 1; the draw is scaled by their sum.
-            float rnd = slot.gems_p + slot.materials_p + slot.tokens_p;
-            double prob = random.NextDouble() * rnd;
+            float weightSum = slot.gems_p + slot.materials_p + slot.tokens_p;
+            double prob = random.NextDouble() * weightSum;
 
             if (prob < slot.gems_p)
             {
@@ -220,8 +220,8 @@ namespace Model
             }
             else if (prob < slot.gems_p + slot.tokens_p)
             {
-                rnd = slot.commonTok_p + slot.rareTok_p + slot.epicTok_p;
-                prob = random.NextDouble() * rnd;
+                weightSum = slot.commonTok_p + slot.rareTok_p + slot.epicTok_p;
+                prob = random.NextDouble() * weightSum;
                 Rarity rarity = prob < slot.commonTok_p ? Rarity.Common :
                     prob < slot.commonTok_p + slot.rareTok_p 
                     ? Rarity.Rare : Rarity.Epic;
@@ -237,24 +237,24 @@ namespace Model
                 ServiceMessages.Token token = new ServiceMessages.Token();
                 token.id = rarity_filtered.ElementAtChecked(random.Next()).token_name;
 
-                float tt =  random.Next(slot.tokens - slot.tokens_r, slot.tokens + slot.tokens_r);
+                float tokenAmount =  random.Next(slot.tokens - slot.tokens_r, slot.tokens + slot.tokens_r);
                 
                 // has different worth depending on the rarity
                 switch(rarity){
                     case Rarity.Common:
-                        tt = tt / content.Globals.GetFloat("TOKEN_WORTH_COMMON");
+                        tokenAmount = tokenAmount / content.Globals.GetFloat("TOKEN_WORTH_COMMON");
                         break;
                     case Rarity.Rare:
-                        tt = tt / content.Globals.GetFloat("TOKEN_WORTH_RARE");
+                        tokenAmount = tokenAmount / content.Globals.GetFloat("TOKEN_WORTH_RARE");
                         break;
                     case Rarity.Epic:
-                        tt = tt / content.Globals.GetFloat("TOKEN_WORTH_EPIC");
+                        tokenAmount = tokenAmount / content.Globals.GetFloat("TOKEN_WORTH_EPIC");
                         break;
                 }
 
                 // Dividing by token worth scales the raw amount, e.g. 10 with worth 4 gives 2, and
                 // at least 1 token is always granted.
-                token.quantity = Math.Max(1, (int)tt);
+                token.quantity = Math.Max(1, (int)tokenAmount);
 
                 bundle.tokens.Add(token);
             }
@@ -300,11 +300,11 @@ namespace Model
                 unlockedUnits = profile.units;
             }
 
-            var locked = from u in content.unitsData.Values
+            var unitTokens = from u in content.unitsData.Values
                          where unlockedUnits.Select(inner => inner.name).Contains(u.id)
                          select u.token_name;
 
-            var tokensAvailable = locked.Except(excluded_tokens).Distinct().Where(t => !String.IsNullOrEmpty(t));
+            var tokensAvailable = unitTokens.Except(excluded_tokens).Distinct().Where(t => !String.IsNullOrEmpty(t));
             
             // Returns null when nothing is left after exclusions, which makes the caller stop
             // adding minor tokens.
