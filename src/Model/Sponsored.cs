@@ -126,8 +126,8 @@ namespace Model
                 advAvailable = true;
             }
 
-            var timesUsed = (profile.sponsored.timesUsed >= Lanes.Content.Globals.GetInt("SPONSORED_LIMIT"));
-            return advAvailable && !timesUsed;
+            var limitReached = (profile.sponsored.timesUsed >= Lanes.Content.Globals.GetInt("SPONSORED_LIMIT"));
+            return advAvailable && !limitReached;
             
         }
 
@@ -259,10 +259,10 @@ namespace Model
             var excludedHeroes = new List<string>();
 
             // Counts units at level 0, the same level the random pick treats as eligible.
-            int maxLevelUnitsCount = profile.units.Where(o => o.level == 0).Count();
+            int lockedUnitsCount = profile.units.Where(o => o.level == 0).Count();
 
             // add sponsored units to excluded list
-            if (maxLevelUnitsCount >= 4)
+            if (lockedUnitsCount >= 4)
             {
                 foreach (var u in profile.sponsored.units)
                 {
@@ -402,9 +402,9 @@ namespace Model
                 }
             }
 
-            var local = profile.sponsored.units.Where(u => u.name == unit).FirstOrDefault();
+            var sponsoredUnit = profile.sponsored.units.Where(u => u.name == unit).FirstOrDefault();
 
-            profile.sponsored.units.Remove(local);
+            profile.sponsored.units.Remove(sponsoredUnit);
         }
 
         static void removeSponsoredInTeam(string unit, int index, PlayerProfileData profile)

@@ -249,17 +249,17 @@ namespace Model
             if (string.IsNullOrEmpty(filter) || !content.unitFilters.Keys.Contains(filter))
                 return new UnitData[0];
 
-            List<UnitData> ids = new List<UnitData>();
+            List<UnitData> units = new List<UnitData>();
             UnitFilter unitFilter = content.unitFilters[filter];
             // Every identifier-like word in the filter's name expression is looked up, and only
             // the words that are unit ids are returned, so operators and numbers fall away.
             foreach (Match match in Regex.Matches(unitFilter.name, @"[A-Za-z]+[A-Za-z_0-9]*"))
             {
                 if (content.unitsData.Keys.Contains(match.Value))
-                    ids.Add(content.unitsData[match.Value]);
+                    units.Add(content.unitsData[match.Value]);
             }
 
-            return ids;
+            return units;
         }
     }
 }
