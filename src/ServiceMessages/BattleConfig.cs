@@ -51,7 +51,7 @@ namespace ServiceMessages
             }
             // Throws if this sceneId is null; sceneId is never null unless it is set to null
             // directly.
-            return this.sceneId.Equals(t.sceneId) ? true : false;
+            return this.sceneId.Equals(t.sceneId);
         }
 
         public override int GetHashCode()
@@ -66,7 +66,7 @@ namespace ServiceMessages
         /// </summary>
         public BattleConfig Copy()
         {
-            Message msg = Message.Create("\uFEFFBattleConfig");
+            Message msg = Message.Create("BattleConfig");
             this.Serialize(msg);
             BattleConfig ret = new BattleConfig();
             uint offset = 0;

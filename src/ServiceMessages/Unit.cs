@@ -63,7 +63,7 @@ namespace ServiceMessages
             {
                 return false;
             }
-            return this.name.Equals(t.name) && this.level.Equals(t.level) && this.power_level.Equals(t.power_level) && this.auto_level.Equals(t.auto_level) && this.isNew.Equals(t.isNew) ? true : false;
+            return this.name.Equals(t.name) && this.level.Equals(t.level) && this.power_level.Equals(t.power_level) && this.auto_level.Equals(t.auto_level) && this.isNew.Equals(t.isNew);
         }
 
         public override int GetHashCode()
