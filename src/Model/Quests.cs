@@ -20,12 +20,12 @@ namespace Model
 
 		public static void Fill(PlayerProfileData profile, MetaContentParser content, bool giveFirst = false)
 		{
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
 			Random random = new Random();
 			// The list holds two rows: indices below NUM_QUESTS form the active first row, and the
 			// rest form the locked second row holding the upcoming quests. With NUM_QUESTS 3,
 			// slots 0-2 and 3-5.
-			int numQuestsTotal = numQuestsPerSlot * 2;
+			int numQuestsTotal = numQuestsPerRow * 2;
 			while (profile.quests.Count < numQuestsTotal)
 				profile.quests.Add(null);
 
@@ -35,11 +35,11 @@ namespace Model
 
 
 			// lock second line bottom to top
-			for (int i = numQuestsPerSlot; i < numQuestsTotal; i++)
+			for (int i = numQuestsPerRow; i < numQuestsTotal; i++)
 				profile.quests[i].locked = true;
 
 			// timestamp first row
-			for (int i = 0; i < numQuestsPerSlot; i++)
+			for (int i = 0; i < numQuestsPerRow; i++)
 				if (string.IsNullOrEmpty(profile.quests[i].timestamp))
 					profile.quests[i].timestamp = Now();
 		}
@@ -131,21 +131,21 @@ namespace Model
 
         private static void ValidateProfileQuest(PlayerProfileData profile, MetaContentParser content, Random random, int i, bool giveFirst)
         {
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
 			// A slot is replaced when it is empty, its id is not in content, or its content quest
 			// has slot -1.
 			if (profile.quests.Count <= i || profile.quests[i] == null || !content.quests.Keys.Contains(profile.quests[i].id) || content.quests[profile.quests[i].id].slot == -1)
 			{
 				// swap out null quests for the second row quest if that exists
-				if (i < numQuestsPerSlot && i + numQuestsPerSlot < profile.quests.Count && (profile.quests[i + numQuestsPerSlot] != null))
+				if (i < numQuestsPerRow && i + numQuestsPerRow < profile.quests.Count && (profile.quests[i + numQuestsPerRow] != null))
 				{
-					profile.quests[i] = profile.quests[i + numQuestsPerSlot];
+					profile.quests[i] = profile.quests[i + numQuestsPerRow];
 					profile.quests[i].locked = false;
 					profile.quests[i].timestamp = null;
-					profile.quests[i + numQuestsPerSlot] = null;
+					profile.quests[i + numQuestsPerRow] = null;
 					// Moving i onto the second row makes FillQuestSlot refill the emptied lower
 					// slot, not the promoted one.
-					i += numQuestsPerSlot;
+					i += numQuestsPerRow;
 				}
 
 				FillQuestSlot(profile, content, random, i, giveFirst);
@@ -250,8 +250,8 @@ namespace Model
 
 		public static bool CanPass(PlayerProfileData profile, MetaContentParser content, int index, DateTime now)
 		{
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
-			if (index >= numQuestsPerSlot)
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
+			if (index >= numQuestsPerRow)
 				return false;
 
 			QuestProgress quest = profile.quests[index];
@@ -266,8 +266,8 @@ namespace Model
 
 		public static bool CanGetNext(PlayerProfileData profile, MetaContentParser content, int index, DateTime now)
 		{
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
-			if (index >= numQuestsPerSlot)
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
+			if (index >= numQuestsPerRow)
 				return false;
 
 			QuestProgress quest = profile.quests[index];
@@ -304,7 +304,7 @@ namespace Model
 
 		private static void RemoveMission(PlayerProfileData profile, MetaContentParser content, int index, string now)
 		{
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
 			string currentQuestId = profile.quests[index].id;
 
 			bool questChained = false;
@@ -338,10 +338,10 @@ namespace Model
 			{
 				// Otherwise the second-row quest moves up, unlocked, with its timer starting now.
 				// Fill then refills the emptied lower slot.
-				profile.quests[index] = profile.quests[index + numQuestsPerSlot];
+				profile.quests[index] = profile.quests[index + numQuestsPerRow];
 				profile.quests[index].locked = false;
 				profile.quests[index].timestamp = now;
-				profile.quests[index + numQuestsPerSlot] = null;
+				profile.quests[index + numQuestsPerRow] = null;
 			}
 
 			Fill(profile, content);
@@ -349,8 +349,8 @@ namespace Model
 
 		public static bool CanClaim(PlayerProfileData profile, MetaContentParser content, int index)
 		{
-			int numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
-			if (index >= numQuestsPerSlot)
+			int numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
+			if (index >= numQuestsPerRow)
 				return false;
 
 			QuestProgress quest = profile.quests[index];
@@ -597,15 +597,15 @@ namespace Model
 
 		private static QuestProgress CreateQuestForSlot(MetaContentParser content, int slot, Random random, PlayerProfileData profile, out Quest quest, bool giveFirst = false)
 		{
-			var numQuestsPerSlot = content.Globals.GetInt("NUM_QUESTS");
+			var numQuestsPerRow = content.Globals.GetInt("NUM_QUESTS");
 			// Candidates are quests for this column (slot mod NUM_QUESTS). Each excludes the quest
 			// in the other row of the same column, Never quests, First quests unless giveFirst is
 			// set, and Once or First quests already registered.
 			var tempQuests = from q in content.quests.Values
-							 where q.slot == slot % numQuestsPerSlot
+							 where q.slot == slot % numQuestsPerRow
 							 where 
-								(slot < numQuestsPerSlot) ? profile.quests[slot + numQuestsPerSlot] == null || q.id != profile.quests[slot + numQuestsPerSlot].id
-								                          : profile.quests[slot - numQuestsPerSlot] == null || q.id != profile.quests[slot - numQuestsPerSlot].id
+								(slot < numQuestsPerRow) ? profile.quests[slot + numQuestsPerRow] == null || q.id != profile.quests[slot + numQuestsPerRow].id
+								                          : profile.quests[slot - numQuestsPerRow] == null || q.id != profile.quests[slot - numQuestsPerRow].id
 							 where q.obtain != Quest.Obtain.Never
 						     where q.obtain != Quest.Obtain.First || giveFirst
 							 where !((q.obtain == Quest.Obtain.Once || q.obtain == Quest.Obtain.First) && profile.questRegister.Contains(q.id))
