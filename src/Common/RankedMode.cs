@@ -262,34 +262,34 @@ namespace Common
             }
             if (winner != null)
             {
-                double d;
+                double discardedElo;
                 // If one side has no profile, it is treated as an opponent rated 1200, and the
                 // result computed for it is discarded.
-                RankedMode.ComputeELO(winner.pub.elo, 1200.0, 1.0, 0.0, out winner.pub.elo, out d);
+                RankedMode.ComputeELO(winner.pub.elo, 1200.0, 1.0, 0.0, out winner.pub.elo, out discardedElo);
                 return;
             }
             if (loser != null)
             {
-                double d2;
-                RankedMode.ComputeELO(1200.0, loser.pub.elo, 1.0, 0.0, out d2, out loser.pub.elo);
+                double discardedElo;
+                RankedMode.ComputeELO(1200.0, loser.pub.elo, 1.0, 0.0, out discardedElo, out loser.pub.elo);
             }
         }
 
 
         /// <summary>
-        /// Standard Elo. num3 is A's expected score. The K factor is 32 up to 2100, 24 up to 2400,
+        /// Standard Elo. expectedA is A's expected score. The K factor is 32 up to 2100, 24 up to 2400,
         /// and 16 above. For example, 1200 beating 1200 gives an expected 0.5, so A goes to 1216
         /// and B to 1184.
         /// </summary>
         public static void ComputeELO(double eloA, double eloB, double scoreA, double scoreB, out double newEloA, out double newEloB)
         {
-            double num = (scoreA <= scoreB) ? ((scoreA >= scoreB) ? 0.5 : 0.0) : 1.0;
-            double num2 = 1.0 - num;
-            double num3 = 1.0 / (1.0 + Math.Pow(10.0, (eloB - eloA) / 400.0));
-            int num4 = (eloA <= 2400.0) ? ((eloA <= 2100.0) ? 32 : 24) : 16;
-            int num5 = (eloB <= 2400.0) ? ((eloB <= 2100.0) ? 32 : 24) : 16;
-            newEloA = eloA + (double)num4 * (num - num3);
-            newEloB = eloB + (double)num5 * (num2 - (1.0 - num3));
+            double resultA = (scoreA <= scoreB) ? ((scoreA >= scoreB) ? 0.5 : 0.0) : 1.0;
+            double resultB = 1.0 - resultA;
+            double expectedA = 1.0 / (1.0 + Math.Pow(10.0, (eloB - eloA) / 400.0));
+            int kFactorA = (eloA <= 2400.0) ? ((eloA <= 2100.0) ? 32 : 24) : 16;
+            int kFactorB = (eloB <= 2400.0) ? ((eloB <= 2100.0) ? 32 : 24) : 16;
+            newEloA = eloA + kFactorA * (resultA - expectedA);
+            newEloB = eloB + kFactorB * (resultB - (1.0 - expectedA));
         }
 
         public GameStartInfo CreateGameStartInfo(Random random, BattleConfig battleConfig, List<LanePlayer> lanePlayers, ContentParser content = null, Lanes.MetaContentParser metacontent = null)
