@@ -69,8 +69,7 @@ namespace Common
             {
                 if (tower.team == (int) playerConfig.connection.team)
                 {
-                    float tmppos = tower.posx;
-                    GameObject gTower = factory.Create(playerConfig.tower, tower.lane, tmppos);
+                    GameObject gTower = factory.Create(playerConfig.tower, tower.lane, tower.posx);
                     simulation.Add(gTower);
 
                 }
@@ -88,25 +87,25 @@ namespace Common
         /// </summary>
         public static bool StaticFinished(Simulation simulation, float maxFrames)
         {
-            int num = 0;
-            int num2 = 0;
-            foreach (GameObject current in simulation.GetObjectsByType(GameObjectType.Invoker))
+            int redLeaders = 0;
+            int blueLeaders = 0;
+            foreach (GameObject leader in simulation.GetObjectsByType(GameObjectType.Invoker))
             {
-                if (current.health <= 0f)
+                if (leader.health <= 0f)
                 {
                     return true;
                 }
-                if (current.team == PlayerTeam.Red)
+                if (leader.team == PlayerTeam.Red)
                 {
-                    num++;
+                    redLeaders++;
                 }
-                else if (current.team == PlayerTeam.Blue)
+                else if (leader.team == PlayerTeam.Blue)
                 {
-                    num2++;
+                    blueLeaders++;
                 }
             }
             // The frame test is strictly greater, so the last allowed frame still runs.
-            return num == 0 || num2 == 0 || (float)simulation.GetFrame() > maxFrames;
+            return redLeaders == 0 || blueLeaders == 0 || simulation.GetFrame() > maxFrames;
         }
 
         public PlayerTeam GetWinner(Simulation simulation)
@@ -128,19 +127,19 @@ namespace Common
         /// </summary>
         public static bool HasWin(Simulation simulation, PlayerTeam team)
         {
-            GameObject gameObject = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o) 
+            GameObject leader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o) 
                 => o.team == team ));
-            GameObject gameObject2 = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o)
+            GameObject opposingLeader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o)
                 => o.team != team ));
-            if (gameObject2 == null)
+            if (opposingLeader == null)
             {
                 return true;
             }
-            if (gameObject == null)
+            if (leader == null)
             {
                 return false;
             }
-            return gameObject.ScoreComponent.GetScore() > gameObject2.ScoreComponent.GetScore();
+            return leader.ScoreComponent.GetScore() > opposingLeader.ScoreComponent.GetScore();
         }
 
         public LanePlayer CreateBot(Lanes.MetaContentParser metaContent, int bot_id, PlayerTeam team)
@@ -182,19 +181,19 @@ namespace Common
         /// </summary>
         public static int Streak(PlayerProfileData profile)
         {
-            int num = 0;
+            int streak = 0;
             for (int i = profile.pub.last_wins.Count - 1; i >= 0; i--)
             {
                 if (profile.pub.last_wins[i])
                 {
-                    num++;
+                    streak++;
                 }
                 else
                 {
                     break;
                 }
             }
-            return num;
+            return streak;
         }
 
         private void UpdateLastWins(PlayerProfileData profile, bool victory)
