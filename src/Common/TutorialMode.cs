@@ -113,18 +113,18 @@ namespace Common
         }
         public bool Finished(Simulation simulation)
         {
-            IEnumerable<GameObject> objectsByType = simulation.GetObjectsByType(GameObjectType.Invoker);
-            if (!objectsByType.Where((GameObject o) => o.team == PlayerTeam.Red).Any<GameObject>())
+            IEnumerable<GameObject> leaders = simulation.GetObjectsByType(GameObjectType.Invoker);
+            if (!leaders.Where((GameObject o) => o.team == PlayerTeam.Red).Any<GameObject>())
             {
                 return true;
             }
-            if (!objectsByType.Where((GameObject o) => o.team == PlayerTeam.Blue).Any<GameObject>())
+            if (!leaders.Where((GameObject o) => o.team == PlayerTeam.Blue).Any<GameObject>())
             {
                 return true;
             }
-            foreach (GameObject gameObject in objectsByType)
+            foreach (GameObject leader in leaders)
             {
-                if (gameObject.health <= 0f)
+                if (leader.health <= 0f)
                 {
                     return true;
                 }
@@ -149,17 +149,17 @@ namespace Common
 
         private bool HasWin(Simulation simulation, PlayerTeam team)
         {
-            GameObject gameObject = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team == team).FirstOrDefault<GameObject>();
-            GameObject gameObject2 = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team != team).FirstOrDefault<GameObject>();
-            if (gameObject2 == null)
+            GameObject leader = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team == team).FirstOrDefault<GameObject>();
+            GameObject opposingLeader = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team != team).FirstOrDefault<GameObject>();
+            if (opposingLeader == null)
             {
                 return true;
             }
-            if (gameObject == null)
+            if (leader == null)
             {
                 return false;
             }
-            return gameObject.ScoreComponent.GetScore() > gameObject2.ScoreComponent.GetScore();
+            return leader.ScoreComponent.GetScore() > opposingLeader.ScoreComponent.GetScore();
         }
 
         public LanePlayer CreateReplacementBot(Lanes.MetaContentParser metaContent, LanePlayer player)
@@ -215,11 +215,11 @@ namespace Common
                     PlayerConfig playerConfig = RankedMode.CreatePlayerConfig(player, army, random, content, metacontent, battleConfig, startInfo.levelData);
                     // The modifier key combines the tutorial number with BOT or PLAYER, for
                     // example TUTORIAL1_MODIFIERS_BOT.
-                    List<StatModifier> list = StatsComponent.ParseModifiers(Parameter.Split(metacontent.Globals.GetString(string.Format("TUTORIAL{0}_MODIFIERS_{1}", this.TutorialNumber, bot ? "BOT" : "PLAYER"))), false);
+                    List<StatModifier> modifiers = StatsComponent.ParseModifiers(Parameter.Split(metacontent.Globals.GetString(string.Format("TUTORIAL{0}_MODIFIERS_{1}", this.TutorialNumber, bot ? "BOT" : "PLAYER"))), false);
                     // Union removes duplicate references, so a description shared by two slots is
                     // modified once.
                     foreach (UnitDescription d in playerConfig.units.Union(new[] { playerConfig.tower, playerConfig.minion, playerConfig.leader }))
-                        StatsComponent.Mofidy(list, ref d.stats, d.stats, null);
+                        StatsComponent.Mofidy(modifiers, ref d.stats, d.stats, null);
                     this.OverWriteTierTimes(playerConfig);
                     startInfo.playersConfig.Add(playerConfig);
                 }
