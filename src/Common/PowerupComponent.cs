@@ -98,7 +98,7 @@ namespace Common
 				var power = GetPowerup (currentPowerup, depth);
 				// A deploy that ended when its ridden projectile died starts recovery from this
 				// frame. Example: recover 0.2 gives 5 frames.
-				nextStateFrame = simulation.GetFrame () + (int)(power.recover / 0.04f);
+				nextStateFrame = simulation.GetFrame () + (int)(power.recover / Simulation.FRAME_TIME);
 				state = State.Recovering;
 			}
 		}
@@ -140,7 +140,7 @@ namespace Common
 					// The deploy handler returns the next state, so Deploying waits for an outside
 					// event such as OnProjectileRiddenDeath. The recover frame is set either way.
 					state = InternalDeploy (power);
-					nextStateFrame = simulation.GetFrame () + (int)(power.recover / 0.04f);
+					nextStateFrame = simulation.GetFrame () + (int)(power.recover / Simulation.FRAME_TIME);
 				}
 				break;
 			case State.Recovering:
@@ -153,7 +153,7 @@ namespace Common
 					var power = currentPowerup == PowerType.Active ? GetPowerup (currentPowerup, depth + 1) : null;
 					if (power != null) {
 						depth++;
-						nextStateFrame = simulation.GetFrame () + (int)(power.charge / 0.04f);
+						nextStateFrame = simulation.GetFrame () + (int)(power.charge / Simulation.FRAME_TIME);
 						var affected = InternalCharge (power);
 						DispatchChargeEvent (power, affected, PowerType.Active, depth);
 					} else {
@@ -189,7 +189,7 @@ namespace Common
 				
 				currentPowerup = powerupType;
 				var affected = InternalCharge (GetPowerup (currentPowerup, depth));
-				nextStateFrame = simulation.GetFrame () + (int)(automatic.charge / 0.04f);
+				nextStateFrame = simulation.GetFrame () + (int)(automatic.charge / Simulation.FRAME_TIME);
 				DispatchChargeEvent (automatic, affected, powerupType);
 			}
 
@@ -211,10 +211,10 @@ namespace Common
 				} else {
 					currentPowerup = powerupType;
 					var affected = InternalCharge (GetPowerup (currentPowerup, depth));
-					nextStateFrame = simulation.GetFrame () + (int)(active.charge / 0.04f);
+					nextStateFrame = simulation.GetFrame () + (int)(active.charge / Simulation.FRAME_TIME);
 					// Cooldown runs from the start of the charge. Example: a cooldown of 2 seconds
 					// is 50 frames.
-					nextCooldownFrame = simulation.GetFrame () + (int)(active.cooldown / 0.04f);
+					nextCooldownFrame = simulation.GetFrame () + (int)(active.cooldown / Simulation.FRAME_TIME);
 					DispatchChargeEvent (active, affected, powerupType);
 					Logger.Log (string.Format ("[#{0}] {5}({6}).{7} ({1}) - {8} {2}/{3} -> {4}", simulation.GetFrame (), active.action,
 						active.cost, testMana, invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0, 
@@ -295,7 +295,7 @@ namespace Common
 
 		public float GetCooldown ()
 		{
-			float cooldown = (nextCooldownFrame - simulation.GetFrame ()) * 0.04f;
+			float cooldown = (nextCooldownFrame - simulation.GetFrame ()) * Simulation.FRAME_TIME;
 			cooldown = Math.Max (0, cooldown);
 			return cooldown;
 		}

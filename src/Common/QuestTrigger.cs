@@ -81,7 +81,7 @@ namespace Common
                 context.contextValues.Add("score", (float)GetInvoker(profile, simulation).ScoreComponent.GetScore());
                 // Frames are converted to seconds at 0.04 s per frame, counting from frame 1;
                 // frame 251 gives 10 seconds.
-                context.contextValues.Add("time", ((float)simulation.GetFrame() - 1f) * 0.04f);
+                context.contextValues.Add("time", (simulation.GetFrame() - 1f) * Simulation.FRAME_TIME);
 
                 Quests.OnTrigger(simulation.GameMode, profile, metaContent, context);
                 Achievements.OnTrigger(simulation.GameMode, profile, metaContent, context);

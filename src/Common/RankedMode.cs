@@ -25,7 +25,7 @@ namespace Common
         public void Start(Simulation simulation, GameStartInfo info, ref GameObjectIdCounter objectIdCounter)
         {
             // The limit is in frames, assuming a 0.04 s step, so 180 seconds gives 4500 frames.
-            maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / 0.04f;
+            maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / Simulation.FRAME_TIME;
 
             foreach (PlayerConfig playerConfig in info.playersConfig)
             {

@@ -184,7 +184,7 @@ namespace Common
                     context3.with = Model.TriggerContext.UnitsFromProfile(profile, this.metacontent, Model.TriggerContext.Team.Player);
                     // A missing invoker or score component gives a score of 0.
                     context3.contextValues.Add("score",      (float)((invoker == null || invoker.ScoreComponent == null) ? 0 : invoker.ScoreComponent.GetScore()));
-                    context3.contextValues.Add("time", (((float)this.simulation.GetFrame() - 1f) * 0.04f));
+                    context3.contextValues.Add("time", ((this.simulation.GetFrame() - 1f) * Simulation.FRAME_TIME));
                     context3.contextValues.Add("casualties", (float)casualties);
                     context3.contextValues.Add("kills", (float)score);
                     context3.contextValues.Add("powerups", (float)powerUps.Count());

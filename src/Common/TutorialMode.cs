@@ -131,7 +131,7 @@ namespace Common
             }
             // Only Tutorial2 has a time limit. The other tutorials end only when a leader falls or
             // a team has none.
-            return this.mode == EGameMode.Tutorial2 && simulation.GetFrame() > simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / 0.04f;
+            return this.mode == EGameMode.Tutorial2 && simulation.GetFrame() > simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / Simulation.FRAME_TIME;
         }
 
         public PlayerTeam GetWinner(Simulation simulation)
