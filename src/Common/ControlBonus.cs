@@ -60,25 +60,25 @@ namespace Common
 
                 // This query is lazy, so it is evaluated again when the custodian is picked below.
                 var units = simulation.GetObjects().Where(o => CanControl(o));
-                int num = 0;
+                int holders = 0;
                 var team = PlayerTeam.None;
                 foreach (var unit in units)
                 {
-                    // A unit from a second team sets num to -1: a contested point neither gains
+                    // A unit from a second team sets holders to -1: a contested point neither gains
                     // control nor loses its custodian.
                     if (team == PlayerTeam.None || unit.team == team)
                     {
                         team = unit.team;
-                        ++num;
+                        ++holders;
                     }
                     else
                     {
-                        num = -1;
+                        holders = -1;
                         break;
                     }
                 }
 
-                if (num > 0)
+                if (holders > 0)
                 {
                     // Red counts up and blue down, so the sign shows who leads; with controlTime
                     // 5, red alone for 3s then blue alone for 4s gives -1.
@@ -103,7 +103,7 @@ namespace Common
                         Activate(custodian, null);
                     }
                 }
-                else if (num == 0)
+                else if (holders == 0)
                     custodian = null;
             }
             else

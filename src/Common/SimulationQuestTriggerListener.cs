@@ -179,17 +179,17 @@ namespace Common
                         where e.type == "UnitDestroyed" && e.target.owner == profile.pub.id && e.target.type == GameObjectType.Unit
                         select e).
                         Count();
-                    Model.TriggerContext context3 = new Model.TriggerContext();
-                    context3.trigger = "battle_end";
-                    context3.with = Model.TriggerContext.UnitsFromProfile(profile, this.metacontent, Model.TriggerContext.Team.Player);
+                    Model.TriggerContext endContext = new Model.TriggerContext();
+                    endContext.trigger = "battle_end";
+                    endContext.with = Model.TriggerContext.UnitsFromProfile(profile, this.metacontent, Model.TriggerContext.Team.Player);
                     // A missing invoker or score component gives a score of 0.
-                    context3.contextValues.Add("score",      (float)((invoker == null || invoker.ScoreComponent == null) ? 0 : invoker.ScoreComponent.GetScore()));
-                    context3.contextValues.Add("time", ((this.simulation.GetFrame() - 1f) * Simulation.FRAME_TIME));
-                    context3.contextValues.Add("casualties", (float)casualties);
-                    context3.contextValues.Add("kills", (float)score);
-                    context3.contextValues.Add("powerups", (float)powerUps.Count());
+                    endContext.contextValues.Add("score",      (float)((invoker == null || invoker.ScoreComponent == null) ? 0 : invoker.ScoreComponent.GetScore()));
+                    endContext.contextValues.Add("time", ((this.simulation.GetFrame() - 1f) * Simulation.FRAME_TIME));
+                    endContext.contextValues.Add("casualties", (float)casualties);
+                    endContext.contextValues.Add("kills", (float)score);
+                    endContext.contextValues.Add("powerups", (float)powerUps.Count());
                     // Win means this profile's invoker is on the winning team.
-                    context3.contextValues.Add("win", (float)(invoker != null && invoker.team == simulation.GetWinner() ? 1 : 0));
+                    endContext.contextValues.Add("win", (float)(invoker != null && invoker.team == simulation.GetWinner() ? 1 : 0));
 
                     var heroes =
                         from u in profile.units
@@ -198,11 +198,11 @@ namespace Common
 
                     foreach (var h in heroes)
                     {
-                        context3.AddUnit(h, Model.TriggerContext.Team.Player, this.metacontent);
+                        endContext.AddUnit(h, Model.TriggerContext.Team.Player, this.metacontent);
                     }
-                    context3.value = 1;
-                    Model.Quests.OnTrigger(this.simulation.GameMode, profile, this.metacontent, context3);
-                    Model.Achievements.OnTrigger(this.simulation.GameMode, profile, this.metacontent, context3);
+                    endContext.value = 1;
+                    Model.Quests.OnTrigger(this.simulation.GameMode, profile, this.metacontent, endContext);
+                    Model.Achievements.OnTrigger(this.simulation.GameMode, profile, this.metacontent, endContext);
                 }
             }
             catch (System.Exception ex)
