@@ -222,7 +222,7 @@ namespace Common
             command = null;
 
             int lanes = 2;
-            int wantToDoSomething = 30; // Percentage chance to skip acting
+            int skipChance = 30; // Percentage chance to skip acting
             int maxUnits = 50;
                 
 
@@ -232,7 +232,7 @@ namespace Common
                 return;
             }
             // About 30% of decisions are skipped outright.
-            if(random.Next(100) < wantToDoSomething)
+            if(random.Next(100) < skipChance)
             {
                 return;
             }
@@ -243,14 +243,14 @@ namespace Common
                 return;
             }
             var theirs = simulation.GetObjectsOfDifferentTeam(GetTeam());
-            var theirBáses = simulation.GetObjects().Where(o => o.team == PlayerTeam.None && o.BonusComponent != null);
+            var neutralBonuses = simulation.GetObjects().Where(o => o.team == PlayerTeam.None && o.BonusComponent != null);
 
             int[] laneImportances = new int[lanes];
             for (int i = 0; i < lanes; i++)
             {
                 var theirsInLane = theirs.Where(o => o.lane == i);
                 var ourInLane = ourUnits.Where(o => o.lane == i);
-                var theirTurretsInLane = theirBáses.Where(o => o.lane == i);
+                var bonusesInLane = neutralBonuses.Where(o => o.lane == i);
 
                 int ourLaneDps = ourInLane.Select(o => o.Stats.dps).Sum();
                 int theirLaneDps = theirsInLane.Select(o => o.Stats.dps).Sum();
@@ -262,7 +262,7 @@ namespace Common
                 // each, each extra enemy unit ten, each neutral bonus object twenty. E.g. enemy
                 // ahead by 40 dps, 100 hp and 1 unit with one bonus object scores 40 + 100 + 10 +
                 // 20 = 170.
-                laneImportances[i] = (theirLaneDps-ourLaneDps)*1 + (int)(theirLaneHp - ourLaneHp)*1 + (((theirsInLane.Count() - ourInLane.Count()) + (theirTurretsInLane.Count())*2)*10);
+                laneImportances[i] = (theirLaneDps-ourLaneDps)*1 + (int)(theirLaneHp - ourLaneHp)*1 + (((theirsInLane.Count() - ourInLane.Count()) + (bonusesInLane.Count())*2)*10);
             }
 
             command = new Messages.PlayerCommand();
@@ -274,8 +274,8 @@ namespace Common
             else
             {
                 // Ties go to the lower lane index, since IndexOf returns the first match.
-                int index = laneImportances.Max();
-                command.laneId = laneImportances.ToList().IndexOf(index);
+                int maxImportance = laneImportances.Max();
+                command.laneId = laneImportances.ToList().IndexOf(maxImportance);
             }
             command.buttonId = GameButton.SpawnUnit;
 

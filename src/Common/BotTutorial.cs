@@ -17,8 +17,8 @@ namespace Common
         public static PlayerProfileData TutorialBotProfile(string avatar = "Vee", string name = "Vee")
         {
             var ret = CreateProfile(new System.Random().Next());
-            ret.pub.username = (name);
-            ret.pub.avatar = (avatar);
+            ret.pub.username = name;
+            ret.pub.avatar = avatar;
             return ret;
         }
 
