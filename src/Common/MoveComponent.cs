@@ -78,10 +78,10 @@ namespace Common
 			CheckTurnAround (stats);
 
 			if (state == State.Riding) {
-				var prj = gameObject.ProjectileComponent;
+				var projectileComponent = gameObject.ProjectileComponent;
 				// Riding ends as soon as the projectile or its rider link is gone. While riding,
 				// the unit's own movement is skipped.
-				if (prj == null || prj.Riding == null)
+				if (projectileComponent == null || projectileComponent.Riding == null)
 					state = State.Idle;
 				
 				return;
@@ -121,10 +121,10 @@ namespace Common
 						// Retreat ignores the sign of speed: Red moves toward negative x and Blue
 						// toward positive x. A step that would leave the lane's half-length bounds
 						// is dropped.
-						float prevPosx = gameObject.posx - Math.Abs (stats.speed) * deltaTime * (gameObject.team != PlayerTeam.Red ? -1 : 1);
+						float nextPosx = gameObject.posx - Math.Abs (stats.speed) * deltaTime * (gameObject.team != PlayerTeam.Red ? -1 : 1);
 						float distance = simulation.globals.laneLength / 2;
-						if (prevPosx >= -distance && prevPosx <= distance)
-							gameObject.posx = prevPosx;
+						if (nextPosx >= -distance && nextPosx <= distance)
+							gameObject.posx = nextPosx;
 						return;
 					}
 				}
@@ -137,11 +137,11 @@ namespace Common
 
 					// The state before the reset to Idle is kept, so the Walking check below fires
 					// OnViewWalk only when the unit was not already walking.
-					float prevPosx = gameObject.posx + stats.speed * deltaTime;
-					canMove = !GameUtils.MoveCollides (simulation, prevPosx, gameObject, colFactor);
+					float nextPosx = gameObject.posx + stats.speed * deltaTime;
+					canMove = !GameUtils.MoveCollides (simulation, nextPosx, gameObject, colFactor);
 
 					if (canMove) {
-						gameObject.posx = prevPosx;
+						gameObject.posx = nextPosx;
 
 						state = State.Walking;
 
@@ -166,7 +166,7 @@ namespace Common
 				Logger.Log (string.Format ("[#{0}] Minion {1}({2}) went behind of enemy invoker and turned back.", 
 					simulation.GetFrame(), stats.name, gameObject.gameObjectId), Logger.Level.Medium);
 				var mod = new StatModifier ();
-				mod.factor =- 2;
+				mod.factor = -2;
 				mod.field = "INTERNAL_MVT_SPEED";
 				gameObject.AddModifiers (new[] { mod }, "Internal-TurnAround", true);
 			} else if ((gameObject.team == PlayerTeam.Red && stats.speed < 0 && gameObject.posx < distance) || (gameObject.team == PlayerTeam.Blue && stats.speed > 0 && gameObject.posx > -distance)) {
@@ -225,10 +225,10 @@ namespace Common
 		{	
 			// Moves by the shove speed scaled by SpeedFactor against the walking direction. Steps
 			// that would go out of bounds are skipped, but the shove timer still runs down.
-			float prevPosx = gameObject.posx - shoveState.speed * deltaTime * GameUtils.SpeedFactor (gameObject);
+			float nextPosx = gameObject.posx - shoveState.speed * deltaTime * GameUtils.SpeedFactor (gameObject);
 
-			if (!GameUtils.OutOfBounds (simulation.globals, prevPosx, gameObject.Stats, colFactor)) {
-				gameObject.posx = prevPosx;
+			if (!GameUtils.OutOfBounds (simulation.globals, nextPosx, gameObject.Stats, colFactor)) {
+				gameObject.posx = nextPosx;
 			}
 
 			shoveState.time -= deltaTime;
