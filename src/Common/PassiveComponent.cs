@@ -58,9 +58,9 @@ namespace Common
 				if (invokers.Any ()) {
 					// Only the first invoker of the attacker's team is used, whatever its owner.
 					invoker = invokers.ElementAt (0);
-					PassiveComponent invokerpPassive = invoker.PassiveComponent;
-					if (invokerpPassive != null) {
-						invokerpPassive.OnAttack (context);
+					PassiveComponent invokerPassive = invoker.PassiveComponent;
+					if (invokerPassive != null) {
+						invokerPassive.OnAttack (context);
 					}
 				}
 
