@@ -201,11 +201,11 @@ namespace Common
 					return;
 				// Mana is read before the drain so the log can show both the value before and
 				// after.
-				var testMana = invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0;
+				var manaBefore = invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0;
 				// If powerup is more expensive than the current mana, mana will be used and if not possible the powerup won't activate.
 				if (invokerMana != null && !(!isSuperPowered ? invokerMana.DrainMana (active.cost) : invokerMana.DrainSuperCharge (active.cost))) {
 					Logger.Log (string.Format ("[#{0}] {5}({6}).{7} ({1}) Failed - {8} {2}/{3}", simulation.GetFrame (), 
-						active.action, active.cost, testMana, invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0, 
+						active.action, active.cost, manaBefore, invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0, 
 						gameObject.Stats.name, gameObject.gameObjectId, active.type, !isSuperPowered ? "mana" : "super charge"), Logger.Level.Medium);
 					return;
 				} else {
@@ -217,7 +217,7 @@ namespace Common
 					nextCooldownFrame = simulation.GetFrame () + (int)(active.cooldown / Simulation.FRAME_TIME);
 					DispatchChargeEvent (active, affected, powerupType);
 					Logger.Log (string.Format ("[#{0}] {5}({6}).{7} ({1}) - {8} {2}/{3} -> {4}", simulation.GetFrame (), active.action,
-						active.cost, testMana, invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0, 
+						active.cost, manaBefore, invokerMana != null ? (!isSuperPowered ? invokerMana.Mana : invokerMana.SuperCharge) : 0, 
 						gameObject.Stats.name, gameObject.gameObjectId, active.type, !isSuperPowered ? "mana" : "super charge"), Logger.Level.Medium);
 				}
 			}
@@ -348,36 +348,36 @@ namespace Common
 		{
 			var targets = GetDeployTargets ();
 
-			var oldState = state;
+			var nextState = state;
 
 			switch (powerup.action) {
 			case ActionType.GenericPowerup:
-				oldState = GenericPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
+				nextState = GenericPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
 				break;
 			case ActionType.Projectile:
-				oldState = ProjectilePowerup.Deploy (simulation, gameObject, powerup, targets, depth);
+				nextState = ProjectilePowerup.Deploy (simulation, gameObject, powerup, targets, depth);
 				break;
 			case ActionType.ModifyStats:
-				oldState = ModifyStatsPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
+				nextState = ModifyStatsPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
 				break;
 			case ActionType.Teleport:
-				oldState = TeleportPowerup.Deploy (simulation, gameObject, powerup, targets, playerId, depth);
+				nextState = TeleportPowerup.Deploy (simulation, gameObject, powerup, targets, playerId, depth);
 				break;
 			case ActionType.Spawn:
-				oldState = SpawnPowerup.Deploy (simulation, gameObject, powerup, playerId, depth);
+				nextState = SpawnPowerup.Deploy (simulation, gameObject, powerup, playerId, depth);
 				break;
 			case ActionType.PlaceTrap:
-				oldState = PlaceTrapPowerup.Deploy (simulation, gameObject, powerup, depth);
+				nextState = PlaceTrapPowerup.Deploy (simulation, gameObject, powerup, depth);
 				break;
 			default:
 				Logger.LogWarning ("Powerup" + powerup.action + " deploy not implemented - deploying a GenericPowerup");
-				oldState = GenericPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
+				nextState = GenericPowerup.Deploy (simulation, gameObject, powerup, targets, depth);
 				break;
 			}
 
 			// Clears the field, not the local of the same name.
 			this.targets.Clear ();
-			return oldState;
+			return nextState;
 		}
 
 		#region StateMachine
