@@ -368,12 +368,12 @@ namespace Common
             // The victims are listed once, so a hit that kills a unit does not shift the others.
             for (int i = 0; i < victims.Count(); i++)
             {
-                float factor = i == 0 ? damage * (stats.areaAttack.first / 100f) : damage * (stats.areaAttack.others / 100f);
-                float factorMagic = i == 0 ? damageMagic * (stats.areaAttack.first / 100f) : damageMagic * (stats.areaAttack.others / 100f);
+                float hitDamage = i == 0 ? damage * (stats.areaAttack.first / 100f) : damage * (stats.areaAttack.others / 100f);
+                float hitMagicDamage = i == 0 ? damageMagic * (stats.areaAttack.first / 100f) : damageMagic * (stats.areaAttack.others / 100f);
 
                 var hitParams = stats.hitParams.Copy();
-                hitParams.damage = factor;
-                hitParams.magic_damage = factorMagic;
+                hitParams.damage = hitDamage;
+                hitParams.magic_damage = hitMagicDamage;
                 var attackContext = new AttackContext(gameObject, victims.ElementAt(i), simulation, hitParams);
     
                 GameUtils.AttackUnit(attackContext, true);

@@ -58,11 +58,11 @@ namespace Common
                 // its target is no longer where the attack expected.
                 for(int i=0;i< simulation.Count();i++)
                 {
-                    GameObject obj = simulation.GetObjectAt(i);
-                    AttackComponent attackComponent = obj.AttackComponent;
+                    GameObject other = simulation.GetObjectAt(i);
+                    AttackComponent attackComponent = other.AttackComponent;
                     if (attackComponent != null && attackComponent.Enemy == g)
                     {
-                        obj.DispatchEvent("OnViewAttackIdle");
+                        other.DispatchEvent("OnViewAttackIdle");
                     }
                 }
 
