@@ -557,7 +557,7 @@ namespace Common {
 			UnitLevel unitLevel = levels.SingleOrDefault(o => (o.name == description.name && o.level == description.level));
 			if (unitLevel != null) {
 				List<StatModifier> modifier = StatsComponent.ParseModifiers(Parameter.Split(unitLevel.modifier), true);
-				StatsComponent.Mofidy(modifier, ref description.stats, description.stats);
+				StatsComponent.Modify(modifier, ref description.stats, description.stats);
 			}
 			// upgrades for powerups
 			List<PowerLevel> powerups = new List<PowerLevel>();
@@ -586,7 +586,7 @@ namespace Common {
 						UnitLevel unitUpgrade = levels.SingleOrDefault(o => (o.name == powerup.unitParameter.name && o.level == level));
 						if(unitUpgrade != null) {
 							List<StatModifier> modifier = StatsComponent.ParseModifiers(Parameter.Split(unitUpgrade.modifier), true);
-							StatsComponent.Mofidy(modifier, ref powerup.unitParameter.stats, powerup.unitParameter.stats);
+							StatsComponent.Modify(modifier, ref powerup.unitParameter.stats, powerup.unitParameter.stats);
 						}
 					}
 					powerup = powerup.chainPower;

@@ -137,7 +137,7 @@ namespace Common
         {
             float attackSpeed = stats.attack_speed;
             UnitStats result = stats;
-            Mofidy(modifiers, ref result, original, gameObject);
+            Modify(modifiers, ref result, original, gameObject);
             SetStats(result);
             if (notify && attackSpeed != result.attack_speed && gameObject.AttackComponent != null)
             {
@@ -188,7 +188,7 @@ namespace Common
         /// * (1 + factors), or the override's sum. Speed sums follow the walking direction, and the
         /// internal movement factors multiply the result (-2 turns a unit around).
         /// </summary>
-        public static void Mofidy(List<StatModifier> modifiers, ref UnitStats stats, UnitStats original, GameObject gameObject = null)
+        public static void Modify(List<StatModifier> modifiers, ref UnitStats stats, UnitStats original, GameObject gameObject = null)
         {
             UnitStats result = original.Copy();
             foreach (IGrouping<string, StatModifier> group in modifiers.Where(m => getters.ContainsKey(m.field)).GroupBy(m => m.field))

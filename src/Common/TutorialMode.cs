@@ -219,7 +219,7 @@ namespace Common
                     // Union removes duplicate references, so a description shared by two slots is
                     // modified once.
                     foreach (UnitDescription d in playerConfig.units.Union(new[] { playerConfig.tower, playerConfig.minion, playerConfig.leader }))
-                        StatsComponent.Mofidy(modifiers, ref d.stats, d.stats, null);
+                        StatsComponent.Modify(modifiers, ref d.stats, d.stats, null);
                     this.OverWriteTierTimes(playerConfig);
                     startInfo.playersConfig.Add(playerConfig);
                 }
