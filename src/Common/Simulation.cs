@@ -314,18 +314,18 @@ namespace Common
                 return new List<GameObject>();
             }
             int firstId = idCounter.next;
-            List<GameObject> list = CreateSpawned(description, factory, lane, posx, firstId);
+            List<GameObject> created = CreateSpawned(description, factory, lane, posx, firstId);
             if (stepping)
             {
-                spawned.AddRange(list);
+                spawned.AddRange(created);
             }
             else
             {
-                list.ForEach(Add);
+                created.ForEach(Add);
             }
             Command(new PlayerCommand { playerId = playerId, buttonId = spawner, key = reason, laneId = lane, posx = posx, objectId = firstId,
                 unit = description.name, frame = stepping ? frame + 1 : frame });
-            return list;
+            return created;
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace Common
             GameObject invoker = GetObjectsByType(GameObjectType.Invoker).FirstOrDefault(o => o.factory == factory && o.TierComponent != null);
             List<StatModifier> tierModifiers = invoker != null ? StatsComponent.ParseModifiers(Parameter.Split(invoker.TierComponent.Tier.spawnModifier), true)
                 : new List<StatModifier>();
-            List<GameObject> list = new List<GameObject>();
+            List<GameObject> created = new List<GameObject>();
             for (int i = 0; i < count; i++)
             {
                 GameObject o = factory.Create(description, lane, posx);
@@ -348,10 +348,10 @@ namespace Common
                 {
                     o.AddModifiers(tierModifiers, "Tier", true);
                 }
-                list.Add(o);
+                created.Add(o);
             }
             idCounter.next = Math.Max(idCounter.next, firstId + count);
-            return list;
+            return created;
         }
 
         public void AddFractionedAttack(AttackContext context, float delay)
