@@ -494,11 +494,11 @@ namespace Common {
 		}
 
 		void ParsePassives(Dictionary<string, object> dict) {
-			List<object> pp = (List<object>)dict["Passives"];
+			List<object> passiveRows = (List<object>)dict["Passives"];
 
 			// Passive columns are positional: id, trigger, attacker tags, enemy tags, effect,
 			// parameters.
-			foreach (List<object> p in pp) {
+			foreach (List<object> p in passiveRows) {
 				PassivePower passive = new PassivePower();
 				passive.id = p[0].ToString ();
 				passive.trigger = p[1].ToString ();

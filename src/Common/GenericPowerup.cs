@@ -70,9 +70,9 @@ namespace Common
                 config.shoveTarget = gameObject.posx + GameUtils.SpeedFactor(gameObject) * config.hitParams.shove_amount;
             }
 
-            List<GameObject> list = targets.ToList();
+            List<GameObject> targetList = targets.ToList();
             ProjectileComponent projectiles = gameObject.ProjectileComponent;
-            if (list.Count == 0)
+            if (targetList.Count == 0)
             {
                 if (!config.parameters.shootGround)
                 {
@@ -82,13 +82,13 @@ namespace Common
             }
             else if (config.parameters.chain)
             {
-                projectiles.Attack(list[0], powerup.type, config, depth, list.Skip(1).Select(o => o.gameObjectId).ToList());
+                projectiles.Attack(targetList[0], powerup.type, config, depth, targetList.Skip(1).Select(o => o.gameObjectId).ToList());
             }
             else
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < targetList.Count; i++)
                 {
-                    projectiles.Attack(list[i], powerup.type, config, depth, i == list.Count - 1);
+                    projectiles.Attack(targetList[i], powerup.type, config, depth, i == targetList.Count - 1);
                 }
             }
             return config.parameters.ride ? PowerupComponent.State.Deploying : PowerupComponent.State.Recovering;
