@@ -373,19 +373,19 @@ namespace Common
             {
                 foreach (float time in info.levelData.bonusSpawnTimes)
                 {
-                    SpawnBonusTask item = new SpawnBonusTask
+                    SpawnBonusTask bonusTask = new SpawnBonusTask
                     {
                         description = bonusUnits.ElementAt(rnd.Next() % count).Copy(),
                         originalTime = time
                     };
-                    item.description.stats.charge *= anticipationFactor;
-                    item.description.stats.hp = (int)(item.description.stats.hp * hpFactor);
+                    bonusTask.description.stats.charge *= anticipationFactor;
+                    bonusTask.description.stats.hp = (int)(bonusTask.description.stats.hp * hpFactor);
                     // The bonus task starts counting down early by its charge time, after the
                     // anticipation factor is applied. A time of 60 with charge 5 starts at 55.
-                    item.timeLeft = time - item.description.stats.charge;
-                    item.normalDist = !uniformFist;
-                    item.deviation = deviation;
-                    info.spawnBonusTasks.Add(item);
+                    bonusTask.timeLeft = time - bonusTask.description.stats.charge;
+                    bonusTask.normalDist = !uniformFist;
+                    bonusTask.deviation = deviation;
+                    info.spawnBonusTasks.Add(bonusTask);
                 }
             }
         }
