@@ -200,8 +200,7 @@ namespace Common {
 			}
 			if (unit[(int)UnitAttribute.Passive].ToString().Trim().Length > 0) {
 				PassivePower templatePassive = passives[unit[(int)UnitAttribute.Passive].ToString()];
-				PassivePower descrPassive = templatePassive.Copy();
-				description.passive = descrPassive;
+				description.passive = templatePassive.Copy();
 			}
 
 			// Automatic powers must have a trigger; otherwise the whole unit is rejected.
