@@ -200,8 +200,7 @@ namespace Common {
 			}
 			if (unit[(int)UnitAttribute.Passive].ToString().Trim().Length > 0) {
 				PassivePower templatePassive = passives[unit[(int)UnitAttribute.Passive].ToString()];
-				PassivePower descrPassive = templatePassive.Copy();
-				description.passive = descrPassive;
+				description.passive = templatePassive.Copy();
 			}
 
 			// Automatic powers must have a trigger; otherwise the whole unit is rejected.
@@ -494,11 +493,11 @@ namespace Common {
 		}
 
 		void ParsePassives(Dictionary<string, object> dict) {
-			List<object> pp = (List<object>)dict["Passives"];
+			List<object> passiveRows = (List<object>)dict["Passives"];
 
 			// Passive columns are positional: id, trigger, attacker tags, enemy tags, effect,
 			// parameters.
-			foreach (List<object> p in pp) {
+			foreach (List<object> p in passiveRows) {
 				PassivePower passive = new PassivePower();
 				passive.id = p[0].ToString ();
 				passive.trigger = p[1].ToString ();
@@ -557,7 +556,7 @@ namespace Common {
 			UnitLevel unitLevel = levels.SingleOrDefault(o => (o.name == description.name && o.level == description.level));
 			if (unitLevel != null) {
 				List<StatModifier> modifier = StatsComponent.ParseModifiers(Parameter.Split(unitLevel.modifier), true);
-				StatsComponent.Mofidy(modifier, ref description.stats, description.stats);
+				StatsComponent.Modify(modifier, ref description.stats, description.stats);
 			}
 			// upgrades for powerups
 			List<PowerLevel> powerups = new List<PowerLevel>();
@@ -586,7 +585,7 @@ namespace Common {
 						UnitLevel unitUpgrade = levels.SingleOrDefault(o => (o.name == powerup.unitParameter.name && o.level == level));
 						if(unitUpgrade != null) {
 							List<StatModifier> modifier = StatsComponent.ParseModifiers(Parameter.Split(unitUpgrade.modifier), true);
-							StatsComponent.Mofidy(modifier, ref powerup.unitParameter.stats, powerup.unitParameter.stats);
+							StatsComponent.Modify(modifier, ref powerup.unitParameter.stats, powerup.unitParameter.stats);
 						}
 					}
 					powerup = powerup.chainPower;

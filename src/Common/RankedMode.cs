@@ -25,7 +25,7 @@ namespace Common
         public void Start(Simulation simulation, GameStartInfo info, ref GameObjectIdCounter objectIdCounter)
         {
             // The limit is in frames, assuming a 0.04 s step, so 180 seconds gives 4500 frames.
-            maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / 0.04f;
+            maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / Simulation.FRAME_TIME;
 
             foreach (PlayerConfig playerConfig in info.playersConfig)
             {
@@ -69,8 +69,7 @@ namespace Common
             {
                 if (tower.team == (int) playerConfig.connection.team)
                 {
-                    float tmppos = tower.posx;
-                    GameObject gTower = factory.Create(playerConfig.tower, tower.lane, tmppos);
+                    GameObject gTower = factory.Create(playerConfig.tower, tower.lane, tower.posx);
                     simulation.Add(gTower);
 
                 }
@@ -88,25 +87,25 @@ namespace Common
         /// </summary>
         public static bool StaticFinished(Simulation simulation, float maxFrames)
         {
-            int num = 0;
-            int num2 = 0;
-            foreach (GameObject current in simulation.GetObjectsByType(GameObjectType.Invoker))
+            int redLeaders = 0;
+            int blueLeaders = 0;
+            foreach (GameObject leader in simulation.GetObjectsByType(GameObjectType.Invoker))
             {
-                if (current.health <= 0f)
+                if (leader.health <= 0f)
                 {
                     return true;
                 }
-                if (current.team == PlayerTeam.Red)
+                if (leader.team == PlayerTeam.Red)
                 {
-                    num++;
+                    redLeaders++;
                 }
-                else if (current.team == PlayerTeam.Blue)
+                else if (leader.team == PlayerTeam.Blue)
                 {
-                    num2++;
+                    blueLeaders++;
                 }
             }
             // The frame test is strictly greater, so the last allowed frame still runs.
-            return num == 0 || num2 == 0 || (float)simulation.GetFrame() > maxFrames;
+            return redLeaders == 0 || blueLeaders == 0 || simulation.GetFrame() > maxFrames;
         }
 
         public PlayerTeam GetWinner(Simulation simulation)
@@ -128,19 +127,19 @@ namespace Common
         /// </summary>
         public static bool HasWin(Simulation simulation, PlayerTeam team)
         {
-            GameObject gameObject = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o) 
+            GameObject leader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o) 
                 => o.team == team ));
-            GameObject gameObject2 = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o)
+            GameObject opposingLeader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o)
                 => o.team != team ));
-            if (gameObject2 == null)
+            if (opposingLeader == null)
             {
                 return true;
             }
-            if (gameObject == null)
+            if (leader == null)
             {
                 return false;
             }
-            return gameObject.ScoreComponent.GetScore() > gameObject2.ScoreComponent.GetScore();
+            return leader.ScoreComponent.GetScore() > opposingLeader.ScoreComponent.GetScore();
         }
 
         public LanePlayer CreateBot(Lanes.MetaContentParser metaContent, int bot_id, PlayerTeam team)
@@ -182,19 +181,19 @@ namespace Common
         /// </summary>
         public static int Streak(PlayerProfileData profile)
         {
-            int num = 0;
+            int streak = 0;
             for (int i = profile.pub.last_wins.Count - 1; i >= 0; i--)
             {
                 if (profile.pub.last_wins[i])
                 {
-                    num++;
+                    streak++;
                 }
                 else
                 {
                     break;
                 }
             }
-            return num;
+            return streak;
         }
 
         private void UpdateLastWins(PlayerProfileData profile, bool victory)
@@ -262,34 +261,34 @@ namespace Common
             }
             if (winner != null)
             {
-                double d;
+                double discardedElo;
                 // If one side has no profile, it is treated as an opponent rated 1200, and the
                 // result computed for it is discarded.
-                RankedMode.ComputeELO(winner.pub.elo, 1200.0, 1.0, 0.0, out winner.pub.elo, out d);
+                RankedMode.ComputeELO(winner.pub.elo, 1200.0, 1.0, 0.0, out winner.pub.elo, out discardedElo);
                 return;
             }
             if (loser != null)
             {
-                double d2;
-                RankedMode.ComputeELO(1200.0, loser.pub.elo, 1.0, 0.0, out d2, out loser.pub.elo);
+                double discardedElo;
+                RankedMode.ComputeELO(1200.0, loser.pub.elo, 1.0, 0.0, out discardedElo, out loser.pub.elo);
             }
         }
 
 
         /// <summary>
-        /// Standard Elo. num3 is A's expected score. The K factor is 32 up to 2100, 24 up to 2400,
+        /// Standard Elo. expectedA is A's expected score. The K factor is 32 up to 2100, 24 up to 2400,
         /// and 16 above. For example, 1200 beating 1200 gives an expected 0.5, so A goes to 1216
         /// and B to 1184.
         /// </summary>
         public static void ComputeELO(double eloA, double eloB, double scoreA, double scoreB, out double newEloA, out double newEloB)
         {
-            double num = (scoreA <= scoreB) ? ((scoreA >= scoreB) ? 0.5 : 0.0) : 1.0;
-            double num2 = 1.0 - num;
-            double num3 = 1.0 / (1.0 + Math.Pow(10.0, (eloB - eloA) / 400.0));
-            int num4 = (eloA <= 2400.0) ? ((eloA <= 2100.0) ? 32 : 24) : 16;
-            int num5 = (eloB <= 2400.0) ? ((eloB <= 2100.0) ? 32 : 24) : 16;
-            newEloA = eloA + (double)num4 * (num - num3);
-            newEloB = eloB + (double)num5 * (num2 - (1.0 - num3));
+            double resultA = (scoreA <= scoreB) ? ((scoreA >= scoreB) ? 0.5 : 0.0) : 1.0;
+            double resultB = 1.0 - resultA;
+            double expectedA = 1.0 / (1.0 + Math.Pow(10.0, (eloB - eloA) / 400.0));
+            int kFactorA = (eloA <= 2400.0) ? ((eloA <= 2100.0) ? 32 : 24) : 16;
+            int kFactorB = (eloB <= 2400.0) ? ((eloB <= 2100.0) ? 32 : 24) : 16;
+            newEloA = eloA + kFactorA * (resultA - expectedA);
+            newEloB = eloB + kFactorB * (resultB - (1.0 - expectedA));
         }
 
         public GameStartInfo CreateGameStartInfo(Random random, BattleConfig battleConfig, List<LanePlayer> lanePlayers, ContentParser content = null, Lanes.MetaContentParser metacontent = null)
@@ -374,19 +373,19 @@ namespace Common
             {
                 foreach (float time in info.levelData.bonusSpawnTimes)
                 {
-                    SpawnBonusTask item = new SpawnBonusTask
+                    SpawnBonusTask bonusTask = new SpawnBonusTask
                     {
                         description = bonusUnits.ElementAt(rnd.Next() % count).Copy(),
                         originalTime = time
                     };
-                    item.description.stats.charge *= anticipationFactor;
-                    item.description.stats.hp = (int)(item.description.stats.hp * hpFactor);
+                    bonusTask.description.stats.charge *= anticipationFactor;
+                    bonusTask.description.stats.hp = (int)(bonusTask.description.stats.hp * hpFactor);
                     // The bonus task starts counting down early by its charge time, after the
                     // anticipation factor is applied. A time of 60 with charge 5 starts at 55.
-                    item.timeLeft = time - item.description.stats.charge;
-                    item.normalDist = !uniformFist;
-                    item.deviation = deviation;
-                    info.spawnBonusTasks.Add(item);
+                    bonusTask.timeLeft = time - bonusTask.description.stats.charge;
+                    bonusTask.normalDist = !uniformFist;
+                    bonusTask.deviation = deviation;
+                    info.spawnBonusTasks.Add(bonusTask);
                 }
             }
         }
