@@ -38,7 +38,7 @@ public class Hud_GameTime : MonoBehaviour
 
 	            // Each simulation frame counts as 0.04 s, so 25 frames per second; with a 300 s
 	            // limit, frame 1500 leaves 240 s.
-	            float time = maxSeconds - frame*0.04f;
+	            float time = maxSeconds - frame*Common.Simulation.FRAME_TIME;
 	            if (time < 0f)
 	            {
 	            	time = 0;
