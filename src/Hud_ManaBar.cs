@@ -47,26 +47,25 @@ public class Hud_ManaBar : MonoBehaviour
 		if (sim != null)
 		{
 			UpdateTick();
-			float mn = manaEnergy;
-			int fl = (int)mn;
+			float mana = manaEnergy;
+			int fullSegments = (int)mana;
 			int tier = currentTier;
-			float fp;
+			float fraction;
 
 			// With mana 2.4: segments 1 and 2 are full, segment 3 is 40% wide, segments 4 and up
 			// are empty.
-			if (manaID <= fl)
+			if (manaID <= fullSegments)
 			{
 				displayWidth = maxWidth;
 			}
-			else if (manaID == fl + 1)
+			else if (manaID == fullSegments + 1)
 			{
-				fp = mn - fl;
-				if (fp >= 1.0f)
+				fraction = mana - fullSegments;
+				if (fraction >= 1.0f)
 					displayWidth = maxWidth;
 				else
 				{
-					float _displayWidth = Mathf.Lerp(0, maxWidth, fp);
-					displayWidth = (int)_displayWidth;
+					displayWidth = (int)Mathf.Lerp(0, maxWidth, fraction);
 				}
 			}
 			else
@@ -76,7 +75,7 @@ public class Hud_ManaBar : MonoBehaviour
 
 			// Below full the colour comes from the charging gradient at the filled fraction; a
 			// full segment uses the full colour.
-			Color color = displayWidth < maxWidth ? (Color)ViewEffectsData.ColorData.ManaChargingColor.Evaluate((float)(displayWidth) / maxWidth) : ViewEffectsData.ColorData.ManaFullColor;
+			Color color = displayWidth < maxWidth ? ViewEffectsData.ColorData.ManaChargingColor.Evaluate((float)(displayWidth) / maxWidth) : ViewEffectsData.ColorData.ManaFullColor;
 			manaBar.color = color;
 
 			animator.SetBool(paramIsFull, displayWidth >= maxWidth);
@@ -108,18 +107,17 @@ public class Hud_ManaBar : MonoBehaviour
 			return;
 		frameTime = Time.frameCount;
 
-		float pm = GameManager.Instance.GetPlayerMana();
+		float playerMana = GameManager.Instance.GetPlayerMana();
 
 		// Fires the tutorial event only on the frame the mana value first crosses 1.
-		if (manaEnergy < 1 && pm >= 1)
+		if (manaEnergy < 1 && playerMana >= 1)
 		{
-			Parameters p = new Parameters();
-			Messenger<Parameters>.Broadcast(MessengerEventsEnum.TUTORIAL_MANA_BAR_PORTION_FILLED, p);
+			Messenger<Parameters>.Broadcast(MessengerEventsEnum.TUTORIAL_MANA_BAR_PORTION_FILLED, new Parameters());
 		}
 
 		// Rises jump at once to the new mana; drops ease down with SpringLerp so spending is
 		// animated.
-		manaEnergy = manaEnergy < pm ? pm : NGUIMath.SpringLerp(manaEnergy, pm, 1.0f, Time.deltaTime);
+		manaEnergy = manaEnergy < playerMana ? playerMana : NGUIMath.SpringLerp(manaEnergy, playerMana, 1.0f, Time.deltaTime);
 		currentTier = GameManager.Instance.GetPlayerTier();
 	}
 }
