@@ -112,14 +112,14 @@ public class Hud_Powerup : MonoBehaviour
 
 	void LoadIcons()
 	{
-		var us = GameManager.Instance.GetPlayerConfig().units;
+		var units = GameManager.Instance.GetPlayerConfig().units;
 		int i = 0;
 
 		// Icons are stored in the order of the player's units; Update indexes them by UnitType
 		// value, so that order must match the enum; more than four units overflow the array.
-		foreach (var u in us)
+		foreach (var unit in units)
 		{
-			string path = "Powerups/"+Lanes.Content.UnitsData[u.name].prefab+"_powerup_icon";
+			string path = "Powerups/"+Lanes.Content.UnitsData[unit.name].prefab+"_powerup_icon";
 			icons[i] = Resources.Load(path) as Texture2D;
 			++i;
 		}
@@ -128,9 +128,9 @@ public class Hud_Powerup : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		UnitType usel = Hud_HeroDeploy.UnitSelected;
+		UnitType selectedType = Hud_HeroDeploy.UnitSelected;
 		// Treats the button as unusable unless a hero is both selected and active.
-		bool active = usel != UnitType.None && Hud_HeroDeploy.IsActive(usel);
+		bool active = selectedType != UnitType.None && Hud_HeroDeploy.IsActive(selectedType);
 
 		foreach (var c in colliders)
 		{
@@ -143,12 +143,12 @@ public class Hud_Powerup : MonoBehaviour
 
 		if (active)
 		{
-			Common.GameObject ug = GameManager.Instance.GetPlayerUnit (usel);
-			float pm = GameManager.Instance.GetPlayerMana();
-			float cd = GameManager.GetPowerupCooldown(ug);
-			float pcd = GameManager.GetActivePowerup(ug).cooldown;
-			float pc = GameManager.GetPowerupCost(ug);
-			bool alive = GameManager.IsUnitAlive(ug);
+			Common.GameObject unit = GameManager.Instance.GetPlayerUnit (selectedType);
+			float playerMana = GameManager.Instance.GetPlayerMana();
+			float cooldown = GameManager.GetPowerupCooldown(unit);
+			float maxCooldown = GameManager.GetActivePowerup(unit).cooldown;
+			float powerupCost = GameManager.GetPowerupCost(unit);
+			bool alive = GameManager.IsUnitAlive(unit);
 
 			if (animHasParams.IsIngame)
 			{
@@ -160,14 +160,14 @@ public class Hud_Powerup : MonoBehaviour
 			}
 			if (animHasParams.HasMana)
 			{
-				animator.SetBool(AnimParameter.HasMana, pm >= pc);
+				animator.SetBool(AnimParameter.HasMana, playerMana >= powerupCost);
 			}
 			if (animHasParams.HasCoolDown)
 			{
-				animator.SetBool(AnimParameter.HasCoolDown, cd > 0);
+				animator.SetBool(AnimParameter.HasCoolDown, cooldown > 0);
 			}
 
-			Hud_HeroDeploy heroDeploy = Hud_HeroDeploy.Get(usel);
+			Hud_HeroDeploy heroDeploy = Hud_HeroDeploy.Get(selectedType);
 			if (animHasParams.IsFrozen)
 			{
 				animator.SetBool(AnimParameter.IsFrozen, heroDeploy.IsFrozen);
@@ -192,16 +192,16 @@ public class Hud_Powerup : MonoBehaviour
 			if (animHasParams.NoTargets)
 			{
 				// A dead unit never shows the no-targets state.
-				animator.SetBool(AnimParameter.NoTargets, alive && !ug.PowerupComponent.HasTargets());
+				animator.SetBool(AnimParameter.NoTargets, alive && !unit.PowerupComponent.HasTargets());
 			}
 			if (spriteCountDown != null)
 			{
-				// cd over the powerup's full cooldown; pcd of 0 is not guarded here.
-				spriteCountDown.fillAmount = cd / pcd;
+				// Cooldown left over the powerup's full cooldown; a maxCooldown of 0 is not guarded here.
+				spriteCountDown.fillAmount = cooldown / maxCooldown;
 			}
-			float maxStun = Hud_HeroDeploy.StunMax(usel);
+			float maxStun = Hud_HeroDeploy.StunMax(selectedType);
 			// Guards against a zero stun maximum by showing an empty fill.
-			float maxStunNorm = maxStun != 0f ? Hud_HeroDeploy.StunCooldown(usel) / maxStun : 0f;
+			float maxStunNorm = maxStun != 0f ? Hud_HeroDeploy.StunCooldown(selectedType) / maxStun : 0f;
 			if (stunCooldown != null)
 			{
 				stunCooldown.fillAmount = maxStunNorm;
@@ -214,13 +214,13 @@ public class Hud_Powerup : MonoBehaviour
 
 			// Triggers only when switching directly between two heroes, not on the first
 			// selection.
-			if (oldSelectedUnitType != UnitType.None && oldSelectedUnitType != usel && animHasParams.NewSelected)
+			if (oldSelectedUnitType != UnitType.None && oldSelectedUnitType != selectedType && animHasParams.NewSelected)
 			{
 				animator.SetTrigger(AnimParameter.NewSelected);
 			}
-			oldSelectedUnitType = usel;
+			oldSelectedUnitType = selectedType;
 
-			icon.mainTexture = icons[(int)usel];
+			icon.mainTexture = icons[(int)selectedType];
 		}
 		else
 		{

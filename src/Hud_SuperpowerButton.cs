@@ -57,15 +57,15 @@ public class Hud_SuperpowerButton : MonoBehaviour
 		
 	void Update() 
 	{
-		Common.GameObject g = GameManager.Instance.GetPlayerInvoker();
-		ManaComponent mc = g == null ? null : g.ManaComponent;
+		Common.GameObject invoker = GameManager.Instance.GetPlayerInvoker();
+		ManaComponent manaComponent = invoker == null ? null : invoker.ManaComponent;
 
-		if (mc != null) 
+		if (manaComponent != null) 
 		{
-			float cooldown = GameManager.GetPowerupCooldown(g);
-			float maxCooldown = GameManager.GetActivePowerup(g).cooldown;
-			float charge = mc.SuperCharge;
-			float pc = GameManager.GetPowerupCost(g);
+			float cooldown = GameManager.GetPowerupCooldown(invoker);
+			float maxCooldown = GameManager.GetActivePowerup(invoker).cooldown;
+			float charge = manaComponent.SuperCharge;
+			float powerupCost = GameManager.GetPowerupCost(invoker);
 
 			if (cooldownFill)
 			{
@@ -75,11 +75,11 @@ public class Hud_SuperpowerButton : MonoBehaviour
 
 			if (chargeFill)
 			{
-				chargeFill.fillAmount = charge / pc;
+				chargeFill.fillAmount = charge / powerupCost;
 			}
 
 			// Ready once the super charge reaches the powerup cost.
-			readyGameObject.SetActive(charge >= pc);
+			readyGameObject.SetActive(charge >= powerupCost);
 		}
 	}
 
