@@ -36,12 +36,12 @@ public class Hud_MinionDeploy : MonoBehaviour
 
 		internal void Set(Animator animator)
 		{
-            var anr = animator.parameters.Select(p => p.name);
-			PoolEmpty = anr.Contains("poolEmpty");
-			PoolFull = anr.Contains("poolFull");
-			PoolUp = anr.Contains("poolUp");
-			IsSelected = anr.Contains("isSelected");
-			IsInvoked = anr.Contains("isInvoked");
+            var parameterNames = animator.parameters.Select(p => p.name);
+			PoolEmpty = parameterNames.Contains("poolEmpty");
+			PoolFull = parameterNames.Contains("poolFull");
+			PoolUp = parameterNames.Contains("poolUp");
+			IsSelected = parameterNames.Contains("isSelected");
+			IsInvoked = parameterNames.Contains("isInvoked");
 		}
 	}
 
@@ -141,7 +141,7 @@ public class Hud_MinionDeploy : MonoBehaviour
 
 	void LateUpdate()
 	{
-		Common.MinionSpawnerComponent msc = gameManager.GetPlayerInvoker().MinionSpawnerComponent;
+		Common.MinionSpawnerComponent spawner = gameManager.GetPlayerInvoker().MinionSpawnerComponent;
 
 		if (hasAnimParam.IsSelected)
 		{
@@ -155,16 +155,16 @@ public class Hud_MinionDeploy : MonoBehaviour
 		}
 		if (hasAnimParam.PoolEmpty)
 		{
-			animator.SetBool (AnimParam.PoolEmpty, msc.PoolAmount == 0);
+			animator.SetBool (AnimParam.PoolEmpty, spawner.PoolAmount == 0);
 		}
 		if (hasAnimParam.PoolFull)
 		{
-			animator.SetBool (AnimParam.PoolFull, msc.PoolAmount == msc.Tier.spawnMinionPoolSize);
+			animator.SetBool (AnimParam.PoolFull, spawner.PoolAmount == spawner.Tier.spawnMinionPoolSize);
 		}
 		if (hasAnimParam.PoolUp)
 		{
 			// Triggers only when the pool grew since last frame, not on spending.
-			if (msc.PoolAmount > prevPoolAmount)
+			if (spawner.PoolAmount > prevPoolAmount)
 			{
 				animator.SetTrigger (AnimParam.PoolUp);
 			}
@@ -172,22 +172,22 @@ public class Hud_MinionDeploy : MonoBehaviour
 
 		if (label)
 		{
-			label.text = string.Format (labelFormat, msc.PoolAmount, msc.PoolCap);
+			label.text = string.Format (labelFormat, spawner.PoolAmount, spawner.PoolCap);
 		}
 
 		if (fill)
 		{
 			// Empties as the pool cooldown runs: cooldown equal to the full period gives 0,
 			// cooldown 0 gives 1.
-			fill.fillAmount = 1f - msc.PoolCooldown / msc.Tier.spawnMinionPoolCooldown;
+			fill.fillAmount = 1f - spawner.PoolCooldown / spawner.Tier.spawnMinionPoolCooldown;
 		}
 
 		if (poolFull)
 		{
-			poolFull.SetActive (msc.PoolAmount >= msc.Tier.spawnMinionPoolSize);
+			poolFull.SetActive (spawner.PoolAmount >= spawner.Tier.spawnMinionPoolSize);
 		}
 
 		// Must run last so the next frame compares against this frame's amount.
-		prevPoolAmount = msc.PoolAmount;
+		prevPoolAmount = spawner.PoolAmount;
 	}
 }
