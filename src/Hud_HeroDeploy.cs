@@ -186,11 +186,11 @@ public class Hud_HeroDeploy : MonoBehaviour
 
         boxCollider = GetComponent<BoxCollider>();
 
-        UtilsAnimateTierColor[] list = this.gameObject.GetComponentsInChildren<UtilsAnimateTierColor>(true);
+        UtilsAnimateTierColor[] tierColorMarks = this.gameObject.GetComponentsInChildren<UtilsAnimateTierColor>(true);
 
-        foreach (UtilsAnimateTierColor item in list)
+        foreach (UtilsAnimateTierColor tierColorMark in tierColorMarks)
         {
-            item.unitType = this.UnitType;
+            tierColorMark.unitType = this.UnitType;
         }
 
         healthBar = transform.FindChild("HealthBar").GetComponent<HealthBar>();
@@ -265,7 +265,7 @@ public class Hud_HeroDeploy : MonoBehaviour
 
     public void OnClick()
     {
-        if (!!GameManager.Instance)
+        if (GameManager.Instance)
         {
             GameManager.Instance.ClosePopups();
         }
@@ -358,7 +358,7 @@ public class Hud_HeroDeploy : MonoBehaviour
             if (value != colliderEnabled)
             {
                 colliderEnabled = value;
-                if (!!boxCollider)
+                if (boxCollider)
                 {
                     boxCollider.enabled = value;
                 }
@@ -395,7 +395,7 @@ public class Hud_HeroDeploy : MonoBehaviour
                 animator.SetBool(AnimParameter.IsLocked, !tierReady);
             }
 
-            if (!!tierTimer)
+            if (tierTimer)
             {
                 if (!tierReady)
                 {
@@ -423,8 +423,7 @@ public class Hud_HeroDeploy : MonoBehaviour
                             tierUnlockGrayOut.gameObject.SetActive(true);
                             // Fraction of the unlock wait remaining; e.g. 15 s left of 60 gives
                             // 0.25. A zero respawn time gives 0 instead of dividing by zero.
-                            var v = tierRespawnTime != 0 ? (float)timeLeft.TotalSeconds / tierRespawnTime : 0f;
-                            tierUnlockGrayOut.fillAmount = v;
+                            tierUnlockGrayOut.fillAmount = tierRespawnTime != 0 ? (float)timeLeft.TotalSeconds / tierRespawnTime : 0f;
                         }
                     }
                 }
@@ -492,9 +491,9 @@ public class Hud_HeroDeploy : MonoBehaviour
                     countdown.text = second;
                     if (Tutorial.Running)
                     {
-                        Parameters p = new Common.Parameters();
-                        p.Add("second", second);
-                        Messenger<Common.Parameters>.Broadcast(MessengerEventsEnum.TUTORIAL_UNIT_COUNTDOWN, p);
+                        Parameters parameters = new Common.Parameters();
+                        parameters.Add("second", second);
+                        Messenger<Common.Parameters>.Broadcast(MessengerEventsEnum.TUTORIAL_UNIT_COUNTDOWN, parameters);
                     }
                 }
             }
@@ -679,24 +678,23 @@ public class Hud_HeroDeploy : MonoBehaviour
         // since a later unit overwrites an earlier entry.
         var units = sim.GetObjects().Where(o => o.type == GameObjectType.Unit && o.unitType != UnitType.None && o.owner == gameManager.GetPlayerConfig().profile.id);
 
-        foreach (Common.GameObject gameObject in units)
+        foreach (Common.GameObject unit in units)
         {
-            UnitState state = States[gameObject.unitType];
+            UnitState state = States[unit.unitType];
             state.active = true;
-            state.health = gameObject.health;
-            Messages.UnitStats stats = gameObject.Stats;
+            state.health = unit.health;
+            Messages.UnitStats stats = unit.Stats;
             state.maxHealth = stats.hp;
             state.maxShield = stats.shield;
-            state.shield = gameObject.ShieldComponent == null ? 0 : gameObject.ShieldComponent.shield;
-            state.stunCooldown = gameObject.stunCooldown;
+            state.shield = unit.ShieldComponent == null ? 0 : unit.ShieldComponent.shield;
+            state.stunCooldown = unit.stunCooldown;
 
-            var originalStats = gameObject.StatsComponent.Original;
-            var newstats = gameObject.Stats;
+            var originalStats = unit.StatsComponent.Original;
             // Zero speed reads as rooted; higher total damage or changed regeneration than the
             // unmodified stats drive the buff and burn or heal icons.
-            state.rooted = newstats.speed == 0;
-            state.dpsUp = newstats.dps + newstats.magic_dps > originalStats.dps + originalStats.magic_dps;
-            state.hp_regen = newstats.hp_regen - originalStats.hp_regen;
+            state.rooted = stats.speed == 0;
+            state.dpsUp = stats.dps + stats.magic_dps > originalStats.dps + originalStats.magic_dps;
+            state.hp_regen = stats.hp_regen - originalStats.hp_regen;
         }
 
         currentTier = gameManager.GetPlayerTier();
@@ -720,8 +718,8 @@ public class Hud_HeroDeploy : MonoBehaviour
     /// <summary>
     /// Returns null when no button for that type has started.
     /// </summary>
-    internal static Hud_HeroDeploy Get(UnitType UnitType)
+    internal static Hud_HeroDeploy Get(UnitType unitType)
     {
-        return all.Find(o => o.UnitType == UnitType);
+        return all.Find(o => o.UnitType == unitType);
     }
 }
