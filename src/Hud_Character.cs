@@ -138,9 +138,9 @@ public class Hud_Character : MonoBehaviour {
         boxCollider = GetComponent<BoxCollider>();
 
         var tierColorAnimators = gameObject.GetComponentsInChildren<UtilsAnimateTierColor>(true);
-        foreach (var tca in tierColorAnimators)
+        foreach (var tierColorAnimator in tierColorAnimators)
         {
-            tca.unitType = this.unitType;
+            tierColorAnimator.unitType = this.unitType;
         }
 
 
@@ -343,15 +343,15 @@ public class Hud_Character : MonoBehaviour {
                     if (tierComponent != null)
                     {
 	                    int tierTime;
-                        var ts = tierComponent.GetTierTimeLeft(this.tier, out tierTime);
+                        var timeLeft = tierComponent.GetTierTimeLeft(this.tier, out tierTime);
                         // A negative time left shows as an empty timer text.
-                        if (ts.Ticks < 0)
+                        if (timeLeft.Ticks < 0)
                         {
                             tierTimer.text = string.Empty;
                         }
                         else
                         {
-                            var sec = (int)ts.TotalSeconds;
+                            var sec = (int)timeLeft.TotalSeconds;
                             tierTimer.text = sec.ToString();
                         }
 
@@ -362,7 +362,7 @@ public class Hud_Character : MonoBehaviour {
                             // Remaining time as a fraction of the total tier time, used to fill
                             // the grey-out. A total of zero gives 0, which avoids dividing by
                             // zero.
-                            float progress = tierTime != 0 ? (float)ts.TotalSeconds / (float)tierTime : 0;
+                            float progress = tierTime != 0 ? (float)timeLeft.TotalSeconds / tierTime : 0;
                             tierUnlockGrayOut.fillAmount = progress;
                         }
                     }
@@ -550,7 +550,7 @@ public class Hud_Character : MonoBehaviour {
                 animator.SetBool(Parameter.IsShoved, false); 
                 break;
         default:
-        animator.SetBool(Parameter.IsShoved, true); ;
+        animator.SetBool(Parameter.IsShoved, true);
             break;
         }
     }
