@@ -329,11 +329,11 @@ public class GameManager : MonoBehaviour
 		if (invoker == null)
 			 { return 0; }
 
-		TierComponent tayer = invoker.TierComponent;
-		if (tayer == null)
+		TierComponent tierComponent = invoker.TierComponent;
+		if (tierComponent == null)
 			 { return 0; }
 			
- 		return tayer.GetCurrentTier();
+ 		return tierComponent.GetCurrentTier();
 	}
 
 	public float GetPlayerMana()
@@ -600,7 +600,7 @@ public class GameManager : MonoBehaviour
 
 		foreach (var player in gameInfo.playersConfig)
 		{
-			List<UnitDescription> enemies = new List<UnitDescription>();
+			List<UnitDescription> spawnedUnits = new List<UnitDescription>();
 			foreach (var unit in player.units)
 			{
 				for (int i = 0; i < unit.stats.multiplicity; i++)
@@ -610,22 +610,22 @@ public class GameManager : MonoBehaviour
 
 				if (unit.active!=null && unit.active.unitParameter!=null)
 				{
-					enemies.Add(unit.active.unitParameter);
+					spawnedUnits.Add(unit.active.unitParameter);
 				}
 
 				if (unit.automatic!=null && unit.automatic.unitParameter!=null)
 				{
-					enemies.Add(unit.automatic.unitParameter);
+					spawnedUnits.Add(unit.automatic.unitParameter);
 				}
 			}
 
-			foreach (var enemy in enemies)
+			foreach (var spawnedUnit in spawnedUnits)
 			{
 				// Units spawned by powerups get their multiplicity times 2 instances. For example,
 				// a multiplicity of 3 adds 6 instances.
-				for (int i = 0; i < enemy.stats.multiplicity * POOL_POWERUP_SPAWN_UNITS; i++)
+				for (int i = 0; i < spawnedUnit.stats.multiplicity * POOL_POWERUP_SPAWN_UNITS; i++)
 				{
-					characterPool.Add("Characters/" + this.UnitPrefab(enemy.name));
+					characterPool.Add("Characters/" + this.UnitPrefab(spawnedUnit.name));
 				}
 			}
 
@@ -697,7 +697,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public void ConnectView (Common.GameObject gameObject, UnitDescription unitDescription)
 	{
-		UnityEngine.GameObject o = null;
+		UnityEngine.GameObject view = null;
 		string unitPrefab = UnitPrefab(unitDescription.name);
 		string rootPath = (gameObject.type == GameObjectType.Tower ? "Towers/" : "Characters/");
 
@@ -712,10 +712,10 @@ public class GameManager : MonoBehaviour
 		switch (gameObject.type)
 		{
 		case GameObjectType.Invoker:
-			o = this.characterPool.GetResource(rootPath + unitPrefab);
-			ModelConnection invokerConnection = o.GetComponent<ModelConnection>();
+			view = this.characterPool.GetResource(rootPath + unitPrefab);
+			ModelConnection invokerConnection = view.GetComponent<ModelConnection>();
 			invokerConnection.SetModel(gameObject);
-			o.name = unitPrefab + gameObject.team.ToString();
+			view.name = unitPrefab + gameObject.team.ToString();
 
 			PlayerTeam ownTeam = GetPlayerTeam();
 			Vector3 leaderPosition;
@@ -733,38 +733,38 @@ public class GameManager : MonoBehaviour
 					LevelData.Instance.redLeaderPosition.position :
 					LevelData.Instance.blueLeaderPosition.position;
 			}
-			o.GetComponentInChildren<NavMeshAgent>().Warp(leaderPosition);
+			view.GetComponentInChildren<NavMeshAgent>().Warp(leaderPosition);
 			break;
 		case GameObjectType.Unit:
 		case GameObjectType.Minion:
-			o = this.characterPool.GetResource(rootPath + unitPrefab);
-			ModelConnection unitConnection = o.GetComponent<ModelConnection>();
+			view = this.characterPool.GetResource(rootPath + unitPrefab);
+			ModelConnection unitConnection = view.GetComponent<ModelConnection>();
 			unitConnection.SetModel(gameObject);
-			o.name = unitPrefab + gameObject.team.ToString();
+			view.name = unitPrefab + gameObject.team.ToString();
 			break;
 		case GameObjectType.Tower:
-			o = this.characterPool.GetResource(rootPath + unitPrefab);
+			view = this.characterPool.GetResource(rootPath + unitPrefab);
 
-			if (o == null)
-				{ o = this.characterPool.GetResource(rootPath + GameManager.DEFAULT_TOWER); }
+			if (view == null)
+				{ view = this.characterPool.GetResource(rootPath + GameManager.DEFAULT_TOWER); }
 
-			ModelConnection towerConnection = o.GetComponent<ModelConnection>();
+			ModelConnection towerConnection = view.GetComponent<ModelConnection>();
 			towerConnection.SetModel(gameObject);
 			// The lane is part of the tower name so that towers of the same team get different
 			// names.
-			o.name = unitPrefab + gameObject.lane + gameObject.team.ToString();
+			view.name = unitPrefab + gameObject.lane + gameObject.team.ToString();
 
 			// A tower view is not moved by a NavMeshAgent; it is placed once at the snapped
 			// position of its lane and x position.
-			o.transform.position = CoreGame.GameUtils.SnapTower (
+			view.transform.position = CoreGame.GameUtils.SnapTower (
 				CoreGame.GameUtils.GetPosition(simulation.globals, gameObject.posx, gameObject.lane));
 			break;
 		case GameObjectType.Pickup:
 		case GameObjectType.ControlBonus:
 		case GameObjectType.BreakBonus:
-			o = characterPool.GetResource("Bonuses/" + unitPrefab);
+			view = characterPool.GetResource("Bonuses/" + unitPrefab);
 
-			if (o == null)
+			if (view == null)
 			{
 				string defaultBonus = GameManager.DEFAULT_PICKUP_BONUS;
 
@@ -783,17 +783,17 @@ public class GameManager : MonoBehaviour
 						break;
 				}
 
-				o = characterPool.GetResource("Bonuses/" + defaultBonus);
+				view = characterPool.GetResource("Bonuses/" + defaultBonus);
 			}
 
-			ModelConnection bonus = o.GetComponent<ModelConnection>();
+			ModelConnection bonus = view.GetComponent<ModelConnection>();
 			bonus.SetModel(gameObject);
-			o.name = unitPrefab;
+			view.name = unitPrefab;
 
 			break;
 		}
 
-		if (o != null)
+		if (view != null)
 		{
 			if (SROptions.Current.UnitParticles == false)
 			{
@@ -801,7 +801,7 @@ public class GameManager : MonoBehaviour
 					gameObject.type == GameObjectType.Minion ||
 					gameObject.type == GameObjectType.Unit)
 				{
-					DisableParticles(o);
+					DisableParticles(view);
 				}
 			}
 
@@ -809,7 +809,7 @@ public class GameManager : MonoBehaviour
 			{
 				if (gameObject.type == GameObjectType.Tower)
 				{
-					DisableParticles(o);
+					DisableParticles(view);
 				}
 			}
 		}
@@ -1169,11 +1169,11 @@ public class GameManager : MonoBehaviour
 			return 0f;
 		}
 		
-		var enemyUnit = this.simulation.GetObjectsByType(GameObjectType.Unit, this.GetPlayerTeam())
+		var unit = this.simulation.GetObjectsByType(GameObjectType.Unit, this.GetPlayerTeam())
 			.Where(o => o.unitType == unitType)
 			.FirstOrDefault();
 		
-		return enemyUnit != null ? Common.GameUtils.ViewSpeed(enemyUnit, enemyUnit.team, false) : 0f;
+		return unit != null ? Common.GameUtils.ViewSpeed(unit, unit.team, false) : 0f;
 	}
 
 	internal float GetRetreatCost()
