@@ -318,7 +318,6 @@ public class MinionView : MonoBehaviour, ViewInterface
             animator.SetFloat(AnimParameter.AttackSpeed, model != null ? 1 / GameUtils.GetAttackSpeedFactor(model) : 0);
         }
 
-        var state = this.state;
         switch(state)
         {
             case State.Riding:
@@ -485,8 +484,7 @@ public class MinionView : MonoBehaviour, ViewInterface
         // band.
         catchingUp = distance > CATCH_UP_THRESHOLD;
 
-        var movementSpeed = NormalSpeedFormula();
-        return movementSpeed;
+        return NormalSpeedFormula();
     }
 
     private float CatchUpSpeed()
@@ -778,12 +776,12 @@ public class MinionView : MonoBehaviour, ViewInterface
         return collide;
     }
 
-    bool PhysicCollision(float seconds)
+    bool PhysicCollision(float distance)
     {
         var position = agent.transform.position;
         // The probe length is the given factor times the radius, pointing along the view
         // direction, reversed when retreating.
-        var forward = Vector3.right * GameUtils.ViewSpeed(model, GameManager.Instance.GetPlayerTeam(), false) * seconds;
+        var forward = Vector3.right * GameUtils.ViewSpeed(model, GameManager.Instance.GetPlayerTeam(), false) * distance;
 
         if (Retreating) {
             forward = -forward;
@@ -1242,9 +1240,9 @@ public class MinionView : MonoBehaviour, ViewInterface
         var target = CoreGame.GameUtils.FindUnityGameObject(args.target.gameObjectId);
         var targetPosition = CoreGame.GameUtils.GetPosition(Globals, args.position, args.lane);
         var targetPos = new Vector2(targetPosition.x, targetPosition.z);
-        var p2 = new Vector2(gameObject.transform.position.x, gameObject.transform.position.z);
-        var p4 = new Vector2(target.transform.position.x, target.transform.position.z);
-        var targetPointOrigin = InGame.Utils.MathUtils.LineIntersectionPoint(p2, p4, targetPos, targetPos + Vector2.down);
+        var ownPoint = new Vector2(gameObject.transform.position.x, gameObject.transform.position.z);
+        var shoverPoint = new Vector2(target.transform.position.x, target.transform.position.z);
+        var targetPointOrigin = InGame.Utils.MathUtils.LineIntersectionPoint(ownPoint, shoverPoint, targetPos, targetPos + Vector2.down);
 
         var initRcPos = targetPosition + new Vector3(0, 0.25f, 0);
 
@@ -1280,11 +1278,11 @@ public class MinionView : MonoBehaviour, ViewInterface
         shoveData.direction = shoveData.targetPos - gameObject.transform.position;
 
         var desiredDistance = shoveData.speed * shoveData.time;
-        var clampedDirection = shoveData.direction.magnitude;
+        var clampedDistance = shoveData.direction.magnitude;
         // Rescales speed so the clamped distance is still covered in the given time. Example:
         // speed 10, time 0.5 wants 5 units; if only 3 remain, speed becomes 6. A zero time or
         // speed divides by zero here.
-        shoveData.speed *= (clampedDirection / desiredDistance);
+        shoveData.speed *= (clampedDistance / desiredDistance);
 
         shoveData.direction.Normalize();
 
