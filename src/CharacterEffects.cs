@@ -329,9 +329,9 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
         }
         if (model != null && model.team == GameUtils.GetPlayerTeam() && args.powerType == PowerType.Active)
         {
-            GameObject obj = GameUtils.FindUnityGameObject(model.gameObjectId);
+            GameObject unitObject = GameUtils.FindUnityGameObject(model.gameObjectId);
             
-            HintViewer.EnableSpotlight(obj, spotlightColor);
+            HintViewer.EnableSpotlight(unitObject, spotlightColor);
         }
     }
 
@@ -372,18 +372,18 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
                 animBridge.StopAttackFX();
             // Union removes duplicates, since a particle system on a ground effect's root is also
             // returned by GetComponentsInChildren.
-            foreach (ParticleSystem obj in hitParticles.Union(groundEffects.SelectMany(fx => fx.GetComponentsInChildren<ParticleSystem>(true))).Union(groundEffects.SelectMany(fx => fx.GetComponents<ParticleSystem>())))
+            foreach (ParticleSystem particle in hitParticles.Union(groundEffects.SelectMany(fx => fx.GetComponentsInChildren<ParticleSystem>(true))).Union(groundEffects.SelectMany(fx => fx.GetComponents<ParticleSystem>())))
             {
-                if (obj != null)
+                if (particle != null)
                 {
-                    obj.loop = false;
-                    obj.Stop();
+                    particle.loop = false;
+                    particle.Stop();
                     // Long particles are sped up so the remaining time runs out in about
                     // timeToCancelLongParticles. With duration 6, time 1 and a 1 second cancel
                     // time, speed becomes at least 5.
-                    if (timeToCancelLongParticles > 0 && obj.duration > longParticleThreshold)
+                    if (timeToCancelLongParticles > 0 && particle.duration > longParticleThreshold)
                     {
-                        obj.playbackSpeed = Math.Max(obj.playbackSpeed, ((obj.duration - obj.time) / timeToCancelLongParticles));
+                        particle.playbackSpeed = Math.Max(particle.playbackSpeed, ((particle.duration - particle.time) / timeToCancelLongParticles));
                     }
                 }
             }
@@ -543,13 +543,13 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
     {
         if (shoveEffect != null)
         {
-            GameObject e = Instantiate(shoveEffect, anchorTargetHit != null
+            GameObject effect = Instantiate(shoveEffect, anchorTargetHit != null
                     ? anchorTargetHit.transform.position
                     : new Vector3(transform.position.x, 4.0f, transform.position.z), Quaternion.identity) as GameObject;
             if (anchorTargetHit != null)
-                e.transform.SetParent(anchorTargetHit.transform);
+                effect.transform.SetParent(anchorTargetHit.transform);
             // The shove effect lives for the shove time given in the event.
-            Destroy(e, args.parameters["time"]);
+            Destroy(effect, args.parameters["time"]);
         }
     }
 
@@ -593,7 +593,7 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
         ctrl.Setup(projectileData);
         // Inside a chain the projectile reference is kept, which stops SpawnProjectile from
         // creating more until the last link releases it.
-        if (!chain || (chain && last == true))
+        if (!chain || (chain && last))
             chargedProjectile = null;
         if (last)
             spawnedProjectiles = 0;
@@ -623,9 +623,9 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
             // Child movement must finish within 80% of the flight time. A 10 unit gap at speed 5
             // caps each MoveLocalPosition at 1.6 seconds.
             float duration = 0.8f * Math.Abs(chargedProjectile.transform.position.x - target.transform.position.x)/args.parameters["speed"];
-            foreach (MoveLocalPosition mlp in chargedProjectile.GetComponentsInChildren<MoveLocalPosition>())
+            foreach (MoveLocalPosition mover in chargedProjectile.GetComponentsInChildren<MoveLocalPosition>())
             {
-                mlp.duration = Mathf.Min(mlp.duration, duration);
+                mover.duration = Mathf.Min(mover.duration, duration);
             }
         }
     }
