@@ -43,12 +43,12 @@ public class ResultScreen : MonoBehaviour {
         /// </summary>
         public void Set(GameObject which)
         {
-            foreach (GameObject param in new GameObject[] {
+            foreach (GameObject message in new GameObject[] {
                 rankUp, rankDown, winRegular, winStreak, lost, lostNoTrophies, draw
             })
             {
-                if(param != which)
-                    param.SetActive(false);
+                if(message != which)
+                    message.SetActive(false);
             }
             if (which != null)
                 which.SetActive(true);
@@ -181,10 +181,10 @@ public class ResultScreen : MonoBehaviour {
     {
         // The profile the player had going into the battle, copied before the new one GameManager asked for comes in.
         ServiceMessages.PlayerProfileData before = PlayerProfile.Instance.data.Copy();
-        DataProvider db = DataProvider.Instance;
+        DataProvider dataProvider = DataProvider.Instance;
 
-        if (addFriend != null && db != null) {
-            addFriend.SetFriend (db.EnemyPublicId, "battle");
+        if (addFriend != null && dataProvider != null) {
+            addFriend.SetFriend (dataProvider.EnemyPublicId, "battle");
         }
 
         if (panel_tooltips)
@@ -451,9 +451,9 @@ public class ResultScreen : MonoBehaviour {
 
         // The flying trophy starts at the waiting grid and becomes currentBadge. The later target
         // and flight calls act on it.
-        GameObject GObadge = NGUITools.AddChild(badgesContainer, badgePrefabFlying);
-        GObadge.transform.position = gridWaitingBadges.transform.position;
-        currentBadge = GObadge.GetComponent<BadgeRankingFlying>();
+        GameObject flyingBadge = NGUITools.AddChild(badgesContainer, badgePrefabFlying);
+        flyingBadge.transform.position = gridWaitingBadges.transform.position;
+        currentBadge = flyingBadge.GetComponent<BadgeRankingFlying>();
 
         yield return new WaitForSeconds(badgePageTimes.waitBeforeWin);
         currentBadge.Glow();
@@ -502,27 +502,27 @@ public class ResultScreen : MonoBehaviour {
         gridBadges.transform.DestroyChildren();
 
         //Cria os distintivos necessários
-        List<BadgeRanking> res = new List<BadgeRanking>();
+        List<BadgeRanking> badges = new List<BadgeRanking>();
         for (int i = 0; i < maxStars; i++)
         {
             GameObject filledBadge = NGUITools.AddChild(gridBadges.gameObject, badgePrefab); // badgePrefab
-            BadgeRanking filledBadgeBadgeRanking = filledBadge.GetComponent<BadgeRanking>();
-            filledBadgeBadgeRanking.Type = BadgeRanking.TypeEnum.Shadow;
-            res.Add(filledBadgeBadgeRanking);
+            BadgeRanking badge = filledBadge.GetComponent<BadgeRanking>();
+            badge.Type = BadgeRanking.TypeEnum.Shadow;
+            badges.Add(badge);
             filledBadge.name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Shadow;
         }
 
         //O conjunto de distintivos já conquistados passam a ser os iniciais que permanecem
         for (int i = 0; i < before && i < maxStars; i++)
         {
-            res[i].Type = BadgeRanking.TypeEnum.Current;
-            res[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Current;
+            badges[i].Type = BadgeRanking.TypeEnum.Current;
+            badges[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Current;
         }
 
         for (int i = before; i < after && i < maxStars; i++)
         {
-            res[i].Type = BadgeRanking.TypeEnum.Won;
-            res[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Won;
+            badges[i].Type = BadgeRanking.TypeEnum.Won;
+            badges[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Won;
         }
 
         // This loop runs only when after is below before, and it runs after the Current loop on
@@ -530,21 +530,21 @@ public class ResultScreen : MonoBehaviour {
         // Lost.
         for (int i = after; i < before && i < maxStars; i++)
         {
-            res[i].Type = BadgeRanking.TypeEnum.Lost;
-            res[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Lost;
+            badges[i].Type = BadgeRanking.TypeEnum.Lost;
+            badges[i].name = badgePrefab.name + i + "_" + BadgeRanking.TypeEnum.Lost;
         }
 
         gridBadges.Reposition();
 
-        return res;
+        return badges;
     }
 
     void ActivateTweenUI(GameObject obj)
     {
         obj.SetActive(true);
         UITweener[] tweens = obj.GetComponentsInChildren<UITweener>(true);
-        foreach(UITweener ut in tweens) {
-            ut.PlayForward();
+        foreach(UITweener tween in tweens) {
+            tween.PlayForward();
         }
     }
     #endregion
