@@ -33,21 +33,21 @@ public class Heal : MonoBehaviour
             //instantiate 2 projectiles
             Vector3 position = CoreGame.GameUtils.GetPosition(globals, args.target.posx, args.target.lane);
 
-            GameObject obj1 = Instantiate(healParticle, position, Quaternion.identity) as GameObject;
-            HealProjectile projectile1 = NGUITools.AddMissingComponent<HealProjectile>(obj1);
-            obj1.name = "HealProjectile (L) from " + gameObject.name;
-            projectile1.speed = -speed;
-            projectile1.posx = args.target.posx;
-            projectile1.lane = args.target.lane;
-            projectile1.globals = globals;
+            GameObject leftParticle = Instantiate(healParticle, position, Quaternion.identity) as GameObject;
+            HealProjectile leftProjectile = NGUITools.AddMissingComponent<HealProjectile>(leftParticle);
+            leftParticle.name = "HealProjectile (L) from " + gameObject.name;
+            leftProjectile.speed = -speed;
+            leftProjectile.posx = args.target.posx;
+            leftProjectile.lane = args.target.lane;
+            leftProjectile.globals = globals;
 
-            GameObject obj2 = Instantiate(healParticle, position, Quaternion.identity) as GameObject;
-            HealProjectile projectile2 = NGUITools.AddMissingComponent<HealProjectile>(obj2);
-            obj2.name = "HealProjectile (R) from " + gameObject.name;
-            projectile2.speed = speed;
-            projectile2.posx = args.target.posx;
-            projectile2.lane = args.target.lane;
-            projectile2.globals = globals;
+            GameObject rightParticle = Instantiate(healParticle, position, Quaternion.identity) as GameObject;
+            HealProjectile rightProjectile = NGUITools.AddMissingComponent<HealProjectile>(rightParticle);
+            rightParticle.name = "HealProjectile (R) from " + gameObject.name;
+            rightProjectile.speed = speed;
+            rightProjectile.posx = args.target.posx;
+            rightProjectile.lane = args.target.lane;
+            rightProjectile.globals = globals;
         }
     }
 }
