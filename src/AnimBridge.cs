@@ -186,12 +186,12 @@ public class AnimBridge : MonoBehaviour
     if (SoundSettings.Instance.SoundLevel > 0)
     {
       string[] words = soundName.Split(';');
-      foreach (AudioClipEntry AClip in audioClipsEntries.Where(o => words.Contains(o.clip.name)))
+      foreach (AudioClipEntry entry in audioClipsEntries.Where(o => words.Contains(o.clip.name)))
       {
-        if (AClip.audioSource != null)
-          AClip.audioSource.PlayOneShot(AClip.clip);
+        if (entry.audioSource != null)
+          entry.audioSource.PlayOneShot(entry.clip);
         else
-          NGUITools.PlaySound(AClip.clip);
+          NGUITools.PlaySound(entry.clip);
       }
     }
   }
@@ -354,10 +354,10 @@ public class AnimBridge : MonoBehaviour
   {
     // The argument format is "name,seconds" (a dot before any decimals, on every device) and
     // spaces are removed; anything that is not a valid number does nothing.
-    string[] array = args.Replace(" ", string.Empty).Split(',');
+    string[] parts = args.Replace(" ", string.Empty).Split(',');
     float time = 0f;
-    if(array.Length >= 2 && float.TryParse(array[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
-      StartCoroutine(DisableGameObjectTempImpl(array[0], time));
+    if(parts.Length >= 2 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
+      StartCoroutine(DisableGameObjectTempImpl(parts[0], time));
   }
   
   public void SetMaterialEffect(string effectName)
