@@ -184,9 +184,9 @@ public class ControlBonusView : MonoBehaviour, Common.ViewInterface
 	void SetProjectorColor()
 	{
 		var custodian = bonus.Custodian;
-		var enemyColor = custodian != null && custodian.team != gameManager.GetPlayerTeam () ? true : false;
-		var neutralColor = custodian == null ? true : false;
-		projector.material.color = enemyColor ? enemyControlled : (neutralColor ? neutral : playerControlled);
+		var heldByEnemy = custodian != null && custodian.team != gameManager.GetPlayerTeam ();
+		var heldByNone = custodian == null;
+		projector.material.color = heldByEnemy ? enemyControlled : (heldByNone ? neutral : playerControlled);
 	}
 	void LateUpdate()
 	{
