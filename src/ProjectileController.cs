@@ -95,9 +95,9 @@ class ProjectileController : MonoBehaviour
 			}
 			else
 			{
-				var lifetime = transform.position - initialPos;
+				var travelled = transform.position - initialPos;
 				// A projectile that never arrives is destroyed after travelling one lane length.
-				if (lifetime.sqrMagnitude > maxDistance*maxDistance)
+				if (travelled.sqrMagnitude > maxDistance*maxDistance)
 				{
 					StartDestroy();
 				}
