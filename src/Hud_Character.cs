@@ -414,8 +414,8 @@ public class Hud_Character : MonoBehaviour {
 
             if (state.active)
 			{
-                var ta = GetComponent<TweenAlpha>();
-		        if ((ta == null || !ta.enabled))
+                var alphaTween = GetComponent<TweenAlpha>();
+		        if ((alphaTween == null || !alphaTween.enabled))
 			    {
                     var deltaHp = this.lastHealth - state.health;
                     // Flashes damage only on a loss greater than 0.1 health. The flash is stronger
@@ -500,12 +500,12 @@ public class Hud_Character : MonoBehaviour {
         currentTier = gameManager.GetPlayerTier();
 	}
 
-	void OnResumeGame (Parameters obj)
+	void OnResumeGame (Parameters parameters)
 	{
 		gamePaused = false;
 	}
 
-	void OnPauseGame (Parameters obj)
+	void OnPauseGame (Parameters parameters)
 	{
 		gamePaused = true;
 	}

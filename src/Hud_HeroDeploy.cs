@@ -700,12 +700,12 @@ public class Hud_HeroDeploy : MonoBehaviour
         currentTier = gameManager.GetPlayerTier();
     }
 
-    void OnResumeGame(Parameters obj)
+    void OnResumeGame(Parameters parameters)
     {
         gamePaused = false;
     }
 
-    void OnPauseGame(Parameters obj)
+    void OnPauseGame(Parameters parameters)
     {
         gamePaused = true;
     }
