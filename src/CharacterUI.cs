@@ -348,7 +348,7 @@ public class CharacterUI : MonoBehaviour
 		}
 	}
 
-	public void OnUnitClicked(GameObject obj, string owner)
+	public void OnUnitClicked(GameObject clickedObject, string owner)
 	{
 		if (!isInitialized)
 			return;
@@ -356,7 +356,7 @@ public class CharacterUI : MonoBehaviour
 
 		if (model.type == Common.GameObjectType.Unit)
 		{
-			if (obj == gameObject)
+			if (clickedObject == gameObject)
 			{
 				// Only clicks by someone other than the local player swap the health bar for the
 				// enemy tooltip.
@@ -384,7 +384,7 @@ public class CharacterUI : MonoBehaviour
 		}
 		else if(model.type == Common.GameObjectType.Invoker)
 		{
-			if (obj == gameObject)
+			if (clickedObject == gameObject)
 			{
 				if (owner != GameManager.Instance.GetPlayerConfig().profile.id)
 				{
