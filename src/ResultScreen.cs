@@ -539,10 +539,10 @@ public class ResultScreen : MonoBehaviour {
         return badges;
     }
 
-    void ActivateTweenUI(GameObject obj)
+    void ActivateTweenUI(GameObject target)
     {
-        obj.SetActive(true);
-        UITweener[] tweens = obj.GetComponentsInChildren<UITweener>(true);
+        target.SetActive(true);
+        UITweener[] tweens = target.GetComponentsInChildren<UITweener>(true);
         foreach(UITweener tween in tweens) {
             tween.PlayForward();
         }
