@@ -1072,7 +1072,7 @@ public class GameManager : MonoBehaviour
 		int teamDamage, teamHitpoints, teamLevels;
 		Common.GameUtils.GetTeamStats(playerProfile, CoreContent.ContentParser, out teamDamage, out teamHitpoints, out teamLevels);
 		
-		string e = "start_combat";
+		string eventName = "start_combat";
 		Dictionary<string,string> paramz = new Dictionary<string, string>();
 		paramz.Add("battle_number", playerProfile.numBattles.ToString ());
 		paramz.Add("battle_id", BattleId);
@@ -1095,7 +1095,7 @@ public class GameManager : MonoBehaviour
 		// True when any hero in the current army has the same name as an equipped sponsored unit.
 		paramz.Add("sponsored_hero", playerProfile.armies[playerProfile.currentArmy].heroes.Join(playerProfile.sponsored.units.Where(s=>s.isEquipped), u=>u, s=>s.name, (u,s)=>u).Any() ? bool.TrueString : bool.FalseString);
 		
-		TrackingClient.trackCustomEvent (e, paramz);
+		TrackingClient.trackCustomEvent (eventName, paramz);
 	}
 	
 	void trackEndGame (GameResult result)
@@ -1117,7 +1117,7 @@ public class GameManager : MonoBehaviour
 			resultString = "draw";
 		}
 		
-		string e = "finish_combat";
+		string eventName = "finish_combat";
 		Dictionary<string, string> paramz = new Dictionary<string, string> ();
 		paramz.Add("mode_id", NextGameMode.ToString());
 		paramz.Add ("battle_id", BattleId);
@@ -1150,7 +1150,7 @@ public class GameManager : MonoBehaviour
 		paramz.Add("player_points", GetPlayerInvoker().ScoreComponent.GetScore().ToString());
 		paramz.Add("nb_towers", gameInfo.levelData.towers.Count().ToString());
 		
-		TrackingClient.trackCustomEvent (e, paramz);
+		TrackingClient.trackCustomEvent (eventName, paramz);
 		
 		// Gems gained are the server profile's gems minus the local profile's gems. This is
 		// reported only when the difference is positive.
