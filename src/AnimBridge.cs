@@ -372,9 +372,9 @@ public class AnimBridge : MonoBehaviour
     get {
       if (shadow == null)
       {
-        Projector p = GetComponentInChildren<Projector>();
-        if (p)
-          shadow = p.gameObject;
+        Projector projector = GetComponentInChildren<Projector>();
+        if (projector)
+          shadow = projector.gameObject;
       }
       return shadow;
     }
