@@ -88,11 +88,11 @@ public class Hud_CharBar : MonoBehaviour
         {
             animator.SetBool(paramIsHeroSelected, true);
 
-            Hud_HeroDeploy hd = Hud_HeroDeploy.Get(unitType);
+            Hud_HeroDeploy heroDeploy = Hud_HeroDeploy.Get(unitType);
 
-            animator.SetBool(paramIsFrozen, hd.IsFrozen);
-            animator.SetBool(paramIsStunned, hd.IsStunned);
-            animator.SetBool(paramIsShoved, hd.IsShoved);
+            animator.SetBool(paramIsFrozen, heroDeploy.IsFrozen);
+            animator.SetBool(paramIsStunned, heroDeploy.IsStunned);
+            animator.SetBool(paramIsShoved, heroDeploy.IsShoved);
 
             // The trigger fires only on a switch between two heroes, not on the first selection
             // after none.
