@@ -46,11 +46,11 @@ public static class FillBarRequeriments
 			neededTokens = cost.tokens[0].quantity;
 		}
 
-		float percenTokens = ((neededTokens == 0)? 0 : ((float)haveTokens/(float)neededTokens));
-		float percenMaterials = ((neededMaterials == 0)? 0 : ((float)haveMaterials/(float)neededMaterials));
+		float percenTokens = ((neededTokens == 0)? 0 : ((float)haveTokens/neededTokens));
+		float percenMaterials = ((neededMaterials == 0)? 0 : ((float)haveMaterials/neededMaterials));
 		// Example: 30 materials and 10 tokens needed gives weights 0.75 and 0.25; owning 15 and 10
 		// yields 0.75*0.5 + 0.25*1 = 0.625. With nothing needed the bar stays at 0.
-		float materialsWeight = (neededMaterials + neededTokens == 0) ? 0 : (float)(neededMaterials / (float)((float)neededMaterials + (float)neededTokens));
+		float materialsWeight = (neededMaterials + neededTokens == 0) ? 0 : neededMaterials / ((float)neededMaterials + neededTokens);
 		float tokensWeight = 1 - materialsWeight;
         
         // Surplus is capped so an excess of one resource cannot fill the other's share.

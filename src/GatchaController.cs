@@ -87,7 +87,7 @@ public class GatchaController : MonoBehaviour {
 	#region Awakes
 
 	public static Animator GetSM(){
-		if( !(bool)_SM ){
+		if( !_SM ){
 			GatchaController sc = GameObject.FindObjectOfType<GatchaController>();
 			_SM = sc.SM;
 		}

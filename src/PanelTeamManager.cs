@@ -161,15 +161,15 @@ public class PanelTeamManager : MonoBehaviour
 			
 			UnityEngine.GameObject heroCard = null;			
 			//create and fill cards
-			if (!cardsPool.Exists((u) => { return u.name == (string)serviceUnit.name; }))
+			if (!cardsPool.Exists((u) => { return u.name == serviceUnit.name; }))
 			{				
 						heroCard = NGUITools.AddChild(grid.gameObject, HeroCardPrefab);
-						heroCard.name = (string)serviceUnit.name;
+						heroCard.name = serviceUnit.name;
 						cardsPool.Add(heroCard);
 			}
 			else //Reuse the cards
 			{
-						heroCard = cardsPool.Find((u) => { return u.name == (string)serviceUnit.name; });
+						heroCard = cardsPool.Find((u) => { return u.name == serviceUnit.name; });
 						heroCard.transform.parent = grid.transform;
 			}
 

@@ -408,7 +408,7 @@ public class TeamSlotController : UIDragDropItem
 			int numTokens = Lanes.UnitExtensions.GetNumTokens(profile.data, Lanes.Content.Parser, heroName);
 			// Fraction of tokens owned over the first cost entry, for example 5 of 20 tokens gives
 			// 0.25.
-			slotTarget.bar_fill.fillAmount = ((float)numTokens / (float)upgrade.cost.tokens[0].quantity);
+			slotTarget.bar_fill.fillAmount = ((float)numTokens / upgrade.cost.tokens[0].quantity);
 		}
 
 		Parameters parameters = new Parameters();
