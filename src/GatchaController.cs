@@ -88,8 +88,8 @@ public class GatchaController : MonoBehaviour {
 
 	public static Animator GetSM(){
 		if( !_SM ){
-			GatchaController sc = GameObject.FindObjectOfType<GatchaController>();
-			_SM = sc.SM;
+			GatchaController controller = GameObject.FindObjectOfType<GatchaController>();
+			_SM = controller.SM;
 		}
 		return _SM;
 	}
@@ -438,19 +438,19 @@ public class GatchaController : MonoBehaviour {
 		if( (token = prize.transform.FindChild("token")) == null )
 			return;
 		
-		var component = token.GetComponent<MeshRenderer>();
+		var tokenRenderer = token.GetComponent<MeshRenderer>();
 		
-		if( component == null )
+		if( tokenRenderer == null )
 			return;
 		
 		if (singleReward.tokens.Count > 0) {
 			
 			string tokenName = Lanes.Content.UnitsData.FirstOrDefault(o => o.Value.token_name == singleReward.tokens[0].id).Value.token_name;
-            ChangeUVtoken(component, tokenName);
+            ChangeUVtoken(tokenRenderer, tokenName);
 
 			//Update quantity
-			ServiceMessages.Token token2 = PlayerProfile.Instance.data.tokens.Find(o => o.id == tokenName);
-			value_total.text = token2.quantity.ToString();
+			ServiceMessages.Token ownedToken = PlayerProfile.Instance.data.tokens.Find(o => o.id == tokenName);
+			value_total.text = ownedToken.quantity.ToString();
 
 			FillContainerHeroes(singleReward.tokens[0].id);
 		}
@@ -482,22 +482,22 @@ public class GatchaController : MonoBehaviour {
 
 		container_units.SetActive(true);
 
-        var heroesComand = Lanes.Content.UnitsData.ToList().FindAll(o => o.Value.token_name == token_name);
-        int bad_count = 0;
-        foreach( var hero in heroesComand) {
+        var heroesWithToken = Lanes.Content.UnitsData.ToList().FindAll(o => o.Value.token_name == token_name);
+        int unitIndex = 0;
+        foreach( var hero in heroesWithToken) {
             var heroProfile = Model.Unit.FindUnit(hero.Value.id, PlayerProfile.Instance.data, false);
-            array_units[bad_count].sprite2D = heroProfile.GetAvatarS(Lanes.Avatar.Button);
-            array_units[bad_count].transform.parent.gameObject.SetActive(true);
+            array_units[unitIndex].sprite2D = heroProfile.GetAvatarS(Lanes.Avatar.Button);
+            array_units[unitIndex].transform.parent.gameObject.SetActive(true);
             var element = Inventory.CardController.GetElement(hero.Value.id);
-            SetColorElement( array_units[bad_count].transform, element);
-            bad_count++; 
+            SetColorElement( array_units[unitIndex].transform, element);
+            unitIndex++; 
         }
     }
 
-    private void SetColorElement( Transform obj, string element ) {
-	    Transform BlueParent  = obj.FindChild("bg_Blue");
-		Transform GreenParent = obj.FindChild("bg_Green");
-		Transform RedParent   = obj.FindChild("bg_Red");
+    private void SetColorElement( Transform unitFrame, string element ) {
+	    Transform BlueParent  = unitFrame.FindChild("bg_Blue");
+		Transform GreenParent = unitFrame.FindChild("bg_Green");
+		Transform RedParent   = unitFrame.FindChild("bg_Red");
 
 		BlueParent.gameObject.SetActive( element == "water");
 		RedParent.gameObject.SetActive( element == "fire");
@@ -589,16 +589,16 @@ public class GatchaController : MonoBehaviour {
 			boxes[ i ].SetActive( i <= throws - dragDropRoot.transform.childCount - 1); 
 			
 			if( throws > i ){
-				Lanes.Box BoxData = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[i].type];
-				boxes[ i ].GetComponent<UISprite>().spriteName = BoxData.image ;
+				Lanes.Box boxData = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[i].type];
+				boxes[ i ].GetComponent<UISprite>().spriteName = boxData.image ;
 				if (i < 2)
 					ChangeTokenGuaranteed(PlayerProfile.Instance.data.gachas[i].type, i);
 			}
 		}
 
 		if (throws > 0) {
-			Lanes.Box UnitData = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[0].type.ToString()];
-			label_box_descr.text = LocUtils.Localize(UnitData.description);
+			Lanes.Box firstBox = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[0].type.ToString()];
+			label_box_descr.text = LocUtils.Localize(firstBox.description);
 		}
 
 		boxesUI.SetActive(throws > 0);
