@@ -186,8 +186,8 @@ public class TeamSlotController : UIDragDropItem
 	{
 		// Hides every colour first so only the current element's colour stays on; other elements
 		// leave all hidden. colors needs at least 3 entries: water, nature, fire.
-		foreach (GameObject c in slotTarget.colors) {
-			c.SetActive(false);
+		foreach (GameObject color in slotTarget.colors) {
+			color.SetActive(false);
 		}
 
 		string element = Inventory.CardController.GetElement(hero_name);
@@ -295,15 +295,15 @@ public class TeamSlotController : UIDragDropItem
 
 		if (UICamera.hoveredObject != null)
 		{
-			var targetCard = UICamera.hoveredObject.GetComponent<TeamSlotController>();
-			if (targetCard != null && targetCard.tier == tier)
+			var targetSlot = UICamera.hoveredObject.GetComponent<TeamSlotController>();
+			if (targetSlot != null && targetSlot.tier == tier)
 			{
 				ChangeTransitionValues(Transition.InsideSlot);
 			}
 			else
 			{
-				var slot = UICamera.hoveredObject.GetComponent<HeroCardController>();
-				if (slot != null && slot.tier == tier && slot.assigned == false)
+				var card = UICamera.hoveredObject.GetComponent<HeroCardController>();
+				if (card != null && card.tier == tier && card.assigned == false)
 				{
 					ChangeTransitionValues(Transition.InsideSlot);	
 				}
