@@ -167,7 +167,7 @@ public class HeroCardController : UIDragDropItem
         locked.SetActive(level == 0);
 
         // Drag ?
-        dragEnabled = (level == 0) ? false : true;
+        dragEnabled = level != 0;
 
         // Level value
         levelValue.text = ((level == Content.Globals.GetInt("MAX_UNIT_LEVEL")) ? InGame.Utils.LocUtils.Localize("TID_MAX_LEVEL") : InGame.Utils.LocUtils.Localize("TID_LEVEL_CHAR") + " " + level);
@@ -259,11 +259,11 @@ public class HeroCardController : UIDragDropItem
     private string setUpgradeCost(string unitName)
     {
         string str = string.Empty;
-        ServiceMessages.Upgrade u = Model.Unit.FindUpgrade(unitName, PlayerProfile.Instance.data, Lanes.Content.Parser);
+        ServiceMessages.Upgrade upgrade = Model.Unit.FindUpgrade(unitName, PlayerProfile.Instance.data, Lanes.Content.Parser);
         int numCards = Lanes.UnitExtensions.GetNumTokens(PlayerProfile.Instance.data, Lanes.Content.Parser, unitName);
         // Only the last token with a non-zero quantity shows, e.g. holding 3 of 5 needed gives the
         // red "3/5".
-        foreach (ServiceMessages.Token t in u.cost.tokens)
+        foreach (ServiceMessages.Token t in upgrade.cost.tokens)
         {
             if (t.quantity != 0)
             {
@@ -301,12 +301,12 @@ public class HeroCardController : UIDragDropItem
             colors[3].SetActive(true);
         else
         {
-            string e = Inventory.CardController.GetElement(hero_name);
-            if (e == "water")
+            string element = Inventory.CardController.GetElement(hero_name);
+            if (element == "water")
                 colors[0].SetActive(true);
-            else if (e == "nature")
+            else if (element == "nature")
                 colors[1].SetActive(true);
-            else if (e == "fire")
+            else if (element == "fire")
                 colors[2].SetActive(true);
         }
     }
@@ -480,8 +480,7 @@ public class HeroCardController : UIDragDropItem
 		}
         else if (!isFakeCard && clickEnabled)
         {
-            var panel_header_manager = PanelHeaderManager.instance;
-            panel_header_manager.HeroButtonClicked(heroName, true, false);
+            PanelHeaderManager.instance.HeroButtonClicked(heroName, true, false);
         }
     }
 
