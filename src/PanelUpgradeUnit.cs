@@ -27,9 +27,9 @@ public class PanelUpgradeUnit : MonoBehaviour
 	
 	protected void OnEnable()
 	{
-		string hero = Content.UnitsData[CurrentHero.id].token_name;
+		string tokenName = Content.UnitsData[CurrentHero.id].token_name;
 		var material = Content.UnitsData[CurrentHero.id].element.ToString();
-		displayUpgradeInfo(CurrentHero.id, hero, material);
+		displayUpgradeInfo(CurrentHero.id, tokenName, material);
 		Messenger.AddListener(MessengerEventsEnum.UNIT_UPGRADED, disablePopup);
     }
 
@@ -96,16 +96,10 @@ public class PanelUpgradeUnit : MonoBehaviour
 		unit_hp_mod_next.text = HeroStatsTexts.upgradeStatsText(current.stats.hp, updated.stats.hp, false);
 	
 		// Range and speed show only the next-level value, not a comparison.
-		var pure_range = updated.stats.range;
+		unit_range_mod_next.text = HeroStatsTexts.rangeStatsText(updated.stats.range);	
 		
-		unit_range_mod_next.text = HeroStatsTexts.rangeStatsText(pure_range);	
-		
-		var pure_speed = updated.stats.speed;
-		
-
-		
-		unit_speed_mod_next.text = HeroStatsTexts.speedStatsText(pure_speed);
-		var invoker = Content.UnitsData[hero_name].category == Common.Category.Invoker ? true : false;
+		unit_speed_mod_next.text = HeroStatsTexts.speedStatsText(updated.stats.speed);
+		var invoker = Content.UnitsData[hero_name].category == Common.Category.Invoker;
 		// Invokers have no speed row, and the shield row is always hidden.
 		unit_speed_mod_next.gameObject.SetActive(!invoker);
 		unit_shield_mod_next.gameObject.SetActive(false);
@@ -120,7 +114,6 @@ public class PanelUpgradeUnit : MonoBehaviour
 
     private string SetUpgradeTime(int value)
     {
-		System.TimeSpan ts = System.TimeSpan.FromSeconds(value);
-        return DateTimeTools.previewCountDown(ts);
+        return DateTimeTools.previewCountDown(System.TimeSpan.FromSeconds(value));
     }
 }

@@ -70,15 +70,13 @@ public class PopupLevelUpComplete : MonoBehaviour {
 		}
 		unit_new_hp.text = HeroStatsTexts.upgradeStatsText(current.stats.hp, updated.stats.hp, false);
 		
-		var pure_range = updated.stats.range;
-		unit_new_range.text = HeroStatsTexts.rangeStatsText(pure_range);	
+		unit_new_range.text = HeroStatsTexts.rangeStatsText(updated.stats.range);	
 		
 		
-		var pure_speed = updated.stats.speed;
-		unit_new_speed.text = HeroStatsTexts.speedStatsText(pure_speed);
+		unit_new_speed.text = HeroStatsTexts.speedStatsText(updated.stats.speed);
 		
 		// Invokers hide the speed row; the shield row is always hidden.
-		var invoker = Content.UnitsData[hero_name].category == Common.Category.Invoker ? true : false;
+		var invoker = Content.UnitsData[hero_name].category == Common.Category.Invoker;
 		unit_new_speed.gameObject.SetActive(!invoker);
 		unit_new_shield.gameObject.SetActive(false);
 		

@@ -231,12 +231,10 @@ public void UpdateStats()
 
 	unit_hp.text = hero.stats.hp.ToString();		
 
-	float range = hero.stats.range;		
-	unit_range.text = HeroStatsTexts.rangeStatsText(range);
+	unit_range.text = HeroStatsTexts.rangeStatsText(hero.stats.range);
 
 	
-	float speed = hero.stats.speed;
-	unit_speed.text = HeroStatsTexts.speedStatsText(speed);
+	unit_speed.text = HeroStatsTexts.speedStatsText(hero.stats.speed);
 
 	bool isValkyrie = Lanes.Content.UnitsData[CurrentHero.id].category == Category.Invoker; 
 	// Invoker heroes hide the speed stat.
