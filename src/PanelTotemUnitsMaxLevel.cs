@@ -36,8 +36,7 @@ public class PanelTotemUnitsMaxLevel : MonoBehaviour
 			label_title.text = LocUtils.Localize(Content.UnitsData[minion_id].name);
 
 			// The stats are shown from a copy of the minion.
-			var copy = minion.Copy();
-			ShowUnitStats.abilityTotemUnits(copy, grid_stats,stat_prefab, 0);
+			ShowUnitStats.abilityTotemUnits(minion.Copy(), grid_stats,stat_prefab, 0);
 		}
 		
 	}

@@ -56,7 +56,7 @@ public class PanelTotemUnitsUpgrade : MonoBehaviour
 		}
 	}
 	
-	private void SetButtonState(ServiceMessages.Upgrade upgrade, ServiceMessages.Unit totem, ServiceMessages.Unit unit)
+	private void SetButtonState(ServiceMessages.Upgrade upgrade, ServiceMessages.Unit totem, ServiceMessages.Unit minion)
 	{
   		bool requirement = false;
 		if(button_type == AbilityButton.button_types.MINIONS)
@@ -69,11 +69,11 @@ public class PanelTotemUnitsUpgrade : MonoBehaviour
 			// Minions can level up only while their level is below the hero's, and only when the
 			// profile can pay auto_cost.
 			button_upgrade.isEnabled = ( requirement &&
-							  					totem.level > unit.level );
+							  					totem.level > minion.level );
 			// The hint names the hero level needed, which is the minion level plus one, and shows
 			// only while that gate blocks the upgrade.
-			label_requeriment.text = LocUtils.Localize("TID_YOU_NEED_HERO_LEVEL",LocUtils.Localize(Content.UnitsData[totem.name].name),(unit.level+1).ToString());
-			label_requeriment.gameObject.SetActive(totem.level <= unit.level);
+			label_requeriment.text = LocUtils.Localize("TID_YOU_NEED_HERO_LEVEL",LocUtils.Localize(Content.UnitsData[totem.name].name),(minion.level+1).ToString());
+			label_requeriment.gameObject.SetActive(totem.level <= minion.level);
 			
 		}
 

@@ -48,8 +48,7 @@ public class PopupUpgradeTotemUnitsComplete : MonoBehaviour
 			// This runs after LevelUpMinions, so the minion level shown is already the new one.
 			level_value.text = minion.level.ToString();
 			
-			var copy = minion.Copy();	
-			ShowUnitStats.abilityTotemUnitsComplete(copy, grid_stats, stat_prefab);
+			ShowUnitStats.abilityTotemUnitsComplete(minion.Copy(), grid_stats, stat_prefab);
 		}
 		
 		
