@@ -19,9 +19,9 @@ public class GridBundles : MonoBehaviour {
             if(bundle_token.quantity <= 0)
                 continue;
             Debug.Log(heroName);
-            GameObject n = NGUITools.AddChild(grid.gameObject,prefab);
-            UILabel label = n.transform.FindChild("current_value").GetComponent<UILabel>();
-            UISprite icon = n.transform.FindChild("icon").GetComponent<UISprite>();
+            GameObject row = NGUITools.AddChild(grid.gameObject,prefab);
+            UILabel label = row.transform.FindChild("current_value").GetComponent<UILabel>();
+            UISprite icon = row.transform.FindChild("icon").GetComponent<UISprite>();
             // Token icons are named by id plus "_token2d"; materials carry their own icon name
             // instead.
             icon.spriteName = bundle_token.id +"_token2d";
@@ -34,12 +34,11 @@ public class GridBundles : MonoBehaviour {
         {
             if (bundle_material.quantity <= 0)
                 continue;
-            GameObject n = NGUITools.AddChild(grid.gameObject, prefab);
-            UILabel label = n.transform.FindChild("current_value").GetComponent<UILabel>();
-            UISprite icon = n.transform.FindChild("icon").GetComponent<UISprite>();
+            GameObject row = NGUITools.AddChild(grid.gameObject, prefab);
+            UILabel label = row.transform.FindChild("current_value").GetComponent<UILabel>();
+            UISprite icon = row.transform.FindChild("icon").GetComponent<UISprite>();
             icon.spriteName = bundle_material.icon;
-            int mat = bundle_material.quantity;
-            SetMaterialValue(bundle_material.id, mat,  label);
+            SetMaterialValue(bundle_material.id, bundle_material.quantity,  label);
         }
 
         grid.Reposition();

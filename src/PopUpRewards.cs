@@ -49,9 +49,9 @@ public class PopUpRewards : MonoBehaviour
 			if (!String.IsNullOrEmpty(b.heroUnlock)) {
 				GameObject item = NGUITools.AddChild (grid_rewards.gameObject, reward_unit_unlocked_prefab);
 				item.transform.FindChild ("name_label").gameObject.GetComponent<UILabel> ().text = LocUtils.Localize(Lanes.Content.UnitsData [b.heroUnlock].name);
-				GameObject ic = item.transform.FindChild ("avatar").gameObject;
+				GameObject avatar = item.transform.FindChild ("avatar").gameObject;
 				Unit myUnit = Model.Unit.FindUnit (b.heroUnlock, PlayerProfile.Instance.data, false);
-				ic.GetComponent<UI2DSprite> ().sprite2D = Lanes.UnitExtensions.GetAvatarS (myUnit, Lanes.Avatar.Circle);
+				avatar.GetComponent<UI2DSprite> ().sprite2D = Lanes.UnitExtensions.GetAvatarS (myUnit, Lanes.Avatar.Circle);
 				item.GetComponent<TweenScale> ().delay = delayStep * (delayCount);
 				delayCount++;
 			}
@@ -65,8 +65,8 @@ public class PopUpRewards : MonoBehaviour
 				GameObject item = NGUITools.AddChild (grid_rewards.gameObject, reward_tokens_prefab);
 				item.transform.FindChild ("tokens_label").gameObject.GetComponent<UILabel> ().text = LocUtils.Localize(Lanes.Content.Tokens [t.id].name);
 				item.transform.FindChild ("tokens_value").gameObject.GetComponent<UILabel> ().text = "+" + t.quantity;
-				GameObject ic = item.transform.FindChild ("token/token_icon").gameObject;
-				ic.GetComponent<UISprite> ().spriteName = t.id + "_token2d";
+				GameObject tokenIcon = item.transform.FindChild ("token/token_icon").gameObject;
+				tokenIcon.GetComponent<UISprite> ().spriteName = t.id + "_token2d";
 				item.GetComponent<TweenScale> ().delay = delayStep * (delayCount);
 				delayCount++;
 			}
