@@ -15,15 +15,15 @@ public class HeroIsNew : MonoBehaviour {
     void OnEnable() {
 
         popup_hero_unlocked.SetActive (false);
-        Messenger.AddListener(MessengerEventsEnum.HERO_IS_NEW, action);
+        Messenger.AddListener(MessengerEventsEnum.HERO_IS_NEW, OnHeroIsNew);
     }
 
     void OnDisable() {
 
-        Messenger.RemoveListener(MessengerEventsEnum.HERO_IS_NEW, action);
+        Messenger.RemoveListener(MessengerEventsEnum.HERO_IS_NEW, OnHeroIsNew);
     }
 
-    void action ()
+    void OnHeroIsNew ()
     {
         // The popup appears three seconds later, while the server call and tracking run at once.
         StartCoroutine(showPopup(popup_hero_unlocked,3));
@@ -52,10 +52,10 @@ public class HeroIsNew : MonoBehaviour {
         go.SetActive (true);
         // Includes inactive children so every tween restarts from its first frame each time the
         // popup opens.
-        UITweener[] twins = go.GetComponentsInChildren<UITweener> (true);
-        foreach (UITweener twin in twins) {
-            twin.ResetToBeginning ();
-            twin.PlayForward ();
+        UITweener[] tweens = go.GetComponentsInChildren<UITweener> (true);
+        foreach (UITweener tween in tweens) {
+            tween.ResetToBeginning ();
+            tween.PlayForward ();
         }
     }
 }
