@@ -74,7 +74,7 @@ public class GachaNotifications : MonoBehaviour {
 		StartCoroutine(UpdateValueWithDelay(delayBought));
 	}
 
-	void tutorialBoxBought( Common.Parameters obj ) {
+	void tutorialBoxBought( Common.Parameters parameters ) {
 		boxBought();
 	}
 

@@ -38,8 +38,8 @@ public class GatchaBoxDragDropItem : UIDragDropItem {
 				this.transform.localScale.z*1.4f);
 
 				// The copy always shows the first box held.
-				var b = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[0].type.ToString()];
-				gachaBoxDrag.GetComponent<UISprite>().spriteName = b.image;
+				var firstBox = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[0].type.ToString()];
+				gachaBoxDrag.GetComponent<UISprite>().spriteName = firstBox.image;
 				var token = gachaBoxDrag.transform.FindChild("token");
 				if (PlayerProfile.Instance.data.gachas[0].type == "Guaranteed") {
 					var tokenImg = Lanes.Content.GuaranteedBoxes[PlayerProfile.Instance.data.gachas[0].guaranteed_id.ToString()].token + "_token2d";
