@@ -41,9 +41,7 @@ public class PanelSelectTeamManager : MonoBehaviour {
 
 		// Assumes slots has at least as many entries as the current army has heroes.
 		ServiceMessages.Army army = profile.data.armies[profile.data.currentArmy];
-		string heroName;
-		foreach (var item in army.heroes) {
-			heroName = item;
+		foreach (var heroName in army.heroes) {
 			ServiceMessages.Unit hero = Model.Unit.FindUnit(heroName, profile.data);
 			int tier          = hero.GetTier();
 			int level         = hero.level;
@@ -72,9 +70,7 @@ public class PanelSelectTeamManager : MonoBehaviour {
 
 		if ( profile == null || profile.data == null || profile.data.armies.Count < 1 ) return;
 		var army = profile.data.armies[profile.data.currentArmy];
-		string heroName;
-		foreach (var item in army.heroes) {
-			heroName = item;
+		foreach (var heroName in army.heroes) {
 			dps  += CoreContent.Units[heroName].stats.dps;
 			hp   += CoreContent.Units[heroName].stats.hp;
 			mana += CoreContent.Units[heroName].stats.mana_reload_rate * MANA_RELOAD_FACTOR;

@@ -72,19 +72,19 @@ public class PanelTeamManager : MonoBehaviour
 		// differ. Assumes current armies have at least as many entries and slots as the copy.
 		for(int j=0; j<previousArmies.Count; j++)
 		{
-			int n = 0;
+			int changedSlots = 0;
 			for(int i=0; i<previousArmies[j].heroes.Count; i++)
 			{				
 				if (previousArmies[j].heroes[i] != currentArmies[j].heroes[i]) {
-					n++;
+					changedSlots++;
 				}
 			}
-			if (n > 0)
+			if (changedSlots > 0)
 			{
 				var eventName = "team_change";
 				var properties = new Dictionary<string, string>();
 				properties.Add("team_id", j.ToString());
-				properties.Add("nb_changes", n.ToString());
+				properties.Add("nb_changes", changedSlots.ToString());
 				TrackingClient.trackCustomEvent(eventName, properties);
 			}
 		}
