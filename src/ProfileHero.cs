@@ -126,8 +126,8 @@ public void UpdateHeroProfile(string hero_name)
 
 	unit_max_level_panel.SetActive(isMaxLevel);
 
-	bool isValkyrie = Lanes.Content.UnitsData[hero_name].category == Category.Invoker; 
-	label_powerup.text = !isValkyrie ? InGame.Utils.LocUtils.Localize("TID_ACTIVE_ABILITY") : InGame.Utils.LocUtils.Localize("TID_MINIONS");		
+	bool isInvoker = Lanes.Content.UnitsData[hero_name].category == Category.Invoker; 
+	label_powerup.text = !isInvoker ? InGame.Utils.LocUtils.Localize("TID_ACTIVE_ABILITY") : InGame.Utils.LocUtils.Localize("TID_MINIONS");		
 	button_powerup.SetActive(true);
 
 
@@ -178,11 +178,11 @@ void CheckOtherParams()
 ServiceMessages.Material GetMaterialFromHero(string hero_name)
 {
 	string element = Lanes.Content.UnitsData[hero_name].element.ToString();
-	foreach (var type in Lanes.Content.Materials)
+	foreach (var material in Lanes.Content.Materials)
 	{
-		if (type.Value.element == element)
+		if (material.Value.element == element)
 		{
-			return type.Value;
+			return material.Value;
 		}
 	}
 
@@ -192,9 +192,9 @@ ServiceMessages.Material GetMaterialFromHero(string hero_name)
 private int GetHeroNumMaterials(string hero_name)
 {
 	var mat = GetMaterialFromHero(hero_name);
-	var type = PlayerProfile.Instance.data.materials.Find(o => o.id == mat.id);
+	var owned = PlayerProfile.Instance.data.materials.Find(o => o.id == mat.id);
 
-	return type == null ? 0 : type.quantity;
+	return owned == null ? 0 : owned.quantity;
 }
 
 public void UpdateStats()
@@ -236,9 +236,9 @@ public void UpdateStats()
 	
 	unit_speed.text = HeroStatsTexts.speedStatsText(hero.stats.speed);
 
-	bool isValkyrie = Lanes.Content.UnitsData[CurrentHero.id].category == Category.Invoker; 
+	bool isInvoker = Lanes.Content.UnitsData[CurrentHero.id].category == Category.Invoker; 
 	// Invoker heroes hide the speed stat.
-	unit_speed.gameObject.SetActive(!isValkyrie);
+	unit_speed.gameObject.SetActive(!isInvoker);
 
 	grid_stats.repositionNow = true;
 }
