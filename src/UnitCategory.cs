@@ -5,20 +5,20 @@ public static class UnitCategory
 {
 	public static string spriteName(string name)
 	{
-		Common.Category category = parse(Lanes.Content.UnitsData[name].category);
+		Common.Category category = BaseCategory(Lanes.Content.UnitsData[name].category);
 		return "icon_" + category;
 	}
 
 	public static string tid(string name)
 	{
-		Common.Category category = parse(Lanes.Content.UnitsData[name].category);
+		Common.Category category = BaseCategory(Lanes.Content.UnitsData[name].category);
 		return "TID_CATEGORY_"+category.ToString().ToUpper();
 	}
 
 	/// <summary>
 	/// Titan categories share the icon and text of their base category.
 	/// </summary>
-	private static Category parse(Category category)
+	private static Category BaseCategory(Category category)
 	{
 		switch (category)
 		{
