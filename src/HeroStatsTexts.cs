@@ -7,16 +7,16 @@ public static class HeroStatsTexts
 	/// Appends a green "+modifier" only when positive, then a white per-second or seconds suffix
 	/// for the listed stat keys.
 	/// </summary>
-	public static string statsText(string s, string value, float modifier)
+	public static string statsText(string statKey, string value, float modifier)
 	{
 		string str = value;
 		if (modifier > 0)
 			str += "[B5FF49FF]+" + modifier;
-		if (s == "hp_regen" || s == "magicdps")
+		if (statKey == "hp_regen" || statKey == "magicdps")
 		{
 			str += "[FFFFFFFF]" + LocUtils.Localize("TID_SLASH_SEC");
 		}
-		if (s=="stun_time" || s=="attack_speed" || s == "mvt_speed")
+		if (statKey=="stun_time" || statKey=="attack_speed" || statKey == "mvt_speed")
 		{
 			str += "[FFFFFFFF]" + LocUtils.Localize("TID_GEN_TIME_SECONDS_ABR");
 		}

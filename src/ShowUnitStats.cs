@@ -18,10 +18,10 @@ public static class ShowUnitStats
 	/// </summary>
 	static public void ability(Messages.UnitPower ability, int ability_level, UIGrid grid_stats, GameObject stat_prefab)
 	{
-		List<string> aux_params = ability.parameters;
+		List<string> abilityParams = ability.parameters;
 
-		List<string> params_low = new List<string>(aux_params);
-		List<string> params_high = new List<string>(aux_params);
+		List<string> params_low = new List<string>(abilityParams);
+		List<string> params_high = new List<string>(abilityParams);
 
 		float low_level = ability.levels[ability_level - 1];
 		float high_level = ability.levels[ability_level];
@@ -62,8 +62,8 @@ public static class ShowUnitStats
 	/// </summary>
 	public static void abilityMaxLevel(Messages.UnitPower ability, int ability_level, UIGrid grid_stats, GameObject stat_prefab)
 	{
-		List<string> aux_params = ability.parameters;
-		List<string> params_low = new List<string>(aux_params);
+		List<string> abilityParams = ability.parameters;
+		List<string> params_low = new List<string>(abilityParams);
 
 		float low_level = ability.levels[ability_level - 1];
 		
@@ -133,17 +133,17 @@ public static class ShowUnitStats
 		abilityTotemUnits(unit, grid_stats, stat_prefab, 1);
 	}
 	
-	private static void AddStat(string s, string value, float modifier, UIGrid grid_stats, GameObject stat_prefab)
+	private static void AddStat(string statKey, string value, float modifier, UIGrid grid_stats, GameObject stat_prefab)
 	{
 		GameObject stat = NGUITools.AddChild(grid_stats.gameObject, stat_prefab);
 		string icon;
 
 		// "magicdps" is the one key whose icon name does not follow the "icon_" + key pattern.
-		if (s == "magicdps") icon = "icon_magic_damage";
-		else icon = "icon_" + s;
+		if (statKey == "magicdps") icon = "icon_magic_damage";
+		else icon = "icon_" + statKey;
 
 		stat.transform.FindChild("icon").GetComponent<UISprite>().spriteName = icon;
-		stat.transform.FindChild("stat_value").GetComponent<UILabel>().text = HeroStatsTexts.statsText(s,value,modifier);
-		stat.transform.FindChild("stat_value").GetComponent<Tooltip>().tidText = InGame.Utils.LocUtils.Localize("TID_TOOLTIP_"+s.ToUpper());
+		stat.transform.FindChild("stat_value").GetComponent<UILabel>().text = HeroStatsTexts.statsText(statKey,value,modifier);
+		stat.transform.FindChild("stat_value").GetComponent<Tooltip>().tidText = InGame.Utils.LocUtils.Localize("TID_TOOLTIP_"+statKey.ToUpper());
 	}
 }
