@@ -123,12 +123,11 @@ public class PanelTeamManager : MonoBehaviour
 		// Lower rarity values come first; units missing from content sort with Rarity.None and are
 		// skipped below with a warning.
 		var units = PlayerProfile.Instance.data.units.OrderBy(u => Lanes.Content.UnitsData.ContainsKey(u.name) ? (int)Lanes.Content.UnitsData[u.name].rarity : (int)Common.Rarity.None);
-		foreach (var unit in units)			
+		foreach (var serviceUnit in units)			
 		{
 			Army serviceArmy = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy];
 
 			//Get the needed data to fill the CardSlotController 
-			ServiceMessages.Unit serviceUnit = unit;
 			if (!Lanes.Content.UnitsData.ContainsKey(serviceUnit.name))
 			{
 				UnityEngine.Debug.LogWarning("Unit not found in CoreContent: " + serviceUnit.name);
