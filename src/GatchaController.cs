@@ -606,8 +606,7 @@ public class GatchaController : MonoBehaviour {
 	}
 
 	private void ChangeTokenGuaranteed(string box_type, int i) {
-		Transform token_sprite ;
-		token_sprite = boxes[ i ].transform.FindChild( "token" );
+		Transform token_sprite = boxes[ i ].transform.FindChild( "token" );
 
 
 		if (box_type == "Guaranteed") {
@@ -626,11 +625,9 @@ public class GatchaController : MonoBehaviour {
 		
 		if (PlayerProfile.Instance.data.gachas.Count > 0) {
 			box_name = Lanes.Content.Boxes[PlayerProfile.Instance.data.gachas[0].type].image;
-			GameObject old_box;
-			old_box = gatcha_box.transform.FindChild( "box" ).gameObject;
+			GameObject old_box = gatcha_box.transform.FindChild( "box" ).gameObject;
 			
-			GameObject new_box;
-			new_box = Instantiate( Resources.Load<GameObject>( "Gatcha/Boxes/" + box_name ));
+			GameObject new_box = Instantiate( Resources.Load<GameObject>( "Gatcha/Boxes/" + box_name ));
 			new_box.name = "box";
 			new_box.transform.parent = old_box.transform.parent;
 			new_box.transform.localPosition = Vector3.zero;

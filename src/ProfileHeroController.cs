@@ -30,8 +30,7 @@ public class ProfileHeroController : MonoBehaviour
 	private float GetColliderRadius()
 	{
 		var bounds = GetComponentInChildren<SkinnedMeshRenderer>().bounds;
-		float colliderRadius;
-		colliderRadius = bounds.extents.y;
+		float colliderRadius = bounds.extents.y;
 		colliderRadius *= transform.localScale.y;
 		colliderRadius *= 2.5f;
 		colliderRadius -= 4;
