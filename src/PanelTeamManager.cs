@@ -72,19 +72,19 @@ public class PanelTeamManager : MonoBehaviour
 		// differ. Assumes current armies have at least as many entries and slots as the copy.
 		for(int j=0; j<previousArmies.Count; j++)
 		{
-			int n = 0;
+			int changedSlots = 0;
 			for(int i=0; i<previousArmies[j].heroes.Count; i++)
 			{				
 				if (previousArmies[j].heroes[i] != currentArmies[j].heroes[i]) {
-					n++;
+					changedSlots++;
 				}
 			}
-			if (n > 0)
+			if (changedSlots > 0)
 			{
 				var eventName = "team_change";
 				var properties = new Dictionary<string, string>();
 				properties.Add("team_id", j.ToString());
-				properties.Add("nb_changes", n.ToString());
+				properties.Add("nb_changes", changedSlots.ToString());
 				TrackingClient.trackCustomEvent(eventName, properties);
 			}
 		}
@@ -123,12 +123,11 @@ public class PanelTeamManager : MonoBehaviour
 		// Lower rarity values come first; units missing from content sort with Rarity.None and are
 		// skipped below with a warning.
 		var units = PlayerProfile.Instance.data.units.OrderBy(u => Lanes.Content.UnitsData.ContainsKey(u.name) ? (int)Lanes.Content.UnitsData[u.name].rarity : (int)Common.Rarity.None);
-		foreach (var unit in units)			
+		foreach (var serviceUnit in units)			
 		{
 			Army serviceArmy = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy];
 
 			//Get the needed data to fill the CardSlotController 
-			ServiceMessages.Unit serviceUnit = unit;
 			if (!Lanes.Content.UnitsData.ContainsKey(serviceUnit.name))
 			{
 				UnityEngine.Debug.LogWarning("Unit not found in CoreContent: " + serviceUnit.name);
@@ -161,15 +160,15 @@ public class PanelTeamManager : MonoBehaviour
 			
 			UnityEngine.GameObject heroCard = null;			
 			//create and fill cards
-			if (!cardsPool.Exists((u) => { return u.name == (string)serviceUnit.name; }))
+			if (!cardsPool.Exists((u) => { return u.name == serviceUnit.name; }))
 			{				
 						heroCard = NGUITools.AddChild(grid.gameObject, HeroCardPrefab);
-						heroCard.name = (string)serviceUnit.name;
+						heroCard.name = serviceUnit.name;
 						cardsPool.Add(heroCard);
 			}
 			else //Reuse the cards
 			{
-						heroCard = cardsPool.Find((u) => { return u.name == (string)serviceUnit.name; });
+						heroCard = cardsPool.Find((u) => { return u.name == serviceUnit.name; });
 						heroCard.transform.parent = grid.transform;
 			}
 
