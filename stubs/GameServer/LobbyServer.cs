@@ -1,7 +1,7 @@
 // Stand-in for the game's lobby server (the game's real server is not rebuilt here). It listens on 127.0.0.1,
 // takes one game.GameRequest per frame (a 4-byte big-endian length, then the protobuf bytes, as
 // LanesNetwork.AsynchronousClient sends them) and answers with game.GameReply frames. Each request type has a
-// handler (Handle(type, handler)); LobbyRequests adds the session and profile ones, later parts add theirs.
+// handler (Handle(type, handler)); Lobby adds the game's requests (session, profile, friends, challenges, ...).
 // Every rule the project holds is left to the project's own code (Model.*); the rest is plain bookkeeping.
 using System;
 using System.Collections.Generic;
