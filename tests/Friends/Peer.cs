@@ -38,14 +38,14 @@ namespace Lanes.Tests.Friends
 		}
 
 		/// <summary>
-	/// Logs in on the lobby as the player of device name, named name.
-	/// </summary>
-	public void Login(string name)
-	{
-		Send("LoginExtended", Lanes.MiniJSON.Json.Serialize(new Dictionary<string, object> { { "deviceId", name }, { "language", "en" }, { "username", name } }));
-	}
+		/// Logs in on the lobby as the player of device name, named name.
+		/// </summary>
+		public void Login(string name)
+		{
+			Send("LoginExtended", Lanes.MiniJSON.Json.Serialize(new Dictionary<string, object> { { "deviceId", name }, { "language", "en" }, { "username", name } }));
+		}
 
-	public void Send(string type, params object[] parameters)
+		public void Send(string type, params object[] parameters)
 		{
 			MemoryStream body = new MemoryStream();
 			new GameProtoSerializer().Serialize(body, Message.Create(type, parameters).ToGameRequest());
