@@ -1,6 +1,6 @@
 // The player's profile part of the "Main_Menu" scene that Unity's scene file and prefabs would hold: the profile panel
 // the header's avatar opens, with the player's avatar, the avatar buttons (one per hero, coloured where an achievement
-// gave its avatar) and the flag buttons; and the sponsored-hero part of the "Main_Menu" scene that Unity's scene file and prefabs would hold: the video advert
+// gave its avatar) and the flag buttons; and the sponsored-hero part: the video advert
 // controller, the army panel's sponsored check (run each time the panel opens) and its sponsored popup with the hero's
 // avatar, level, remaining time and the watch-video button.
 // MenuScene.Build calls ProfileScene.Build(header) once the header and its panels are there.

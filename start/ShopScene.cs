@@ -4,7 +4,7 @@
 // achievement rows), each behind its header button, the gem shop in the gatcha panel (its toggle, the grid the packs
 // are laid in, the pack prefab) with the store's popup, the wish on the army panel with its wishlist drop surface, the
 // war lobby's missions badge and the game services object.
-// MenuScene.Build calls Build.
+// MenuScene.Build calls ShopScene.Build(header).
 using System;
 using System.Linq;
 using UnityEngine;
