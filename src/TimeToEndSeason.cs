@@ -31,8 +31,8 @@ public class TimeToEndSeason : MonoBehaviour {
 			int totalSeconds = m.GetInt (0);
 			// The span equals totalSeconds, and minutes and seconds are dropped. For example,
 			// 93784 seconds shows "1d 2h".
-			TimeSpan seavonsion = DateTime.Now.AddSeconds (totalSeconds) - DateTime.Now;
-			label.text = seavonsion.Days + "d " + seavonsion.Hours + "h";
+			TimeSpan remaining = DateTime.Now.AddSeconds (totalSeconds) - DateTime.Now;
+			label.text = remaining.Days + "d " + remaining.Hours + "h";
 		}
 	}
 }
