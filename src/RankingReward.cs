@@ -50,8 +50,8 @@ public class RankingReward : MonoBehaviour
 
 	private void OnEnable()
 	{
-		instant_reward_panel.SetActive(value: false);
-		season_reward_panel.SetActive(value: false);
+		instant_reward_panel.SetActive(false);
+		season_reward_panel.SetActive(false);
 	}
 
 	public void show(int currentBadge, PlayerProfile profile)
@@ -87,58 +87,56 @@ public class RankingReward : MonoBehaviour
 			return;
 		}
 		// Up to three slots are filled in order: gems, then materials, then box types. Each filled
-		// slot is removed, so list[0] is always the next free one. Anything past the third is not
+		// slot is removed, so freeSlots[0] is always the next free one. Anything past the third is not
 		// shown. For example, 50 gems and three materials show the gems and the first two
 		// materials.
-		List<GameObject> list = new List<GameObject>(3);
-		item_1.SetActive(value: false);
-		item_2.SetActive(value: false);
-		item_3.SetActive(value: false);
-		list.Add(item_1);
-		list.Add(item_2);
-		list.Add(item_3);
+		List<GameObject> freeSlots = new List<GameObject>(3);
+		item_1.SetActive(false);
+		item_2.SetActive(false);
+		item_3.SetActive(false);
+		freeSlots.Add(item_1);
+		freeSlots.Add(item_2);
+		freeSlots.Add(item_3);
 		if (reward.gems != 0)
 		{
-			list[0].GetChildByName("amount").GetComponent<UILabel>().text = reward.gems.ToString();
-			list[0].GetChildByName("icon").GetComponent<UISprite>().atlas = gemAtlas;
-			list[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = "icon_currency";
-			list[0].SetActive(value: true);
-			list.RemoveAt(0);
+			freeSlots[0].GetChildByName("amount").GetComponent<UILabel>().text = reward.gems.ToString();
+			freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().atlas = gemAtlas;
+			freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = "icon_currency";
+			freeSlots[0].SetActive(true);
+			freeSlots.RemoveAt(0);
 		}
-		if (reward.materials.Count != 0 && list.Count != 0)
+		if (reward.materials.Count != 0 && freeSlots.Count != 0)
 		{
 			for (int i = 0; i < reward.materials.Count; i++)
 			{
-				list[0].GetChildByName("amount").GetComponent<UILabel>().text = reward.materials[i].quantity.ToString();
-				list[0].GetChildByName("icon").GetComponent<UISprite>().atlas = Atlas;
-				list[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = Content.Materials[reward.materials[i].id].icon;
-				list[0].SetActive(value: true);
-				list.RemoveAt(0);
-				if (list.Count == 0)
+				freeSlots[0].GetChildByName("amount").GetComponent<UILabel>().text = reward.materials[i].quantity.ToString();
+				freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().atlas = Atlas;
+				freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = Content.Materials[reward.materials[i].id].icon;
+				freeSlots[0].SetActive(true);
+				freeSlots.RemoveAt(0);
+				if (freeSlots.Count == 0)
 				{
 					break;
 				}
 			}
 		}
-		if (reward.gachas.Count != 0 && list.Count != 0)
+		if (reward.gachas.Count != 0 && freeSlots.Count != 0)
 		{
 			// One slot per distinct box type, labelled with how many gachas share it. For example,
 			// types [A, A, B] give "2" with A's image, then "1" with B's.
-			IEnumerable<string> source = (from x in reward.gachas
+			IEnumerable<string> boxTypes = (from x in reward.gachas
 				select x.type).Distinct();
+			foreach (string oneType in boxTypes)
 			{
-				foreach (string oneType in source)
+				int boxCount = reward.gachas.Where(x => x.type == oneType).Count();
+				freeSlots[0].GetChildByName("amount").GetComponent<UILabel>().text = boxCount.ToString();
+				freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().atlas = Atlas;
+				freeSlots[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = Content.Boxes[oneType].image;
+				freeSlots[0].SetActive(true);
+				freeSlots.RemoveAt(0);
+				if (freeSlots.Count == 0)
 				{
-					int num = reward.gachas.Where((ServiceMessages.Gacha x) => x.type == oneType).Count();
-					list[0].GetChildByName("amount").GetComponent<UILabel>().text = num.ToString();
-					list[0].GetChildByName("icon").GetComponent<UISprite>().atlas = Atlas;
-					list[0].GetChildByName("icon").GetComponent<UISprite>().spriteName = Content.Boxes[oneType].image;
-					list[0].SetActive(value: true);
-					list.RemoveAt(0);
-					if (list.Count == 0)
-					{
-						break;
-					}
+					break;
 				}
 			}
 		}
@@ -165,7 +163,7 @@ public class RankingReward : MonoBehaviour
 		claimed_notification.SetActive(profile.data.ranking_rewards[badge].claimed);
 		claim_button.isEnabled = profile.data.ranking_rewards[badge].unlocked;
 		claim_button.state = ((!claim_button.isEnabled) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal);
-		claim_button.UpdateColor(immediate: true);
+		claim_button.UpdateColor(true);
 		// Stops any punch still running from a claim so the box sits still when shown again.
 		PlayTweens.ResetTweens(box_icon, typeof(PunchPositionTweener));
 	}
@@ -173,7 +171,7 @@ public class RankingReward : MonoBehaviour
 	public void ClaimOnClick()
 	{
 		PlayTweens.ResetAndPlay(box_icon, typeof(PunchPositionTweener));
-		claim_button.gameObject.SetActive(value: false);
+		claim_button.gameObject.SetActive(false);
 		StartCoroutine(displayClaimed());
 		// This count is read before ClaimReward applies the claim. displayClaimed rereads it after
 		// its delay.
@@ -191,8 +189,8 @@ public class RankingReward : MonoBehaviour
 	{
 		yield return new WaitForSeconds(1f);
 		PlayTweens.ResetAndPlay(claimed_notification, typeof(OverallTweenScale));
-		claimed_notification.SetActive(value: true);
+		claimed_notification.SetActive(true);
 		globalNotification.text = PlayerProfile.Instance.data.gachas.Count.ToString();
-		globalNotification.gameObject.SetActive(value: true);
+		globalNotification.gameObject.SetActive(true);
 	}
 }
