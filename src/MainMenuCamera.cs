@@ -98,9 +98,9 @@ public class MainMenuCamera : MonoBehaviour {
     /// </summary>
     private void GetRotationAngleOffset ()
     {
-        float f = (float)Screen.width / (float)Screen.height;
-        float l = Mathf.InverseLerp (1.333f, 1.777f, f);
-        rotation_angle_offset = Mathf.Lerp (12f, 16f, l);
+        float aspect = (float)Screen.width / (float)Screen.height;
+        float blend = Mathf.InverseLerp (1.333f, 1.777f, aspect);
+        rotation_angle_offset = Mathf.Lerp (12f, 16f, blend);
     }
 	
 	void Update () {
@@ -319,7 +319,7 @@ public class MainMenuCamera : MonoBehaviour {
     {
         // The character is spawned far off to the side and moved onto the holder after its parts
         // are swapped.
-        GameObject go = Instantiate(Resources.Load("Characters/" + prefabName) as GameObject, new Vector3(-200,0,0), Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(Resources.Load("Characters/" + prefabName) as GameObject, new Vector3(-200,0,0), Quaternion.identity);
         go.SetActive(true);
         go.name = go.name.Replace("(Clone)", string.Empty);
         // Throws when the name has no unit data entry.
@@ -474,12 +474,12 @@ public class MainMenuCamera : MonoBehaviour {
 		// Sends the trigger to both the profile hero and the altar hero when either is loaded.
 		if(heroProfile != null)
 		{
-			Animator animator = heroProfile.GetComponent<Animator>() as Animator;
+			Animator animator = heroProfile.GetComponent<Animator>();
 			animator.SetTrigger(trigger);
 		}
 		if(AltarHeroUnlocked != null)
 		{
-			Animator animator = AltarHeroUnlocked.GetComponent<Animator>() as Animator;
+			Animator animator = AltarHeroUnlocked.GetComponent<Animator>();
 			animator.SetTrigger(trigger);
 		}
 	}
