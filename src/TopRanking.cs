@@ -332,9 +332,9 @@ public class TopRanking : MonoBehaviour {
 			loadingFirstPage = false;
 			scroll.enabled = true;
 
-			var l = new ServiceMessages.RankingList();
+			var rankingList = new ServiceMessages.RankingList();
 			ClientSession.instance.OnMessage -= OnRankingPage;
-			l.ParseFromMessage(m);
+			rankingList.ParseFromMessage(m);
 
 			var playerId = PlayerProfile.Instance != null && PlayerProfile.Instance.data != null && PlayerProfile.Instance.data.pub != null ?
 				PlayerProfile.Instance.data.pub.id : null;
@@ -345,7 +345,7 @@ public class TopRanking : MonoBehaviour {
 				return;
 			}
 
-			if(l.entries.Count == 0) {
+			if(rankingList.entries.Count == 0) {
 				page.Drop();
 				CheckRealPlayerRankingLife();
 				// An empty reply before any page arrived means nobody is ranked; otherwise the
@@ -368,8 +368,8 @@ public class TopRanking : MonoBehaviour {
 				}
 			}
 
-			var from = l.entries.First().ranking;
-			var to = l.entries.Last().ranking;
+			var from = rankingList.entries.First().ranking;
+			var to = rankingList.entries.Last().ranking;
 
 			// A reply that ends before requestedTo means the end of the ranking was reached, so
 			// its last rank is the total count.
@@ -389,12 +389,12 @@ public class TopRanking : MonoBehaviour {
 				bottom = to;
 			}
 
-			var count = l.entries.Count;
+			var count = rankingList.entries.Count;
 			page.Create(this, grid.gameObject, slotPrefab, from, to);
 
 			int? nChild = null;
 			for(var i = 0; i < count; ++i) {
-				var entry = l.entries[i];
+				var entry = rankingList.entries[i];
 				var isMe = playerId != null && entry.pub.id == playerId;
 				// Create was given the same from..to range as the entries, so index i lines up
 				// with entry i.
@@ -448,8 +448,8 @@ public class TopRanking : MonoBehaviour {
 				foreach(var w in fakePlayerRanking.GetComponentsInChildren<UIWidget>(true)) {
 					w.depth += overlayProfileAdjustDepth;
 				}
-				foreach(var w in fakePlayerRanking.GetComponentsInChildren<UIPanel>(true)) {
-					w.depth += overlayProfileAdjustDepth;
+				foreach(var panel in fakePlayerRanking.GetComponentsInChildren<UIPanel>(true)) {
+					panel.depth += overlayProfileAdjustDepth;
 				}
 
 				RepositionFakePlayerRanking();
