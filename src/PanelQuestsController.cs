@@ -429,8 +429,8 @@ public class PanelQuestsController : MonoBehaviour
 	void TrackClaim(ServiceMessages.QuestProgress progress)
 	{
 		var allCompleted = true;
-		foreach (var completed in progress.stages)
-			allCompleted &= completed.completed;
+		foreach (var stage in progress.stages)
+			allCompleted &= stage.completed;
 		
 		var completeQuest = Lanes.Content.Quests[progress.id];
 		
