@@ -186,8 +186,7 @@ public class PanelFriendsRanking : MonoBehaviour
         float distance = grid.GetComponent<UIGrid>().cellWidth;
         float grid_width = -((nbadges) * distance) / 2 ;
         float clipping = scrollView.GetComponent<UIPanel>().clipOffset.x;
-        int currentBadge = (int)((grid_width - clipping)/distance) + nbadges;
-        return currentBadge;
+        return (int)((grid_width - clipping)/distance) + nbadges;
     }
 
     void onFriendsRefresh()

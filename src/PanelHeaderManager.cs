@@ -293,8 +293,7 @@ public class PanelHeaderManager : MonoBehaviour
     private bool IsAnyDuplicatedHero(Army army)
     {
         var groups = army.heroes.GroupBy(o => o);
-        var anyDuplicated = groups.Any(g => g.Count() > 1);
-        return anyDuplicated;
+        return groups.Any(g => g.Count() > 1);
     }
 
     public void SaveCurrentData()

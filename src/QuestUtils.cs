@@ -36,8 +36,7 @@ internal static class QuestUtils
         // localized text is returned instead of throwing.
         try
         {
-            var formatString = string.Format(bakedText, textArgs.ToArray());
-            return formatString;
+            return string.Format(bakedText, textArgs.ToArray());
         }
         catch
         {
@@ -85,7 +84,6 @@ internal static class QuestUtils
     {
         var startTime = Common.StringDate.DateTime(timestamp);
         var endTime = startTime.AddHours(duration);
-        var remainingTime = endTime.Subtract(now);
-        return remainingTime;
+        return endTime.Subtract(now);
     }
 }
