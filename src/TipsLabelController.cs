@@ -50,10 +50,10 @@ public class TipsLabelController : MonoBehaviour
 	{
 		// Maps the stored index to 1..count; for example stored 7 with 3 tips gives 1, and stored
 		// 6 gives 0, shown as tip 3.
-		var tmp = GetCurrentTip() % count;
-		if (tmp == 0)
-			tmp = count;
-		label.text = LocUtils.Localize(string.Format(tid, tmp));
+		var tipNumber = GetCurrentTip() % count;
+		if (tipNumber == 0)
+			tipNumber = count;
+		label.text = LocUtils.Localize(string.Format(tid, tipNumber));
 	}
 	
 	private int Count (string tid)
