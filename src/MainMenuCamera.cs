@@ -180,14 +180,14 @@ public class MainMenuCamera : MonoBehaviour {
         return aux;
     }
 
-    private void DestroyHero(GameObject obj)
+    private void DestroyHero(GameObject hero)
 	{
         // Only the passed reference is cleared; the field that held the object still points to the
         // destroyed object.
-        if( obj != null)
+        if( hero != null)
 		{
-            Destroy(obj);
-            obj = null;
+            Destroy(hero);
+            hero = null;
         }
     }
 
