@@ -124,7 +124,7 @@ public class Hud_ErrorPanel : MonoBehaviour
 
 		// A matchmaking error just closes the panel; any other error restarts the session, or
 		// reloads GameFlow when there is none.
-		if (ConnectionError.lastError == "matchmaking")
+		if (ConnectionError.lastError == ConnectionError.ERROR_MATCHMAKING)
 		{
 		    if (restartButton)
             {
@@ -143,7 +143,7 @@ public class Hud_ErrorPanel : MonoBehaviour
             SceneManager.LoadSceneAsync("GameFlow");
 		}
 
-		// Reset after every click, so a later error without its own id falls back to "generic".
-		ConnectionError.lastError = "generic";
+		// Reset after every click, so a later error without its own id falls back to ERROR_UNSPECIFIED.
+		ConnectionError.lastError = ConnectionError.ERROR_UNSPECIFIED;
     }
 }
