@@ -58,7 +58,7 @@ public class PanelWarLobbyManager : MonoBehaviour {
 	{
 		if(PlayerProfile.Instance.data == null)
 		{
-			ConnectionError.lastError = "fight_profile";
+			ConnectionError.lastError = ConnectionError.ERROR_FIGHT_PROFILE;
 			Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_ERROR, "Profile not loaded");
 			return false;
 		}
@@ -69,7 +69,7 @@ public class PanelWarLobbyManager : MonoBehaviour {
 				error += "content.json.gz ";
 			if(!Content.Downloaded)
 				error += "metagamecontent.json.gz ";
-			ConnectionError.lastError = "fight_download";
+			ConnectionError.lastError = ConnectionError.ERROR_FIGHT_DOWNLOAD;
 			Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_ERROR, error);
 			return false;
 		}
