@@ -213,7 +213,7 @@ namespace Common
                     }
                 }
 
-                foreach (GameObject invoker in context.simulation.GetObjects().Where((GameObject i) => { return i.type == GameObjectType.Invoker && i.team != context.enemy.team; }))
+                foreach (GameObject invoker in context.simulation.GetObjects().Where(i => { return i.type == GameObjectType.Invoker && i.team != context.enemy.team; }))
                 {
                     if (invoker.ManaComponent != null)
                     {
@@ -526,7 +526,7 @@ namespace Common
 
         public static GameObject FindCloser(Globals globals, List<GameObject> objects, float from, int lane)
         {
-            return LinqEx.FirstInOrder(objects.Where((GameObject o) => o.lane == lane || CommonZone(globals, o.posx, from)), (GameObject o) => Math.Abs(o.posx - from));
+            return LinqEx.FirstInOrder(objects.Where(o => o.lane == lane || CommonZone(globals, o.posx, from)), o => Math.Abs(o.posx - from));
         }
 
         public static bool IsEnemyInRange(Globals globals, GameObject o, GameObject from, float maxRange)
@@ -539,7 +539,7 @@ namespace Common
 
         public static IEnumerable<GameObject> FindEnemiesInRange(Globals globals, IEnumerable<GameObject> objects, GameObject from, float maxRange)
         {
-            return objects.Where((GameObject o) =>
+            return objects.Where(o =>
                 o.team != from.team &&
                 InfluenceHelper.CanTarget(from, o) &&
                 Math.Abs(o.posx - from.posx) <= maxRange &&
@@ -617,7 +617,7 @@ namespace Common
                 }
 
                 // Levels are counted even for heroes that are missing from content.
-                ServiceMessages.Unit unit = profile.units.Find((ServiceMessages.Unit u) => u.name == unitId);
+                ServiceMessages.Unit unit = profile.units.Find(u => u.name == unitId);
                 if (unit != null)
                 {
                     levels += unit.level;
@@ -635,7 +635,7 @@ namespace Common
         public static int GetTeamUnitLevelAt(ServiceMessages.PlayerProfileData profile, int index)
         {
             string unitId = GetTeamUnitAt(profile, index);
-            ServiceMessages.Unit unit = profile.units.FirstOrDefault((ServiceMessages.Unit o) => o.name == unitId);
+            ServiceMessages.Unit unit = profile.units.FirstOrDefault(o => o.name == unitId);
             if (unit != null)
             {
                 return unit.level;

@@ -127,10 +127,8 @@ namespace Common
         /// </summary>
         public static bool HasWin(Simulation simulation, PlayerTeam team)
         {
-            GameObject leader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o) 
-                => o.team == team ));
-            GameObject opposingLeader = Enumerable.FirstOrDefault<GameObject>(Enumerable.Where<GameObject>(simulation.GetObjectsByType(GameObjectType.Invoker), (GameObject o)
-                => o.team != team ));
+            GameObject leader = simulation.GetObjectsByType(GameObjectType.Invoker).Where(o => o.team == team).FirstOrDefault();
+            GameObject opposingLeader = simulation.GetObjectsByType(GameObjectType.Invoker).Where(o => o.team != team).FirstOrDefault();
             if (opposingLeader == null)
             {
                 return true;
@@ -405,8 +403,8 @@ namespace Common
             {
                 unitDescription.unitType = unitType;
             }
-            content.ApplyLevelModifiers(profileList.Where<ServiceMessages.Unit>((ServiceMessages.Unit u) => 
-                u.name == name).FirstOrDefault<ServiceMessages.Unit>(), unitDescription);
+            content.ApplyLevelModifiers(profileList.Where(u => 
+                u.name == name).FirstOrDefault(), unitDescription);
             return unitDescription;
         }
 
@@ -435,7 +433,7 @@ namespace Common
             playerConfig.minionSpawnInit.startingAutoCooldown = totemData.minionSpawnInit.startingAutoCooldown;
             playerConfig.minionSpawnInit.startingPoolAmount = totemData.minionSpawnInit.startingPoolAmount;
             // Throws a NullReferenceException if the level has no minion spawner for this team.
-            playerConfig.minionSpawnInit.startingLane = levelData.spawn.Find((LevelMinionSpawner s) => s.team == (int)player.GetTeam()).lane;
+            playerConfig.minionSpawnInit.startingLane = levelData.spawn.Find(s => s.team == (int)player.GetTeam()).lane;
 
             playerConfig.tower = UnitDescription(content, totemData.tower, originalProfile.totem_units, GameObjectType.Tower, UnitType.None);
             playerConfig.minion = UnitDescription(content, totemData.minion, originalProfile.totem_units, GameObjectType.Minion, UnitType.None);

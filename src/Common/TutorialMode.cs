@@ -114,11 +114,11 @@ namespace Common
         public bool Finished(Simulation simulation)
         {
             IEnumerable<GameObject> leaders = simulation.GetObjectsByType(GameObjectType.Invoker);
-            if (!leaders.Where((GameObject o) => o.team == PlayerTeam.Red).Any<GameObject>())
+            if (!leaders.Where(o => o.team == PlayerTeam.Red).Any())
             {
                 return true;
             }
-            if (!leaders.Where((GameObject o) => o.team == PlayerTeam.Blue).Any<GameObject>())
+            if (!leaders.Where(o => o.team == PlayerTeam.Blue).Any())
             {
                 return true;
             }
@@ -149,8 +149,8 @@ namespace Common
 
         private bool HasWin(Simulation simulation, PlayerTeam team)
         {
-            GameObject leader = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team == team).FirstOrDefault<GameObject>();
-            GameObject opposingLeader = simulation.GetObjectsByType(GameObjectType.Invoker).Where((GameObject o) => o.team != team).FirstOrDefault<GameObject>();
+            GameObject leader = simulation.GetObjectsByType(GameObjectType.Invoker).Where(o => o.team == team).FirstOrDefault();
+            GameObject opposingLeader = simulation.GetObjectsByType(GameObjectType.Invoker).Where(o => o.team != team).FirstOrDefault();
             if (opposingLeader == null)
             {
                 return true;
