@@ -173,7 +173,7 @@ public class PanelTeamManager : MonoBehaviour
 			}
 
 					heroCard.GetComponent<HeroCardController>().InitializeHero(serviceUnit);
-			int indexSlot = serviceArmy.heroes.FindIndex((string o) => { return o == serviceUnit.name; });
+			int indexSlot = serviceArmy.heroes.FindIndex(o => { return o == serviceUnit.name; });
 			// Only units found in the current army fill a slot; SetAssigned is therefore always
 			// called with true here.
 			if (indexSlot != -1) {
@@ -191,7 +191,7 @@ public class PanelTeamManager : MonoBehaviour
 		Army serviceArmy = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy];
 		foreach(var card in cardsPool)
 		{
-			int indexSlot = serviceArmy.heroes.FindIndex((string o) => { return o == card.name; });
+			int indexSlot = serviceArmy.heroes.FindIndex(o => { return o == card.name; });
 			if (indexSlot != -1) {
 				this.gridTeamManager.FillSlot(card.GetComponent<HeroCardController>(), indexSlot);
 				card.GetComponent<HeroCardController>().SetAssigned(indexSlot != -1, string.Empty);

@@ -81,7 +81,7 @@ public class SponsoredPopUp : MonoBehaviour {
 
 	void ShowPopUp(string heroName){
 		this.heroName = heroName;
-		var unit = playerProfile.data.units.Find((ServiceMessages.Unit o) => { return o.name == heroName;});
+		var unit = playerProfile.data.units.Find(o => { return o.name == heroName;});
 		
 		sprite_avatar.sprite2D = Lanes.UnitExtensions.GetAvatarS(unit, Lanes.Avatar.Button);
 		int levelToShow = Model.Sponsored.GetLevel(playerProfile.data, heroName);
