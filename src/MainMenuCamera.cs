@@ -423,7 +423,7 @@ public class MainMenuCamera : MonoBehaviour {
         // The world rotation is copied after parenting so the model faces the same way as its
         // holder.
         go.transform.parent = transform;
-        go.transform.eulerAngles = transform.transform.eulerAngles;
+        go.transform.eulerAngles = transform.eulerAngles;
         
         
         switch (context)
@@ -447,7 +447,7 @@ public class MainMenuCamera : MonoBehaviour {
 		            	viewEffects.SetupMenu("Locked");
                     viewEffects.UpdateEffects(0);
                 }
-                else if (unit != null && unit.isNew == true)
+                else if (unit != null && unit.isNew)
                 {
                     viewEffects.SetupMenu("Unlock");
                     viewEffects.UpdateEffects(0);

@@ -25,6 +25,6 @@ public class PanelGiftsRequest : MonoBehaviour
             go.GetComponent<GiftToken>().LoadTokenGift(t.id, t.quantity);
         }
 
-        grid.GetComponent<UIGrid>().Reposition();
+        grid.Reposition();
     }
 }

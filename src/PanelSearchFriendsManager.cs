@@ -103,7 +103,7 @@ public class PanelSearchFriendsManager : MonoBehaviour
                         ServiceMessages.PublicProfile p = new ServiceMessages.PublicProfile();
                         p.ParseFromMessage(m);
                         row.GetComponent<FriendSlot>().InitWithSearchResult(p, "friendcode");
-                        rows.Add(row.gameObject);
+                        rows.Add(row);
 
                         grid.Reposition();
 
@@ -138,7 +138,7 @@ public class PanelSearchFriendsManager : MonoBehaviour
                             {
                                 GameObject row = NGUITools.AddChild(this.grid, rowPrefab);
                                 row.GetComponent<FriendSlot>().InitWithSearchResult(p, "facebook");
-                                rows.Add(row.gameObject);
+                                rows.Add(row);
                             }
                         }
 
