@@ -1,4 +1,3 @@
-using Common;
 using Messages;
 using System.Collections.Generic;
 using System.Linq;
