@@ -306,7 +306,7 @@ namespace Common
                 metacontent = Lanes.MetaContentParser.Create();
             }
             GameStartInfo startInfo = new GameStartInfo();
-            startInfo.levelData = (LevelData)metacontent.scenes[battleConfig.sceneId];
+            startInfo.levelData = metacontent.scenes[battleConfig.sceneId];
 
             foreach (var player in lanePlayers)
             {

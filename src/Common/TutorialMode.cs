@@ -193,7 +193,7 @@ namespace Common
                 metacontent = Lanes.MetaContentParser.Create();
             }
             GameStartInfo startInfo = new GameStartInfo();
-            startInfo.levelData = (LevelData)metacontent.scenes[battleConfig.sceneId];
+            startInfo.levelData = metacontent.scenes[battleConfig.sceneId];
 
             foreach (var player in lanePlayers)
             {
@@ -230,7 +230,7 @@ namespace Common
                 }
             }
 
-            startInfo.levelData = (LevelData)metacontent.scenes[battleConfig.sceneId];
+            startInfo.levelData = metacontent.scenes[battleConfig.sceneId];
             startInfo.globalParams = new List<string>(content.globals.Keys);
             startInfo.globalValues = new List<float>(content.globals.Values);
             return startInfo;
