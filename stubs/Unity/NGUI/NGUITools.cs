@@ -25,7 +25,7 @@ public static class NGUITools
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
         if (prefab == null) return null;
-        var go = (GameObject)Object.Instantiate(prefab);
+        var go = Object.Instantiate(prefab);
         go.name = prefab.name;
         if (parent != null)
         {
