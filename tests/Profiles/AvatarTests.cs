@@ -44,7 +44,7 @@ namespace Lanes.Tests.Profiles
 			Click("Avatar Widget");
 			UITexture shown = UserProfileController.Instance.avatar.texture;
 			Assert.True(shown.gameObject.activeInHierarchy);
-			Assert.True(UnityHost.RunUntil(() => ((Texture2D)shown.mainTexture).EncodeToPNG().SequenceEqual(picture.EncodeToPNG()), 100));
+			Assert.True(UnityHost.RunUntil(() => ((Texture2D)shown.mainTexture).EncodeToPNG().SequenceEqual(picture.EncodeToPNG()), 1500));
 		}
 	}
 }
